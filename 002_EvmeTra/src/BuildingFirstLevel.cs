@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to BuildingLevelController.
+/// </summary>
+public class BuildingFirstLevel : BuildingLevelController
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty base component for the building level types.
+/// </summary>
+public class BuildingLevelController : MonoBehaviour
+{
+
+}

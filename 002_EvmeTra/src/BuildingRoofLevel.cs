@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to BuildingLevelController.
+/// </summary>
+public class BuildingRoofLevel : BuildingLevelController
+{
+
+}

@@ -1,0 +1,69 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+namespace EvmeTra
+{
+    [TaskCategory("EvmeTra/MovePoint")]
+    public class FearPoint : Conditional
+    {
+        public BehaviorDataHolderSharedVariable dataHolder;
+
+        private Vector3 fearPoint = Vector3.zero;
+
+        public override void OnAwake()
+        {
+            // Zero is used as "not computed"; a real point at the origin would be computed again.
+            if (fearPoint == Vector3.zero) CalculateFearPoint();
+        }
+
+        public override void OnStart()
+        {
+            // Unparents the target so it stays put in the world when the bot moves.
+            dataHolder.Value.Me.MovementSettings.Target.parent = null;
+            dataHolder.Value.Me.MovementSettings.TargetReachedDistance = GetDefaultTargetReachedDistance();
+        }
+
+        public override TaskStatus OnUpdate()
+        {
+            return TaskStatus.Success;
+        }
+
+        private void CalculateFearPoint()
+        {
+        }
+
+        private Vector3 GetFearPoint()
+        {
+            Vector3 p = fearPoint;
+
+            if (p == Vector3.zero && dataHolder.Value.Enemy.Exist)
+            {
+                Quaternion rotation =
+                    Quaternion.LookRotation(dataHolder.Value.Me.Controller.transform.position -
+                                            dataHolder.Value.Enemy.Root.position, Vector3.up);
+                // The point 30 units straight away from the enemy, with the bot between them.
+                p = dataHolder.Value.Me.Controller.transform.position + (rotation * Vector3.forward).normalized * 30;
+            }
+            else if (p == Vector3.zero)
+            {
+                // With no enemy, the point is 30 units behind the bot's facing.
+                Quaternion rotation = dataHolder.Value.Me.Controller.transform.rotation *
+                                      Quaternion.AngleAxis(180, Vector3.up);
+                p = dataHolder.Value.Me.Controller.transform.position + (rotation * Vector3.forward).normalized * 30;
+            }
+
+            return p;
+        }
+
+        private Transform GetNullParent()
+        {
+            return null;
+        }
+
+        private float GetDefaultTargetReachedDistance()
+        {
+            return 0.26f;
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using CytaVan.Common.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace EvmeTra.UI.Popups
+{
+	/// <summary>
+	/// Confirmation popup for blocking a player; the callback runs only when the player confirms.
+	/// </summary>
+	public class PopupBlockPlayerView : PopupView
+	{
+		[SerializeField] private Text nickNameText;
+		[SerializeField] private Image killsignIcon;
+		[SerializeField] private Image fbProfilePicture;
+		[SerializeField] private GameObject fbProfilePictureMask;
+
+		private Action OnBlockFunc;
+
+		public void Show(string nickname, Image killsign, Image fbPicture, Action onBlockFunc)
+		{
+			this.OnBlockFunc = onBlockFunc;
+			nickNameText.text = nickname;
+
+			// The profile picture wins when given; otherwise the killsign icon is shown, and then
+			// killsign must not be null.
+			fbProfilePictureMask.SetActive(fbPicture != null);
+			killsignIcon.gameObject.SetActive(fbPicture == null);
+
+			if (fbPicture == null)
+			{
+				killsignIcon.sprite = killsign.sprite;
+				killsignIcon.color = killsign.color;
+			}
+
+			else { fbProfilePicture.sprite = fbPicture.sprite; }
+
+			this.gameObject.SetActive(true);
+		}
+
+		/// <summary>
+		/// Hides the popup after the callback, even when no callback is set.
+		/// </summary>
+		public void OnBlockButtonClick()
+		{
+			if (OnBlockFunc != null)
+			{
+				OnBlockFunc();
+			}
+
+			this.gameObject.SetActive(false);
+		}
+
+		public override void Close() { this.gameObject.SetActive(false); }
+	}
+}
