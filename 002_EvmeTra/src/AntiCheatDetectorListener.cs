@@ -1,4 +1,3 @@
-using CodeStage.AntiCheat.Detectors;
 using CodeStage.AntiCheat.Storage;
 using UnityEngine;
 using UnityEngine.SceneManagement;

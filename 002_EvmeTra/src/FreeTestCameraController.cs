@@ -1,4 +1,3 @@
-using BzKovSoft.RagdollHelper.Demo;
 using UnityEngine;
 using UnityStandardAssets.CrossPlatformInput;
 

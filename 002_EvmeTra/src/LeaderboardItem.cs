@@ -1,6 +1,5 @@
 using CytaVan.Common.Utils;
 using CytaVan.Common.Utils.PlayFab;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using CytaVan.Core;

@@ -1,9 +1,7 @@
-using ArabicSupport;
 using CytaVan;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils;
 using CytaVan.Common.Utils.PlayFab;
-using CytaVan.Core.Tals;
 using CytaVan.InAppPurchases;
 using CytaVan.Plugins.Analytics;
 using CytaVan.Plugins.PromoIAP;

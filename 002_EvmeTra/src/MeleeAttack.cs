@@ -1,7 +1,5 @@
 using UnityEngine;
-using CytaVan.Common.Utils.Timer;
 using CytaVan.Common.Utils;
-using CytaVan.IPlatform.Shared;
 using BehaviorDesigner.Runtime.Tasks;
 
 [TaskCategory("EvmeTra/Atack")]

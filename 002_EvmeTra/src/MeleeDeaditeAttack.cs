@@ -2,7 +2,6 @@ using System.Collections;
 using CytaVan.Common.Utils;
 using CytaVan.Common.Utils.PlayFab;
 using BehaviorDesigner.Runtime.Tasks;
-using Com.Ootii.Cameras;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Photon.Pun;
 using CytaVan.Common.Utils.Singleton;
 using EvmeTra.App;
 

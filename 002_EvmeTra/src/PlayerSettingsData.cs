@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using ArabicSupport;
-using UnityEngine.SocialPlatforms.GameCenter;
 using Newtonsoft.Json;
 
 /// <summary>

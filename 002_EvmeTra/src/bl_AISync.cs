@@ -3,7 +3,6 @@ using CytaVan.Common.Utils.Singleton;
 using EvmeTra;
 using EvmeTra.App;
 using EvmeTra.Game;
-using EvmeTra.Game.Network;
 using EvmeTra.Game.Player.Customization;
 using EvmeTra.UI.Menu.Equipment;
 using ExitGames.Client.Photon;

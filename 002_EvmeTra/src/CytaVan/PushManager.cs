@@ -1,7 +1,6 @@
 using CytaVan.Common.Utils.PlayFab;
 using UnityEngine;
 using System;
-using UnityUtilities;
 using CytaVan.Core;
 using CytaVan.Common.Utils.Singleton;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using EvmeTra.UI.Menu.Home;
 using CytaVan.Common.Utils;
-using CytaVan.Common.Utils.Audio;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.UI;
 using CytaVan.Plugins.PromoIAP;

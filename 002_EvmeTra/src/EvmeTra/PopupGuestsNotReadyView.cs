@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils;
-using CytaVan.Common.Utils.Audio;
 
 namespace EvmeTra
 {

@@ -1,4 +1,3 @@
-using Stores;
 using System.Collections.Generic;
 
 namespace CytaVan.InAppPurchases

@@ -4,8 +4,6 @@ using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Domain.App;
 using UnityEngine;
-using DiW_AndroidMessageBox;
-using DiW_Localization;
 using CytaVan.Game.Shop;
 
 namespace CytaVan.InAppPurchases

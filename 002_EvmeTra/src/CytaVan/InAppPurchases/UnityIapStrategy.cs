@@ -1,6 +1,5 @@
 using System;
 using CytaVan.Common.Utils;
-using CytaVan.Common.Utils.PlatformFeatures;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Plugins.Analytics;
@@ -11,7 +10,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Extension;
 using System.Collections;
 using System.Collections.Generic;
 using CytaVan.Core;

@@ -5,7 +5,6 @@ using CytaVan.Common.Utils.Singleton;
 using CytaVan.Core.Facebook;
 using System;
 using UnityEngine.Analytics;
-using SimpleJSON;
 using KHD;
 
 namespace CytaVan.Plugins

@@ -4,21 +4,14 @@ using Newtonsoft.Json.Linq;
 using CytaVan.Common.Utils.Singleton;
 using System;
 using System.Collections.Generic;
-using EvmeTra.Managers;
 using EvmeTra.Settings;
-using EvmeTra.Settings.GOV1;
-using CytaVan.Common.Domain.Json;
-using EvmeTra.Settings.GOV1.Services;
 using CytaVan.Common.Domain.App;
 using BehaviorDesigner;
 using System.Collections.Generic;
-using EvmeTra.Settings.GOV1;
 using EvmeTra.Game;
 using UnityEngine;
 using CytaVan.Common.Utils.Singleton;
-using CytaVan.Integration.Logic;
 using System.Collections.Generic;
-using CytaVan.QualitySettingsBuilder;
 
 namespace EvmeTra.App
 {

@@ -2,11 +2,6 @@ using CytaVan.Common.Domain;
 using CytaVan.Common.Domain.App;
 using CytaVan.Common.Domain.Observer;
 using EvmeTra.Settings;
-using EvmeTra.Settings.GOV1;
-using EvmeTra.Settings.GOV1.Services;
-using CytaVan.Common.Domain.Audio;
-using CytaVan.Common.Domain.Config;
-using CytaVan.Common.Domain.Json;
 using AudioSettings = EvmeTra.Settings.AudioSettings;
 using InputSettings = EvmeTra.Settings.InputSettings;
 

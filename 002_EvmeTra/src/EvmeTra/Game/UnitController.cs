@@ -4,8 +4,6 @@ using UnityEngine;
 using EvmeTra.Game.AreaTrigger;
 using System;
 using EvmeTra.Game.Player;
-using EvmeTra.AwesomeAttribute;
-using EvmeTra.Game.Weapons;
 
 namespace EvmeTra.Game
 {

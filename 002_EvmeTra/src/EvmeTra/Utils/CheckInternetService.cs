@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common;
-using BCLib;
 using PribeZa.Debuger;
 
 namespace EvmeTra.Utils

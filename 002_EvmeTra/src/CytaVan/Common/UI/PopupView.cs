@@ -1,4 +1,3 @@
-using DG.Tweening;
 using UnityEngine;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.UI;

@@ -1,7 +1,5 @@
 using System;
 using CytaVan.Common.Domain;
-using CytaVan.Game.Character;
-using EvmeTra.Game.Env;
 using UnityEngine;
 using UnityEngine.Purchasing;
 

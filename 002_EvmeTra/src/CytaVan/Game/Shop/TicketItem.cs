@@ -1,6 +1,4 @@
 using CytaVan.Common.Domain;
-using CytaVan.Game.Character;
-using EvmeTra.Game.Env;
 using UnityEngine;
 using UnityEngine.Purchasing;
 

@@ -1,5 +1,4 @@
 using CytaVan.Common.UI;
-using CytaVan.Common.Utils.Extensions;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Core.Amazon.GameOn;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using CytaVan.Common.Utils.Singleton;
 using EvmeTra.App;
-using CytaVan.Common.Localization;
 
 namespace EvmeTra.UI.Options
 {

@@ -1,12 +1,8 @@
 using EvmeTra.UI.Menu.Popups;
-using AutoHelper;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
 using UnityEngine;
-using EvmeTra.UI.Game.Popups.Pause;
-using BreadcrumbsManager;
 using Facebook.Unity;
-using CytaVan.Common.Utils.Facebook;
 
 namespace EvmeTra.UI.Options
 {

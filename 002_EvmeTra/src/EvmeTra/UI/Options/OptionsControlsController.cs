@@ -7,15 +7,8 @@ using CytaVan.Common.Utils.Singleton;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandardAssets.CrossPlatformInput;
-using EvmeTra.UI.Game.Popups;
-using EvmeTra.UI.Game.Popups.AlertPopup;
 using EvmeTra.UI.Options;
-using BreadcrumbsManager;
-using CytaVan.Common.Localization;
 using Facebook.Unity;
-using EvmeTra.UI.Game.Popups.Pause;
-using CytaVan.Common.Google;
-using CytaVan.Common.Services.Offline;
 
 namespace EvmeTra.UI.Options
 {

@@ -1,7 +1,6 @@
 using CytaVan.Core;
 using UnityEngine;
 using ExitGames.Client.Photon;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityAnimator;
 using EvmeTra.Settings;
 using CytaVan.Common.Utils;
 using EvmeTra.UI.Menu;
@@ -11,18 +10,10 @@ using EvmeTra.App;
 using System;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.InAppPurchases;
-using EvmeTra.Bettle.UI.Game.Hud;
 using CytaVan;
-using CytaVan.Common.Utils.Client;
-using EvmeTra.Common;
 using CytaVan.Common;
-using EvmeTra.UI.Menu.Store;
-using EvmeTra.UI.Menu.Car;
-using EvmeTra.UI.Menu.FreeFire;
 using EvmeTra.UI.ReplayKit;
 using EvmeTra.UI.Game.SplashScreen;
-using CytaVan.Common.Api.DTO.Requests.Account;
-using CytaVan.Common.Api.DTO.Responses.Account;
 
 namespace EvmeTra.UI.Options
 {

@@ -5,7 +5,6 @@ using UnityStandardAssets.CrossPlatformInput;
 using CytaVan.Common.UI;
 using CytaVan.Core;
 using EvmeTra.Settings;
-using EvmeTra.Managers;
 
 namespace EvmeTra.UI.Options
 {

@@ -1,7 +1,6 @@
 using System; //for delegates
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
-using EvmeTra.Data;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Plugins.Analytics;
 

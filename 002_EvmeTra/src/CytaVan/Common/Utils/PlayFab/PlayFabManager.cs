@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PribeZa;
-using PribeZa.UI;
 using Console = PribeZa.Debuger.Console;
 
 namespace CytaVan.Common.Utils.PlayFab
@@ -11,7 +10,6 @@ namespace CytaVan.Common.Utils.PlayFab
     using CytaVan.Common.UI;
     using CytaVan.Core.Facebook;
     using EvmeTra.UI.Popups;
-    using EvmeTra.UI.Views.Menu;
     using global::PlayFab;
     using global::PlayFab.ClientModels;
     using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
 using Newtonsoft.Json;
-using CodeStage.AntiCheat.ObscuredTypes;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
 

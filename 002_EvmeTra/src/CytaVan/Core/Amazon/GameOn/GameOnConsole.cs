@@ -1,4 +1,3 @@
-using CytaVan.Common.Models;
 using System.Collections.Generic;
 using CytaVan.Common.Utils.Singleton;
 using UnityEngine;

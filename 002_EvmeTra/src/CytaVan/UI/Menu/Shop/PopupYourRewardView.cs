@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using CytaVan.UI.Id.WidgetAndCytaVan.Shop;
 using CytaVan.Core.Amazon.GameOn;
 using CytaVan.Common.UI;
 using CytaVan.Core;

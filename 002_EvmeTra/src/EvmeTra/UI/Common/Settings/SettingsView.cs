@@ -1,8 +1,6 @@
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
 using EvmeTra.App;
-using EvmeTra.Data.Settings;
-using EvmeTra.UI.Common.Settings.Graphics;
 using EvmeTra.UI.Game.Pause;
 using EvmeTra.UI.Menu.ReplayKit;
 using EvmeTra.UI.Options;

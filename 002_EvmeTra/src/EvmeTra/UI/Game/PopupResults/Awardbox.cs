@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using EvmeTra.UI.Module;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
 

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Plugins.Analytics;
 using System;
-using CytaVan.Core.Utils.Extensions;
 
 namespace EvmeTra.UI.Game.PopupResults {
     using CytaVan.Common.Utils.PlayFab;

@@ -1,6 +1,4 @@
-using EvmeTra.UI.Module;
 using CytaVan.Common.UI;
-using EvmeTra.Core;
 using UnityEngine;
 using CytaVan.Common.Utils.Singleton;
 using System.Collections.Generic;

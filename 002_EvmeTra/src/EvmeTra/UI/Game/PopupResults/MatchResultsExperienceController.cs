@@ -1,16 +1,12 @@
 using CytaVan.Common.UI;
-using CytaVan.Common.Utils.Data;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
-using CytaVan.Common.Utils.Timer;
 using CytaVan.Core;
 using CytaVan.Plugins.Analytics;
 using EvmeTra.Game;
-using EvmeTra.Game.Player.Customization.PremiumAccount;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using EvmeTra.UI.Popup;
 using UnityEngine;
 using UnityEngine.UI;
 

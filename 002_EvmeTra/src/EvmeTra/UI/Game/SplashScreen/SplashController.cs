@@ -1,7 +1,6 @@
 using System.Collections;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
-using CytaVan.Common.Utils.UIMessage;
 using CytaVan.Core;
 using CytaVan.Core.Facebook;
 using GooglePlayGames;

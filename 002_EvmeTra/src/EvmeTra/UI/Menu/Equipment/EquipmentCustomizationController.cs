@@ -7,7 +7,6 @@ using CytaVan.UI.Menu.Shop;
 using EvmeTra.App;
 using EvmeTra.Game.Player;
 using EvmeTra.UI.Common;
-using EvmeTra.UI.Menu.HUD;
 using EvmeTra.UI.Menu.Shop;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,5 @@
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils.Singleton;
-using EvmeTra.Game.Items;
 using UnityEngine;
 using UnityEngine.UI;
 

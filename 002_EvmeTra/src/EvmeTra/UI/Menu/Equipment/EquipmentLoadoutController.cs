@@ -9,7 +9,6 @@ using EvmeTra.Game.Player;
 using CytaVan.Plugins.Analytics;
 using EvmeTra.UI.Menu.Equipment.Weapon;
 using EvmeTra.UI.Common;
-using EvmeTra.UI.Ingame;
 
 
 namespace EvmeTra.UI.Menu.Equipment {

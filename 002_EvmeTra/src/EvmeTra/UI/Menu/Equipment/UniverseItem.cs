@@ -1,8 +1,5 @@
-using CytaVan.AwesomeMobile.PlayerManagement.Settings;
-using CytaVan.AwesomeMobile.Store.Settings;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils.Singleton;
-using CytaVan.ProjectGo.Constants;
 using CytaVan.Plugins.Analytics;
 using EvmeTra.Game.Player.Customization;
 using System;

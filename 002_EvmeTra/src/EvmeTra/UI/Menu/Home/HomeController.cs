@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CytaVan.Common.UI;
-using CytaVan.Common.UI.Item;
 using CytaVan.Core.Amazon.GameOn;
 using CytaVan.Plugins.Analytics;
 using Photon;
@@ -9,24 +8,13 @@ using UnityEngine;
 using CytaVan.Common.Utils;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
-using CytaVan.Common.Utils.Storage;
-using CytaVan.Core.Amazon.VirtualCurrency.Model;
-using EvmeTra.Engine.Items.Data;
-using EvmeTra.Engine.Items.Loadout;
-using EvmeTra.Engine.Weapons.Armory;
-using EvmeTra.Engine.Weapons.Armory.Upgrades;
-using EvmeTra.Core.Gameplay.Model;
 using EvmeTra.UI.Common;
 using EvmeTra.UI.Menu.Equipment;
-using EvmeTra.UI.Menu.Equipment.Loadout;
 using EvmeTra.UI.Menu.Friends;
 using EvmeTra.UI.Menu.Leaderboards;
-using EvmeTra.UI.Menu.Leaderboards.Data;
 using EvmeTra.UI.Menu.Popups.DailyBonus;
-using EvmeTra.UI.Menu.Preview;
 using EvmeTra.UI.Menu.Shop;
 using EvmeTra.UI.Popups;
-using EvmeTra.UI.Tooltips;
 
 namespace EvmeTra.UI.Menu.Home
 {

@@ -13,8 +13,6 @@ using EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
 using CytaVan.Core.Facebook;
 using EvmeTra.UI.Menu.Equipment;
 using EvmeTra.UI.Menu.OwnGame;
-using EvmeTra.UI.Menu.OwnGame.Character;
-using EvmeTra.UI.Menu.OwnGame.WeaponView;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Plugins.Analytics;
 using EvmeTra.UI.Menu.Leaderboards;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
-using EvmeTra.Framework;
 using EvmeTra.UI.Menu.Leaderboards;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,10 +1,8 @@
 using System;
 using CytaVan.Common.UI;
-using EvmeTra.Framework;
 using CytaVan.Core;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 
 namespace EvmeTra.UI.Menu.Leaderboards
 {

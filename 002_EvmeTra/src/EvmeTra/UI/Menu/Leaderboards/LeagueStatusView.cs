@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CytaVan.Common.Utils;
 using CytaVan.Common.Utils.PlayFab;
-using EvmeTra.Framework;
 using CytaVan.Core;
 using UnityEngine;
 using UnityEngine.UI;

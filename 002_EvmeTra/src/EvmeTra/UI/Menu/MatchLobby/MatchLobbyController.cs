@@ -5,15 +5,12 @@ using System.Linq;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils;
-using CytaVan.Common.Utils.PlayFab.PlayFabModels;
 using CytaVan.Core;
 using CytaVan.Plugins.Analytics;
-using EvmeTra.Util;
 using UnityEngine;
 using EvmeTra.UI.Menu.MenuHud;
 using EvmeTra.UI.Popups;
 using EvmeTra.UI.Common;
-using EvmeTra.Util.Patterns;
 using UnityEngine.UI;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 

@@ -1,6 +1,5 @@
 using System;
 using CytaVan.Common.UI;
-using EvmeTra.UI.Menu.Avatars.Home;
 using EvmeTra.UI.Menu.Equipment.Armor;
 using EvmeTra.UI.Menu.MenuHud;
 using EvmeTra.UI.Menu.Home;

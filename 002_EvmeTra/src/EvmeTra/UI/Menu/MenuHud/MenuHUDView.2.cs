@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using CytaVan.Common.Utils;
 using CytaVan.Common.Utils.PlayFab;
-using CytaVan.UI.Menu.Player;
 using CytaVan.UI.Menu.Shop;
 using Newtonsoft.Json.Linq;
 using PlayFab.ClientModels;
@@ -24,7 +23,6 @@ using EvmeTra.UI.Options;
 using EvmeTra.UI.ReplayKit;
 using EvmeTra.UI.Menu.Sidebar;
 using EvmeTra.Game.Player;
-using Controller.Items;
 
 namespace EvmeTra.UI.Menu.MenuHud
 {

@@ -1,13 +1,10 @@
 using CytaVan.Common.UI;
-using EvmeTra.UI.Menu.Avatars;
 using EvmeTra.UI.Menu.Friends;
 using EvmeTra.UI.Menu.Home;
 using EvmeTra.UI.Menu.Leagues;
 using EvmeTra.UI.Menu.Leaderboards;
-using EvmeTra.UI.Menu.Leaderboards.Survival;
 using EvmeTra.UI.Menu.MatchLobby;
 using EvmeTra.UI.Menu.OwnGame;
-using EvmeTra.UI.Menu.Options;
 using EvmeTra.UI.Menu.PlayerProfile;
 using EvmeTra.UI.Menu.ReplayKit;
 using EvmeTra.UI.Menu.Shop;

@@ -4,18 +4,12 @@ using System.Collections.Generic;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
-using CytaVan.Core.Security;
 using EvmeTra.UI.Menu.Home;
-using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using EvmeTra.UI.Common;
-using EvmeTra.UI.Menu.Facebook;
-using EvmeTra.UI.Menu.LeaderBoards;
 using PlayFab.ClientModels;
 using EvmeTra.UI.Menu.Popups.PlayerName;
-using CytaVan.Common.Native;
-using CytaVan.Core.Social.FacebookManagement;
 using CytaVan.Core.Facebook;
 using CytaVan.Core.Amazon.GameOn;
 

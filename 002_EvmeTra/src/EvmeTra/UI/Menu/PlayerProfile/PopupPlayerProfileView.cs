@@ -7,7 +7,6 @@ using CytaVan.Core;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Core.Facebook;
 using EvmeTra.UI.Menu.Popups;
-using EvmeTra.UI.Menu.Settings;
 using EvmeTra.UI.Popups;
 using PlayFab.ClientModels;
 using UnityEngine;

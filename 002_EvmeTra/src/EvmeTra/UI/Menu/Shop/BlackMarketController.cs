@@ -9,7 +9,6 @@ using CytaVan.Plugins.Analytics;
 using CytaVan.UI.Menu.Shop;
 using EvmeTra.App;
 using EvmeTra.UI.Menu.Equipment;
-using EvmeTra.UI.Menu.Equipment.Inventory;
 using Newtonsoft.Json;
 using PlayFab.ClientModels;
 using UnityEngine;

@@ -4,11 +4,8 @@ using CytaVan.Common.UI;
 using CytaVan.Core;
 using CytaVan.InAppPurchases;
 using EvmeTra.UI.Menu.MenuHud;
-using EvmeTra.UI.Popup.NameYourRoom;
-using EvmeTra.UI.Popup.Ready;
 using Newtonsoft.Json;
 using PlayFab.ClientModels;
-using Prime31;
 using UnityEngine;
 
 namespace EvmeTra.UI.Menu.Shop

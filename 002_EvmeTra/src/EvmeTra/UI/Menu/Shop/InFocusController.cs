@@ -4,7 +4,6 @@ using CytaVan.Common.Utils.Singleton;
 using CytaVan.UI.Menu.Shop;
 using EvmeTra.Game;
 using EvmeTra.UI.Menu.Equipment.Weapon;
-using EvmeTra.UI.Menu.FTUE;
 using PlayFab.ClientModels;
 using System.Collections.Generic;
 using CytaVan.Core;

@@ -3,10 +3,7 @@ using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.UI;
 using CytaVan.InAppPurchases;
 using EvmeTra.UI.Menu.MenuHud;
-using EvmeTra.UI.Popup.NameYourRoom;
-using EvmeTra.UI.Popup.Ready;
 using PlayFab.ClientModels;
-using Prime31;
 using UnityEngine;
 
 namespace EvmeTra.UI.Menu.Shop

@@ -6,29 +6,13 @@ using UnityEngine.UI.Extensions;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Core;
-using EvmeTra.AI.Chest;
 using EvmeTra.App;
-using EvmeTra.Audio;
-using EvmeTra.Game.Limiter;
-using EvmeTra.UI.Core;
 using CytaVan.InAppPurchases;
 using CytaVan.UI.Menu.Shop;
-using EvmeTra.Common.Data.DataBase;
 using EvmeTra.Game;
-using EvmeTra.Game.Data;
-using EvmeTra.Localization;
-using EvmeTra.Player.Biometry;
-using EvmeTra.Game.Data.DTO;
-using EvmeTra.Game.Input;
-using EvmeTra.Player;
-using EvmeTra.Player.Inventory;
-using EvmeTra.Player.Properties;
-using EvmeTra.UI.Loading;
-using EvmeTra.UI.Parameterized;
 
 namespace EvmeTra.UI.Menu.Shop
 {
-    using Utils.PlayFab;
     using Utils;
 
     /// <summary>

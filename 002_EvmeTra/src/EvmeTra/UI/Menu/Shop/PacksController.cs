@@ -1,28 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
 using UnityEngine;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Core;
 using CytaVan.InAppPurchases;
-using EvmeTra.UI.Core;
 using EvmeTra.App;
 using EvmeTra.Game;
-using EvmeTra.Game.Data;
-using EvmeTra.Game.Data.DTO;
-using EvmeTra.Game.Raf.Link;
-using EvmeTra.Game.Raf.Players;
-using EvmeTra.Localization;
-using EvmeTra.Player;
 using UnityEngine.Timeline;
 
 namespace EvmeTra.UI.Menu.Shop
 {
     using PlayFab.ClientModels;
 
-    using Utils.PlayFab;
 
     using Newtonsoft.Json;
 

@@ -5,29 +5,13 @@ using CytaVan.Core;
 using CytaVan.InAppPurchases;
 using CytaVan.UI.Menu.Shop;
 using EvmeTra.App;
-using EvmeTra.Common.Data.DataBase;
 using EvmeTra.Game;
-using EvmeTra.Game.Data;
-using EvmeTra.Game.Data.DTO;
-using EvmeTra.Game.Existing.Inventory.Blueprints;
-using EvmeTra.Game.Player.Statistics;
-using EvmeTra.Game.Raf.Link;
-using EvmeTra.Game.Raf.Players;
-using EvmeTra.Game.Window;
-using EvmeTra.Game.Window.Tabs;
-using EvmeTra.Localization;
-using EvmeTra.Player;
-using EvmeTra.Player.Data;
-using EvmeTra.Player.Inventory.Blueprints;
-using EvmeTra.UI.Parameterized;
-using EvmeTra.UI.Supply;
 using UnityEngine.UI;
 
 namespace EvmeTra.UI.Menu.Shop
 {
     using PlayFab.ClientModels;
 
-    using Utils.PlayFab;
 
     using Newtonsoft.Json;
 

@@ -5,28 +5,14 @@ using CytaVan.Common.Utils.Singleton;
 using CytaVan.InAppPurchases;
 using CytaVan.UI.Menu.Shop;
 using EvmeTra.App;
-using EvmeTra.Common.Data.DataBase;
 using EvmeTra.UI.Menu.Shop;
 using EvmeTra.Game;
-using EvmeTra.Game.Analytics;
-using EvmeTra.Game.Data;
-using EvmeTra.Game.Data.DTO;
-using EvmeTra.Game.Player.Statistics;
-using EvmeTra.Game.Raf.Link;
-using EvmeTra.Game.Raf.Players;
-using EvmeTra.Game.Window;
-using EvmeTra.Game.Window.Tabs;
-using EvmeTra.Localization;
-using EvmeTra.Player;
-using EvmeTra.Player.Data;
-using EvmeTra.UI.Parameterized;
 using UnityEngine.UI;
 
 namespace EvmeTra.UI.Menu.Shop
 {
     using PlayFab.ClientModels;
 
-    using Utils.PlayFab;
 
     using Newtonsoft.Json;
 

@@ -7,24 +7,12 @@ using CytaVan.Common.UI;
 using CytaVan.Core;
 using CytaVan.InAppPurchases;
 using CytaVan.UI.Menu.Shop;
-using EvmeTra.Common.Data;
-using EvmeTra.Common.Utils;
-using EvmeTra.Company.Resources;
 using EvmeTra.Game;
-using EvmeTra.Game.Data;
-using EvmeTra.Game.Data.DTO;
-using EvmeTra.Localization;
-using EvmeTra.Localization.Data;
-using EvmeTra.Player;
-using EvmeTra.Player.Inventory;
-using EvmeTra.UI.Menu.UI.Upgrade;
-using EvmeTra.UI.Parameterized;
 using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 
 namespace EvmeTra.UI.Menu.Shop
 {
-    using Core;
 
     using PlayFab.ClientModels;
 

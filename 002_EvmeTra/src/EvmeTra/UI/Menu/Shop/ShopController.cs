@@ -1,9 +1,6 @@
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils.Singleton;
-using CytaVan.UI.Menu.Home;
-using EvmeTra.UI.Menu.FTUE;
-using CytaVan.Common.Properties;
 using EvmeTra.App;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using CytaVan.Common.UI;
-using CytaVan.UI.Menu.Home;
 using CytaVan.UI.Menu.Shop;
 using EvmeTra.UI.Menu.Home;
 using EvmeTra.UI.Menu.MenuHud;

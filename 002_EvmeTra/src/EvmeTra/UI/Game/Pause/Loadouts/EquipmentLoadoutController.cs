@@ -11,7 +11,6 @@ using EvmeTra.UI.Menu.Equipment;
 using CytaVan.Common.UI;
 using CytaVan.Plugins.Analytics;
 using CytaVan.Common.Utils.PlayFab;
-using CytaVan.Common.UI.Anims;
 
 namespace EvmeTra.UI.Game.Pause.Loadouts
 {

@@ -1,13 +1,11 @@
 using EvmeTra.UI.Common;
 using UnityEngine;
 using EvmeTra.Game;
-using EvmeTra.App.Pause;
 using CytaVan.Common.UI;
 using CytaVan.Plugins.Analytics;
 using CytaVan.Common.Utils.PlayFab;
 using EvmeTra.UI.Menu.Equipment;
 using EvmeTra.UI.Popups;
-using CytaVan.Common.UI.Anims;
 using System.Collections;
 using System.Collections.Generic;
 using EvmeTra.App;

@@ -1,11 +1,8 @@
 using CytaVan.Common.UI;
 using UnityEngine;
 using EvmeTra.Game;
-using EvmeTra.App.Pause;
-using CytaVan.Common.UI.Anims;
 using EvmeTra.UI.Menu.Equipment;
 using EvmeTra.UI.Game.Pause.Loadouts;
-using EvmeTra.UI.Game.EquipmentLoadout;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
 

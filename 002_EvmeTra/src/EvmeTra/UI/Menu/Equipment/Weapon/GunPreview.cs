@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CytaVan.UI.Menu.Equipment;
 using EvmeTra.Game;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils.Singleton;

@@ -1,0 +1,176 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+
+namespace PlayerHost
+{
+    /// <summary>
+    /// The user's typed commands: step the frame loop, act on what the screen shows (a button,
+    /// a toggle, an input field, a key), print the screen, send the app to the background and
+    /// back, quit. A command that can't be done says so, and the loop goes on.
+    /// </summary>
+    public sealed class Commands
+    {
+        private readonly TextWriter _out;
+
+        public Commands(TextWriter output) { _out = output; }
+
+        /// <summary>Runs one typed line; false when the user quits.</summary>
+        public bool Execute(string line)
+        {
+            var parts = (line ?? string.Empty).Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return true;
+            var arg = parts.Length > 1 ? parts[1] : null;
+            var rest = parts.Length > 2 ? parts[2] : null;
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "help": Help(); break;
+                case "step": Engine.StepFrames(Number(arg, 1)); break;
+                case "wait": Engine.StepSeconds(Seconds(arg)); break;
+                case "click": Click(arg == null ? null : (rest == null ? arg : arg + " " + rest)); break;
+                case "toggle": Toggle(arg, rest); break;
+                case "type": Type(arg, rest); break;
+                case "key": Key(arg); break;
+                case "screen": _out.Write(Screen()); break;
+                case "pause": Engine.Pause(true); Engine.Step(); break;
+                case "resume": Engine.Pause(false); Engine.Step(); break;
+                case "quit": Engine.Quit(); return false;
+                default: _out.WriteLine("unknown command: " + parts[0] + " (type 'help')"); break;
+            }
+            return !Engine.QuitRequested;
+        }
+
+        private void Help()
+        {
+            _out.WriteLine("step [N]            run N frames (default 1; a frame is " + Engine.FrameTime + " s)");
+            _out.WriteLine("wait S              run S simulated seconds");
+            _out.WriteLine("click NAME          tap the button (or toggle) on the object named NAME");
+            _out.WriteLine("toggle NAME [on|off] switch the toggle named NAME");
+            _out.WriteLine("type NAME TEXT      type TEXT into the input field named NAME");
+            _out.WriteLine("key KEY             press a key (Escape, J, ...)");
+            _out.WriteLine("screen              print the active scene: active objects and their texts");
+            _out.WriteLine("pause / resume      send the app to the background / bring it back");
+            _out.WriteLine("quit                leave");
+        }
+
+        private int Number(string s, int fallback)
+        {
+            int n;
+            return s != null && int.TryParse(s, out n) && n > 0 ? n : fallback;
+        }
+
+        private float Seconds(string s)
+        {
+            float f;
+            if (s != null && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f) && f > 0f) return f;
+            _out.WriteLine("wait needs a number of seconds");
+            return 0f;
+        }
+
+        /// <summary>The active object that the name (or the end of its path) names, holding a
+        /// component of the type.</summary>
+        private static T Find<T>(string name) where T : Behaviour
+        {
+            if (string.IsNullOrEmpty(name)) return null;
+            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.isActiveAndEnabled && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal)));
+        }
+
+        private void Click(string name)
+        {
+            var button = Find<Button>(name);
+            if (button != null)
+            {
+                if (!button.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
+                button.OnPointerClick(null);
+                Engine.Step();
+                return;
+            }
+            var toggle = Find<UnityEngine.UI.Toggle>(name);
+            if (toggle != null) { Toggle(name, null); return; }
+            _out.WriteLine("no active button named " + (name ?? "(none)"));
+        }
+
+        private void Toggle(string name, string state)
+        {
+            var toggle = Find<UnityEngine.UI.Toggle>(name);
+            if (toggle == null) { _out.WriteLine("no active toggle named " + (name ?? "(none)")); return; }
+            if (!toggle.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
+            if (state == "on") toggle.isOn = true;
+            else if (state == "off") toggle.isOn = false;
+            else toggle.OnPointerClick(null);
+            Engine.Step();
+        }
+
+        private void Type(string name, string text)
+        {
+            var field = Find<InputField>(name);
+            if (field == null) { _out.WriteLine("no active input field named " + (name ?? "(none)")); return; }
+            if (!field.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
+            field.Type(text ?? string.Empty);
+            Engine.Step();
+        }
+
+        private void Key(string name)
+        {
+            KeyCode key;
+            if (name == null || !Enum.TryParse(name, true, out key)) { _out.WriteLine("unknown key: " + (name ?? "(none)")); return; }
+            Input.Press(key);
+            Engine.Step();
+        }
+
+        /// <summary>The active scene: each active object that shows something (a text, a
+        /// control), under its active parents.</summary>
+        public static string Screen()
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("scene: " + SceneManager.GetActiveScene().name + "   time: " + Time.time.ToString("F2", CultureInfo.InvariantCulture) + " s");
+            foreach (var root in Engine.Roots())
+                if (root.activeInHierarchy) Print(sb, root.transform, 0);
+            return sb.ToString();
+        }
+
+        private static bool Shows(Transform t)
+        {
+            return t.GetComponent<Text>() != null || t.GetComponent<Selectable>() != null;
+        }
+
+        private static bool ShowsAny(Transform t)
+        {
+            if (Shows(t)) return true;
+            foreach (Transform c in t) if (c.gameObject.activeSelf && ShowsAny(c)) return true;
+            return false;
+        }
+
+        private static void Print(StringBuilder sb, Transform t, int depth)
+        {
+            if (depth > 0 && !ShowsAny(t)) return;
+            sb.Append(' ', depth * 2).Append(t.gameObject.name);
+            var text = t.GetComponent<Text>();
+            if (text != null) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+            var button = t.GetComponent<Button>();
+            if (button != null) sb.Append(button.interactable ? " [button]" : " [button, off]");
+            var toggle = t.GetComponent<UnityEngine.UI.Toggle>();
+            if (toggle != null) sb.Append(toggle.isOn ? " [toggle: on]" : " [toggle: off]");
+            var field = t.GetComponent<InputField>();
+            if (field != null) sb.Append(" [input: \"").Append(field.text).Append("\"]");
+            var slider = t.GetComponent<Slider>();
+            if (slider != null) sb.Append(" [slider: ").Append(slider.value.ToString("0.##", CultureInfo.InvariantCulture)).Append(']');
+            var bar = t.GetComponent<Scrollbar>();
+            if (bar != null) sb.Append(" [bar: ").Append(bar.size.ToString("0.##", CultureInfo.InvariantCulture)).Append(']');
+            sb.AppendLine();
+            foreach (Transform c in t)
+                if (c.gameObject.activeSelf) Print(sb, c, depth + 1);
+        }
+
+        private static string PathOf(Transform t)
+        {
+            return t.parent == null ? "/" + t.gameObject.name : PathOf(t.parent) + "/" + t.gameObject.name;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace PlayerHost
+{
+    /// <summary>
+    /// The scenes of the build, by name and index, each with a builder of the root objects the
+    /// scene holds as the code finds them. Scene files are not rebuilt: a builder creates the
+    /// objects, and the stand-in makes up their inspector links.
+    /// </summary>
+    public static class Scenes
+    {
+        public const string Splash = "SplashScenes";
+        public const string Tutorial = "Tutorial";
+        public const string Main = "MainScene";
+
+        public static void Register()
+        {
+            Engine.RegisterScene(Splash, 0, BuildSplash);
+            Engine.RegisterScene(Tutorial, 1, null);
+            Engine.RegisterScene(Main, 2, null);
+        }
+
+        public static void BuildSplash()
+        {
+            Engine.Spawn<DontDestroyController>();
+            Engine.Spawn<RichMediaService>();
+        }
+    }
+}

@@ -1,0 +1,122 @@
+// Stand-in for the UnityEngine.UI graphics: Graphic, Text and Image hold what they show.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+        public Material material { get; set; }
+        public RectTransform rectTransform { get { return (RectTransform)transform; } }
+        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
+
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
+        public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = targetColor; }
+        public virtual void SetAllDirty() { }
+        public virtual void SetVerticesDirty() { }
+        public virtual void SetLayoutDirty() { }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+        public bool maskable { get; set; } = true;
+    }
+
+    public class Text : MaskableGraphic
+    {
+        private string _text = string.Empty;
+
+        public virtual string text { get { return _text; } set { _text = value ?? string.Empty; } }
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+        public FontStyle fontStyle { get; set; }
+        public bool supportRichText { get; set; } = true;
+        public bool resizeTextForBestFit { get; set; }
+        public int resizeTextMaxSize { get; set; } = 40;
+        public int resizeTextMinSize { get; set; } = 10;
+        public TextAnchor alignment { get; set; }
+        public float lineSpacing { get; set; } = 1f;
+        public HorizontalWrapMode horizontalOverflow { get; set; }
+        public VerticalWrapMode verticalOverflow { get; set; }
+        public float preferredWidth { get { return _text.Length * fontSize * 0.5f; } }
+        public float preferredHeight { get { return fontSize * 1.2f; } }
+    }
+
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite { get; set; }
+        public Sprite overrideSprite { get { return _override ?? sprite; } set { _override = value; } }
+        private Sprite _override;
+        public float fillAmount { get { return _fill; } set { _fill = Mathf.Clamp01(value); } }
+        private float _fill = 1f;
+        public bool preserveAspect { get; set; }
+        public bool fillClockwise { get; set; } = true;
+        public int fillOrigin { get; set; }
+        public Type type { get; set; }
+        public FillMethod fillMethod { get; set; }
+        public void SetNativeSize() { }
+
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+    /// <summary>Art is not rebuilt: a sprite is a blank placeholder with a name.</summary>
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; set; }
+        public Rect rect { get; set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D() { }
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    }
+
+    public class Font : Object { }
+
+    public class Material : Object
+    {
+        public Material() { }
+        public Material(Material source) { }
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class Canvas : Behaviour
+    {
+        public int sortingOrder { get; set; }
+        public bool overrideSorting { get; set; }
+        public Camera worldCamera { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+    }
+
+    public class Camera : Behaviour
+    {
+        public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public int cullingMask { get; set; } = -1;
+        public float depth { get; set; }
+        public Color backgroundColor { get; set; }
+    }
+}

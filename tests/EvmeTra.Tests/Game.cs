@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using PlayerHost;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EvmeTra.Tests
+{
+    /// <summary>Starts the program as the player does, in a fresh data folder, and gives the
+    /// test the user's typed commands.</summary>
+    public sealed class Game : IDisposable
+    {
+        public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "evmetra-test-" + Guid.NewGuid().ToString("N"));
+        public readonly StringWriter Output = new StringWriter();
+        public readonly Commands Commands;
+
+        public Game(Action beforeStart = null)
+        {
+            Directory.CreateDirectory(DataFolder);
+            Engine.Logged += Output.WriteLine;
+            Commands = new Commands(Output);
+            if (beforeStart == null) Program.Start(DataFolder);
+            else
+            {
+                Engine.Reset();
+                Engine.PersistentDataPath = DataFolder;
+                Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+                Scenes.Register();
+                beforeStart();
+                Engine.Boot(typeof(DontDestroyController).Assembly);
+                Engine.Step();
+            }
+        }
+
+        public void Do(string line) { Commands.Execute(line); }
+
+        public string Screen() { return Commands.Screen(); }
+
+        public void Dispose()
+        {
+            Engine.Logged -= Output.WriteLine;
+            Engine.Reset();
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+    }
+}
