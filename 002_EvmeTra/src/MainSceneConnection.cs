@@ -1,6 +1,7 @@
 using CytaVan;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils;
+using Singleton = CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.InAppPurchases;
 using CytaVan.Plugins.Analytics;

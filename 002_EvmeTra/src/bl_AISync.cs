@@ -3,7 +3,7 @@ using CytaVan.Common.Utils.Singleton;
 using EvmeTra;
 using EvmeTra.App;
 using EvmeTra.Game;
-using EvmeTra.Game.Player.Customization;
+using static EvmeTra.Game.Player.Customization;
 using EvmeTra.UI.Menu.Equipment;
 using ExitGames.Client.Photon;
 using System;

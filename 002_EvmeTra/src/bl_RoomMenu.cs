@@ -367,7 +367,7 @@ public class bl_RoomMenu : bl_PhotonHelper
         else
         {
             // Help solve error where button goes back to deploy if you pause during RespawnIn
-            _pausePanel.View.ToggleResumeButton(respawnIn > 0? EvmeTra.UI.Game.Pause.PauseView.BottomButton.RespawnIn : EvmeTra.UI.Game.Pause.PauseView.BottomButton.Deploy);
+            _pausePanel.View.ToggleResumeButton(respawnIn > 0? EvmeTra.UI.Game.Pause.PauseView.BottomButton.Respawn : EvmeTra.UI.Game.Pause.PauseView.BottomButton.Deploy);
         }
         // Both countdowns restart whenever the pause panel opens, with respawnIn being whatever
         // was last set through RespawnIn.

@@ -1,4 +1,5 @@
 using CytaVan.Common.Utils;
+using Singleton = CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Core.Amazon.GameOn;
 using CytaVan.Plugins.Analytics;

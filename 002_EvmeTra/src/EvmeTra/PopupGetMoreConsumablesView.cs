@@ -131,7 +131,7 @@ namespace EvmeTra
                 get
                 {
                     PlayerSettingsData playerSettings = PlayFabManager.Instance.PlayerSettings;
-                    if (playerSettings != null && Game.Player.Customization.CharacterData != null)
+                    if (playerSettings != null && EvmeTra.Game.Player.Customization.CharacterData != null)
                     {
                         var consumableData = GetConsumableData();
                         if (consumableData != null && playerSettings.Currency.ContainsKey(PlayerCurrencyType.Golds))
@@ -148,7 +148,7 @@ namespace EvmeTra
 
             private void UpdateView()
             {
-                if (Game.Player.Customization.CharacterData != null && this.gameObject != null && this.gameObject.activeInHierarchy)
+                if (EvmeTra.Game.Player.Customization.CharacterData != null && this.gameObject != null && this.gameObject.activeInHierarchy)
                 {                    
                     var consumableData = GetConsumableData();
                     if(consumableData == null)

@@ -28,7 +28,7 @@ namespace CytaVan.InAppPurchases
             {
                 return _isPurchasing;
             }
-            protected set
+            set
             {
                 _isPurchasing = value;
                 // Ending a purchase drops the stored success callback, so a later success report
@@ -81,6 +81,11 @@ namespace CytaVan.InAppPurchases
             {
                 _OnSuccess();
             }
+        }
+
+        public override void ContinuePromotionalPurchases()
+        {
+            // No store behind this strategy, so no promotional purchase is ever held back.
         }
 
         #endregion

@@ -21,7 +21,7 @@ namespace CytaVan.Common.Utils
             return result;
         }
 
-        public static Vector2 Rotate(Vector2 vector, float angle)
+        public static Vector2 Rotate(this Vector2 vector, float angle)
         {
             var radAngle = angle / 180 * Mathf.PI;
             var x = vector.x * Mathf.Cos(radAngle) - vector.y * Mathf.Sin(radAngle);

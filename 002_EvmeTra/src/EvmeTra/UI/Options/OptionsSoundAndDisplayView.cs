@@ -19,7 +19,7 @@ namespace EvmeTra.UI.Options
         private EvmeTra.UI.Options.TypeQuality typeQuality;      
         public Text Label;
         public GameObject iconHint;
-        public EvmeTra.UI.TwoStatesObject Next, Previous;
+        public EvmeTra.UI.Options.TwoStatesObject Next, Previous;
         
         public EvmeTra.UI.Options.TypeQuality TypeQuality { get { return typeQuality; } }
 

@@ -4,8 +4,8 @@ using EvmeTra.UI.Menu.Equipment;
 using System;
 using CytaVan.Core;
 using EvmeTra.UI.Menu.Equipment.Weapon;
-using EvmeTra.UI.Menu.Equipment.CustomizationCharacter;
-using EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
+using static EvmeTra.UI.Menu.Equipment.CustomizationCharacter;
+using static EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
 

@@ -7,7 +7,7 @@ using CytaVan.Core;
 using CytaVan.Common.UI;
 using EvmeTra.UI.Menu.Equipment;
 using EvmeTra.UI.Menu.Equipment.Weapon;
-using EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
+using static EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
 
 
 namespace EvmeTra.UI.Popups

@@ -11,7 +11,7 @@ using CytaVan.Common.Domain.App;
 using CytaVan.Common.Domain.Observer;
 using CytaVan.Common.Utils;
 using CytaVan.Common.Utils.PlayFab;
-using EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
+using static EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
 using UnityEngine;
 
 

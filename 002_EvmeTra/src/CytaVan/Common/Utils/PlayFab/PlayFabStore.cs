@@ -7,7 +7,7 @@ using CytaVan.Core.Facebook;
 using CytaVan.InAppPurchases;
 using EvmeTra.Game.Player;
 using EvmeTra.UI.Menu.Equipment;
-using EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
+using static EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
 using Newtonsoft.Json;
 using PlayFab;
 using PlayFab.ClientModels;

@@ -7,7 +7,7 @@ using CytaVan.Common.Utils.Singleton;
 namespace EvmeTra.UI.Game.PopupResults {
 
     using CytaVan.Common.Utils.PlayFab;
-    using EvmeTra.Game.Player.Customization;
+    using static EvmeTra.Game.Player.Customization;
     using EvmeTra.UI.Menu.Equipment;
     using System;
 

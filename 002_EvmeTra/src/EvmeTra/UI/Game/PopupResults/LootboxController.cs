@@ -1,5 +1,5 @@
 using CytaVan.Common.UI;
-using EvmeTra.Game.Player.Customization;
+using static EvmeTra.Game.Player.Customization;
 using EvmeTra.UI.Menu.Equipment;
 using UnityEngine;
 using UnityEngine.UI;
@@ -107,7 +107,7 @@ namespace EvmeTra.UI.Game.PopupResults {
             // The id passed to GetReward comes from the type and final amount, so equal awards
             // give equal ids; the product is plain int arithmetic and can overflow for large
             // amounts.
-            var unicumId = item.Type.MakeInteger() * 10000 + item.Amount;
+            var unicumId = (int)item.Type * 10000 + item.Amount;
             unicumId *= 2312;
             switch (item.Type) {
                 case AwardBox.AwardType.Blueprint:

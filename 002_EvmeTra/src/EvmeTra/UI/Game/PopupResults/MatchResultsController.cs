@@ -3,7 +3,7 @@ using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Core;
 using CytaVan.Plugins.Analytics;
-using EvmeTra.Game.Player.Customization;
+using static EvmeTra.Game.Player.Customization;
 using EvmeTra.UI.Game.PopupResults;
 using EvmeTra.UI.Menu.Equipment;
 using Newtonsoft.Json;
@@ -162,7 +162,7 @@ namespace EvmeTra.UI.Game.PopupResults
                 // обновляем цвета заднего фона и левого заголовка в зависимости от результата матча
                 switch (playerStatus)
                 {
-                    case PopupResultsController.PlayerStatus.Winner:
+                    case PopupResultsController.PlayerStatus.Boss:
                         View.BgLose.SetActive(false);
                         View.BgNoOne.SetActive(false);
                         View.BgWin.SetActive(true);

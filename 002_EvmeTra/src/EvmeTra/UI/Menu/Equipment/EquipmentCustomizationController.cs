@@ -13,7 +13,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using CharacterItem = EvmeTra.Game.Player.CustomizationCharacter.BodyPart.BodyPartItem;
+using CharacterItem = EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart.BodyPartItem;
 using Type = EvmeTra.UI.Menu.Equipment.CustomizationItem.Type;
 
 namespace EvmeTra.UI.Menu.Equipment

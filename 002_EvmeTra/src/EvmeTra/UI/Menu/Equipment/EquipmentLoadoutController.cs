@@ -157,7 +157,7 @@ namespace EvmeTra.UI.Menu.Equipment {
         {
             attackRatioText.text = GetAttackRatio().ToString();
 
-            float defenseRatio = Armor.GetDefenseRatio();
+            float defenseRatio = EvmeTra.Game.Player.Armor.GetDefenseRatio();
             // The defense rating is rounded to the nearest whole number for display, so 12.6 shows
             // as 13.
             defenseRatioText.text = Mathf.RoundToInt(defenseRatio).ToString();

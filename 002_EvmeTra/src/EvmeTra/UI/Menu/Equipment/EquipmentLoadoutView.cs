@@ -84,7 +84,7 @@ namespace EvmeTra.UI.Menu.Equipment
         /// <summary>
         /// Returns null when no popup of type T is registered; callers here ignore the result.
         /// </summary>
-        private T ShowGetMoreConsumablesPopup<T>(List<EquipmentLoadoutConsumableTile> tiles) where T : Popups.PopupGetMoreConsumablesView
+        private T ShowGetMoreConsumablesPopup<T>(List<EquipmentLoadoutConsumableTile> tiles) where T : EvmeTra.UI.Popups.PopupGetMoreConsumablesView
         {
             T popupAlert = PopupManager.Instance.GetRegisteredPopup<T>();
             if (popupAlert != null)
@@ -117,12 +117,12 @@ namespace EvmeTra.UI.Menu.Equipment
         public void OnEquipmentBtnGrenadeClick()
         {
             // The grenade button opens the ammo popup.
-            ShowGetMoreConsumablesPopup<PopupGetMoreAmmoView>(new List<EquipmentLoadoutConsumableTile>() { ammoTile, medkitTile });
+            ShowGetMoreConsumablesPopup<EvmeTra.UI.Popups.PopupGetMoreAmmoView>(new List<EquipmentLoadoutConsumableTile>() { ammoTile, medkitTile });
         }
 
         public void OnEquipmentBtnMedikitClick()
         {
-            ShowGetMoreConsumablesPopup<PopupGetMoreMedikitsView>(new List<EquipmentLoadoutConsumableTile>() { ammoTile, medkitTile });
+            ShowGetMoreConsumablesPopup<EvmeTra.UI.Popups.PopupGetMoreMedikitsView>(new List<EquipmentLoadoutConsumableTile>() { ammoTile, medkitTile });
         }
 
         public System.Action OnEquipmentBtnWeaponClickEvent;

@@ -16,7 +16,7 @@ namespace EvmeTra.UI.Menu.Equipment
         {
             if (weapon)
             {
-                GetComponent<Image>().sprite = Game.WeaponFactory.GetPreviewGunSprite(icon);
+                GetComponent<Image>().sprite = EvmeTra.Game.WeaponFactory.GetPreviewGunSprite(icon);
             }
             else
             {

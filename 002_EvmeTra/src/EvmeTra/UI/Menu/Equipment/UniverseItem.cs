@@ -1,7 +1,7 @@
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Plugins.Analytics;
-using EvmeTra.Game.Player.Customization;
+using static EvmeTra.Game.Player.Customization;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

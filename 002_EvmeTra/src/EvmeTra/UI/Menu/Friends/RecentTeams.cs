@@ -21,7 +21,7 @@ namespace EvmeTra.UI.Menu.Friends {
     [SerializeField]
     private GameObject emptyListHint;
     [SerializeField]
-    private FriendList friendListController;
+    private FriendsController friendListController;
 
     public bool ListIsActive
       => list.activeInHierarchy;

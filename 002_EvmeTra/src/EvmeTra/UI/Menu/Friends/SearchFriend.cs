@@ -26,7 +26,7 @@ namespace EvmeTra.UI.Menu.Friends {
     [SerializeField]
     private GameObject list;
     [SerializeField]
-    private FriendList friendListController;
+    private FriendsController friendListController;
     [NonSerialized]
     public SocialFriendsList socialFriendsList;
 

@@ -9,7 +9,7 @@ using CytaVan.Core;
 using CytaVan.Common.Utils;
 using CytaVan.Common.UI;
 
-using EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
+using static EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
 using CytaVan.Core.Facebook;
 using EvmeTra.UI.Menu.Equipment;
 using EvmeTra.UI.Menu.OwnGame;

@@ -5,6 +5,7 @@ using System.Linq;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Common.Utils;
+using Singleton = CytaVan.Common.Utils.Singleton;
 using CytaVan.Core;
 using CytaVan.Plugins.Analytics;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using UI = UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
@@ -8,6 +7,8 @@ using CytaVan.Core.Facebook;
 
 namespace EvmeTra.UI.Menu.PlayerProfile
 {
+    using UI = UnityEngine.UI;
+
     /// <summary>
     /// Shows the equipped kill sign with its tint, or the social avatar in its place, and drives
     /// the tone slider and scroll arrows of the kill sign list.

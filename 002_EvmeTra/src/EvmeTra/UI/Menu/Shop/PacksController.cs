@@ -4,11 +4,11 @@ using System.Linq;
 using UnityEngine;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
+using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Core;
 using CytaVan.InAppPurchases;
 using EvmeTra.App;
 using EvmeTra.Game;
-using UnityEngine.Timeline;
 
 namespace EvmeTra.UI.Menu.Shop
 {

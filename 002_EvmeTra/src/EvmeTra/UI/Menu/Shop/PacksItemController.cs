@@ -1,6 +1,7 @@
 using UnityEngine;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.Singleton;
+using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Core;
 using CytaVan.InAppPurchases;
 using CytaVan.UI.Menu.Shop;

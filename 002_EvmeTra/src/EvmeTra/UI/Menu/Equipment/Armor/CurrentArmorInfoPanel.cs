@@ -7,7 +7,7 @@ using CytaVan.Common.Utils.Singleton;
 using CytaVan.Core;
 using UnityEngine;
 using UnityEngine.UI;
-using BodyPart = CustomizationCharacter.BodyPart;
+using BodyPart = EvmeTra.UI.Menu.Equipment.CustomizationCharacter.BodyPart;
 
 namespace EvmeTra.UI.Menu.Equipment.Armor
 {
