@@ -7,6 +7,7 @@ using UnityEngine.Networking;
 using Newtonsoft.Json;
 using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
+using CodeStage.AntiCheat.Storage;
 
 namespace CytaVan.Core.Amazon.GameOn
 {
