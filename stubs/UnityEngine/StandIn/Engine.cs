@@ -85,6 +85,7 @@ namespace UnityEngine.StandIn
         /// <summary>Forgets every object, scene, timer and pending callback, and the clock.</summary>
         public static void Reset()
         {
+            foreach (var go in Objects) { go._destroyed = true; foreach (var c in go._components) c._destroyed = true; }
             Objects.Clear(); Components.Clear(); Scenes.Clear(); Invokes.Clear(); PostedActions.Clear();
             DestroyQueue.Clear(); Deferred.Clear(); AsyncLoads.Clear(); Coroutines.Clear();
             Exceptions.Clear(); LogLines.Clear(); OpenedUrls.Clear();
