@@ -1,0 +1,83 @@
+// Stand-in for UnityEngine's animation types: Animator, AnimatorStateInfo, RuntimeAnimatorController,
+// the legacy Animation component and AnimationCurve. Nothing is animated: the controllers' state
+// graphs are assets that are not rebuilt, so an Animator keeps the parameters the code sets and
+// reports each layer in its default state.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Animator : Behaviour
+    {
+        /// <summary>The default state of the project's controllers (the one their units settle in).</summary>
+        internal const string DefaultState = "Locomotion";
+
+        private readonly Dictionary<string, float> _values = new Dictionary<string, float>();
+        private readonly HashSet<string> _triggers = new HashSet<string>();
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+
+        public void SetFloat(string name, float value) { _values[name] = value; }
+        public void SetInteger(string name, int value) { _values[name] = value; }
+        public void SetBool(string name, bool value) { _values[name] = value ? 1f : 0f; }
+        public void SetTrigger(string name) { _triggers.Add(name); }
+        public void ResetTrigger(string name) { _triggers.Remove(name); }
+        public float GetFloat(string name) { float v; return _values.TryGetValue(name, out v) ? v : 0f; }
+        public int GetInteger(string name) { return (int)GetFloat(name); }
+        public bool GetBool(string name) { return _triggers.Contains(name) || GetFloat(name) != 0f; }
+
+        /// <summary>Back to the start: parameters cleared, every layer in its default state.</summary>
+        public void Rebind()
+        {
+            _values.Clear();
+            _triggers.Clear();
+        }
+
+        public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(DefaultState); }
+
+        // Inverse kinematics moves no bones here.
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
+        public void SetLookAtWeight(float weight) { }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        private readonly string _name;
+
+        internal AnimatorStateInfo(string name) { _name = name; }
+
+        public bool IsName(string name) { return name == _name || name == "Base Layer." + _name; }
+
+        /// <summary>The default state carries no tag.</summary>
+        public bool IsTag(string tag) { return false; }
+    }
+
+    public enum AnimatorCullingMode
+    {
+        AlwaysAnimate = 0,
+        CullCompletely = 2
+    }
+
+    public enum AvatarIKGoal
+    {
+        LeftHand = 2,
+        RightHand = 3
+    }
+
+    public class RuntimeAnimatorController : Object { }
+
+    public class Animation : Behaviour { }
+
+    /// <summary>Serialized curves are not loaded: a curve is empty and evaluates to 0, as an empty
+    /// curve does.</summary>
+    [Serializable]
+    public class AnimationCurve
+    {
+        public float Evaluate(float time) { return 0f; }
+    }
+}
