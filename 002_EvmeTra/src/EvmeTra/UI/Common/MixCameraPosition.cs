@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace EvmeTra.UI.Common
 {
-    [RequireComponent(typeof(Camera))]
+    [RequireComponent(typeof(UnityEngine.Camera))]
     public class MixCameraPosition : MonoBehaviour
     {
         [Header("First")]
@@ -14,11 +14,11 @@ namespace EvmeTra.UI.Common
         [SerializeField] private float secondAspect;
         [SerializeField] private float secondRotationY;
 
-        private Camera cam;
+        private UnityEngine.Camera cam;
 
         private void Awake()
         {
-            cam = GetComponent<Camera>();
+            cam = GetComponent<UnityEngine.Camera>();
         }
 
         private void Update()
