@@ -1,4 +1,5 @@
-// Stand-in for the UnityEngine.UI graphics: Graphic, Text and Image hold what they show.
+// Stand-in for the UnityEngine.UI graphics: Graphic, Text and Image hold what they show; Shadow
+// holds the colour of the shadow it adds to its graphic.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -62,6 +63,11 @@ namespace UnityEngine.UI
 
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+    }
+
+    public class Shadow : UIBehaviour
+    {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
     }
 }
 

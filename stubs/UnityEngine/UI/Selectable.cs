@@ -111,7 +111,9 @@ namespace UnityEngine.UI
         public Text textComponent;
         public Graphic placeholder;
         public int characterLimit { get; set; }
+        public bool readOnly { get; set; }
         public bool isFocused { get; private set; }
+        public bool wasCanceled { get; private set; }
         public ContentType contentType { get; set; }
 
         public OnChangeEvent onValueChanged { get { return _onValueChanged; } set { _onValueChanged = value; } }
@@ -132,9 +134,11 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>What a user's typing does: the text changes, then editing ends.</summary>
+        /// <summary>What a user's typing does: the text changes, then editing ends; a read-only
+        /// field takes nothing.</summary>
         public void Type(string value)
         {
+            if (readOnly) return;
             isFocused = true;
             text = value;
             isFocused = false;
@@ -194,6 +198,7 @@ namespace UnityEngine.UI
         public float size { get { return _size; } set { _size = Mathf.Clamp01(value); } }
         private float _size = 0.2f;
         public int numberOfSteps { get; set; }
+        public RectTransform handleRect { get; set; }
         public ScrollEvent onValueChanged { get { return _onValueChanged; } set { _onValueChanged = value; } }
 
         public float value
@@ -207,31 +212,5 @@ namespace UnityEngine.UI
                 _onValueChanged.Invoke(v);
             }
         }
-    }
-}
-
-namespace UnityEngine.EventSystems
-{
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public GameObject pointerPress { get; set; }
-        public int pointerId { get; set; }
-        public int clickCount { get; set; } = 1;
-    }
-
-    public class EventSystem : UIBehaviour
-    {
-        public static EventSystem current { get; set; }
     }
 }
