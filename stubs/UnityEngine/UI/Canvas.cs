@@ -26,7 +26,7 @@ namespace UnityEngine
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
             if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
-            Vector3 screen = ((dynamic)cam).WorldToScreenPoint(worldPoint);
+            Vector3 screen = cam.WorldToScreenPoint(worldPoint);
             return new Vector2(screen.x, screen.y);
         }
     }
