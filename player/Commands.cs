@@ -28,7 +28,21 @@ namespace PlayerHost
             if (parts.Length == 0) return true;
             var arg = parts.Length > 1 ? parts[1] : null;
             var rest = parts.Length > 2 ? parts[2] : null;
-            switch (parts[0].ToLowerInvariant())
+            try
+            {
+                return Run(parts[0].ToLowerInvariant(), arg, rest);
+            }
+            catch (Exception e)
+            {
+                // A script that throws in a handler is logged, as Unity logs it, and the loop goes on.
+                Engine.ReportException(e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+                return !Engine.QuitRequested;
+            }
+        }
+
+        private bool Run(string command, string arg, string rest)
+        {
+            switch (command)
             {
                 case "help": Help(); break;
                 case "step": Engine.StepFrames(Number(arg, 1)); break;
@@ -41,7 +55,7 @@ namespace PlayerHost
                 case "pause": Engine.Pause(true); Engine.Step(); break;
                 case "resume": Engine.Pause(false); Engine.Step(); break;
                 case "quit": Engine.Quit(); return false;
-                default: _out.WriteLine("unknown command: " + parts[0] + " (type 'help')"); break;
+                default: _out.WriteLine("unknown command: " + command + " (type 'help')"); break;
             }
             return !Engine.QuitRequested;
         }

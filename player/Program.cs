@@ -38,6 +38,8 @@ namespace PlayerHost
             Engine.PersistentDataPath = dataFolder;
             Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
             Scenes.Register();
+            Wiring.Filled -= InspectorLinks.Apply;
+            Wiring.Filled += InspectorLinks.Apply;
             Engine.Boot(typeof(DontDestroyController).Assembly);
             Engine.Step();
         }

@@ -28,6 +28,8 @@ namespace EvmeTra.Tests
                 Engine.PersistentDataPath = DataFolder;
                 Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
                 Scenes.Register();
+                Wiring.Filled -= InspectorLinks.Apply;
+                Wiring.Filled += InspectorLinks.Apply;
                 beforeStart();
                 Engine.Boot(typeof(DontDestroyController).Assembly);
                 Engine.Step();
