@@ -109,6 +109,7 @@ namespace UnityEngine
         private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
         public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
