@@ -24,7 +24,10 @@ namespace PlayerHost
         public static void BuildSplash()
         {
             Engine.Spawn<DontDestroyController>();
+            Engine.Spawn<CytaVanSDK>();
+            Engine.Spawn<PushService>();
             Engine.Spawn<RichMediaService>();
+            Engine.Spawn<AntiCheatDetectorListener>();
         }
     }
 }

@@ -214,8 +214,8 @@ public class CytaVanSdk_Android : ICytaVanSdk
 
 		if (mCurrentActivity != null && mIntent != null)
 		{
-			string pushAction = mRichmedia.GetStatic<string>("kAMRichMediaPushAction");
-			string pushMessage = mRichmedia.GetStatic<string>("kAMRichMediaPushMessage");
+			string pushAction = mRichmediaClass.GetStatic<string>("kAMRichMediaPushAction");
+			string pushMessage = mRichmediaClass.GetStatic<string>("kAMRichMediaPushMessage");
 
 			bool isAppStartedFromPush = mIntent.Call<bool>("getBooleanExtra", pushAction, false);
 			if (isAppStartedFromPush == true)
