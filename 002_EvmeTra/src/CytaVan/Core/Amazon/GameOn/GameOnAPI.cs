@@ -21,7 +21,11 @@ namespace CytaVan.Core.Amazon.GameOn
         GameOnConsole console;
 
         string gamePubKey = "YOUR_GAMEON_PUBLIC_API_KEY";
-        string host = "api.amazongameon.com/v1";
+        /// <summary>
+        /// Base URL of the service, scheme included. It points at loopback until the player or a test
+        /// sets it to the GameOn stand-in's address.
+        /// </summary>
+        public static string host = "http://127.0.0.1/v1";
 
         string playerToken = string.Empty;
         string playerTokenKey = "GameOn::PlayerToken";
