@@ -1,12 +1,11 @@
-using UnityEngine;
 using UnityEngine.StandIn;
 
 namespace PlayerHost
 {
     /// <summary>
     /// The scenes of the build, by name and index, each with a builder of the root objects the
-    /// scene holds as the code finds them. Scene files are not rebuilt: a builder creates the
-    /// objects, and the stand-in makes up their inspector links.
+    /// scene holds as the code finds them (one file a scene beside this one). Scene files are not
+    /// rebuilt: a builder creates the objects, and the stand-in makes up their inspector links.
     /// </summary>
     public static class Scenes
     {
@@ -16,18 +15,9 @@ namespace PlayerHost
 
         public static void Register()
         {
-            Engine.RegisterScene(Splash, 0, BuildSplash);
+            Engine.RegisterScene(Splash, 0, SplashScene.Build);
             Engine.RegisterScene(Tutorial, 1, null);
             Engine.RegisterScene(Main, 2, null);
-        }
-
-        public static void BuildSplash()
-        {
-            Engine.Spawn<DontDestroyController>();
-            Engine.Spawn<CytaVanSDK>();
-            Engine.Spawn<PushService>();
-            Engine.Spawn<RichMediaService>();
-            Engine.Spawn<AntiCheatDetectorListener>();
         }
     }
 }

@@ -23,7 +23,7 @@ namespace EvmeTra.Tests
         public void StartLoadsSplashInLifecycleOrderAndSceneLoadKeepsOnlyKeptObjects()
         {
             Probe.Calls.Clear();
-            using (var game = new Game(() => Engine.RegisterScene(Scenes.Splash, 0, () => { Scenes.BuildSplash(); Engine.Spawn<Probe>(); })))
+            using (var game = new Game(() => Engine.RegisterScene(Scenes.Splash, 0, () => { SplashScene.Build(); Engine.Spawn<Probe>(); })))
             {
                 Assert.Equal(Scenes.Splash, SceneManager.GetActiveScene().name);
                 Assert.Equal(new[] { "Awake", "Start", "Update" }, Probe.Calls);
