@@ -26,7 +26,7 @@ public class MoveToLastKnownPos : Action
 			DisablePathfinder();
 			return TaskStatus.Failure;
 		}
-		if (!dataHolder.Value.Me.UnitSettings.IsALive)
+		if (dataHolder.Value.Me.DamageManager.IsDead)
 		{
 			DisablePathfinder();
 			return TaskStatus.Failure;

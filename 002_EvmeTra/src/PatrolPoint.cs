@@ -20,7 +20,7 @@ public class PatrolPoint : Conditional
 
     private Vector3 GetPointFromPatrolPoint()
     {
-        return dataHolder.Value.Me.MovementSettings.PatrolPath.GetNextPathPoint().position;
+        return dataHolder.Value.Me.MovementSettings.PatrolPath.GetNextPoint().position;
     }
 
     private float GetDefaultTargetReachedDistance()

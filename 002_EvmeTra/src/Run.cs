@@ -31,7 +31,7 @@ public class Run : Action
 			DisablePathfinder();
 			return TaskStatus.Failure;
 		}
-		if (!dataHolder.Value.Me.UnitSettings.IsALive)
+		if (dataHolder.Value.Me.DamageManager.IsDead)
 		{
 			DisablePathfinder();
 			return TaskStatus.Failure;

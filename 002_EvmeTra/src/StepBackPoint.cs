@@ -32,7 +32,7 @@ public class StepBackPoint : Conditional
 
     private Vector3 GetPointFromPatrolPoint()
     {
-        return dataHolder.Value.Me.MovementSettings.PatrolPath.GetNextPathPoint().position;
+        return dataHolder.Value.Me.MovementSettings.PatrolPath.GetNextPoint().position;
     }
 
     private float GetDefaultTargetReachedDistance()

@@ -34,6 +34,7 @@ namespace EvmeTra.Behavior.Data
         public Effects Effects = new Effects();
 
         public MovementSettings MovementSettings = new MovementSettings();
+        public MovementSettings Movement { get => MovementSettings; }
 
         public AttackSettings AttackSettings = new AttackSettings();
 
@@ -229,6 +230,8 @@ namespace EvmeTra.Behavior.Data
 
         private Transform _target;
         public Transform Target { get => _target; set => _target = value; }
+        public Transform MovePoint { get => _target; set => _target = value; }
+        public bool StepBackAfterAttack;
 
         public float TargetReachedDistance = 0.5f;
     }
