@@ -38,6 +38,7 @@ namespace PlayerHost
             Engine.PersistentDataPath = dataFolder;
             Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
             Scenes.Register();
+            CytaVan.Core.Amazon.GameOn.GameOnAPI.host = GameOn.StandIn.Server.Start();
             Wiring.Filled -= InspectorLinks.Apply;
             Wiring.Filled += InspectorLinks.Apply;
             Engine.Boot(typeof(DontDestroyController).Assembly);

@@ -16,7 +16,7 @@ public class bl_AIHumanoid : bl_SimpleAI
 
 		// In TDM, a target on the same team is skipped. Targets without bl_SimpleAI, such as
 		// players, pass through.
-		if (GetGameMode == bl_GameManager.gameMode.TDM)
+		if (GetGameMode == GameMode.TDM)
 		{
 			var tgm = Target.transform.root.GetComponent<bl_SimpleAI>();
 			if (tgm != null)

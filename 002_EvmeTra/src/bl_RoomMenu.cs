@@ -158,7 +158,7 @@ public class bl_RoomMenu : bl_PhotonHelper
                 ShowPausePanel();
                 roundTime.Ready = true;
             };
-            loadingMatch.ShowLoading();
+            loadingMatch.ShowLoading(null);
         }
         else
         {

@@ -375,7 +375,7 @@ public static class PhotonNetwork
             Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current connectionStateDetailed: " + _state);
             return null;
         }
-        return Spawn(prefabName, position, rotation, _player._id);
+        return Spawn(prefabName, position, rotation, _player._id, null);
     }
 
     public static GameObject InstantiateSceneObject(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data)
@@ -385,10 +385,13 @@ public static class PhotonNetwork
             Debug.LogError("Failed to InstantiateSceneObject prefab: " + prefabName + ". Client is not the MasterClient in a room.");
             return null;
         }
-        return Spawn(prefabName, position, rotation, 0);
+        return Spawn(prefabName, position, rotation, 0, data);
     }
 
-    private static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, int owner)
+    /// <summary>The data of the object being instantiated, which its views report while it wakes.</summary>
+    internal static object[] _spawningData;
+
+    private static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, int owner, object[] data)
     {
         var prefab = Resources.Load<GameObject>(prefabName);
         if (prefab == null)
@@ -396,11 +399,15 @@ public static class PhotonNetwork
             Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder.");
             return null;
         }
-        var go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+        _spawningData = data;
+        GameObject go;
+        try { go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation); }
+        finally { _spawningData = null; }
         var views = go.GetComponentsInChildren<PhotonView>(true);
         if (views.Length == 0) views = new[] { go.AddComponent<PhotonView>() };
         foreach (var v in views)
         {
+            v._instantiationData = data;
             v._ownerId = owner;
             v._viewID = owner == 0 ? NextSceneViewId() : owner * 1000 + (++_playerViews % 1000);
         }

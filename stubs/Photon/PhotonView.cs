@@ -12,6 +12,10 @@ public class PhotonView : MonoBehaviour
 {
     internal int _viewID;
     internal int _ownerId;
+    internal object[] _instantiationData;
+
+    /// <summary>The data given to InstantiateSceneObject, already there while the object wakes.</summary>
+    public object[] instantiationData { get { return _instantiationData ?? PhotonNetwork._spawningData; } }
 
     /// <summary>A view placed in a scene gets the next scene id when first asked.</summary>
     public int viewID

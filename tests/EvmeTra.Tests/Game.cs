@@ -28,6 +28,7 @@ namespace EvmeTra.Tests
                 Engine.PersistentDataPath = DataFolder;
                 Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
                 Scenes.Register();
+                CytaVan.Core.Amazon.GameOn.GameOnAPI.host = GameOn.StandIn.Server.Start();
                 Wiring.Filled -= InspectorLinks.Apply;
                 Wiring.Filled += InspectorLinks.Apply;
                 beforeStart();

@@ -96,7 +96,7 @@ namespace EvmeTra.UI.Popups
             {
                 // Tells the connection whether the match lobby is currently open, so the
                 // invitation reset can take it into account.
-                mainSceneConnection.ResetInvitation(matchLobby: matchLobby != null && matchLobby.gameObject.activeSelf);
+                mainSceneConnection.ResetInvitation(applyLast: matchLobby != null && matchLobby.gameObject.activeSelf);
             }
 
             Close();

@@ -4,7 +4,6 @@ using CytaVan.Common.Utils.Singleton;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Plugins.Analytics;
 
-using Assets.Scripts.Utils;
 
 using PlayFab;
 using PlayFab.ClientModels;

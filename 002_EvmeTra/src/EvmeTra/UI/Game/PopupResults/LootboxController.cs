@@ -115,9 +115,9 @@ namespace EvmeTra.UI.Game.PopupResults {
                     if (item.BlueprintsData != null) {
 
                         if (item.BlueprintsData.GunID >= 0) {
-                            pm.PlayFabStore.GetReward(unicumId, iId: string.Empty, item.BlueprintsData.GunID, true);
+                            pm.PlayFabStore.GetReward(unicumId, itemId: string.Empty, item.BlueprintsData.GunID, true);
                         } else if (string.IsNullOrEmpty(item.BlueprintsData.ArmorID) == false) {
-                            pm.PlayFabStore.GetReward(unicumId, item.BlueprintsData.ArmorID, wId: -1, true);
+                            pm.PlayFabStore.GetReward(unicumId, item.BlueprintsData.ArmorID, gunId: -1, true);
                         } else {
                             Debug.LogWarning("LootboxController.Reward() BlueprintsData is invalid");
                         }
@@ -134,7 +134,7 @@ namespace EvmeTra.UI.Game.PopupResults {
                 case AwardBox.AwardType.Golds:
                 case AwardBox.AwardType.Grenade:
                 case AwardBox.AwardType.MedKit:
-                    pm.PlayFabStore.GetReward(unicumId, iId: string.Empty, wId: -1, true);
+                    pm.PlayFabStore.GetReward(unicumId, itemId: string.Empty, gunId: -1, true);
                     break;
                 default:
                     Debug.LogWarning("LootboxController.Reward() undefined type " + item.Type.ToString());

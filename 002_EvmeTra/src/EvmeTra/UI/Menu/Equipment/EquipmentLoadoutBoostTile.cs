@@ -91,7 +91,7 @@ namespace EvmeTra.UI.Menu.Equipment
 				{
 					// Assumes ItemInitSettings holds a "Boosts" entry; the inner break stops at
 					// the first matching definition.
-					foreach (var boost in DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.ItemInitSettings["Boosts"])
+					foreach (BoostInitSettings boost in DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.ItemInitSettings["Boosts"])
 					{
 						if (boost.ItemID == item.ItemId)
 						{

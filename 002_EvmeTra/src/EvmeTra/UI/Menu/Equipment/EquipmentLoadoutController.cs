@@ -214,12 +214,12 @@ namespace EvmeTra.UI.Menu.Equipment {
             PlayerSettingsData playerSettings = PlayFabManager.Instance.PlayerSettings;
 
             string set = playerSettings.Loadouts[playerSettings.CurrentLoadout].CustomizationSet;
-            Customization.Setup(set, includeGun: true, hideEveryItem: false, showConsumableTiles: false);
+            Customization.Setup(set, true, false, false);
             TakeWeapon(Customization);
             PresentGunAnimation(Customization);
 
             // The in-level character gets the same set and weapon but no present animation.
-            CustomizationOnLevel.Setup(set, includeGun: true, hideEveryItem: false, showConsumableTiles: false);
+            CustomizationOnLevel.Setup(set, true, false, false);
             TakeWeapon(CustomizationOnLevel);
         }
 

@@ -60,7 +60,7 @@ namespace EvmeTra.UI.Menu.Leaderboards
             float prg = 0;
 
             List<List<LeagueData>> leagueRange = null;
-            if (!PlayFabManager.Instance.TryGetItemInitSettings<List<List<LeagueData>>>("RangeOfLeague", out leagueRange))
+            if (!PlayFabManager.Instance.TryGetItemInitSettings<List<LeagueData>>("RangeOfLeague", out leagueRange))
             {
                 Debug.LogWarning("LeaguesController._OnEnable() can't load RangeOfLeague");
             }

@@ -115,21 +115,21 @@ namespace EvmeTra.UI.Menu.MatchLobby {
                     if (invitationLocal.socket1 != null && invitationLocal.socket1.playFabId == playFabId) {
                         // The slot is hidden and locked only when ResetInvitation returns true;
                         // OnReset clears the lock again.
-                        if (PlayFabManager.Instance.PlayFabLogin.ResetInvitation(hasLeftRoom: false, willJoinPerson1: true, willJoinPerson2: false, isFixing: false, onReset: OnReset)) {
+                        if (PlayFabManager.Instance.PlayFabLogin.ResetInvitation(allSockets: false, socket1: true, socket2: false, socket3: false, onReset: OnReset)) {
                             IsActive = false;
                             waitingForReset = true;
                         }
                     }
                     else if (invitationLocal.socket2 != null && invitationLocal.socket2.playFabId == playFabId) {
                         waitingForReset = true;
-                        if (PlayFabManager.Instance.PlayFabLogin.ResetInvitation(hasLeftRoom: false, willJoinPerson1: false, willJoinPerson2: true, isFixing: false, onReset: OnReset)) {
+                        if (PlayFabManager.Instance.PlayFabLogin.ResetInvitation(allSockets: false, socket1: false, socket2: true, socket3: false, onReset: OnReset)) {
                             IsActive = false;
                             waitingForReset = true;
                         }
                     }
                     else if (invitationLocal.socket3 != null && invitationLocal.socket3.playFabId == playFabId) {
                         waitingForReset = true;
-                        if (PlayFabManager.Instance.PlayFabLogin.ResetInvitation(hasLeftRoom: false, willJoinPerson1: false, willJoinPerson2: false, isFixing: true, onReset: OnReset)) {
+                        if (PlayFabManager.Instance.PlayFabLogin.ResetInvitation(allSockets: false, socket1: false, socket2: false, socket3: true, onReset: OnReset)) {
                             IsActive = false;
                             waitingForReset = true;
                         }

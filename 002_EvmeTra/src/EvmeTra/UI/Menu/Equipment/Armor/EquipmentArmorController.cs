@@ -495,7 +495,7 @@ namespace EvmeTra.UI.Menu.Equipment.Armor
             activeItem.UpdateIcons(currentArmorInfoPanel.CanUseTrial);
 
             // Update current active ready icon
-            activeItem.UpdateStates(updateIcons: true);
+            activeItem.UpdateStates(updateTrialCountDown: true);
 
             SwitchBottomButtons();
 
@@ -503,7 +503,7 @@ namespace EvmeTra.UI.Menu.Equipment.Armor
             {
                 // Update trial icons for all items in store
                 var items = ArmorContent.GetComponentsInChildren<CustomizationItem>();
-                foreach (var item in items) item.UpdateStates(updateIcons: true);
+                foreach (var item in items) item.UpdateStates(updateTrialCountDown: true);
             }
         }
 

@@ -889,7 +889,7 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
             state.TrialTimestamp = 0;
 
             EquipmentCustomizationController.RemoveCachedGunById(weaponItem.GunSettings.GunID,
-                isPrimaryWeapon: type == Type.PrimaryWeapon);
+                primary: type == Type.PrimaryWeapon);
 
             WeaponItem curWeaponItem = activeWeaponItem;
 
