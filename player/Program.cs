@@ -32,7 +32,7 @@ namespace PlayerHost
 
         /// <summary>Everything the player does before the first typed command; the tests start
         /// the program the same way.</summary>
-        public static void Start(string dataFolder)
+        public static void Start(string dataFolder, Action beforeBoot = null)
         {
             Engine.Reset();
             Engine.PersistentDataPath = dataFolder;
@@ -41,6 +41,7 @@ namespace PlayerHost
             CytaVan.Core.Amazon.GameOn.GameOnAPI.host = GameOn.StandIn.Server.Start();
             Wiring.Filled -= InspectorLinks.Apply;
             Wiring.Filled += InspectorLinks.Apply;
+            if (beforeBoot != null) beforeBoot();
             Engine.Boot(typeof(DontDestroyController).Assembly);
             Engine.Step();
         }

@@ -1,4 +1,8 @@
+using CytaVan.Core;
+using EvmeTra.UI.Game.SplashScreen;
+using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 namespace PlayerHost
 {
@@ -13,6 +17,10 @@ namespace PlayerHost
             Engine.Spawn<PushService>();
             Engine.Spawn<RichMediaService>();
             Engine.Spawn<AntiCheatDetectorListener>();
+            var splash = new GameObject("Splash", typeof(SplashView), typeof(SplashController));
+            var hint = new GameObject("hintText", typeof(Text), typeof(LocalizationTextUI));
+            hint.transform.SetParent(splash.transform, false);
+            splash.GetComponent<SplashView>().hintText = hint.GetComponent<Text>();
         }
     }
 }

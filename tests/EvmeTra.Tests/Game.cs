@@ -21,20 +21,7 @@ namespace EvmeTra.Tests
             Directory.CreateDirectory(DataFolder);
             Engine.Logged += Output.WriteLine;
             Commands = new Commands(Output);
-            if (beforeStart == null) Program.Start(DataFolder);
-            else
-            {
-                Engine.Reset();
-                Engine.PersistentDataPath = DataFolder;
-                Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-                Scenes.Register();
-                CytaVan.Core.Amazon.GameOn.GameOnAPI.host = GameOn.StandIn.Server.Start();
-                Wiring.Filled -= InspectorLinks.Apply;
-                Wiring.Filled += InspectorLinks.Apply;
-                beforeStart();
-                Engine.Boot(typeof(DontDestroyController).Assembly);
-                Engine.Step();
-            }
+            Program.Start(DataFolder, beforeStart);
         }
 
         public void Do(string line) { Commands.Execute(line); }
