@@ -18,6 +18,7 @@ namespace PlayerHost
     public sealed class Commands
     {
         private readonly TextWriter _out;
+        private string _line;
 
         public Commands(TextWriter output) { _out = output; }
 
@@ -28,6 +29,7 @@ namespace PlayerHost
             if (parts.Length == 0) return true;
             var arg = parts.Length > 1 ? parts[1] : null;
             var rest = parts.Length > 2 ? parts[2] : null;
+            _line = line;
             try
             {
                 return Run(parts[0].ToLowerInvariant(), arg, rest);
@@ -52,10 +54,17 @@ namespace PlayerHost
                 case "type": Type(arg, rest); break;
                 case "key": Key(arg); break;
                 case "screen": _out.Write(Screen()); break;
+                case "cheat":
+                    if (CodeStage.AntiCheat.Detectors.DetectorBase.Raise(arg)) Engine.Step();
+                    else _out.WriteLine("no active cheat detector named " + (arg ?? "(none)"));
+                    break;
                 case "pause": Engine.Pause(true); Engine.Step(); break;
                 case "resume": Engine.Pause(false); Engine.Step(); break;
                 case "quit": Engine.Quit(); return false;
-                default: _out.WriteLine("unknown command: " + command + " (type 'help')"); break;
+                default:
+                    // A line the player does not know goes to the in-game console, which logs its answer.
+                    if (!PribeZa.Debuger.Console.Execute(_line)) _out.WriteLine("unknown command: " + command + " (type 'help')");
+                    break;
             }
             return !Engine.QuitRequested;
         }
@@ -70,7 +79,10 @@ namespace PlayerHost
             _out.WriteLine("key KEY             press a key (Escape, J, ...)");
             _out.WriteLine("screen              print the active scene: active objects and their texts");
             _out.WriteLine("pause / resume      send the app to the background / bring it back");
+            _out.WriteLine("cheat NAME          a cheat detector (speedhack, injection, obscured) detects");
             _out.WriteLine("quit                leave");
+            _out.WriteLine("any other line      goes to the in-game console; its commands:");
+            PribeZa.Debuger.Console.Execute("help");
         }
 
         private int Number(string s, int fallback)

@@ -1,4 +1,6 @@
+using CodeStage.AntiCheat.Detectors;
 using CytaVan.Core;
+using System.Reflection;
 using EvmeTra.UI.Game.SplashScreen;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -6,8 +8,8 @@ using UnityEngine.UI;
 
 namespace PlayerHost
 {
-    /// <summary>Scene 0: the persistent-object bootstrap, the native SDK objects and the
-    /// anti-cheat listener.</summary>
+    /// <summary>Scene 0: the persistent-object bootstrap, the native SDK objects, the
+    /// anti-cheat detectors and their listener.</summary>
     public static class SplashScene
     {
         public static void Build()
@@ -16,11 +18,25 @@ namespace PlayerHost
             Engine.Spawn<CytaVanSDK>();
             Engine.Spawn<PushService>();
             Engine.Spawn<RichMediaService>();
-            Engine.Spawn<AntiCheatDetectorListener>();
+            AntiCheat(Engine.Spawn<AntiCheatDetectorListener>());
             var splash = new GameObject("Splash", typeof(SplashView), typeof(SplashController));
             var hint = new GameObject("hintText", typeof(Text), typeof(LocalizationTextUI));
             hint.transform.SetParent(splash.transform, false);
             splash.GetComponent<SplashView>().hintText = hint.GetComponent<Text>();
+        }
+
+        /// <summary>The anti-cheat detectors on the listener's object, each detection linked to
+        /// its reaction; the access-denied popup hidden, with its message.</summary>
+        private static void AntiCheat(AntiCheatDetectorListener listener)
+        {
+            listener.gameObject.AddComponent<SpeedHackDetector>().detectionEvent.AddListener(listener.OnSpeedHackDetected);
+            listener.gameObject.AddComponent<InjectionDetector>().detectionEvent.AddListener(listener.OnInjectionDetected);
+            listener.gameObject.AddComponent<ObscuredCheatingDetector>().detectionEvent.AddListener(listener.OnObscuredTypeCheatingDetected);
+            var popup = new GameObject("popupAccessDenied", typeof(Text));
+            popup.transform.SetParent(listener.transform, false);
+            popup.SetActive(false);
+            popup.GetComponent<Text>().text = "Access denied";
+            typeof(AntiCheatDetectorListener).GetField("popupAccessDenied", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(listener, popup);
         }
     }
 }

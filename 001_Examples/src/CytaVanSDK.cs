@@ -7,6 +7,10 @@ public class CytaVanSDK : MonoBehaviour
 
     private void Awake()
     {
+        if(transform.parent == null)
+        {
+            DontDestroyOnLoad(gameObject);
+        }
     }
 
     private void OnApplicationPause(bool paused)

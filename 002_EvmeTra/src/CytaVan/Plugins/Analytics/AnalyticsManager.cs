@@ -417,6 +417,43 @@ namespace CytaVan.Plugins.Analytics
 
         public void TrackGuns(string value)
         {
+            // Unlisted weapon ids log nothing. Both Rifle 1 variants also count as the first rifle
+            // equip.
+            switch (value)
+            {
+                case "evmeTra_weapon_1":
+                    LogEventParamsOnce("Guns", "Awesome Rifle 1");
+                    TrackFirstRifleEquip();
+                    break;
+                case "evmeTra_weapon_2":
+                    LogEventParamsOnce("Guns", "Awesome Shotgun 1");
+                    break;
+                case "evmeTra_weapon_15":
+                    LogEventParamsOnce("Guns", "Awesome Pistols 2");
+                    break;
+                case "evmeTra_weapon_16":
+                    LogEventParamsOnce("Guns", "Awesome Rifle 2");
+                    break;
+                case "evmeTra_weapon_17":
+                    LogEventParamsOnce("Guns", "Awesome Shotgun 3");
+                    break;
+                case "divergent_weapon_7":
+                    LogEventParamsOnce("Guns", "Divergent Rifle 1");
+                    TrackFirstRifleEquip();
+                    break;
+                case "divergent_weapon_5":
+                    LogEventParamsOnce("Guns", "Divergent Pistols 2");
+                    break;
+                case "divergent_weapon_6":
+                    LogEventParamsOnce("Guns", "Divergent Rifle 2");
+                    break;
+                case "divergent_weapon_9":
+                    LogEventParamsOnce("Guns", "Divergent Pistols 3");
+                    break;
+                case "divergent_weapon_10":
+                    LogEventParamsOnce("Guns", "Divergent Rifle 3");
+                    break;
+            }
         }
 
         public void TrackFirstRifleEquip()

@@ -239,6 +239,12 @@ namespace CytaVan.Core.Amazon.GameOn
             StartCoroutine(PutRequestE(url, bodyJsonString, onSuccess, onError));
         }
 
+        protected override void OnCreate()
+        {
+            base.OnCreate();
+            RegisterCommands();
+        }
+
         public void RegisterCommands()
         {
             console = new GameOnConsole();
