@@ -380,9 +380,9 @@ namespace EvmeTra.Tests
         {
             using (var game = Start())
             {
-                Type(game, "showInternetStatus 1", "wait 3", "showInternetStatus 0", "showInternetStatus 2");
                 MainScene(game);
                 Type(game, "psdata", "trial_time 5", "trial_time");
+                Type(game, "showInternetStatus 1", "wait 3", "showInternetStatus 0", "showInternetStatus 2");
                 var log = game.Output.ToString();
                 Assert.Contains("[showInternetStatus] showconnectionStatus set to true", log);
                 Assert.Contains("CheckInternetService::OnInternetConnectionAppear Internet connection", log);
