@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CytaVan.Common.UI;
 using UnityEngine;
@@ -10,13 +12,20 @@ namespace PlayerHost
     /// <summary>
     /// The links that a scene's inspector makes from a control to a view's method, which the
     /// engine stand-in cannot know: a view's public <c>On&lt;Name&gt;Click()</c> is called by a
-    /// button named &lt;Name&gt; under the view, and <c>On&lt;Name&gt;Switch(bool)</c> by a toggle
-    /// named &lt;Name&gt;. Applied to every view a scene build or Instantiate creates.
+    /// button named &lt;Name&gt; under the view (a builder may put it under a state object), and
+    /// <c>On&lt;Name&gt;Switch(bool)</c> by a toggle named &lt;Name&gt;; <c>On&lt;Name&gt;TextChanged()</c> is called when editing of the view's
+    /// input field ends, <c>On&lt;Name&gt;TextChanging()</c> when its text changes. Applied to
+    /// every view a scene build or Instantiate creates. A screen's view and its controller
+    /// (UIController&lt;TView&gt;) sit on one object: either one made alone gets the other (a view
+    /// whose controller is not one type alone gets none).
     /// </summary>
     public static class InspectorLinks
     {
+        private static Dictionary<Type, Type[]> _controllers;
+
         public static void Apply(Component component)
         {
+            Pair(component);
             if (!(component is UIView)) return;
             foreach (var m in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
             {
@@ -27,6 +36,15 @@ namespace PlayerHost
                     var call = (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), component, m);
                     Control<Button>(component, m.Name.Substring(2, m.Name.Length - 7)).onClick.AddListener(call);
                 }
+                else if (ps.Length == 0 && (m.Name.EndsWith("TextChanged", StringComparison.Ordinal) || m.Name.EndsWith("TextChanging", StringComparison.Ordinal)))
+                {
+                    var call = (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), component, m);
+                    var field = component.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Where(f => f.FieldType == typeof(InputField)).Select(f => (InputField)f.GetValue(component)).FirstOrDefault(f => f != null);
+                    if (field == null) continue;
+                    if (m.Name.EndsWith("Changed", StringComparison.Ordinal)) field.onEndEdit.AddListener(t => call());
+                    else field.onValueChanged.AddListener(t => call());
+                }
                 else if (ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m.Name.EndsWith("Switch", StringComparison.Ordinal) && m.Name.Length > 8)
                 {
                     var call = (UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityAction<bool>), component, m);
@@ -35,15 +53,46 @@ namespace PlayerHost
             }
         }
 
+        private static void Pair(Component component)
+        {
+            var type = component.GetType();
+            for (var t = type.BaseType; t != null; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(UIController<>))
+                {
+                    var view = t.GetGenericArguments()[0];
+                    if (component.GetComponent(view) == null) component.gameObject.AddComponent(view);
+                    return;
+                }
+            if (_controllers == null)
+                _controllers = typeof(UIView).Assembly.GetTypes()
+                    .Where(c => !c.IsAbstract && c.BaseType != null && c.BaseType.IsGenericType && c.BaseType.GetGenericTypeDefinition() == typeof(UIController<>))
+                    .GroupBy(c => c.BaseType.GetGenericArguments()[0]).ToDictionary(g => g.Key, g => g.ToArray());
+            Type[] controllers;
+            if (component is UIView && _controllers.TryGetValue(type, out controllers) && controllers.Length == 1 && component.GetComponent(controllers[0]) == null)
+                component.gameObject.AddComponent(controllers[0]);
+        }
+
         private static T Control<T>(Component view, string name) where T : Component
         {
-            var child = view.transform.Find(name);
+            var child = Find(view.transform, name);
             if (child == null)
             {
                 child = new GameObject(name).transform;
                 child.SetParent(view.transform, false);
             }
             return child.GetComponent<T>() ?? child.gameObject.AddComponent<T>();
+        }
+
+        /// <summary>The object of that name under the view, outside the views nested in it.</summary>
+        private static Transform Find(Transform parent, string name)
+        {
+            foreach (Transform c in parent)
+            {
+                if (c.gameObject.name == name) return c;
+                var inner = c.GetComponent<UIView>() == null ? Find(c, name) : null;
+                if (inner != null) return inner;
+            }
+            return null;
         }
     }
 }

@@ -39,6 +39,9 @@ namespace PlayerHost
             Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
             Scenes.Register();
             CytaVan.Core.Amazon.GameOn.GameOnAPI.host = GameOn.StandIn.Server.Start();
+            var site = Internet.StandIn.Sites.Start();
+            EvmeTra.Utils.CheckInternetService.networksUrl = new[] { site + "ya", site + "bing", site + "yahoo", site + "google" };
+            EvmeTra.Utils.CheckInternetService.pingAddress = "127.0.0.1";
             Wiring.Filled -= InspectorLinks.Apply;
             Wiring.Filled += InspectorLinks.Apply;
             if (beforeBoot != null) beforeBoot();

@@ -17,7 +17,7 @@ namespace PlayerHost
         {
             Engine.RegisterScene(Splash, 0, SplashScene.Build);
             Engine.RegisterScene(Tutorial, 1, null);
-            Engine.RegisterScene(Main, 2, () => Engine.Spawn<MainSceneConnection>());
+            Engine.RegisterScene(Main, 2, MainScene.Build);
         }
     }
 }

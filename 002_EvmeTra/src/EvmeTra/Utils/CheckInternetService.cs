@@ -39,12 +39,17 @@ namespace EvmeTra.Utils
         private float timeout = 5f;
         private int urlIndex = 0;
 
-        string[] networksUrl = new string[]{
+        /// <summary>
+        /// The sites fetched and the address pinged to probe the connection; a run on a test
+        /// machine points them at that machine.
+        /// </summary>
+        public static string[] networksUrl = new string[]{
             "http://ya.ru",
             "http://www.bing.com/",
             "http://yahoo.com",
             "http://google.com" // Allways last 
         };
+        public static string pingAddress = "8.8.8.8";
 
         protected override void OnCreate()
         {
@@ -177,7 +182,7 @@ namespace EvmeTra.Utils
         IEnumerator CheckiOSConnection()
         {
             float startTime = Time.realtimeSinceStartup;
-            Ping ping = new Ping("8.8.8.8");
+            Ping ping = new Ping(pingAddress);
 
             _pingInWork = true;
 
