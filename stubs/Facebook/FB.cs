@@ -32,6 +32,7 @@ namespace Facebook.Unity
     {
         internal const string UserId = "100000000000001";
         internal const string UserName = "Stand-in Player";
+        private const string TokenPrefix = "standin-fb-token-";
         private static int _posts;
 
         /// <summary>App events and purchases the code logged, one line each.</summary>
@@ -49,6 +50,13 @@ namespace Facebook.Unity
         }
 
         public static bool IsInitialized { get; private set; }
+
+        /// <summary>The Facebook user an access token stands for (a back-end that links or signs
+        /// in with a token resolves it so); a token not issued here stands for itself.</summary>
+        public static string UserOf(string token)
+        {
+            return token != null && token.StartsWith(TokenPrefix, StringComparison.Ordinal) ? token.Substring(TokenPrefix.Length) : token;
+        }
 
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
@@ -81,7 +89,7 @@ namespace Facebook.Unity
             var granted = (permissions ?? new[] { "public_profile" }).ToList();
             Engine.Post(() =>
             {
-                var token = new AccessToken { UserId = UserId, TokenString = "standin-fb-token-" + UserId, Permissions = granted };
+                var token = new AccessToken { UserId = UserId, TokenString = TokenPrefix + UserId, Permissions = granted };
                 AccessToken.CurrentAccessToken = token;
                 callback?.Invoke(Make(new { user_id = UserId, access_token = token.TokenString, permissions = granted }, null));
             });

@@ -27,7 +27,7 @@ namespace PlayFab.StandIn
         public string SessionTicket;
         public uint DataVersion;
         /// <summary>Sign-in ids by kind: CustomId, AndroidDeviceId, IOSDeviceId, Google (the
-        /// server auth code), Facebook (the access token, which also serves as the Facebook id),
+        /// server auth code), Facebook (the access token; FacebookId is the user it stands for),
         /// GameCenter, Username.</summary>
         public readonly Dictionary<string, string> Logins = new Dictionary<string, string>();
         public readonly Dictionary<string, int> Currencies = new Dictionary<string, int>();
@@ -41,7 +41,7 @@ namespace PlayFab.StandIn
         public string LastRoom;
         public DateTime LastDailyBonus;
 
-        public string FacebookId { get { string id; return Logins.TryGetValue("Facebook", out id) ? id : null; } }
+        public string FacebookId { get { string token; return Logins.TryGetValue("Facebook", out token) ? Facebook.Unity.FB.UserOf(token) : null; } }
     }
 
     /// <summary>A call the client made: the API's name and its request.</summary>
