@@ -6,18 +6,17 @@ using UnityEngine.UI;
 
 namespace PlayerHost
 {
-    /// <summary>Scene 0: the persistent-object bootstrap, which keeps the anti-cheat listener for
-    /// the whole run; the native SDK objects; the splash screen.</summary>
+    /// <summary>Scene 0: the persistent-object bootstrap, the native SDK objects and the
+    /// anti-cheat listener.</summary>
     public static class SplashScene
     {
         public static void Build()
         {
-            var bootstrap = Engine.Spawn<DontDestroyController>();
+            Engine.Spawn<DontDestroyController>();
             Engine.Spawn<CytaVanSDK>();
             Engine.Spawn<PushService>();
             Engine.Spawn<RichMediaService>();
-            var listener = Engine.Spawn<AntiCheatDetectorListener>();
-            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects2", new[] { listener.gameObject });
+            Engine.Spawn<AntiCheatDetectorListener>();
             var splash = new GameObject("Splash", typeof(SplashView), typeof(SplashController));
             var hint = new GameObject("hintText", typeof(Text), typeof(LocalizationTextUI));
             hint.transform.SetParent(splash.transform, false);

@@ -13,6 +13,7 @@ using EvmeTra.Utils;
 using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.StandIn;
+using PlayerHost;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -149,16 +150,27 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
-        public void BootstrapKeepsItsListedObjectsWhenTheMenuLoads()
+        public void BootstrapActivatesAndKeepsItsListedObjectsOncePerRun()
         {
             Fresh(typeof(DontDestroyController), "initialized");
-            using (var g = Start())
+            for (int run = 0; run < 2; run++)
             {
-                var listener = UnityEngine.Object.FindObjectOfType<AntiCheatDetectorListener>();
-                g.Do("wait 6");
-                Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
-                Assert.True(listener != null, "the anti-cheat listener lives on in the menu");
-                Assert.Null(UnityEngine.Object.FindObjectOfType<DontDestroyController>());
+                GameObject shown = null, kept = null;
+                using (var g = Start(() => Engine.RegisterScene(Scenes.Splash, 0, () =>
+                {
+                    SplashScene.Build();
+                    var bootstrap = Engine.FindAll<DontDestroyController>().Single();
+                    shown = Inspector.Child(bootstrap.gameObject, "Shown", false);
+                    kept = new GameObject("Kept");
+                    Inspector.Set(bootstrap, "dontDestroyOnLoadObjects", new[] { shown });
+                    Inspector.Set(bootstrap, "dontDestroyOnLoadObjects2", new[] { kept });
+                })))
+                {
+                    Assert.Equal(run == 0, shown.activeSelf && shown.transform.parent == null);
+                    g.Do("wait 6");
+                    Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+                    Assert.Equal(run == 0, kept != null);
+                }
             }
         }
 
