@@ -267,7 +267,7 @@ namespace EvmeTra.Tests
                 g.Do("click Agree");
                 g.Do("click Continue");
                 g.Do("wait 2");
-                Assert.Contains("inputField [input: \"Guest ", g.Screen());
+                Assert.Matches("inputField \\[input: \"Guest [A-Z0-9]{6}\"\\]", g.Screen());
                 Assert.False(PhotonNetwork.connected, "no connection before the player has a name");
                 g.Do("type inputField Bravo");
                 g.Do("click SignInButton");
@@ -283,7 +283,7 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
-        public void ReturningPlayerGoesStraightToTheMenu()
+        public void ReturningPlayerGoesStraightToTheMenuAndReconnectsAfterAPause()
         {
             using (var g = Start(() => Returning()))
             {
@@ -293,6 +293,25 @@ namespace EvmeTra.Tests
                 Assert.Contains("playerXPLevel \"07\"", screen);
                 Assert.DoesNotContain("ProtectionRegulationPopupView", screen);
                 Assert.DoesNotContain("PlayerNamePopup", screen);
+                g.Do("pause");
+                Assert.False(PhotonNetwork.connected);
+                g.Do("resume");
+                g.Do("wait 2");
+                Assert.True(PhotonNetwork.insideLobby);
+            }
+        }
+
+        [Fact]
+        public void RateUsIsAskedOnEveryThirdLaunchOfAPlayerWithFiveWins()
+        {
+            foreach (var launchesBefore in new[] { 2, 3 })
+            {
+                Fresh(typeof(MainSceneConnection), "isShowRateUsPopup");
+                using (var g = Start(() => { PlayerPrefs.SetInt("LaunchCount", launchesBefore); Returning().Statistics["NumOfWins"] = 5; }))
+                {
+                    g.Do("wait 10");
+                    Assert.Equal(launchesBefore == 2, g.Screen().Contains("Rate EvmeTra"));
+                }
             }
         }
 
@@ -316,14 +335,16 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
-        public void NamePopupRejectsBotNamesForbiddenWordsAndTakenNames()
+        public void NamePopupRetriesARefusedGuestNameAndRejectsBotNamesForbiddenWordsAndTakenNames()
         {
-            using (var g = Start())
+            using (var g = Start(() => Backend.FailNext("UpdateUserTitleDisplayName", PlayFabErrorCode.NameNotAvailable)))
             {
                 g.Do("wait 6");
                 g.Do("click Agree");
                 g.Do("click Continue");
                 g.Do("wait 2");
+                Assert.Contains("Retry Nickname = Guest ", g.Output.ToString());
+                Assert.Contains("inputField [input: \"" + Backend.Current.DisplayName + "\"]", g.Screen());
                 foreach (var names in new[] { "Viper Alpha", "BigShitter Bravo", "Raven Charlie", "Ab Delta" })
                 {
                     g.Do("type inputField " + names.Split(' ')[0]);

@@ -79,17 +79,17 @@ namespace EvmeTra.UI.Menu.Popups.PlayerName
         private string originalName = string.Empty;
         private string newNickName = string.Empty;
         /// <summary>
-        /// The prefix, including its format placeholder, is followed by random glyphs up to 15
-        /// characters; with "Guest {0}" (9 chars) that adds 6 glyphs. A prefix longer than 15
-        /// characters adds none.
+        /// The prefix's format placeholder takes random glyphs, as many as the prefix falls short
+        /// of 15 characters; "Guest {0}" (9 chars) gives "Guest " and 6 glyphs. A prefix of 15
+        /// characters or more gets none.
         /// </summary>
         private string CreatePlayerName()
         {
-            string str = PlayerNamePrefix;
+            string str = string.Empty;
             int length = 15 - PlayerNamePrefix.Length;
             for (int i = 0; i < length; i++)
                 str += glyphs[Random.Range(0, glyphs.Length)];
-            return str;
+            return string.Format(PlayerNamePrefix, str);
         }
         public void OnResetNickNameClick()
         {
@@ -168,7 +168,7 @@ namespace EvmeTra.UI.Menu.Popups.PlayerName
             if (!available)
             {
                 if (inputField.text == string.Empty ||
-                    inputField.text.StartsWith(PlayerNamePrefix))
+                    inputField.text.StartsWith(string.Format(PlayerNamePrefix, string.Empty)))
                 {
                     newNickName = CreatePlayerName();
                     Debug.Log("Retry Nickname = " + newNickName);
