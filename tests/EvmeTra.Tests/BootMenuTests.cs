@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using CytaVan.Common.Domain.App;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Plugins.Analytics;
 using EvmeTra.App;
-using EvmeTra.UI.Menu.Popups.LostConnection;
 using EvmeTra.UI.Popups;
 using EvmeTra.Utils;
 using PlayFab;
@@ -34,26 +32,30 @@ namespace EvmeTra.Tests
         }
 
         /// <summary>A new user's first start, from the splash to the menu: consent, the name
-        /// (the one offered, or one typed), sign in.</summary>
-        private static void ToMenu(Game g, string name = null)
+        /// offered, sign in.</summary>
+        private static void ToMenu(Game g)
+        {
+            ToNamePopup(g);
+            g.Do("click SignInButton");
+            g.Do("wait 4");
+        }
+
+        private static void ToNamePopup(Game g)
         {
             g.Do("wait 6");
             g.Do("click Agree");
             g.Do("click Continue");
             g.Do("wait 2");
-            if (name != null) g.Do("type inputField " + name);
-            g.Do("click SignInButton");
-            g.Do("wait 4");
         }
 
         /// <summary>A player who signed in on this device before (the same Google account), with
         /// a name and saved progress, who has read the consent.</summary>
-        private static Account Returning(string name = "Falcon", int level = 7)
+        private static Account Returning()
         {
             PlayerPrefs.SetInt("DAndDGDPRIsRead", 1);
-            var a = Backend.AddAccount(name);
+            var a = Backend.AddAccount("Falcon");
             a.Logins["Google"] = "standin-server-auth-code-1";
-            a.Data["Progress"] = new UserDataRecord { Value = "{\"CurrentLevel\":" + level + ",\"Experience\":6100}" };
+            a.Data["Progress"] = new UserDataRecord { Value = "{\"CurrentLevel\":7,\"Experience\":6100}" };
             return a;
         }
 
@@ -339,10 +341,7 @@ namespace EvmeTra.Tests
         {
             using (var g = Start(() => Backend.FailNext("UpdateUserTitleDisplayName", PlayFabErrorCode.NameNotAvailable)))
             {
-                g.Do("wait 6");
-                g.Do("click Agree");
-                g.Do("click Continue");
-                g.Do("wait 2");
+                ToNamePopup(g);
                 Assert.Contains("Retry Nickname = Guest ", g.Output.ToString());
                 Assert.Contains("inputField [input: \"" + Backend.Current.DisplayName + "\"]", g.Screen());
                 foreach (var names in new[] { "Viper Alpha", "BigShitter Bravo", "Raven Charlie", "Ab Delta" })
@@ -489,10 +488,7 @@ namespace EvmeTra.Tests
         {
             using (var g = Start())
             {
-                g.Do("wait 6");
-                g.Do("click Agree");
-                g.Do("click Continue");
-                g.Do("wait 2");
+                ToNamePopup(g);
                 Backend.FailNext("GetPhotonAuthenticationToken");
                 g.Do("click SignInButton");
                 g.Do("wait 1");
