@@ -300,6 +300,7 @@ namespace EvmeTra.Tests
                 g.Do("resume");
                 g.Do("wait 2");
                 Assert.True(PhotonNetwork.insideLobby);
+                Assert.Empty(Engine.Exceptions);
             }
         }
 
