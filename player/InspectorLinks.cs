@@ -13,11 +13,11 @@ namespace PlayerHost
     /// The links that a scene's inspector makes from a control to a view's method, which the
     /// engine stand-in cannot know: a view's public <c>On&lt;Name&gt;Click()</c> is called by a
     /// button named &lt;Name&gt; under the view (a builder may put it under a state object), and
-    /// <c>On&lt;Name&gt;Switch(bool)</c> by a toggle named &lt;Name&gt;; <c>On&lt;Name&gt;TextChanged()</c> is called when editing of the view's
-    /// input field ends, <c>On&lt;Name&gt;TextChanging()</c> when its text changes. Applied to
-    /// every view a scene build or Instantiate creates. A screen's view and its controller
-    /// (UIController&lt;TView&gt;) sit on one object: either one made alone gets the other (a view
-    /// whose controller is not one type alone gets none).
+    /// <c>On&lt;Name&gt;Switch(bool)</c> by a toggle named &lt;Name&gt;; <c>On&lt;Name&gt;TextChanged()</c>
+    /// is called when editing of the view's input field ends, <c>On&lt;Name&gt;TextChanging()</c>
+    /// when its text changes. Applied to every view a scene build or Instantiate creates. A
+    /// screen's view and its controller (UIController&lt;TView&gt;) sit on one object: either one
+    /// made alone gets the other (a view whose controller is not one type alone gets none).
     /// </summary>
     public static class InspectorLinks
     {

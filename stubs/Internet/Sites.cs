@@ -1,7 +1,7 @@
 // Stand-in for the public web sites that the reachability probe fetches: a listener on loopback
 // (127.0.0.1, a free port) that answers every request with 200 and a short page. The player and
 // the tests start it and point the probe at it, so no run leaves this machine.
-using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -12,63 +12,41 @@ namespace Internet.StandIn
     public static class Sites
     {
         private static readonly object Gate = new object();
-        private static HttpListener _listener;
+        private static string _baseAddress;
 
-        /// <summary>The base URL ("http://127.0.0.1:PORT/"); null while stopped.</summary>
-        public static string BaseAddress { get; private set; }
-
-        /// <summary>Starts listening (once) and returns the base URL.</summary>
+        /// <summary>Starts listening (once) and returns the base URL ("http://127.0.0.1:PORT/").</summary>
         public static string Start()
         {
             lock (Gate)
             {
-                for (int attempt = 0; _listener == null; attempt++)
+                if (_baseAddress == null)
                 {
-                    var probe = new TcpListener(IPAddress.Loopback, 0);
-                    probe.Start();
-                    int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                    probe.Stop();
-                    var listener = new HttpListener();
-                    listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                    try
-                    {
-                        listener.Start();
-                    }
-                    catch (HttpListenerException) when (attempt < 5)
-                    {
-                        continue;
-                    }
-                    _listener = listener;
-                    BaseAddress = "http://127.0.0.1:" + port + "/";
+                    var listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener.Start();
+                    _baseAddress = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
                     new Thread(() => Serve(listener)) { IsBackground = true, Name = "Web sites stand-in" }.Start();
                 }
-                return BaseAddress;
+                return _baseAddress;
             }
         }
 
-        private static void Serve(HttpListener listener)
+        private static void Serve(TcpListener listener)
         {
-            var page = Encoding.UTF8.GetBytes("<html><body>ok</body></html>");
+            var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
             while (true)
             {
-                HttpListenerContext context;
                 try
                 {
-                    context = listener.GetContext();
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        stream.ReadTimeout = 2000;
+                        var reader = new StreamReader(stream, Encoding.ASCII);
+                        while (!string.IsNullOrEmpty(reader.ReadLine())) { } // the request's head
+                        stream.Write(answer, 0, answer.Length);
+                    }
                 }
-                catch (Exception)
-                {
-                    return; // stopped
-                }
-                try
-                {
-                    context.Response.StatusCode = 200;
-                    context.Response.ContentType = "text/html";
-                    context.Response.ContentLength64 = page.Length;
-                    context.Response.OutputStream.Write(page, 0, page.Length);
-                    context.Response.Close();
-                }
-                catch (Exception)
+                catch (IOException)
                 {
                     // The client went away; the next request is served all the same.
                 }
