@@ -417,7 +417,7 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
-        public void NewerServerVersionAsksForTheUpdateAndLoadsNoData()
+        public void NewerServerVersionAsksForTheUpdateAndLoadsNoDataWhileAnUnknownVersionLoadsIt()
         {
             using (var g = Start(() => Backend.TitleData["AppVersion"] = "1.1"))
             {
@@ -426,6 +426,12 @@ namespace EvmeTra.Tests
                 Assert.Equal(0, CallsTo("GetCatalogItems"));
                 g.Do("click Update");
                 Assert.Contains(Engine.OpenedUrls, u => u.StartsWith("market://details?id=", StringComparison.Ordinal));
+            }
+            using (var g = Start(() => Backend.FailNext("getVersion")))
+            {
+                g.Do("wait 6");
+                Assert.False(Shown<PopupNewUpdateView>());
+                Assert.Equal(1, CallsTo("GetCatalogItems"));
             }
         }
 
