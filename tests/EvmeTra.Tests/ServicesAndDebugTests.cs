@@ -43,16 +43,10 @@ namespace EvmeTra.Tests
             Assert.True(Engine.RunUntil(condition, seconds));
         }
 
-        private static readonly FieldInfo InternetFlag = typeof(CheckInternetService).GetField("_isInternetAvailable", BindingFlags.Instance | BindingFlags.NonPublic);
 
         /// <summary>Runs frames with the internet up until the condition holds. The reachability
         /// probe fetches sites outside this machine, which the network stand-in refuses, so its
         /// flag is held up here.</summary>
-        private static void UntilOnline(Func<bool> condition, float seconds = 10f)
-        {
-            Until(() => { InternetFlag.SetValue(CheckInternetService.Instance, true); return condition(); }, seconds);
-        }
-
         private static string[] Sent()
         {
             return AnalyticsLog.Events.Select(e => e.Key).ToArray();
@@ -97,7 +91,7 @@ namespace EvmeTra.Tests
                 game.Do("pause");
                 Assert.Contains("First Launch", PlayerPrefs.GetString("UnityAnalyticsEvents"));
                 game.Do("resume");
-                UntilOnline(() => Sent().Contains("First Launch") && !PlayerPrefs.HasKey("UnityAnalyticsEvents"));
+                Until(() => Sent().Contains("First Launch") && !PlayerPrefs.HasKey("UnityAnalyticsEvents"));
             }
         }
 
@@ -113,7 +107,7 @@ namespace EvmeTra.Tests
                 analytics.TrackGuns("divergent_weapon_7");
                 analytics.TrackGuns("divergent_weapon_7");
                 analytics.TrackGuns("no_such_weapon");
-                UntilOnline(() => Sent().Contains("First Rifle Equip"));
+                Until(() => Sent().Contains("First Rifle Equip"));
                 Assert.Equal(new[] { "First Launch", "Guns: Divergent Rifle 1", "First Rifle Equip" }, Sent());
             }
         }
@@ -128,7 +122,7 @@ namespace EvmeTra.Tests
                 PlayerPrefs.SetString("LastSentEvent", "Deploy");
             }))
             {
-                UntilOnline(() => Sent().Length > 0);
+                Until(() => Sent().Length > 0);
                 Assert.Equal(new[] { "Churn: 1" }, Sent());
             }
         }
@@ -155,7 +149,7 @@ namespace EvmeTra.Tests
             using (var game = Start("TutorialComplete"))
             {
                 AnalyticsManager.Instance.TrackBattleStart(1);
-                UntilOnline(() => Sent().Any(e => e.StartsWith("Average FPS")), 40f);
+                Until(() => Sent().Any(e => e.StartsWith("Average FPS")), 40f);
                 Assert.Contains("Average FPS 49", Sent());
                 Assert.Equal(1, PlayerPrefs.GetInt("Event Average FPS"));
             }
