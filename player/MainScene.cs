@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
 using EvmeTra.Game.Player;
 using EvmeTra.UI.Common;
+using EvmeTra.UI.Menu;
+using EvmeTra.UI.Menu.Home;
 using EvmeTra.UI.Menu.MenuHud;
 using EvmeTra.UI.Menu.Popups.LostConnection;
 using EvmeTra.UI.Menu.Popups.PlayerName;
@@ -34,7 +37,12 @@ namespace PlayerHost
             // The orchestrator comes after the popups, so that its links find them.
             root.AddComponent<GameOnManager>();
             var connection = root.AddComponent<MainSceneConnection>();
-            connection._menuHUDController = Inspector.Child(root, "MenuHUD", false, typeof(MenuHUDController)).GetComponent<MenuHUDController>();
+            var hud = Inspector.Child(root, "MenuHUD", false, typeof(MenuHUDController));
+            connection._menuHUDController = hud.GetComponent<MenuHUDController>();
+            var home = Inspector.Child(hud, "Home", true, typeof(HomeView), typeof(HomeController));
+            var preview = Preview();
+            Inspector.Set(home.GetComponent<HomeView>(), "_characterMain", preview.transform.Find("CharacterMain").gameObject);
+            Inspector.Set(home.GetComponent<HomeView>(), "_characterOnLevel", preview.transform.Find("Character").gameObject);
             var name = Inspector.Child(root, "PlayerNamePopup", false, typeof(PlayerNamePopupView), typeof(PlayerNamePopupController));
             Inspector.Set(name.GetComponent<PlayerNamePopupView>(), "signInButtonEnabledState", StateWith(name, "signInButtonEnabledState", "SignInButton"));
             connection._namePopupController = name.GetComponent<PlayerNamePopupController>();
@@ -48,6 +56,26 @@ namespace PlayerHost
             Inspector.Child(playFab, "PlayFabLogin", true, typeof(PlayFabLogin));
             Inspector.Child(playFab, "PlayFabStore", true, typeof(PlayFabStore));
             Inspector.Child(playFab, "PlayFabGameService", true, typeof(PlayFabGameService));
+        }
+
+        /// <summary>The 3D character preview: the character and the anchors the menu screens move
+        /// it to, each with its background.</summary>
+        private static GameObject Preview()
+        {
+            var preview = new GameObject("PreviewCharacter", typeof(PreviewCharacterPositionSwitcher), typeof(Canvas));
+            var switcher = preview.GetComponent<PreviewCharacterPositionSwitcher>();
+            Inspector.Set(switcher, "character", Inspector.Child(preview, "Character", true).transform);
+            var positions = new List<PreviewCharacterPositionSwitcher.PreviewPostion>();
+            foreach (var anchor in new[] { "CharacterMain", "CharacterCustomization", "CharacterLoadoutMenu" })
+            {
+                positions.Add(new PreviewCharacterPositionSwitcher.PreviewPostion
+                {
+                    transform = (RectTransform)Inspector.Child(preview, anchor, true).transform,
+                    bgTransform = (RectTransform)Inspector.Child(preview, anchor + "Background", false).transform
+                });
+            }
+            Inspector.Set(switcher, "positions", positions);
+            return preview;
         }
 
         /// <summary>A state object (hidden until the screen shows it) holding the named control.</summary>
