@@ -1,7 +1,8 @@
 // Stand-in for the title's server scripts (CloudScript, not in the code): each function the
 // client calls answers in the shape the client parses, and does on the back-end's state what its
 // name says (grants items or currency, writes player data, statistics, friends, invitations).
-// Prices, rewards and the app version come from the title data and the catalog's custom data.
+// Prices, rewards and the app version come from the title data and the catalog's custom data; a
+// shop item, crate or pack taken with gold or credits is charged its catalog price.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,11 +55,11 @@ namespace PlayFab.StandIn
             ["getTournamentSkin"] = TournamentSkin,
             ["makeHTTPClaimPrizes"] = (a, p) => null, // the prizes are GameOn's: the server would claim them there
             // items
-            ["addItem"] = (a, p) => { GrantKind(a, (string)p["container"], (string)p["itemId"], Int(p, "getCount"), Int(p, "gunId", -1)); return true; },
-            ["addCrateItems"] = (a, p) => { GrantList(a, p); return true; },
+            ["addItem"] = (a, p) => { Charge(a, (string)p["itemId"]); GrantKind(a, (string)p["container"], (string)p["itemId"], Int(p, "getCount"), Int(p, "gunId", -1)); return true; },
+            ["addCrateItems"] = (a, p) => { Charge(a, (string)p["crateId"]); GrantList(a, p); return true; },
             ["addLeagueCrateItems"] = (a, p) => { GrantList(a, p); return true; },
             ["addFreeCrateItems"] = (a, p) => { GrantList(a, p); Backend.Grant(a, (string)p["crateId"], 1, false); return true; },
-            ["getFreePack"] = (a, p) => { Backend.Grant(a, (string)p["packId"], 1, true); return true; },
+            ["getFreePack"] = (a, p) => { Charge(a, (string)p["packId"]); Backend.Grant(a, (string)p["packId"], 1, true); return true; },
             ["blackMarketAddNew"] = (a, p) => { Backend.Grant(a, (string)p["id"], 1, false); return true; },
             // gold spent on progress
             ["getTrial"] = (a, p) => Backend.TryPay(a, "GD", Int(Config((string)p["itemId"]), "TrialPrice")) ? int.Parse(Backend.Title("TrialTimeMinutes", "60")) : 0,
@@ -121,6 +122,15 @@ namespace PlayFab.StandIn
             if (s == "GD" || s == "Golds" || s == "Gold" || s == "item_gold") return "GD";
             if (s == "CS" || s == "Credits" || s == "Credit" || s == "item_credits") return "CS";
             return null;
+        }
+
+        /// <summary>Takes the shop item's listed price (its first price above zero) from the
+        /// player's balance; an item without one is free.</summary>
+        private static void Charge(Account a, string itemId)
+        {
+            var item = Backend.Find(itemId);
+            var price = item == null ? default(KeyValuePair<string, uint>) : item.VirtualCurrencyPrices.FirstOrDefault(c => c.Value > 0);
+            if (price.Key != null) Backend.Pay(a, price.Key, (int)price.Value);
         }
 
         private static void AddCurrencies(Account a, JObject amounts)

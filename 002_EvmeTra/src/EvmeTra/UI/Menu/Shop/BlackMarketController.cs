@@ -120,6 +120,8 @@ namespace EvmeTra.UI.Menu.Shop
             View.OnShopBtnBackClickEvent += OnShopBackBtn;
             View.OnBlackMarketBtnRefreshClickEvent += OnBlackMarketRefreshBtn;
             View.OnBlackMarketBtnAdsClickEvent += OnBlackMarketAdsBtn;
+            DontDestroyMonoSingleton<AdsManager>.Instance.OnRewardedVideoFinishedEvent += OnRewardedVideoFinished;
+            DontDestroyMonoSingleton<AdsManager>.Instance.OnRewardedVideoIsNotReady += OnRewardedVideoIsNotReady;
             GetLoadedData();
             // Starts the one-second countdown; each tick schedules the next tick until the time
             // reaches zero.
@@ -132,6 +134,11 @@ namespace EvmeTra.UI.Menu.Shop
             View.OnShopBtnBackClickEvent -= OnShopBackBtn;
             View.OnBlackMarketBtnRefreshClickEvent -= OnBlackMarketRefreshBtn;
             View.OnBlackMarketBtnAdsClickEvent -= OnBlackMarketAdsBtn;
+            if (DontDestroyMonoSingleton<AdsManager>.IsAlive)
+            {
+                DontDestroyMonoSingleton<AdsManager>.Instance.OnRewardedVideoFinishedEvent -= OnRewardedVideoFinished;
+                DontDestroyMonoSingleton<AdsManager>.Instance.OnRewardedVideoIsNotReady -= OnRewardedVideoIsNotReady;
+            }
             // This passes a new iterator rather than the running one, so the countdown is not
             // stopped by this call.
             StopCoroutine(CheckRemainTime(1.0f));

@@ -346,9 +346,12 @@ namespace EvmeTra.UI.Menu.Shop
             }
         }
 
+        /// <summary>
+        /// A tap on the featured item buys it through its buy button, which holds its price.
+        /// </summary>
         private void OnItemClick()
         {
-
+            View.BuyController.OnBuyBtnBuyClick();
         }
     }
 }

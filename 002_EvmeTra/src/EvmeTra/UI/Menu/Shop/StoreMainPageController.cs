@@ -255,8 +255,12 @@ namespace EvmeTra.UI.Menu.Shop
 			}
 		}
 		
+		/// <summary>
+		/// The page's buy button buys the featured item, as a tap on the item does.
+		/// </summary>
 		private void BuyItem()
         {
+			View.InFocusController.View.OnItemClick();
 		}
 		
 		private void UpdateMenu()
