@@ -59,7 +59,7 @@ namespace PlayFab.StandIn
             ["addCrateItems"] = (a, p) => { Charge(a, (string)p["crateId"]); GrantList(a, p); return true; },
             ["addLeagueCrateItems"] = (a, p) => { GrantList(a, p); return true; },
             ["addFreeCrateItems"] = (a, p) => { GrantList(a, p); Backend.Grant(a, (string)p["crateId"], 1, false); return true; },
-            ["getFreePack"] = (a, p) => { Charge(a, (string)p["packId"]); Backend.Grant(a, (string)p["packId"], 1, true); return true; },
+            ["getFreePack"] = (a, p) => { Charge(a, (string)p["packId"]); OwnPack(a, (string)p["packId"]); Backend.Grant(a, (string)p["packId"], 1, true); return true; },
             ["blackMarketAddNew"] = (a, p) => { Backend.Grant(a, (string)p["id"], 1, false); return true; },
             // gold spent on progress
             ["getTrial"] = (a, p) => Backend.TryPay(a, "GD", Int(Config((string)p["itemId"]), "TrialPrice")) ? int.Parse(Backend.Title("TrialTimeMinutes", "60")) : 0,
@@ -131,6 +131,14 @@ namespace PlayFab.StandIn
             var item = Backend.Find(itemId);
             var price = item == null ? default(KeyValuePair<string, uint>) : item.VirtualCurrencyPrices.FirstOrDefault(c => c.Value > 0);
             if (price.Key != null) Backend.Pay(a, price.Key, (int)price.Value);
+        }
+
+        /// <summary>A pack that holds its contents in a container stays in the inventory once
+        /// opened, so the client sees it owned (a bundle's grant keeps it itself).</summary>
+        private static void OwnPack(Account a, string packId)
+        {
+            var pack = Backend.Find(packId);
+            if (pack != null && pack.Container != null) Backend.Grant(a, packId, 1, false);
         }
 
         private static void AddCurrencies(Account a, JObject amounts)
