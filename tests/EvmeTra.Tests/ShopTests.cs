@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using CytaVan.Common.UI;
 using CytaVan.UI.Menu.Shop;
+using EvmeTra.UI.Menu.Shop;
 using PlayFab.ClientModels;
 using PlayFab.StandIn;
 using UnityEngine;
@@ -54,12 +55,13 @@ namespace EvmeTra.Tests
 
         private static T Popup<T>() where T : PopupView { return PopupManager.Instance.GetRegisteredPopup<T>(); }
 
-        /// <summary>The screen's lines under the active object of that name (the object's own
-        /// line first), as one text.</summary>
-        private static string Part(Game g, string name)
+        /// <summary>The screen's lines under the (nth) active object of that name (the object's
+        /// own line first), as one text.</summary>
+        private static string Part(Game g, string name, int nth = 1)
         {
             var lines = g.Screen().Split('\n');
-            int at = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name, StringComparison.Ordinal));
+            int at = -1;
+            for (int i = 0; i < nth; i++) at = Array.FindIndex(lines, at + 1, l => l.TrimStart().StartsWith(name, StringComparison.Ordinal));
             if (at < 0) return string.Empty;
             int indent = lines[at].Length - lines[at].TrimStart().Length;
             var part = lines.Skip(at).TakeWhile((l, i) => i == 0 || l.Length - l.TrimStart().Length > indent);
@@ -258,6 +260,190 @@ namespace EvmeTra.Tests
                 Assert.Contains("BuyBtnBuy [button, off]", Part(g, "crateFreeItem"));
                 Assert.Contains("timer \"11:59:", Part(g, "crateFreeItem"));
             }
+        }
+
+        // ---------------------------------------------------------------- E6. boosts
+
+        [Fact]
+        public void ABoostBoughtWithRealMoneyRunsOnItsCardAndTheHomeWidget()
+        {
+            using (var g = Menu())
+            {
+                Tab(g, "Boosts");
+                g.Do("click boostsItemExp(Clone)/Buy/BuyBtnBuy");
+                g.Do("wait 1");
+                Assert.Contains("Unable to finish Your purchase", g.Screen());
+                Assert.Contains("Real", Part(g, "boostsItemExp(Clone)"));
+                StandInStore.ApproveNextPurchase();
+                g.Do("click boostsItemExp(Clone)/Buy/BuyBtnBuy");
+                g.Do("wait 14");
+                Assert.True(Owns("com.cytavan.inc.evmetra.doublexp01"));
+                Assert.Contains("Count \"23:59:", Part(g, "boostsItemExp(Clone)"));
+                Assert.Contains("Real", Part(g, "boostsItemDmg(Clone)"));
+                g.Do("click ShopBtnBack");
+                g.Do("click StoreMainPage/BtnBack");
+                var widget = Engine.FindAll<BoostsMainView>().Single();
+                Assert.True(widget.Active.activeSelf && !widget.Inactive.activeSelf);
+                Assert.InRange(widget.Progress.fillAmount, 0.99f, 1f);
+                g.Do("click MoveToBoosts");
+                Assert.Contains("boostsItemExp(Clone)", Part(g, "Boosts"));
+            }
+        }
+
+        // ---------------------------------------------------------------- E7, E12. black market, not enough currency
+
+        [Fact]
+        public void BlackMarketSellsItsOffersAndRefreshesForGold()
+        {
+            using (var g = Menu(gold: 250, before: () => Backend.Grant(Backend.Accounts.Last(), "bm_container_1", 1, false)))
+            {
+                Tab(g, "BlackMarket");
+                var market = Part(g, "BlackMarket");
+                Assert.Contains("title \"weapon_2_name\"", market);
+                Assert.Contains("Count \"300\"", market);
+                Assert.Contains("TimeTextRemain \"23:59:", market);
+                g.Do("click Row0/Item(Clone)/Buy/BuyBtnBuy#2");
+                g.Do("wait 3");
+                Assert.Equal(200, Credits);
+                Assert.True(Owns("evmeTra_weapon_2"));
+                Assert.Contains("BuyBtnBuy [button, off]", Part(g, "Item(Clone)", 2));
+                g.Do("click BlackMarketRefresh");
+                g.Do("wait 2");
+                Assert.Equal(150, Gold);
+                Assert.Contains("title \"weapon_38_name\"", Part(g, "BlackMarket"));
+                g.Do("click BlackMarketAds");
+                g.Do("wait 2");
+                Assert.Equal(50, Gold);
+                Assert.Contains("title \"weapon_2_name\"", Part(g, "BlackMarket"));
+                Assert.True(CytaVan.Common.Utils.PlayFab.PlayFabManager.Instance.PlayerSettings.Progress.FreeBMRefreshTime > DateTime.Now);
+                g.Do("click BlackMarketRefresh");
+                Assert.Contains("textPrice \"50\"", Part(g, "PopupNotEnoughCurrencyView"));
+                Assert.Equal(50, Gold);
+            }
+        }
+
+        [Fact]
+        public void NotEnoughCurrencyOffersTheSmallestPacksThatCoverTheShortfall()
+        {
+            using (var g = Menu(gold: 30))
+            {
+                g.Do("click BtnStore");
+                g.Do("click StoreMainPage/BtnBuy");
+                var offer = Part(g, "PopupNotEnoughCurrencyView");
+                Assert.Contains("textPrice \"10\"", offer);
+                Assert.Contains("count \"400\"", offer);
+                Assert.Contains("count \"1000\"", offer);
+                Assert.DoesNotContain("count \"2000\"", offer);
+                Assert.Equal(30, Gold);
+                g.Do("click PopupNotEnoughCurrencyView/BtnBack");
+                g.Do("click BtnAddCredits");
+                offer = Part(g, "PopupNotEnoughCurrencyView");
+                Assert.Contains("title \"CREDITS PACK\"", offer);
+                Assert.Contains("count \"2000\"", offer);
+                Assert.Contains("count \"5000\"", offer);
+                g.Do("click Offer(Clone)/Buy/BuyBtnBuy");
+                g.Do("wait 1");
+                Assert.Equal(string.Empty, Part(g, "PopupNotEnoughCurrencyView"));
+                Assert.Contains("Unable to finish Your purchase", g.Screen());
+            }
+        }
+
+        // ---------------------------------------------------------------- E8, S1. free offer, rewarded video
+
+        [Fact]
+        public void TheFreeCreditsOfferPaysOncePerCooldown()
+        {
+            using (var g = Menu())
+            {
+                Tab(g, "Currency");
+                g.Do("click AdFree/BuyBtn");
+                g.Do("wait 3");
+                Assert.Equal(575, Credits);
+                Assert.Contains("timer \"03:59:5", Part(g, "AdFree"));
+                g.Do("click PopupYourRewardView/Hide");
+                g.Do("click AdFree/BuyBtn");
+                g.Do("wait 3");
+                Assert.Equal(575, Credits);
+                Assert.Equal(string.Empty, Part(g, "PopupYourRewardView"));
+            }
+        }
+
+        [Fact]
+        public void WithoutAnAdToShowTheOfferSaysSoAndGivesNothing()
+        {
+            using (var g = Menu())
+            {
+                UnityEngine.Advertisements.Advertisement.StandInNoFill = true;
+                Tab(g, "Crates");
+                g.Do("click crateFreeItem/Buy/BuyBtnBuy");
+                g.Do("wait 2");
+                Assert.Contains("Advertising is not available now. Try again later", g.Screen());
+                Assert.False(Owns("Crate_free_1"));
+                Assert.Equal(500, Credits);
+                Assert.Equal(1f, AudioListener.volume);
+            }
+        }
+
+        // ---------------------------------------------------------------- E10, E13. featured item, your reward
+
+        [Fact]
+        public void TheFeaturedSkinIsBoughtForGoldFromTheStorePage()
+        {
+            using (var g = Menu())
+            {
+                g.Do("click BtnStore");
+                var focus = Part(g, "InFocus");
+                Assert.Contains("name \"skin_gold\"", focus);
+                Assert.Contains("Count \"40\"", focus);
+                g.Do("click StoreMainPage/BtnBuy");
+                g.Do("wait 3");
+                Assert.Equal(10, Gold);
+                Assert.True(Owns("skin_weapon_1_gold"));
+                Assert.Contains("Title \"skin_gold\"", Part(g, "PopupYourRewardView"));
+                Assert.Contains("name \"weapon_38_name\"", Part(g, "InFocus"));
+            }
+        }
+
+        [Fact]
+        public void RewardsAreRevealedOneByOne()
+        {
+            using (var g = Menu())
+            {
+                Tab(g, "Packs");
+                g.Do("click CurrencyPack(Clone)/Buy/BuyBtnBuy#2");
+                Engine.RunUntil(() => Popup<PopupYourRewardView>().gameObject.activeSelf, 5);
+                Func<int> shown = () => Engine.FindAll<EvmeTra.UI.Menu.Shop.RewardItemController>().Count(r => r.gameObject.activeInHierarchy);
+                Assert.Equal(0, shown());
+                for (int n = 1; n <= 3; n++)
+                {
+                    Engine.StepSeconds(0.5f);
+                    Assert.Equal(n, shown());
+                }
+                g.Do("click PopupYourRewardView/Hide");
+                Assert.Equal(0, shown());
+            }
+        }
+
+        // ---------------------------------------------------------------- F3. promo banners
+
+        [Fact]
+        public void EveryThirdMenuEntryOffersTheBoostThePlayerLacks()
+        {
+            foreach (var expOwned in new[] { false, true })
+            {
+                using (var g = Menu(before: () =>
+                {
+                    PlayerPrefs.SetInt("TotalAdImpressionsCount", 2);
+                    PlayerPrefs.SetString("LatestVersionPopupWhatIsNew" + "Show", "1.0");
+                    if (expOwned) Backend.Grant(Backend.Accounts.Last(), "com.cytavan.inc.evmetra.doublexp01", 1, false);
+                }))
+                {
+                    Assert.Contains("IAP Promo: Show Placement: " + (expOwned ? "ddBoostPacks01" : "dexpBoostPacks01"), string.Join("\n", Engine.LogLines));
+                    Assert.Equal(3, PlayerPrefs.GetInt("TotalAdImpressionsCount"));
+                }
+            }
+            using (var g = Menu(before: () => PlayerPrefs.SetString("LatestVersionPopupWhatIsNewShow", "1.0")))
+                Assert.DoesNotContain("IAP Promo: Show", string.Join("\n", Engine.LogLines));
         }
     }
 }
