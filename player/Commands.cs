@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -53,6 +54,8 @@ namespace PlayerHost
                 case "click": Click(arg == null ? null : (rest == null ? arg : arg + " " + rest)); break;
                 case "toggle": Toggle(arg, rest); break;
                 case "type": Type(arg, rest); break;
+                case "slide": Slide(arg, rest); break;
+                case "drag": Drag(arg, rest); break;
                 case "key": Key(arg); break;
                 case "screen": _out.Write(Screen()); break;
                 case "cheat":
@@ -77,6 +80,8 @@ namespace PlayerHost
             _out.WriteLine("click NAME          tap the button (or toggle) on the object named NAME");
             _out.WriteLine("toggle NAME [on|off] switch the toggle named NAME");
             _out.WriteLine("type NAME TEXT      type TEXT into the input field named NAME");
+            _out.WriteLine("slide NAME VALUE    move the slider named NAME to VALUE");
+            _out.WriteLine("drag NAME DX        drag across the object named NAME by DX pixels");
             _out.WriteLine("key KEY             press a key (Escape, J, ...)");
             _out.WriteLine("screen              print the active scene: active objects and their texts");
             _out.WriteLine("pause / resume      send the app to the background / bring it back");
@@ -101,11 +106,12 @@ namespace PlayerHost
         }
 
         /// <summary>The active object that the name (or the end of its path) names, holding a
-        /// component of the type.</summary>
-        private static T Find<T>(string name) where T : Behaviour
+        /// component of the type (one that handles the pointer event, when named).</summary>
+        private static T Find<T>(string name, Type handler = null) where T : Behaviour
         {
             if (string.IsNullOrEmpty(name)) return null;
-            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.isActiveAndEnabled && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal)));
+            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.isActiveAndEnabled && (handler == null || handler.IsInstanceOfType(c))
+                && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal)));
         }
 
         private void Click(string name)
@@ -115,11 +121,14 @@ namespace PlayerHost
             {
                 if (!button.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
                 button.OnPointerClick(null);
+                Pointer<IPointerClickHandler>(button.gameObject, h => h.OnPointerClick(new PointerEventData(null)));
                 Engine.Step();
                 return;
             }
             var toggle = Find<UnityEngine.UI.Toggle>(name);
             if (toggle != null) { Toggle(name, null); return; }
+            var area = Find<MonoBehaviour>(name, typeof(IPointerClickHandler));
+            if (area != null) { Pointer<IPointerClickHandler>(area.gameObject, h => h.OnPointerClick(new PointerEventData(null))); Engine.Step(); return; }
             _out.WriteLine("no active button named " + (name ?? "(none)"));
         }
 
@@ -141,6 +150,34 @@ namespace PlayerHost
             if (!field.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
             field.Type(text ?? string.Empty);
             Engine.Step();
+        }
+
+        private void Slide(string name, string value)
+        {
+            var slider = Find<Slider>(name);
+            float v;
+            if (slider == null) { _out.WriteLine("no active slider named " + (name ?? "(none)")); return; }
+            if (value == null || !float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) { _out.WriteLine("slide needs a value"); return; }
+            if (!slider.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
+            slider.value = v;
+            Engine.Step();
+        }
+
+        private void Drag(string name, string dx)
+        {
+            var area = Find<MonoBehaviour>(name, typeof(IDragHandler));
+            float x;
+            if (area == null) { _out.WriteLine("no active object to drag named " + (name ?? "(none)")); return; }
+            if (dx == null || !float.TryParse(dx, NumberStyles.Float, CultureInfo.InvariantCulture, out x)) { _out.WriteLine("drag needs a distance"); return; }
+            Pointer<IDragHandler>(area.gameObject, h => h.OnDrag(new PointerEventData(null) { delta = new Vector2(x, 0f), dragging = true }));
+            Engine.Step();
+        }
+
+        /// <summary>A pointer event reaches every handler of its kind on the object, as the event
+        /// system sends it.</summary>
+        private static void Pointer<T>(GameObject target, Action<T> send) where T : class
+        {
+            foreach (var handler in target.GetComponents<MonoBehaviour>().OfType<T>().ToArray()) send(handler);
         }
 
         private void Key(string name)

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.UI.ScrollRect: a scroll view that keeps its content, its scroll
 // position (normalized, 0 to 1) and its velocity. Setting a position moves the content by that
-// part of the size it has beyond the view, as a drag would.
+// part of the size it has beyond the view, as a drag would, and raises onValueChanged.
+using System;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -15,6 +17,11 @@ namespace UnityEngine.UI
         public bool vertical = true;
 
         public Vector2 velocity { get; set; }
+
+        [Serializable]
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         /// <summary>The scrolled child; a scene links it, so one is made when none was.</summary>
         public RectTransform content
@@ -41,6 +48,7 @@ namespace UnityEngine.UI
                 var pos = content.anchoredPosition;
                 pos.x = -Hidden(0) * _horizontal;
                 content.anchoredPosition = pos;
+                onValueChanged.Invoke(new Vector2(_horizontal, _vertical));
             }
         }
 
@@ -53,6 +61,7 @@ namespace UnityEngine.UI
                 var pos = content.anchoredPosition;
                 pos.y = Hidden(1) * (1f - _vertical);
                 content.anchoredPosition = pos;
+                onValueChanged.Invoke(new Vector2(_horizontal, _vertical));
             }
         }
 
