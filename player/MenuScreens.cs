@@ -39,15 +39,18 @@ namespace PlayerHost
             view.ContainerCustomCurCatName = Localized(custom, "ContainerCustomCurCatName", "");
             view.ContainerCustomSubCatSlash = Inspector.Child(custom, "ContainerCustomSubCatSlash", false);
             view.ContainerCustomSubCatName = Localized(custom, "ContainerCustomSubCatName", "");
-            foreach (var name in new[] { "BtnOptions", "BtnMenu" })
-                Inspector.Child(hud, name, true, typeof(Button), typeof(UIAudioTrigger));
+            view.SettingsButton = Inspector.Child(hud, "SettingsButton", true);
+            Inspector.Child(view.SettingsButton, "BtnOptions", true, typeof(Button), typeof(UIAudioTrigger));
+            Inspector.Child(hud, "BtnMenu", true, typeof(Button), typeof(UIAudioTrigger));
             Inspector.Set(view, "notificationPanel", Notices(hud));
 
             var sidebar = Inspector.Child(root, "Sidebar", false, typeof(SidebarMenuView), typeof(SidebarMenuController));
             Inspector.Set(sidebar.GetComponent<SidebarMenuView>(), "btnReplayKit", Inspector.Child(sidebar, "BtnReplayKit", true, typeof(Button)));
 
             Inspector.Set(view, "optionsController", Options(root));
-            new GameObject("Background", typeof(BackgroundView), typeof(BackgroundController));
+            var background = new GameObject("Background", typeof(BackgroundView), typeof(BackgroundController)).GetComponent<BackgroundView>();
+            foreach (var canvas in new[] { "canvasHome", "canvasEquipment", "canvasCommon", "canvasMainPage" })
+                Inspector.Set(background, "_" + canvas, Inspector.Child(background.gameObject, canvas, canvas == "canvasHome"));
 
             var home = hud.transform.Find("Home").gameObject;
             Inspector.Set(home.GetComponent<HomeController>(), "characterSwipeForRotation", Inspector.Child(home, "CharacterArea", true, typeof(CharacterSwipeForRotation)).GetComponent<CharacterSwipeForRotation>());
@@ -96,6 +99,8 @@ namespace PlayerHost
             var notification = Inspector.Child(main.gameObject, "Notification", true, typeof(ToggleButton), typeof(Button)).GetComponent<ToggleButton>();
             Inspector.Set(notification, "allowSwitchOff", true);
             Inspector.Set(notification, "parentAsToggleGroup", false);
+            Inspector.Set(notification, "isOnState", Localized(notification.gameObject, "On", "title_on").gameObject);
+            Inspector.Set(notification, "isOffState", Localized(notification.gameObject, "Off", "title_off").gameObject);
             notification.GetComponent<Button>().onClick.AddListener(notification.Toggle);
             Inspector.Set(main, "notification", notification);
             Inspector.Set(main, "btnRestorePurchases", Inspector.Child(main.gameObject, "BtnRestorePurchases", true, typeof(Button)).GetComponent<Button>());
@@ -129,10 +134,11 @@ namespace PlayerHost
             Page<OptionsInfoView, OptionsInfoController>(hub, "OptionsInfo");
 
             var language = Page<OptionsLanguageView, OptionsLanguageController>(hub, "OptionsLanguage");
-            Inspector.Set(language, "languageButtons", Languages.Select(l => new LanguageButton
+            Inspector.Set(language, "languageButtons", Languages.Select(l =>
             {
-                Language = l,
-                Toggle = Inspector.Child(language.gameObject, l, true, typeof(ToggleButton), typeof(Button)).GetComponent<ToggleButton>()
+                var toggle = Inspector.Child(language.gameObject, l, true, typeof(ToggleButton), typeof(Button)).GetComponent<ToggleButton>();
+                Inspector.Set(toggle, "isOnState", Mark(toggle.gameObject, "Selected", "\u2713", true));
+                return new LanguageButton { Language = l, Toggle = toggle };
             }).ToArray());
 
             foreach (var page in new MonoBehaviour[] { controls, sound, hub.transform.Find("OptionsInfo").GetComponent<OptionsInfoView>(), language })
