@@ -13,8 +13,9 @@ namespace PlayerHost
 {
     /// <summary>
     /// The user's typed commands: step the frame loop, act on what the screen shows (a button,
-    /// a toggle, an input field, a key), print the screen, send the app to the background and
-    /// back, raise a cheat detector, quit; a line it does not know goes to the in-game console.
+    /// a toggle, an input field, a slider, a swipe, a key), print the screen, send the app to the
+    /// background and back, raise a cheat detector, quit; a line it does not know goes to the
+    /// in-game console.
     /// A command that can't be done says so, and the loop goes on.
     /// </summary>
     public sealed class Commands
