@@ -25,10 +25,11 @@ namespace PlayerHost
     public static class MenuScreens
     {
         /// <summary>The languages of the language page, as the localisation table names them.</summary>
-        public static readonly string[] Languages = { "English", "Russian", "German", "French", "Spanish" };
+        private static readonly string[] Languages = { "English", "Russian", "German", "French", "Spanish" };
 
         public static void Build(GameObject root, GameObject hud, GameObject popups, GameObject preview)
         {
+            // The battle maps' list: the match loader shows the first one's preview.
             var connection = root.GetComponent<MainSceneConnection>();
             if (connection.m_scenes.Count == 0)
                 connection.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = "Battle", m_SceneName = "Battle" });
@@ -51,6 +52,8 @@ namespace PlayerHost
             var background = new GameObject("Background", typeof(BackgroundView), typeof(BackgroundController)).GetComponent<BackgroundView>();
             foreach (var canvas in new[] { "canvasHome", "canvasEquipment", "canvasCommon", "canvasMainPage" })
                 Inspector.Set(background, "_" + canvas, Inspector.Child(background.gameObject, canvas, canvas == "canvasHome"));
+            foreach (var name in new[] { "EquipmentShow", "CommonShow", "HomeShow", "MainPageShow", "HideAll" })
+                Inspector.Child(background.gameObject, name, false); // the screens call these; the canvas has no buttons
 
             var home = hud.transform.Find("Home").gameObject;
             Inspector.Set(home.GetComponent<HomeController>(), "characterSwipeForRotation", Inspector.Child(home, "CharacterArea", true, typeof(CharacterSwipeForRotation)).GetComponent<CharacterSwipeForRotation>());
