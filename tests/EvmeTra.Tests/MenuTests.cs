@@ -65,27 +65,6 @@ namespace EvmeTra.Tests
             return (int)(utc - new DateTime(1970, 1, 1)).TotalSeconds;
         }
 
-        // ---------------------------------------------------------------- C3. home
-
-        [Fact]
-        public void HomeButtonsOpenTheirScreensAndPopupsAndBackReturnsHome()
-        {
-            using (var g = Menu())
-            {
-                g.Do("click BtnWhatIsNew");
-                Assert.Contains("PopupWhatIsNew", g.Screen());
-                g.Do("click PopupWhatIsNew/BtnClose");
-                g.Do("click BtnFriends");
-                Assert.True(Shown("FriendsController"));
-                Assert.False(Shown("Home"));
-                g.Do("key Escape");
-                Assert.False(Shown("FriendsController"));
-                Assert.True(Shown("Home"));
-                g.Do("click Home/BtnDailyBonus");
-                Assert.Contains("PopupDailyBonusView", g.Screen());
-            }
-        }
-
         // ---------------------------------------------------------------- C2. the HUD
 
         [Fact]
@@ -111,6 +90,27 @@ namespace EvmeTra.Tests
                 Assert.DoesNotContain("ContainerCustomCurCatName", screen);
                 Assert.Contains("EquipmentBtn [button]", screen);
                 Assert.Empty(Engine.Exceptions);
+            }
+        }
+
+        // ---------------------------------------------------------------- C3. home
+
+        [Fact]
+        public void HomeButtonsOpenTheirScreensAndPopupsAndBackReturnsHome()
+        {
+            using (var g = Menu())
+            {
+                g.Do("click BtnWhatIsNew");
+                Assert.Contains("PopupWhatIsNew", g.Screen());
+                g.Do("click PopupWhatIsNew/BtnClose");
+                g.Do("click BtnFriends");
+                Assert.True(Shown("FriendsController"));
+                Assert.False(Shown("Home"));
+                g.Do("key Escape");
+                Assert.False(Shown("FriendsController"));
+                Assert.True(Shown("Home"));
+                g.Do("click Home/BtnDailyBonus");
+                Assert.Contains("PopupDailyBonusView", g.Screen());
             }
         }
 
@@ -179,6 +179,21 @@ namespace EvmeTra.Tests
                 Assert.Contains("countdown \"00:00:01\"", g.Screen());
                 g.Do("wait 3");
                 Assert.Equal("Tutorial", SceneManager.GetActiveScene().name);
+            }
+        }
+
+        [Fact]
+        public void GameModeSwitchShowsTheGameModeLoaderAcrossTheSceneReload()
+        {
+            using (var g = Menu("{\"CurrentLevel\":7}"))
+            {
+                g.Do("click GameModeBtn");
+                Assert.True(Shown("LoadingGameModeStart"));
+                g.Do("wait 3");
+                Assert.True(Shown("LoadingGameModeEnd"));
+                Assert.True(PlayFabManager.Instance.PlayerSettings.Tournament.TournamentMode);
+                g.Do("wait 8");
+                Assert.False(Shown("LoadingGameModeEnd"));
             }
         }
 
@@ -289,6 +304,7 @@ namespace EvmeTra.Tests
                 Assert.True(popup.ItemsDailyBonus[3].View.FX.activeSelf);
                 g.Do("wait 1");
                 Assert.Contains("ArrowLeft \"<\"", g.Screen());
+                Backend.FailNext("dailyBonus"); // the grant asked again once the streak is saved
                 g.Do("click BtnClaim");
                 g.Do("wait 1");
                 Assert.Equal(580, Backend.Current.Currencies["CS"]);
@@ -319,16 +335,11 @@ namespace EvmeTra.Tests
         // ---------------------------------------------------------------- M. options
 
         [Fact]
-        public void OptionsMainPageOpensInfoSendsSupportMailAndTermsAndCloses()
+        public void OptionsMainPageSendsSupportMailAndTermsAndCloses()
         {
             using (var g = Menu())
             {
                 g.Do("click BtnOptions");
-                g.Do("click BtnOptionsInfo");
-                Assert.True(Shown("OptionsInfo"));
-                Assert.False(Shown("OptionsMain"));
-                g.Do("click OptionsInfo/BtnBack");
-                Assert.True(Shown("OptionsMain"));
                 g.Do("click BtnCustomer");
                 var mail = Engine.OpenedUrls.Last();
                 Assert.StartsWith("mailto:support@support.example?subject=EvmeTra 1.0 support (EN, ", mail);
@@ -338,6 +349,21 @@ namespace EvmeTra.Tests
                 g.Do("click OptionsMain/BtnBack");
                 Assert.False(Shown("Options"));
                 Assert.True(Shown("Home"));
+            }
+        }
+
+        [Fact]
+        public void InfoPageTakesThePlaceOfTheMainPageUntilBack()
+        {
+            using (var g = Menu())
+            {
+                g.Do("click BtnOptions");
+                g.Do("click BtnOptionsInfo");
+                Assert.True(Shown("OptionsInfo"));
+                Assert.False(Shown("OptionsMain"));
+                g.Do("click OptionsInfo/BtnBack");
+                Assert.True(Shown("OptionsMain"));
+                Assert.False(Shown("OptionsInfo"));
             }
         }
 
@@ -415,8 +441,9 @@ namespace EvmeTra.Tests
             {
                 using (var g = Menu(before: () => Application.systemLanguage = SystemLanguage.Spanish))
                 {
+                    g.Do("click BtnOptions");
+                    Assert.Contains("ContainerCustomCurCatName \"Ajustes\"", g.Screen());
                     var l = Localization.Instance;
-                    Assert.Equal("Spanish", l.Language);
                     Assert.Equal("es_ES", l.Locale);
                     Assert.Equal("no_such_key", l.GetValueByKey("no_such_key"));
                     Assert.Equal("x", Localization.GetValue("no_such_key", "x"));
