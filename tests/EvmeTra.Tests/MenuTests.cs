@@ -100,6 +100,8 @@ namespace EvmeTra.Tests
         {
             using (var g = Menu())
             {
+                Assert.Contains("BtnDeaditesMode [button, off]", g.Screen());
+                Assert.DoesNotContain("GameModeInactiveBtn", g.Screen());
                 g.Do("click BtnWhatIsNew");
                 Assert.Contains("PopupWhatIsNew", g.Screen());
                 g.Do("click PopupWhatIsNew/BtnClose");
@@ -111,6 +113,10 @@ namespace EvmeTra.Tests
                 Assert.True(Shown("Home"));
                 g.Do("click Home/BtnDailyBonus");
                 Assert.Contains("PopupDailyBonusView", g.Screen());
+            }
+            using (var g = Menu(more: a => a.Statistics["NumOfWins"] = 1))
+            {
+                Assert.Contains("BtnDeaditesMode [button]", g.Screen());
             }
         }
 
@@ -315,18 +321,20 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
-        public void BonusStreakRestartsAfterAMissedDayWaitsADayAndStartsAtDayZero()
+        public void BonusStreakRestartsAfterAMissedDayOrTheFourteenthWaitsADayAndStartsAtDayZero()
         {
-            foreach (var hoursAgo in new[] { 72, 12, -1 })
+            foreach (var streak in new[] { "5 50", "14 36", "5 12", "" })
             {
-                var bonus = hoursAgo < 0 ? "" : ",\"DailyBonus\":{\"Day\":5,\"TimeLastRequest\":" + Unix(DateTime.UtcNow.AddHours(-hoursAgo)) + "}";
+                var parts = streak.Split(' ');
+                var bonus = streak == "" ? "" : ",\"DailyBonus\":{\"Day\":" + parts[0] + ",\"TimeLastRequest\":" + Unix(DateTime.UtcNow.AddHours(-int.Parse(parts[1]))) + "}";
+                bool offered = streak != "" && parts[1] != "12";
                 using (var g = Menu("{\"CurrentLevel\":3" + bonus + "}"))
                 {
-                    Assert.Equal(hoursAgo == 72, Shown("PopupDailyBonusView"));
+                    Assert.Equal(offered, Shown("PopupDailyBonusView"));
                     g.Do("click Home/BtnDailyBonus");
-                    Assert.Equal(hoursAgo == 72, Popup<PopupDailyBonusView>().ClaimBtn.IsInteractable());
-                    if (hoursAgo == 72) Assert.True(Popup<PopupDailyBonusView>().ItemsDailyBonus[0].View.FX.activeSelf);
-                    if (hoursAgo < 0) Assert.Contains("\"DailyBonus\":{\"TimeLastRequest\":0,\"Day\":0}", Backend.Current.Data["Progress"].Value);
+                    Assert.Equal(offered, Popup<PopupDailyBonusView>().ClaimBtn.IsInteractable());
+                    if (offered) Assert.True(Popup<PopupDailyBonusView>().ItemsDailyBonus[0].View.FX.activeSelf);
+                    if (streak == "") Assert.Contains("\"DailyBonus\":{\"TimeLastRequest\":0,\"Day\":0}", Backend.Current.Data["Progress"].Value);
                     Assert.Equal(500, Backend.Current.Currencies["CS"]);
                 }
             }
