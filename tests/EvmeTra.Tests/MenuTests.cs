@@ -376,9 +376,9 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
-        public void ControlsPageSavesSensitivityAndSwitchesAndRestoresDefaults()
+        public void ControlsPageSavesSensitivityAndSwitchesRestoresDefaultsAndShowsTheGamepad()
         {
-            using (var g = Menu())
+            using (var g = Menu(before: () => UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.IsGamePadConnected = true))
             {
                 var input = EvmeTra.App.AppController.Instance.Model.InputSettings;
                 g.Do("click BtnOptions");
@@ -392,6 +392,8 @@ namespace EvmeTra.Tests
                 g.Do("click OptionsControls/BtnDefault");
                 Assert.True(input.AutoAim);
                 Assert.Equal(50f, PlayerPrefs.GetFloat("sensitiveX"));
+                g.Do("click BtnGamepadPreview");
+                Assert.True(Shown("PopupGamepadControls"));
             }
         }
 
