@@ -17,11 +17,12 @@ using UnityEngine.UI;
 namespace PlayerHost
 {
     /// <summary>The menu scene's HUD parts and the screens it opens, as the scene holds them: the
-    /// HUD's category header and notice panel, the sidebar, the options hub with its pages as
-    /// children, the background canvases, the character's swipe area and camera, the daily-bonus
-    /// tiles and the what's-new close button. Each sets what the inspector sets where the code
-    /// needs it: the texts that carry a localisation key, the sliders' ranges and handlers, the
-    /// arrows of an on/off row, the language list.</summary>
+    /// HUD's category header, notice panel and click sounds, the home page's switched buttons, the
+    /// sidebar, the options hub with its pages as children, the background canvases, the
+    /// character's swipe area and camera, the daily-bonus tiles and the what's-new close button.
+    /// Each sets what the inspector sets where the code needs it: the texts that carry a
+    /// localisation key, the sliders' ranges and handlers, the arrows of an on/off row, the
+    /// language list.</summary>
     public static class MenuScreens
     {
         /// <summary>The languages of the language page, as the localisation table names them.</summary>
