@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -12,8 +13,9 @@ namespace PlayerHost
 {
     /// <summary>
     /// The user's typed commands: step the frame loop, act on what the screen shows (a button,
-    /// a toggle, an input field, a key), print the screen, send the app to the background and
-    /// back, raise a cheat detector, quit; a line it does not know goes to the in-game console.
+    /// a toggle, an input field, a slider, a swipe, a key), print the screen, send the app to the
+    /// background and back, raise a cheat detector, quit; a line it does not know goes to the
+    /// in-game console.
     /// A command that can't be done says so, and the loop goes on.
     /// </summary>
     public sealed class Commands
@@ -53,6 +55,8 @@ namespace PlayerHost
                 case "click": Click(arg == null ? null : (rest == null ? arg : arg + " " + rest)); break;
                 case "toggle": Toggle(arg, rest); break;
                 case "type": Type(arg, rest); break;
+                case "slide": Slide(arg, rest); break;
+                case "drag": Drag(arg, rest); break;
                 case "key": Key(arg); break;
                 case "screen": _out.Write(Screen()); break;
                 case "cheat":
@@ -77,6 +81,8 @@ namespace PlayerHost
             _out.WriteLine("click NAME[#N]      tap the button (or toggle) on the (Nth) object named NAME");
             _out.WriteLine("toggle NAME [on|off] switch the toggle named NAME");
             _out.WriteLine("type NAME TEXT      type TEXT into the input field named NAME");
+            _out.WriteLine("slide NAME VALUE    move the slider named NAME to VALUE");
+            _out.WriteLine("drag NAME DX        drag across the object named NAME by DX pixels");
             _out.WriteLine("key KEY             press a key (Escape, J, ...)");
             _out.WriteLine("screen              print the active scene: active objects and their texts");
             _out.WriteLine("pause / resume      send the app to the background / bring it back");
@@ -101,15 +107,16 @@ namespace PlayerHost
         }
 
         /// <summary>The active object that the name (or the end of its path) names, holding a
-        /// component of the type; "NAME#N" is the Nth of them (cards cloned from one template
-        /// share their names).</summary>
-        private static T Find<T>(string name) where T : Behaviour
+        /// component of the type (one that handles the pointer event, when named); "NAME#N" is
+        /// the Nth of them (cards cloned from one template share their names).</summary>
+        private static T Find<T>(string name, Type handler = null) where T : Behaviour
         {
             if (string.IsNullOrEmpty(name)) return null;
             int hash = name.LastIndexOf('#'), n;
             if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out n) || n < 1) n = 1;
             else name = name.Substring(0, hash);
-            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal))).Skip(n - 1).FirstOrDefault();
+            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled && (handler == null || handler.IsInstanceOfType(c))
+                && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal))).Skip(n - 1).FirstOrDefault();
         }
 
         private void Click(string name)
@@ -119,11 +126,14 @@ namespace PlayerHost
             {
                 if (!button.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
                 button.OnPointerClick(null);
+                Pointer<IPointerClickHandler>(button.gameObject, h => h.OnPointerClick(new PointerEventData(null)));
                 Engine.Step();
                 return;
             }
             var toggle = Find<UnityEngine.UI.Toggle>(name);
             if (toggle != null) { Toggle(name, null); return; }
+            var area = Find<MonoBehaviour>(name, typeof(IPointerClickHandler));
+            if (area != null) { Pointer<IPointerClickHandler>(area.gameObject, h => h.OnPointerClick(new PointerEventData(null))); Engine.Step(); return; }
             _out.WriteLine("no active button named " + (name ?? "(none)"));
         }
 
@@ -145,6 +155,34 @@ namespace PlayerHost
             if (!field.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
             field.Type(text ?? string.Empty);
             Engine.Step();
+        }
+
+        private void Slide(string name, string value)
+        {
+            var slider = Find<Slider>(name);
+            float v;
+            if (slider == null) { _out.WriteLine("no active slider named " + (name ?? "(none)")); return; }
+            if (value == null || !float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) { _out.WriteLine("slide needs a value"); return; }
+            if (!slider.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
+            slider.value = v;
+            Engine.Step();
+        }
+
+        private void Drag(string name, string dx)
+        {
+            var area = Find<MonoBehaviour>(name, typeof(IDragHandler));
+            float x;
+            if (area == null) { _out.WriteLine("no active object to drag named " + (name ?? "(none)")); return; }
+            if (dx == null || !float.TryParse(dx, NumberStyles.Float, CultureInfo.InvariantCulture, out x)) { _out.WriteLine("drag needs a distance"); return; }
+            Pointer<IDragHandler>(area.gameObject, h => h.OnDrag(new PointerEventData(null) { delta = new Vector2(x, 0f), dragging = true }));
+            Engine.Step();
+        }
+
+        /// <summary>A pointer event reaches every handler of its kind on the object, as the event
+        /// system sends it.</summary>
+        private static void Pointer<T>(GameObject target, Action<T> send) where T : class
+        {
+            foreach (var handler in target.GetComponents<MonoBehaviour>().OfType<T>().ToArray()) send(handler);
         }
 
         private void Key(string name)

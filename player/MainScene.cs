@@ -57,6 +57,7 @@ namespace PlayerHost
             Inspector.Child(playFab, "PlayFabStore", true, typeof(PlayFabStore));
             Inspector.Child(playFab, "PlayFabGameService", true, typeof(PlayFabGameService));
             ShopScreens.Build(root, hud, home);
+            MenuScreens.Build(root, hud, popups, preview);
         }
 
         /// <summary>The 3D character preview: the character and the anchors the menu screens move

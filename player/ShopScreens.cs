@@ -16,8 +16,6 @@ namespace PlayerHost
     {
         public static void Build(GameObject root, GameObject hud, GameObject home)
         {
-            Inspector.Child(root, "Background", true, typeof(BackgroundView), typeof(BackgroundController));
-
             var store = Inspector.Child(hud, "StoreMainPage", false, typeof(StoreMainPageView), typeof(StoreMainPageController));
             var focus = Inspector.Child(store, "InFocus", true, typeof(InFocusView), typeof(InFocusController));
             Localized(focus.GetComponent<InFocusView>(), "_name", "_desc");
