@@ -53,6 +53,7 @@ namespace PlayerHost
                 case "click": Click(arg == null ? null : (rest == null ? arg : arg + " " + rest)); break;
                 case "toggle": Toggle(arg, rest); break;
                 case "type": Type(arg, rest); break;
+                case "slide": Slide(arg, rest); break;
                 case "key": Key(arg); break;
                 case "screen": _out.Write(Screen()); break;
                 case "cheat":
@@ -77,6 +78,7 @@ namespace PlayerHost
             _out.WriteLine("click NAME          tap the button (or toggle) on the object named NAME");
             _out.WriteLine("toggle NAME [on|off] switch the toggle named NAME");
             _out.WriteLine("type NAME TEXT      type TEXT into the input field named NAME");
+            _out.WriteLine("slide NAME VALUE    drag the slider named NAME to VALUE");
             _out.WriteLine("key KEY             press a key (Escape, J, ...)");
             _out.WriteLine("screen              print the active scene: active objects and their texts");
             _out.WriteLine("pause / resume      send the app to the background / bring it back");
@@ -101,11 +103,14 @@ namespace PlayerHost
         }
 
         /// <summary>The active object that the name (or the end of its path) names, holding a
-        /// component of the type.</summary>
+        /// component of the type; NAME#N is the N-th of them (rows made from one prefab).</summary>
         private static T Find<T>(string name) where T : Behaviour
         {
             if (string.IsNullOrEmpty(name)) return null;
-            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.isActiveAndEnabled && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal)));
+            int hash = name.LastIndexOf('#'), n;
+            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out n) || n < 1) n = 1;
+            else name = name.Substring(0, hash);
+            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal))).Skip(n - 1).FirstOrDefault();
         }
 
         private void Click(string name)
@@ -140,6 +145,17 @@ namespace PlayerHost
             if (field == null) { _out.WriteLine("no active input field named " + (name ?? "(none)")); return; }
             if (!field.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
             field.Type(text ?? string.Empty);
+            Engine.Step();
+        }
+
+        private void Slide(string name, string value)
+        {
+            var slider = Find<Slider>(name);
+            float v;
+            if (slider == null) { _out.WriteLine("no active slider named " + (name ?? "(none)")); return; }
+            if (!slider.IsInteractable()) { _out.WriteLine(name + " is not interactable"); return; }
+            if (value == null || !float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) { _out.WriteLine("slide needs a value"); return; }
+            slider.value = v;
             Engine.Step();
         }
 

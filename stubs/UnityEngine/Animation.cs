@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine's animation types: Animator, AnimatorStateInfo, RuntimeAnimatorController,
 // the legacy Animation component and AnimationCurve. Nothing is animated: the controllers' state
 // graphs are assets that are not rebuilt, so an Animator keeps the parameters the code sets and
-// reports each layer in its default state.
+// reports each layer in its default state. A clip's animation event is named by the scene
+// builder, as the controller asset holds it: the trigger that plays the clip sends the event's
+// message to the object on a later frame.
 using System;
 using System.Collections.Generic;
 
@@ -21,7 +23,18 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { _values[name] = value; }
         public void SetInteger(string name, int value) { _values[name] = value; }
         public void SetBool(string name, bool value) { _values[name] = value ? 1f : 0f; }
-        public void SetTrigger(string name) { _triggers.Add(name); }
+        private readonly Dictionary<string, string> _clipEvents = new Dictionary<string, string>();
+
+        /// <summary>The clip that the trigger plays calls the method (an animation event).</summary>
+        public void AddClipEvent(string trigger, string methodName) { _clipEvents[trigger] = methodName; }
+
+        public void SetTrigger(string name)
+        {
+            _triggers.Add(name);
+            string method;
+            if (_clipEvents.TryGetValue(name, out method))
+                StandIn.Engine.Post(() => { if (this != null) SendMessage(method, SendMessageOptions.DontRequireReceiver); });
+        }
         public void ResetTrigger(string name) { _triggers.Remove(name); }
         public float GetFloat(string name) { float v; return _values.TryGetValue(name, out v) ? v : 0f; }
         public int GetInteger(string name) { return (int)GetFloat(name); }
