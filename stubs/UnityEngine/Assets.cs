@@ -53,6 +53,11 @@ namespace UnityEngine
             return Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         }
 
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = color;
+        }
+
         /// <summary>Copies from the screen, where nothing is drawn: the area turns black.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
         {
