@@ -103,14 +103,17 @@ namespace PlayerHost
         }
 
         /// <summary>The active object that the name (or the end of its path) names, holding a
-        /// component of the type; NAME#N is the N-th of them (rows made from one prefab).</summary>
+        /// component of the type; NAME#N is the N-th of them on the screen, from the top (rows
+        /// made from one prefab).</summary>
         private static T Find<T>(string name) where T : Behaviour
         {
             if (string.IsNullOrEmpty(name)) return null;
             int hash = name.LastIndexOf('#'), n;
-            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out n) || n < 1) n = 1;
-            else name = name.Substring(0, hash);
-            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal))).Skip(n - 1).FirstOrDefault();
+            Func<T, bool> named = c => c.isActiveAndEnabled && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal));
+            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out n) || n < 1)
+                return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(named);
+            name = name.Substring(0, hash);
+            return Engine.Roots().SelectMany(r => r.GetComponentsInChildren<T>()).Where(named).Skip(n - 1).FirstOrDefault();
         }
 
         private void Click(string name)

@@ -113,7 +113,7 @@ namespace EvmeTra.UI.Menu.PlayerProfile
             }
         }
         /// <summary>
-        /// Rank is 1-based; callers pass the zero-based leaderboard position plus one. Ranks 1 to 3
+        /// Rank is 1-based. Ranks 1 to 3
         /// get their own badges, 4 to 25 show the number, above 25 a percentage, and 0 or less
         /// shows "none".
         /// </summary>
@@ -220,9 +220,9 @@ namespace EvmeTra.UI.Menu.PlayerProfile
                     }
                     UpdateOnlineStatus(playerInfo.onlineStatus);
                     UpdateLeague(playerInfo.rating);
-                    // playerInfo.rank is zero-based, while SetLeaderboardRank treats 0 as "no
-                    // rank", hence the + 1.
-                    SetLeaderboardRank(playerInfo.rank + 1, playerInfo.rating, playerInfo.rating100);
+                    // playerInfo.rank is 1-based with 0 for an unranked player, as the own profile
+                    // reads it.
+                    SetLeaderboardRank(playerInfo.rank, playerInfo.rating, playerInfo.rating100);
 
                     AvatarUrl = playerInfo.titleInfo.AvatarUrl;
                     if (!string.IsNullOrEmpty(AvatarUrl))
