@@ -160,6 +160,8 @@ namespace EvmeTra.UI.Menu.Popups.PlayerName
             else if(!available)
             {
                 inputField.text = PlayFabDisplayName;
+                // Applied again for the name shown now, so the buttons stay off on the current name.
+                ChangingNickname = false;
             }
         }
 
