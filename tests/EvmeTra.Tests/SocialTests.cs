@@ -17,14 +17,15 @@ namespace EvmeTra.Tests
     {
         // ---------------------------------------------------------------- helpers
 
-        /// <summary>The menu of Falcon, a returning level-7 player with no rating yet, after the
-        /// start; the setup runs on the back-end before it.</summary>
+        /// <summary>The menu of Falcon, a returning level-7 player with no rating yet who has seen
+        /// this version's news, after the start; the setup runs on the back-end before it.</summary>
         private static Game Menu(Action<Account> setup = null)
         {
             var g = new Game(() =>
             {
                 PlayerPrefs.SetInt("TutorialComplete", 1);
                 PlayerPrefs.SetInt("DAndDGDPRIsRead", 1);
+                PlayerPrefs.SetString("LatestVersionPopupWhatIsNewShow", Application.version);
                 var a = Backend.AddAccount("Falcon");
                 a.Logins["Google"] = "standin-server-auth-code-1";
                 a.Data["Progress"] = Data("{\"CurrentLevel\":7,\"Experience\":6100,\"TrainingCompleted\":true}");
@@ -171,7 +172,6 @@ namespace EvmeTra.Tests
         {
             using (var g = Menu(a => NewLeague(a, false)))
             {
-                g.Do("key Escape");
                 g.Do("wait 3");
                 var popup = Shown(g, "PopupNewLeagueView");
                 Assert.Contains("bigTitle \"Silver\"", popup);
@@ -189,7 +189,6 @@ namespace EvmeTra.Tests
         {
             using (var g = Menu(a => { NewLeague(a, false); Backend.FailNext("addLeagueCrateItems"); }))
             {
-                g.Do("key Escape");
                 g.Do("wait 3");
                 g.Do("click TapToOpen");
                 g.Do("wait 2");
@@ -198,7 +197,6 @@ namespace EvmeTra.Tests
             }
             using (var g = Menu(a => NewLeague(a, true)))
             {
-                g.Do("key Escape");
                 g.Do("wait 3");
                 Assert.DoesNotContain("PopupNewLeagueView", g.Screen());
             }
