@@ -107,16 +107,19 @@ namespace PlayerHost
         }
 
         /// <summary>The active object that the name (or the end of its path) names, holding a
-        /// component of the type (one that handles the pointer event, when named); "NAME#N" is
-        /// the Nth of them (cards cloned from one template share their names).</summary>
+        /// component of the type (one that handles the pointer event, when named); NAME#N is the
+        /// N-th of them on the screen, from the top (rows and cards made from one template share
+        /// their names).</summary>
         private static T Find<T>(string name, Type handler = null) where T : Behaviour
         {
             if (string.IsNullOrEmpty(name)) return null;
             int hash = name.LastIndexOf('#'), n;
-            if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out n) || n < 1) n = 1;
-            else name = name.Substring(0, hash);
-            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled && (handler == null || handler.IsInstanceOfType(c))
-                && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal))).Skip(n - 1).FirstOrDefault();
+            Func<T, bool> named = c => c.isActiveAndEnabled && (handler == null || handler.IsInstanceOfType(c))
+                && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal));
+            if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out n) || n < 1)
+                return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(named);
+            name = name.Substring(0, hash);
+            return Engine.Roots().SelectMany(r => r.GetComponentsInChildren<T>()).Where(named).Skip(n - 1).FirstOrDefault();
         }
 
         private void Click(string name)

@@ -58,6 +58,7 @@ namespace PlayerHost
             Inspector.Child(playFab, "PlayFabGameService", true, typeof(PlayFabGameService));
             ShopScreens.Build(root, hud, home);
             MenuScreens.Build(root, hud, popups, preview);
+            SocialScreens.Build(root);
         }
 
         /// <summary>The 3D character preview: the character and the anchors the menu screens move
