@@ -2,13 +2,16 @@ using System.Collections.Generic;
 using System.Linq;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
+using CytaVan.Core;
 using EvmeTra.Game.Player;
 using EvmeTra.UI.Common;
+using EvmeTra.UI.LeaderboardsTournament;
 using EvmeTra.UI.Menu;
 using EvmeTra.UI.Menu.Home;
 using EvmeTra.UI.Menu.MenuHud;
 using EvmeTra.UI.Menu.Popups.LostConnection;
 using EvmeTra.UI.Menu.Popups.PlayerName;
+using EvmeTra.UI.Menu.Shop;
 using EvmeTra.UI.Popups;
 using UnityEngine;
 using UnityEngine.UI;
@@ -43,6 +46,7 @@ namespace PlayerHost
             var preview = Preview();
             Inspector.Set(home.GetComponent<HomeView>(), "_characterMain", preview.transform.Find("CharacterMain").gameObject);
             Inspector.Set(home.GetComponent<HomeView>(), "_characterOnLevel", preview.transform.Find("Character").gameObject);
+            Tournament(popups, hud, home);
             var name = Inspector.Child(root, "PlayerNamePopup", false, typeof(PlayerNamePopupView), typeof(PlayerNamePopupController));
             Inspector.Set(name.GetComponent<PlayerNamePopupView>(), "signInButtonEnabledState", StateWith(name, "signInButtonEnabledState", "SignInButton"));
             connection._namePopupController = name.GetComponent<PlayerNamePopupController>();
@@ -76,6 +80,65 @@ namespace PlayerHost
             }
             Inspector.Set(switcher, "positions", positions);
             return preview;
+        }
+
+        /// <summary>The tournament parts: the home page's mode buttons and tournament panel (with
+        /// its prize preview), the tournament leaderboard screen with its rows, the controls
+        /// popup's button, the results popup's two answers, the prize row the rewards popup
+        /// copies and its count of the prize skins held.</summary>
+        private static void Tournament(GameObject popups, GameObject hud, GameObject home)
+        {
+            var view = home.GetComponent<HomeView>();
+            view.GameModeActiveButton = StateWith(home, "GameModeActiveButton", "GameModeBtn");
+            view.GameModeInactiveButton = StateWith(home, "GameModeInactiveButton", "GameModeInactiveBtn");
+            view.TournamentGO = Inspector.Child(home, "TournamentGO", false);
+            foreach (var button in new[] { "TournamentLeaderboardBtn", "TournamentInfoBtn", "TournamentRewardsBtn" })
+                Inspector.Child(view.TournamentGO, button, true);
+            var preview = Inspector.Child(view.TournamentGO, "TournamentRewardsSwitch", true, typeof(TournamentRewardsSwitch)).GetComponent<TournamentRewardsSwitch>();
+            Inspector.Set(preview, "TournamentRewardsTitle", Label(preview.gameObject, "TournamentRewardsTitle"));
+            Inspector.Child(preview.gameObject, "NextReward", true, typeof(Button)).GetComponent<Button>().onClick.AddListener(preview.NextItem);
+
+            // The menu's background canvas, on screen behind the screens that switch it.
+            new GameObject("BackgroundCanvas", typeof(BackgroundView), typeof(BackgroundController));
+            var board = Inspector.Child(hud, "LeaderboardsTournament", false, typeof(LeaderboardsTournamentView), typeof(LeaderboardsTournamentController));
+            var boardView = board.GetComponent<LeaderboardsTournamentView>();
+            Inspector.Set(boardView, "leaderboardItemMe", Row(board, "Me"));
+            var rows = Inspector.Child(board, "Rows", true);
+            boardView.LeaderboardItems = Enumerable.Range(1, 25).Select(i => Row(rows, "Row" + i)).ToList();
+            view.LeaderboardsTournamentController = board.GetComponent<LeaderboardsTournamentController>();
+
+            var controls = popups.transform.Find(nameof(PopupTournamentControlsView)).GetComponent<PopupTournamentControlsView>();
+            Inspector.Child(controls.gameObject, "GotIt", true, typeof(Button)).GetComponent<Button>().onClick.AddListener(controls.OnGotIt);
+            var completed = popups.transform.Find(nameof(PopupTournamentCompletedView)).GetComponent<PopupTournamentCompletedView>();
+            completed.ClaimButton = StateWith(completed.gameObject, "ClaimButton", "BtnClaim");
+            completed.GotItButton = StateWith(completed.gameObject, "GotItButton", "BtnGotIt");
+            var rewards = popups.transform.Find(nameof(PopupTournamentRewardsView)).gameObject;
+            var prize = Inspector.Child(rewards, "PrizeRow", false, typeof(TournamentRewardItemView), typeof(TournamentRewardItemController));
+            Inspector.Set(prize.GetComponent<TournamentRewardItemView>(), "_title", Label(prize, "Title"));
+            Inspector.Set(prize.GetComponent<TournamentRewardItemView>(), "_description", Label(prize, "Description"));
+            Inspector.Set(rewards.GetComponent<PopupTournamentRewardsView>(), "_rewardItemController", prize.GetComponent<TournamentRewardItemController>());
+            var skins = Inspector.Child(rewards, "TournamentSkins", true, typeof(TournamentRewardSkinItemView)).GetComponent<TournamentRewardSkinItemView>();
+            Inspector.Set(skins, "itemName", Label(skins.gameObject, "itemName").GetComponent<LocalizationTextUI>());
+        }
+
+        /// <summary>A tournament leaderboard row: each rank badge holds its number.</summary>
+        private static LeaderboardTournamentItem Row(GameObject parent, string name)
+        {
+            var row = Inspector.Child(parent, name, name == "Me", typeof(LeaderboardTournamentItem)).GetComponent<LeaderboardTournamentItem>();
+            var rank = new LeaderboardTournamentItem.RankInfo();
+            foreach (var field in typeof(LeaderboardTournamentItem.RankInfo).GetFields())
+            {
+                var badge = Inspector.Child(row.gameObject, "Rank" + field.Name, false);
+                field.SetValue(rank, new LeaderboardTournamentItem.RankInfoItem { GameObject = badge, Text = Inspector.Child(badge, "rank", true, typeof(Text)).GetComponent<Text>() });
+            }
+            Inspector.Set(row, "_RankInfo", rank);
+            return row;
+        }
+
+        /// <summary>A text whose key the localization turns into its words.</summary>
+        private static Text Label(GameObject parent, string name)
+        {
+            return Inspector.Child(parent, name, true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>();
         }
 
         /// <summary>A state object (hidden until the screen shows it) holding the named control.</summary>

@@ -75,10 +75,21 @@ namespace GameOn.StandIn
             lock (Gate) _service.SetSchedule(tournamentId, start, end);
         }
 
-        /// <summary>Another player enters the tournament and submits a score.</summary>
-        public static void AddScore(string tournamentId, string playerName, long score)
+        /// <summary>Another player enters the tournament and submits a score; with a token, the
+        /// player who signs in with it (one this service gave out on an earlier run).</summary>
+        public static void AddScore(string tournamentId, string playerName, long score, string token = null)
         {
-            lock (Gate) _service.AddScore(tournamentId, playerName, score);
+            lock (Gate) _service.AddScore(tournamentId, playerName, score, token);
+        }
+
+        /// <summary>Claims awarded prizes for the player of the session, as the game's server does
+        /// over HTTP; the reply's JSON body, or null when the service refuses.</summary>
+        public static string Claim(string apiKey, string sessionId, string[] awardedPrizeIds)
+        {
+            string body = Newtonsoft.Json.JsonConvert.SerializeObject(new { awardedPrizeIds = awardedPrizeIds });
+            Service.Reply reply;
+            lock (Gate) reply = _service.Handle("POST", "/prizes/claim", new System.Collections.Specialized.NameValueCollection(), apiKey, sessionId, body);
+            return reply.Status == 200 ? reply.Body : null;
         }
 
         private static int FreePort()

@@ -79,9 +79,10 @@ namespace GameOn.StandIn
         public Service()
         {
             long now = Now();
-            _prizes.Add(new Prize { Id = "prize-1", Title = "GameOnPrize1", Description = "First place" });
-            _prizes.Add(new Prize { Id = "prize-2", Title = "GameOnPrize2", Description = "Second and third places" });
-            _prizes.Add(new Prize { Id = "prize-3", Title = "GameOnPrize3", Description = "Places 4 to 25" });
+            // A prize's title names the game's prize container in the back-end's catalog.
+            _prizes.Add(new Prize { Id = "prize-1", Title = "gameon_container_1", Description = "First place" });
+            _prizes.Add(new Prize { Id = "prize-2", Title = "gameon_container_2", Description = "Second and third places" });
+            _prizes.Add(new Prize { Id = "prize-3", Title = "gameon_container_3", Description = "Places 4 to 25" });
             Seed("tournament-1", "Weekly Tournament", now - Day, now + 6 * Day, "{\"unlockedUniverses\":[0,1],\"gameMode\":\"FFA\"}");
             Seed("tournament-2", "Next Weekly Tournament", now + 7 * Day, now + 14 * Day, "{\"unlockedUniverses\":[1],\"gameMode\":\"TDM\"}");
         }
@@ -120,11 +121,12 @@ namespace GameOn.StandIn
             t.End = new DateTimeOffset(end.ToUniversalTime()).ToUnixTimeMilliseconds();
         }
 
-        public void AddScore(string tournamentId, string playerName, long score)
+        public void AddScore(string tournamentId, string playerName, long score, string token)
         {
             var t = FindTournament(tournamentId);
             if (t == null) throw new ArgumentException("No tournament " + tournamentId);
-            var player = new Player { Id = Guid.NewGuid().ToString("N"), Token = TokenPrefix + Guid.NewGuid().ToString("N"), Name = playerName };
+            if (token == null) token = TokenPrefix + Guid.NewGuid().ToString("N");
+            var player = new Player { Id = token.Substring(TokenPrefix.Length), Token = token, Name = playerName };
             _players.Add(player);
             var entry = new Entry { Player = player, Attempts = t.Attempts };
             t.Entries.Add(entry);

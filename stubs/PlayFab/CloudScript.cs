@@ -52,7 +52,7 @@ namespace PlayFab.StandIn
             ["getReward"] = GetReward,
             ["addFreeCurrency"] = (a, p) => { AddCurrencies(a, TitleJson("FreeCurrency") as JObject); Backend.Grant(a, "free_currency", 1, false); return true; },
             ["getTournamentSkin"] = TournamentSkin,
-            ["makeHTTPClaimPrizes"] = (a, p) => null, // the prizes are GameOn's: the server would claim them there
+            ["makeHTTPClaimPrizes"] = ClaimPrizes,
             // items
             ["addItem"] = (a, p) => { GrantKind(a, (string)p["container"], (string)p["itemId"], Int(p, "getCount"), Int(p, "gunId", -1)); return true; },
             ["addCrateItems"] = (a, p) => { GrantList(a, p); return true; },
@@ -395,6 +395,26 @@ namespace PlayFab.StandIn
             if (skin == null) return "";
             Backend.Grant(a, skin, 1, false);
             return skin;
+        }
+
+        /// <summary>Claims the awarded tournament prizes at the tournament service with the
+        /// player's session; each claimed prize names the game's prize container, whose items the
+        /// player gets, or 1500 gold for each one already held.</summary>
+        private static object ClaimPrizes(Account a, JObject p)
+        {
+            var ids = (p["prizesList"] as JArray ?? new JArray()).Select(x => (string)x).ToArray();
+            var reply = GameOn.StandIn.Server.Claim((string)p["sessionKey"], (string)p["sessionId"], ids);
+            if (reply == null) return null;
+            foreach (var prize in JObject.Parse(reply)["prizes"])
+            {
+                var box = Backend.Find((string)prize["prizeInfo"]);
+                foreach (var item in box == null || box.Container == null ? new List<string>() : box.Container.ItemContents)
+                {
+                    if (a.Inventory.Exists(i => i.ItemId == item)) Backend.AddCurrency(a, "GD", 1500);
+                    else Backend.Grant(a, item, 1, false);
+                }
+            }
+            return reply;
         }
 
         /// <summary>A pack of grenades or medkits (the catalog's "grenade_pack_big" or
