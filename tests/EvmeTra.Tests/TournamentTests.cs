@@ -14,7 +14,6 @@ using PlayFab.StandIn;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace EvmeTra.Tests
 {
@@ -23,8 +22,6 @@ namespace EvmeTra.Tests
     public class TournamentTests
     {
         private const string Token = "gameon-token-falcon";
-        private readonly ITestOutputHelper _out;
-        public TournamentTests(ITestOutputHelper o) { _out = o; }
 
         // ---------------------------------------------------------------- helpers
 
@@ -100,13 +97,6 @@ namespace EvmeTra.Tests
 
         private static JObject Saved(string key) { return JObject.Parse(Backend.Current.Data[key].Value); }
 
-        private void Dump(Game g)
-        {
-            _out.WriteLine(g.Screen());
-            foreach (var e in Engine.Exceptions) _out.WriteLine(e.ToString());
-            _out.WriteLine(g.Output.ToString());
-        }
-
         // ---------------------------------------------------------------- H1 client, H2 orchestration
 
         [Fact]
@@ -121,7 +111,6 @@ namespace EvmeTra.Tests
                 g.Do("click SignInButton");
                 g.Do("wait 4");
                 var screen = g.Screen();
-                Dump(g);
                 Assert.Contains("TournamentName \"Weekly Tournament\"", screen);
                 Assert.Contains("GameModeActiveLiveTime \"5d 23:59:", screen);
                 Assert.Contains("GameModeBtn [button]", screen);
@@ -186,6 +175,41 @@ namespace EvmeTra.Tests
             }
         }
 
+        /// <summary>The menu scene with its inspector's level list naming the battle map, which
+        /// loads empty here (the battle is another issue's).</summary>
+        private static void WithBattleMap()
+        {
+            Engine.RegisterScene(PlayerHost.Scenes.Main, 2, () =>
+            {
+                PlayerHost.MainScene.Build();
+                var menu = Engine.FindAll<MainSceneConnection>().Single();
+                menu.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = "Town", m_SceneName = "Battle_Town" });
+                menu.RoomTime = new[] { 300 };
+            });
+            Engine.RegisterScene("Battle_Town", 3, null);
+        }
+
+        [Fact]
+        public void BattleNowShowsTheControlsOnceThenEntersTheTournamentMatch()
+        {
+            using (var g = Start(() => { Returning(7, Playing()); WithBattleMap(); }))
+            {
+                Menu(g);
+                g.Do("click TournamentLeaderboardBtn");
+                g.Do("click BtnBattleNow");
+                Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentControlsView>());
+                g.Do("click GotIt");
+                Assert.Equal(0, PlayerPrefs.GetInt("showTournamentControlsInfo", 1));
+                Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Battle_Town", 30));
+                Assert.Equal("match-tournament-1", GameOnManager.currentMatchId);
+                Assert.Equal("FFA", (string)PhotonNetwork.room.CustomProperties["GameMode"]);
+                Assert.True((bool)PhotonNetwork.room.CustomProperties["Tournament"]);
+                g.Do("gomlist");
+                g.Do("step 3");
+                Assert.Contains("\"matchId\":\"match-tournament-1\",\"attemptsRemaining\":999", g.Output.ToString());
+            }
+        }
+
         // ---------------------------------------------------------------- H3 mode switch
 
         [Fact]
@@ -198,7 +222,6 @@ namespace EvmeTra.Tests
                 g.Do("click GameModeBtn");
                 g.Do("wait 8");
                 var screen = g.Screen();
-                Dump(g);
                 Assert.Contains("TournamentLeaderboardBtn [button]", screen);
                 Assert.Contains("BtnTournamentRewards [button]", screen);
                 Assert.Equal("tournament-1", (string)Saved("Tournament")["currentTournament"]);
@@ -242,7 +265,6 @@ namespace EvmeTra.Tests
             using (var g = Start(() => { Returning(7, Playing()); Scored(50, Enumerable.Range(1, 26).SelectMany(i => new object[] { "P" + i, 100 + i }).ToArray()); }))
             {
                 Menu(g);
-                _out.WriteLine(g.Screen());
                 Assert.Contains("leaderboardRankPercentText \"49\"", g.Screen());
                 g.Do("click TournamentLeaderboardBtn");
                 g.Do("wait 1");
@@ -299,7 +321,6 @@ namespace EvmeTra.Tests
                     Assert.True(Shown<EvmeTra.UI.Popups.PopupNewExperienceLevelView>());
                     g.Do("key Escape");
                     g.Do("wait 1");
-                    Dump(g);
                     Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentUnlockedView>());
                 }
             }
@@ -318,7 +339,6 @@ namespace EvmeTra.Tests
                 g.Do("click GameModeBtn");
                 g.Do("wait 2");
                 var screen = g.Screen();
-                Dump(g);
                 Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentLockedView>());
                 Assert.Contains("tournamentCurrentLevel \"3\"", screen);
                 Assert.Contains("tournamentRequiredLevel \"5\"", screen);
@@ -355,7 +375,6 @@ namespace EvmeTra.Tests
                 Assert.Contains("countdown \"00:00:0", g.Screen());
                 Until(start);
                 g.Do("wait 8");
-                Dump(g);
                 Assert.Equal("tournament-1", (string)Saved("Tournament")["currentTournament"]);
                 Assert.Contains("TournamentLeaderboardBtn [button]", g.Screen());
             }
@@ -364,12 +383,11 @@ namespace EvmeTra.Tests
         [Fact]
         public void InTheLastMinutesABattleIsRefusedWithTheTimeLeft()
         {
-            using (var g = Start(() => { Returning(7, Playing()); Server.SetSchedule("tournament-1", DateTime.Now.AddDays(-1), DateTime.Now.AddMinutes(5)); }))
+            using (var g = Start(() => { Returning(7, Playing()); WithBattleMap(); Server.SetSchedule("tournament-1", DateTime.Now.AddDays(-1), DateTime.Now.AddMinutes(5)); }))
             {
                 Menu(g);
                 g.Do("click TournamentLeaderboardBtn");
                 g.Do("click BtnBattleNow");
-                Dump(g);
                 Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentExpiredView>());
                 Assert.Contains("liveCountdown \"00:04:", g.Screen());
             }
@@ -378,7 +396,7 @@ namespace EvmeTra.Tests
         [Fact]
         public void AFinishedTournamentSendsThePlayerBackToCareerAndShowsTheResults()
         {
-            using (var g = Start(() => { Returning(7, Playing()); Scored(500, "Raven", 300); }))
+            using (var g = Start(() => { Returning(7, Playing()); WithBattleMap(); Scored(500, "Raven", 300); }))
             {
                 UntilSignedIn();
                 var end = DateTime.Now.AddSeconds(2);
@@ -390,7 +408,6 @@ namespace EvmeTra.Tests
                 Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentFinishedView>());
                 g.Do("click CareerBtn");
                 g.Do("wait 10");
-                Dump(g);
                 Assert.DoesNotContain("TournamentLeaderboardBtn", g.Screen());
                 Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentCompletedView>());
                 Assert.Equal("", (string)Saved("Tournament")["currentTournament"]);
@@ -408,7 +425,6 @@ namespace EvmeTra.Tests
             }))
             {
                 Menu(g);
-                Dump(g);
                 Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentCompletedView>());
                 var screen = Flat(g);
                 Assert.Contains("playerScore \"500\"", screen);
@@ -416,7 +432,6 @@ namespace EvmeTra.Tests
                 Assert.Equal("", (string)Saved("Tournament")["lastTournament"]);
                 g.Do("click BtnClaim");
                 g.Do("wait 2");
-                Dump(g);
                 Assert.True(Shown<CytaVan.UI.Menu.Shop.PopupYourRewardView>());
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "skin_weapon_38_chrome");
             }
@@ -431,7 +446,6 @@ namespace EvmeTra.Tests
             {
                 Menu(g);
                 g.Do("wait 2");
-                Dump(g);
                 Assert.True(Shown<CytaVan.UI.Menu.Shop.PopupYourRewardView>());
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "skin_weapon_1_gold");
                 Assert.Equal(0, (int)Saved("Tournament")["winsForSkins"]);
