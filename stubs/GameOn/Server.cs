@@ -75,6 +75,12 @@ namespace GameOn.StandIn
             lock (Gate) _service.SetSchedule(tournamentId, start, end);
         }
 
+        /// <summary>Sets the attempts a player who enters the tournament gets.</summary>
+        public static void SetAttempts(string tournamentId, int attempts)
+        {
+            lock (Gate) _service.SetAttempts(tournamentId, attempts);
+        }
+
         /// <summary>Another player enters the tournament and submits a score; with a token, the
         /// player who signs in with it (one this service gave out on an earlier run).</summary>
         public static void AddScore(string tournamentId, string playerName, long score, string token = null)

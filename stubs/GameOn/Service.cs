@@ -121,6 +121,13 @@ namespace GameOn.StandIn
             t.End = new DateTimeOffset(end.ToUniversalTime()).ToUnixTimeMilliseconds();
         }
 
+        public void SetAttempts(string tournamentId, int attempts)
+        {
+            var t = FindTournament(tournamentId);
+            if (t == null) throw new ArgumentException("No tournament " + tournamentId);
+            t.Attempts = attempts;
+        }
+
         public void AddScore(string tournamentId, string playerName, long score, string token)
         {
             var t = FindTournament(tournamentId);

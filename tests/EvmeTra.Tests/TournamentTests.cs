@@ -210,6 +210,27 @@ namespace EvmeTra.Tests
             }
         }
 
+        [Fact]
+        public void WithoutAttemptsLeftTheMatchIsNotEnteredAndTheMenuStays()
+        {
+            using (var g = Start(() =>
+            {
+                Returning(7, Playing());
+                WithBattleMap();
+                PlayerPrefs.SetInt("showTournamentControlsInfo", 0);
+                Server.SetAttempts("tournament-1", 0);
+            }))
+            {
+                Menu(g);
+                g.Do("click TournamentLeaderboardBtn");
+                g.Do("click BtnBattleNow");
+                g.Do("wait 3");
+                Assert.Contains("BattleNow() cannot enter the match.", g.Output.ToString());
+                Assert.Equal(PlayerHost.Scenes.Main, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                Assert.False(PhotonNetwork.inRoom);
+            }
+        }
+
         // ---------------------------------------------------------------- H3 mode switch
 
         [Fact]
@@ -232,6 +253,27 @@ namespace EvmeTra.Tests
                 Assert.DoesNotContain("TournamentLeaderboardBtn", g.Screen());
                 Assert.Equal("", (string)Saved("Tournament")["currentTournament"]);
                 Assert.Equal("tournament-1", (string)Saved("Tournament")["lastTournament"]);
+            }
+        }
+
+        [Fact]
+        public void ATournamentOfOtherUniversesMovesThePlayerToItsFirstOne()
+        {
+            var now = DateTime.Now;
+            using (var g = Start(() =>
+            {
+                Returning(7);
+                Server.SetSchedule("tournament-1", now.AddDays(-9), now.AddDays(-2));
+                Server.SetSchedule("tournament-2", now.AddDays(-1), now.AddDays(2));
+            }))
+            {
+                Menu(g);
+                g.Do("click GameModeBtn");
+                g.Do("wait 8");
+                Assert.Equal("1", Backend.Current.Data["CurrentLoadout"].Value);
+                Assert.Equal(1, PlayFabManager.Instance.PlayerSettings.CurrentLoadout);
+                Assert.Equal("tournament-2", (string)Saved("Tournament")["currentTournament"]);
+                Assert.Empty(Engine.Exceptions);
             }
         }
 
@@ -434,6 +476,31 @@ namespace EvmeTra.Tests
                 g.Do("wait 2");
                 Assert.True(Shown<CytaVan.UI.Menu.Shop.PopupYourRewardView>());
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "skin_weapon_38_chrome");
+            }
+        }
+
+        [Fact]
+        public void ResultsWithoutAPrizeOnlyCloseAndAFailedClaimIsTold()
+        {
+            var ended = "{\"currentTournament\":\"tournament-1\",\"dateEnd\":" + Ms(DateTime.Now.AddMinutes(-1)) + "}";
+            Action end = () => Server.SetSchedule("tournament-1", DateTime.Now.AddDays(-7), DateTime.Now.AddMinutes(-1));
+            using (var g = Start(() => { Returning(7, ended); Scored(50, Enumerable.Range(1, 25).SelectMany(i => new object[] { "P" + i, 100 + i }).ToArray()); end(); }))
+            {
+                Menu(g);
+                var screen = Flat(g);
+                Assert.Contains("GotItButton BtnGotIt [button]", screen);
+                Assert.DoesNotContain("BtnClaim", screen);
+                g.Do("click BtnGotIt");
+                Assert.False(Shown<EvmeTra.UI.Popups.PopupTournamentCompletedView>());
+            }
+            using (var g = Start(() => { Returning(7, ended); Scored(500); end(); }))
+            {
+                Menu(g);
+                Backend.FailNext("ExecuteCloudScript");
+                g.Do("click BtnClaim");
+                g.Do("wait 2");
+                Assert.Contains("Claim prizes fail", g.Screen());
+                Assert.DoesNotContain(Backend.Current.Inventory, i => i.ItemId == "skin_weapon_38_chrome");
             }
         }
 
