@@ -35,6 +35,7 @@ namespace EvmeTra.Tests
                     if (!f.FieldType.IsValueType) f.SetValue(null, null);
                 GameOnManager.currentMatchId = string.Empty;
                 GameOnManager.resultsInProcess = false;
+                typeof(EvmeTra.UI.Menu.Home.HomeController).GetField("showPopupGameMode", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
                 PlayerPrefs.SetInt("TutorialComplete", 1);
                 if (before != null) before();
             });
@@ -257,6 +258,21 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
+        public void OnALaterLaunchTheModePopupOffersTheRunningTournament()
+        {
+            using (var g = Start(() => { PlayerPrefs.SetInt("LaunchCount", 2); Returning(7); }))
+            {
+                g.Do("wait 9");
+                Assert.True(Shown<EvmeTra.UI.Popups.PopupGameModeView>());
+                var screen = Flat(g);
+                Assert.Contains("currentEventTimeText \"5d 23:59:", screen);
+                g.Do("click TournamentButton");
+                g.Do("wait 8");
+                Assert.Equal("tournament-1", (string)Saved("Tournament")["currentTournament"]);
+            }
+        }
+
+        [Fact]
         public void ATournamentOfOtherUniversesMovesThePlayerToItsFirstOne()
         {
             var now = DateTime.Now;
@@ -461,7 +477,7 @@ namespace EvmeTra.Tests
         {
             using (var g = Start(() =>
             {
-                Returning(7, "{\"currentTournament\":\"tournament-1\",\"dateEnd\":" + Ms(DateTime.Now.AddMinutes(-1)) + "}");
+                Returning(7, "{\"currentTournament\":\"tournament-1\",\"dateEnd\":" + Ms(DateTime.Now.AddMinutes(-1)) + "}").Statistics["TNM_BestScore"] = 500;
                 Scored(500, "Raven", 300);
                 Server.SetSchedule("tournament-1", DateTime.Now.AddDays(-7), DateTime.Now.AddMinutes(-1));
             }))
@@ -470,11 +486,14 @@ namespace EvmeTra.Tests
                 Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentCompletedView>());
                 var screen = Flat(g);
                 Assert.Contains("playerScore \"500\"", screen);
+                Assert.Contains("leaderboardRank1_100Text \"1\"", screen);
                 Assert.Contains("ClaimButton BtnClaim [button]", screen);
                 Assert.Equal("", (string)Saved("Tournament")["lastTournament"]);
+                Assert.Equal(0, Backend.Current.Statistics["TNM_BestScore"]);
                 g.Do("click BtnClaim");
                 g.Do("wait 2");
                 Assert.True(Shown<CytaVan.UI.Menu.Shop.PopupYourRewardView>());
+                Assert.Contains("RewardItemController(Clone)", g.Screen());
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "skin_weapon_38_chrome");
             }
         }
