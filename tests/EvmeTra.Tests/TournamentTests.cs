@@ -85,11 +85,9 @@ namespace EvmeTra.Tests
             g.Do("wait 1");
         }
 
-        private static T Popup<T>() where T : PopupView { return PopupManager.Instance.GetRegisteredPopup<T>(); }
-
         private static bool Shown<T>() where T : PopupView
         {
-            var p = Popup<T>();
+            var p = PopupManager.Instance.GetRegisteredPopup<T>();
             return p != null && p.gameObject.activeInHierarchy;
         }
 
@@ -247,6 +245,7 @@ namespace EvmeTra.Tests
                 Assert.Contains("TournamentLeaderboardBtn [button]", screen);
                 Assert.Contains("BtnTournamentRewards [button]", screen);
                 Assert.Equal("tournament-1", (string)Saved("Tournament")["currentTournament"]);
+                Assert.False((bool)Saved("Tournament")["isNeedShowPopupInfo"], "the info popup shows once");
                 Assert.Equal(Ms(GameOnManager.CurrentTournamentInfo.dateEnd), (double)Saved("Tournament")["dateEnd"], 0);
                 g.Do("key Escape");
                 g.Do("click GameModeBtn");
@@ -312,7 +311,7 @@ namespace EvmeTra.Tests
                 Assert.Contains("Row1 RankPosition1 rank \"1\" nickname \"Raven\" rating \"900\" Row2 RankPosition2 rank \"2\" nickname \"Falcon\" rating \"500\" "
                     + "Row3 RankPosition3 rank \"3\" nickname \"Kestrel\" rating \"300\" BtnBack", board);
                 g.Do("click BtnBack");
-                Assert.Contains("Home", g.Screen());
+                Assert.Contains("BtnDailyBonus", g.Screen());
                 Assert.Empty(Engine.Exceptions);
             }
         }
@@ -425,7 +424,7 @@ namespace EvmeTra.Tests
             using (var g = Start(() => Returning(7)))
             {
                 UntilSignedIn();
-                var start = DateTime.Now.AddSeconds(2);
+                var start = DateTime.Now.AddSeconds(4);
                 Server.SetSchedule("tournament-1", start, start.AddDays(1));
                 Menu(g);
                 Assert.Contains("GameModeActiveUpcomingTime \"00:00:0", g.Screen());
@@ -457,7 +456,7 @@ namespace EvmeTra.Tests
             using (var g = Start(() => { Returning(7, Playing()); WithBattleMap(); Scored(500, "Raven", 300); }))
             {
                 UntilSignedIn();
-                var end = DateTime.Now.AddSeconds(2);
+                var end = DateTime.Now.AddSeconds(3);
                 Server.SetSchedule("tournament-1", end.AddDays(-1), end);
                 Menu(g);
                 Until(end);
