@@ -101,8 +101,6 @@ namespace PlayerHost
             Inspector.Set(preview, "TournamentRewardsTitle", Label(preview.gameObject, "TournamentRewardsTitle"));
             Inspector.Child(preview.gameObject, "NextReward", true, typeof(Button)).GetComponent<Button>().onClick.AddListener(preview.NextItem);
 
-            // The menu's background canvas, on screen behind the screens that switch it.
-            new GameObject("BackgroundCanvas", typeof(BackgroundView), typeof(BackgroundController));
             var board = Inspector.Child(hud, "LeaderboardsTournament", false, typeof(LeaderboardsTournamentView), typeof(LeaderboardsTournamentController));
             var boardView = board.GetComponent<LeaderboardsTournamentView>();
             Inspector.Set(boardView, "leaderboardItemMe", Row(board, "Me"));

@@ -58,8 +58,6 @@ namespace PlayerHost
 
             var home = hud.transform.Find("Home").gameObject;
             var homeView = home.GetComponent<HomeView>();
-            homeView.GameModeActiveButton = Inspector.Child(home, "GameModeBtn", true, typeof(Button));
-            homeView.GameModeInactiveButton = Inspector.Child(home, "GameModeInactiveBtn", true, typeof(Button));
             Inspector.Set(homeView, "btnDeaditesMode", Inspector.Child(home, "BtnDeaditesMode", true, typeof(Button)).GetComponent<Button>());
             Inspector.Set(home.GetComponent<HomeController>(), "characterSwipeForRotation", Inspector.Child(home, "CharacterArea", true, typeof(CharacterSwipeForRotation)).GetComponent<CharacterSwipeForRotation>());
             var camera = Inspector.Child(preview, "MenuCamera", true, typeof(Camera), typeof(MixCameraPosition)).GetComponent<MixCameraPosition>();

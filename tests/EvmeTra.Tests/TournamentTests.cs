@@ -492,7 +492,7 @@ namespace EvmeTra.Tests
                 g.Do("click BtnClaim");
                 g.Do("wait 2");
                 Assert.True(Shown<CytaVan.UI.Menu.Shop.PopupYourRewardView>());
-                Assert.Contains("RewardItemController(Clone)", g.Screen());
+                Assert.Contains("Reward(Clone)", g.Screen());
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "skin_weapon_38_chrome");
             }
         }
