@@ -74,7 +74,7 @@ namespace PlayerHost
         {
             _out.WriteLine("step [N]            run N frames (default 1; a frame is " + Engine.FrameTime + " s)");
             _out.WriteLine("wait S              run S simulated seconds");
-            _out.WriteLine("click NAME          tap the button (or toggle) on the object named NAME");
+            _out.WriteLine("click NAME[#N]      tap the button (or toggle) on the object named NAME (the N-th of several)");
             _out.WriteLine("toggle NAME [on|off] switch the toggle named NAME");
             _out.WriteLine("type NAME TEXT      type TEXT into the input field named NAME");
             _out.WriteLine("key KEY             press a key (Escape, J, ...)");
@@ -101,11 +101,15 @@ namespace PlayerHost
         }
 
         /// <summary>The active object that the name (or the end of its path) names, holding a
-        /// component of the type.</summary>
+        /// component of the type; NAME#N is the N-th of several such objects (list items made from
+        /// one prefab share a name).</summary>
         private static T Find<T>(string name) where T : Behaviour
         {
             if (string.IsNullOrEmpty(name)) return null;
-            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.isActiveAndEnabled && (c.gameObject.name == name || PathOf(c.transform).EndsWith("/" + name, StringComparison.Ordinal)));
+            int hash = name.LastIndexOf('#'), n;
+            if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out n) || n < 1) { hash = name.Length; n = 1; }
+            var bare = name.Substring(0, hash);
+            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled && (c.gameObject.name == bare || PathOf(c.transform).EndsWith("/" + bare, StringComparison.Ordinal))).Skip(n - 1).FirstOrDefault();
         }
 
         private void Click(string name)

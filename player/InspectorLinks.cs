@@ -17,7 +17,8 @@ namespace PlayerHost
     /// is called when editing of the view's input field ends, <c>On&lt;Name&gt;TextChanging()</c>
     /// when its text changes. Applied to every view a scene build or Instantiate creates. A
     /// screen's view and its controller (UIController&lt;TView&gt;) sit on one object: either one
-    /// made alone gets the other (a view whose controller is not one type alone gets none).
+    /// made alone gets the other (a view whose controller is not one type alone gets none). A
+    /// ToggleButton is tapped through a button on its object.
     /// </summary>
     public static class InspectorLinks
     {
@@ -26,6 +27,8 @@ namespace PlayerHost
         public static void Apply(Component component)
         {
             Pair(component);
+            var toggle = component as ToggleButton;
+            if (toggle != null) (toggle.GetComponent<Button>() ?? toggle.gameObject.AddComponent<Button>()).onClick.AddListener(toggle.Toggle);
             if (!(component is UIView)) return;
             foreach (var m in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
             {

@@ -41,8 +41,7 @@ namespace PlayerHost
             connection._menuHUDController = hud.GetComponent<MenuHUDController>();
             var home = Inspector.Child(hud, "Home", true, typeof(HomeView), typeof(HomeController));
             var preview = Preview();
-            Inspector.Set(home.GetComponent<HomeView>(), "_characterMain", preview.transform.Find("CharacterMain").gameObject);
-            Inspector.Set(home.GetComponent<HomeView>(), "_characterOnLevel", preview.transform.Find("Character").gameObject);
+            Inspector.Set(home.GetComponent<HomeView>(), "_characterMain", preview.transform.Find("Stage/Anchors/CharacterMain").gameObject);
             var name = Inspector.Child(root, "PlayerNamePopup", false, typeof(PlayerNamePopupView), typeof(PlayerNamePopupController));
             Inspector.Set(name.GetComponent<PlayerNamePopupView>(), "signInButtonEnabledState", StateWith(name, "signInButtonEnabledState", "SignInButton"));
             connection._namePopupController = name.GetComponent<PlayerNamePopupController>();
@@ -56,22 +55,25 @@ namespace PlayerHost
             Inspector.Child(playFab, "PlayFabLogin", true, typeof(PlayFabLogin));
             Inspector.Child(playFab, "PlayFabStore", true, typeof(PlayFabStore));
             Inspector.Child(playFab, "PlayFabGameService", true, typeof(PlayFabGameService));
+            EquipmentScreens.Build(hud, home, preview, popups);
         }
 
         /// <summary>The 3D character preview: the character and the anchors the menu screens move
-        /// it to, each with its background.</summary>
+        /// it to, each with its background (the anchors' stage and its holder, which the screens
+        /// show and hide, sit between them and the root).</summary>
         private static GameObject Preview()
         {
             var preview = new GameObject("PreviewCharacter", typeof(PreviewCharacterPositionSwitcher), typeof(Canvas));
             var switcher = preview.GetComponent<PreviewCharacterPositionSwitcher>();
             Inspector.Set(switcher, "character", Inspector.Child(preview, "Character", true).transform);
             var positions = new List<PreviewCharacterPositionSwitcher.PreviewPostion>();
-            foreach (var anchor in new[] { "CharacterMain", "CharacterCustomization", "CharacterLoadoutMenu" })
+            var anchors = Inspector.Child(Inspector.Child(preview, "Stage", true), "Anchors", true);
+            foreach (var anchor in new[] { "CharacterMain", "CharacterCustomization", "CharacterLoadoutMenu", "CharacterBodyArmor", "CharacterLegsArmor" })
             {
                 positions.Add(new PreviewCharacterPositionSwitcher.PreviewPostion
                 {
-                    transform = (RectTransform)Inspector.Child(preview, anchor, true).transform,
-                    bgTransform = (RectTransform)Inspector.Child(preview, anchor + "Background", false).transform
+                    transform = (RectTransform)Inspector.Child(anchors, anchor, true).transform,
+                    bgTransform = (RectTransform)Inspector.Child(anchors, anchor + "Background", false).transform
                 });
             }
             Inspector.Set(switcher, "positions", positions);

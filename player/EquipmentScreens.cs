@@ -1,0 +1,346 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using CytaVan.Core;
+using EvmeTra.Game.Player;
+using EvmeTra.UI.Common;
+using EvmeTra.UI.Menu.Equipment;
+using EvmeTra.UI.Menu.Equipment.Armor;
+using EvmeTra.UI.Menu.Equipment.Weapon;
+using EvmeTra.UI.Menu.Home;
+using EvmeTra.UI.Popups;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace PlayerHost
+{
+    /// <summary>
+    /// The main scene's equipment part: the loadout screen with its tiles and universes, a weapon
+    /// screen for the primary gun and one for melee, an armor screen for the body and one for the
+    /// legs, the customization screen (each with its info panel and skins), the menu's character
+    /// model with its gun manager, and what the equipment popups carry. A link of a script to a
+    /// part of the project's type goes to that part on the same screen; buttons the inspector ties
+    /// to a panel's method are made here; a state object holds the button it shows.
+    /// </summary>
+    public static class EquipmentScreens
+    {
+        private const string Prefabs = "UI/Equipment/";
+
+        public static void Build(GameObject hud, GameObject home, GameObject preview, GameObject popups)
+        {
+            RegisterPrefabs();
+            var character = preview.transform.Find("Character").gameObject;
+            var customization = Model(character, true);
+            var onLevel = Model(new GameObject("CharacterOnLevel"), false);
+            Inspector.Set(home.GetComponent<HomeView>(), "_characterOnLevel", onLevel.gameObject);
+
+            var loadout = Inspector.Child(hud, "EquipmentLoadout", false, typeof(EquipmentLoadoutView), typeof(EquipmentLoadoutController));
+            var controller = loadout.GetComponent<EquipmentLoadoutController>();
+            Inspector.Set(controller, "leftPanelUpdater", Updater(loadout, "LeftPanel", Tile(loadout, "EquipmentBtnWeapon", EquipmentLoadoutTile.Type.PrimaryWeapon), Tile(loadout, "EquipmentBtnMelee", EquipmentLoadoutTile.Type.MeleeWeapon)));
+            Inspector.Set(controller, "rightPanelUpdater", Updater(loadout, "RightPanel", Tile(loadout, "EquipmentBtnArmor", EquipmentLoadoutTile.Type.BodyArmor), Tile(loadout, "EquipmentBtnShoes", EquipmentLoadoutTile.Type.LegsArmor)));
+            Inspector.Set(controller, "Customization", customization);
+            Inspector.Set(controller, "CustomizationOnLevel", onLevel);
+            var view = loadout.GetComponent<EquipmentLoadoutView>();
+            view.ammoTile = Consumable(loadout, "EquipmentBtnGrenade", ConsumableItemType.Grenade);
+            view.medkitTile = Consumable(loadout, "EquipmentBtnMedikit", ConsumableItemType.MedKit);
+            view.characterTile = Part<EquipmentLoadoutCharacterTile>(loadout, "EquipmentBtnCustomization");
+            Loc(view.characterTile, "characterName", "universeTitle");
+            Universes(loadout, "ASH_VS_EVIL_DEAD", "AWESOME");
+            Inspector.Set(view, "_weaponController", Weapon(hud, "EquipmentWeapon", EquipmentWeaponController.Type.PrimaryWeapon, customization));
+            Inspector.Set(view, "_meleeController", Weapon(hud, "EquipmentMelee", EquipmentWeaponController.Type.Melee, customization));
+            Inspector.Set(view, "_armorController", Armor(hud, "EquipmentArmor", CustomizationItem.Type.BodyArmor, "CharacterBodyArmor", customization));
+            Inspector.Set(view, "_shoesController", Armor(hud, "EquipmentShoes", CustomizationItem.Type.LegsArmor, "CharacterLegsArmor", customization));
+            Inspector.Set(view, "_customizationController", CustomizationScreen(hud, customization));
+            Local(loadout);
+            Popups(popups);
+        }
+
+        /// <summary>A character model: the customization that dresses it from its set, and, for
+        /// the menu's preview, the gun manager that loads the guns into its hands.</summary>
+        private static Customization Model(GameObject character, bool preview)
+        {
+            var container = Inspector.Child(character, "Model", true).transform;
+            var customization = character.AddComponent<Customization>();
+            Inspector.Set(customization, "networkModelContainer", container);
+            Inspector.Set(customization, "isPreview", preview);
+            if (!preview) return customization;
+            var guns = character.AddComponent<bl_GunManager>();
+            Inspector.Set(guns, "customization", customization);
+            Inspector.Set(guns, "isPreview", true);
+            guns.animatorContainer = container;
+            return customization;
+        }
+
+        /// <summary>What the prefabs the equipment screens load hold: the list items, the character
+        /// model with the bones the guns go to, each gun of the catalog with its preview.</summary>
+        private static void RegisterPrefabs()
+        {
+            Resources.RegisterPrefab(Prefabs + "WeaponItem", () => Item(typeof(WeaponItem), true));
+            Resources.RegisterPrefab(Prefabs + "CustomizationItem", () => Item(typeof(CustomizationItem), true));
+            Resources.RegisterPrefab(Prefabs + "SkinItem", () => Item(typeof(SkinItem), false));
+            foreach (var side in new[] { "Network", "Local" })
+                Resources.RegisterPrefab("Prefabs/Character/Character_Ash/p_Character_Ash_" + side, () =>
+                {
+                    var model = new GameObject("p_Character_Ash");
+                    foreach (var hand in new[] { "R", "L" })
+                    {
+                        var body = Inspector.Child(model, "additional_facilities_test_" + hand, true);
+                        Inspector.Child(body, "breechblock_test_" + hand, true);
+                        Inspector.Child(body, "magazine_test_" + hand, true);
+                    }
+                    return model;
+                });
+            Gun(1, "AS_Rifle_001", bl_Gun.weaponType.Machinegun);
+            Gun(2, "AS_ShotGun_001", bl_Gun.weaponType.Shotgun);
+            Gun(4, "AS_Knife_001", bl_Gun.weaponType.Knife);
+            Gun(38, "Medikit", bl_Gun.weaponType.Shotgun);
+        }
+
+        private static void Gun(int id, string name, bl_Gun.weaponType type)
+        {
+            Resources.RegisterPrefab("Prefabs/Weapons/" + name, () =>
+            {
+                var gun = new GameObject(name, typeof(bl_Gun)).GetComponent<bl_Gun>();
+                gun.GunID = id;
+                gun.typeOfGun = type;
+                return gun.gameObject;
+            });
+            Resources.RegisterPrefab("Prefabs/Weapons/Preview/" + name, () => new GameObject(name, typeof(GunPreview)));
+        }
+
+        /// <summary>A list item: a toggle button with its on and off states, each holding the
+        /// "locked" and "unlocked" marks.</summary>
+        private static GameObject Item(Type type, bool titled)
+        {
+            var item = new GameObject(type.Name, typeof(ToggleButton), type);
+            foreach (var state in new[] { "isOnState", "isOffState" })
+            {
+                var go = Inspector.Child(item, state, true);
+                Inspector.Child(go, "locked", false);
+                Inspector.Child(go, "unlocked", true);
+                Inspector.Set(item.GetComponent<ToggleButton>(), state, go);
+            }
+            if (titled) Inspector.Set(item.GetComponent(type), "titleText", Inspector.Child(item, "titleText", true, typeof(Text)).GetComponent<Text>());
+            return item;
+        }
+
+        private static EquipmentLoadoutTile Tile(GameObject screen, string name, EquipmentLoadoutTile.Type type)
+        {
+            var tile = Part<EquipmentLoadoutTile>(screen, name);
+            Inspector.Set(tile, "type", type);
+            foreach (var status in new[] { "defaultStatus", "readyStatus", "upgradingStatus", "trialStatus" })
+            {
+                var state = Inspector.Child(tile.gameObject, status, false);
+                Inspector.Set(tile, status, new EquipmentLoadoutTile.EquipmentLoadoutTileStatus
+                {
+                    statusObject = state,
+                    upgradeLevelText = Inspector.Child(state, "upgradeLevelText", true, typeof(Text)).GetComponent<Text>(),
+                    countdownText = Inspector.Child(state, "countdownText", true, typeof(Text)).GetComponent<Text>()
+                });
+            }
+            return tile;
+        }
+
+        private static EquipmentLoadoutUpdater Updater(GameObject screen, string name, params EquipmentLoadoutTile[] tiles)
+        {
+            var panel = Inspector.Child(screen, name, true, typeof(Animator));
+            var updater = Part<EquipmentLoadoutUpdater>(panel, name + "Updater");
+            Inspector.Set(updater, "tiles", tiles.ToList());
+            foreach (var tile in tiles) tile.transform.SetParent(panel.transform, false);
+            return updater;
+        }
+
+        private static EquipmentLoadoutConsumableTile Consumable(GameObject screen, string name, ConsumableItemType type)
+        {
+            var tile = Part<EquipmentLoadoutConsumableTile>(screen, name);
+            Inspector.Set(tile, "type", type);
+            Inspector.Set(tile, "slotsTextFormat", "{0}");
+            return tile;
+        }
+
+        /// <summary>The universe list: a toggle per universe, in loadout order, and the Battle
+        /// button.</summary>
+        private static void Universes(GameObject loadout, params string[] names)
+        {
+            var universes = Inspector.Child(loadout, "Universes", true, typeof(EquipmentUniverseView), typeof(EquipmentUniverseController));
+            var content = Inspector.Child(universes, "Content", true);
+            universes.GetComponent<EquipmentUniverseView>().Content = content;
+            foreach (var name in names)
+            {
+                var item = Item(typeof(UniverseItem), false);
+                item.name = name;
+                item.transform.SetParent(content.transform, false);
+                Inspector.Set(item.GetComponent<UniverseItem>(), "universeName", name);
+            }
+        }
+
+        private static EquipmentWeaponController Weapon(GameObject hud, string name, EquipmentWeaponController.Type type, Customization customization)
+        {
+            var screen = Inspector.Child(hud, name, false, typeof(EquipmentWeaponView), typeof(EquipmentWeaponController));
+            var controller = screen.GetComponent<EquipmentWeaponController>();
+            Inspector.Set(controller, "type", type);
+            Inspector.Set(controller, "WeaponItem", Resources.Load<WeaponItem>(Prefabs + "WeaponItem"));
+            Inspector.Set(controller, "Customization", customization);
+            var info = Part<CurrentWeaponInfoPanel>(screen, "Info");
+            Loc(info, "itemName", "description");
+            Part<DragWeaponPreview>(info.gameObject, "dragWeaponPreview");
+            Part<RarityView>(info.gameObject, "rarityView");
+            Loc(Part<WeaponGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false), "RequiredText", "CurrentLevelText");
+            var blueprints = Part<WeaponGeneralInfoBlueprintsPanel>(info.gameObject, "infoBlueprints", false);
+            Buttons(blueprints, "readyState", "Assemble", (UnityAction)blueprints.OnAssembleButtonClick);
+            Buttons(blueprints, "notReadyState", "AccelerateNow", (UnityAction)blueprints.OnAccelerateNowButtonClick, "FindInCrates", (UnityAction)blueprints.OnFindInCratesButtonClick);
+            var upgrade = Part<WeaponGeneralInfoUpgradePanel>(info.gameObject, "infoUpgrade", false);
+            upgrade.gameObject.AddComponent<LayoutElement>();
+            Inspector.Set(upgrade, "AccelerateForFreeFormat", "-{0} min");
+            Button(upgrade, "upgradeButton", upgrade.OnUpgradeButtonClick);
+            Buttons(upgrade, "progressSection", "FillNow", (UnityAction)upgrade.OnFillNowButtonClick);
+            Button(upgrade, "UpgradeNowButton", upgrade.OnUpgradeNowButtonClick);
+            Button(upgrade, "AccelerateForFreeButton", upgrade.OnAccelerateButtonClick);
+            Part<ItemRatioView>(info.gameObject, "attackRatioView");
+            foreach (var p in new[] { "maxDamageParameter", "effectiveRangeParameter", "bulletsPerClipParameter", "reloadTimeParameter" })
+                Inspector.Set(info, p, Part<CurrentWeaponParameter>(info.gameObject, p));
+            Skins(screen, info, info.CheckBadgeNew);
+            Inspector.Set(controller, "currentWeaponInfoPanel", info);
+            States(screen, "btnEquip", "BtnEquip", "btnTrial", "BtnTrial", "btnLocked", "BtnUnlock", "btnPacks", "BtnPacks", "btnSwitchCharacter", "BtnSwitchCharacter", "btnTournament", "BtnTournament");
+            Local(screen);
+            return controller;
+        }
+
+        private static EquipmentArmorController Armor(GameObject hud, string name, CustomizationItem.Type type, string previewName, Customization customization)
+        {
+            var screen = Inspector.Child(hud, name, false, typeof(EquipmentArmorView), typeof(EquipmentArmorController));
+            var controller = screen.GetComponent<EquipmentArmorController>();
+            Inspector.Set(controller, "type", type);
+            Inspector.Set(controller, "previewContainerName", previewName);
+            Inspector.Set(controller, "CustomizationItem", Resources.Load<CustomizationItem>(Prefabs + "CustomizationItem"));
+            Inspector.Set(controller, "Customization", customization);
+            var info = Part<CurrentArmorInfoPanel>(screen, "Info");
+            Loc(info, "itemName", "description");
+            Part<RarityView>(info.gameObject, "rarityView");
+            Loc(Part<ArmorGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false), "RequiredText", "CurrentLevelText");
+            var blueprints = Part<ArmorGeneralInfoBlueprintsPanel>(info.gameObject, "infoBlueprints", false);
+            Buttons(blueprints, "readyState", "Assemble", (UnityAction)blueprints.OnAssembleButtonClick);
+            Buttons(blueprints, "notReadyState", "AccelerateNow", (UnityAction)blueprints.OnAccelerateNowButtonClick, "FindInCrates", (UnityAction)blueprints.OnFindInCratesButtonClick);
+            var upgrade = Part<ArmorGeneralInfoUpgradePanel>(info.gameObject, "infoUpgrade", false);
+            upgrade.gameObject.AddComponent<LayoutElement>();
+            Inspector.Set(upgrade, "AccelerateForFreeFormat", "-{0} min");
+            Buttons(upgrade, "readySection", "Upgrade", (UnityAction)upgrade.OnUpgradeButtonClick);
+            Buttons(upgrade, "progressSection", "FillNow", (UnityAction)upgrade.OnFillNowButtonClick);
+            Button(upgrade, "UpgradeNowButton", upgrade.OnUpgradeNowButtonClick);
+            Part<CurrentArmorParameter>(info.gameObject, "defenceParameter");
+            Part<ItemRatioView>(info.gameObject, "defenceRatioView");
+            Button(upgrade, "AccelerateForFreeButton", upgrade.OnAccelerateButtonClick);
+            Skins(screen, info, info.CheckBadgeNew);
+            Inspector.Set(controller, "currentArmorInfoPanel", info);
+            States(screen, "btnEquip", "BtnEquip", "btnTrial", "BtnTrial", "btnLocked", "BtnUnlock", "btnPacks", "BtnPacks", "btnSwitchCharacter", "BtnSwitchCharacter", "btnTournament", "BtnTournament");
+            Local(screen);
+            return controller;
+        }
+
+        private static EquipmentCustomizationController CustomizationScreen(GameObject hud, Customization customization)
+        {
+            var screen = Inspector.Child(hud, "EquipmentCustomization", false, typeof(EquipmentCustomizationView), typeof(EquipmentCustomizationController));
+            var controller = screen.GetComponent<EquipmentCustomizationController>();
+            Inspector.Set(controller, "CustomizationItem", Resources.Load<CustomizationItem>(Prefabs + "CustomizationItem"));
+            Inspector.Set(controller, "Customization", customization);
+            var tabs = Part<TabsController>(screen, "Tabs");
+            foreach (var tab in new[] { "Basics", "Hair", "Beard", "Accessories" })
+            {
+                var content = Inspector.Child(tabs.gameObject, tab, false).transform;
+                Inspector.Set(controller, tab + "Content", content);
+                Inspector.Child(screen, "Tab" + tab, true, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => tabs.ToggleTab(content));
+            }
+            Inspector.Set(controller, "UniverseContent", Inspector.Child(screen, "UniverseContent", true).transform);
+            States(screen, "btnChoose", "BtnChoose", "btnGetNow", "BtnGetNow", "btnPacks", "BtnPacks", "btnCrates", "BtnCrates", "btnLocked", "BtnUnlock", "btnMoreInfo", "BtnMoreInfo");
+            Local(screen);
+            return controller;
+        }
+
+        /// <summary>The skins tab of an info panel, and the two tab buttons: info hides the skins,
+        /// skins shows them and checks the panel's "new" badge.</summary>
+        private static void Skins(GameObject screen, Component info, UnityAction checkBadge)
+        {
+            var skins = Inspector.Child(info.gameObject, "Skins", false, typeof(EquipmentSkinsView), typeof(EquipmentSkinsController));
+            Inspector.Set(skins.GetComponent<EquipmentSkinsController>(), "SkinItem", Resources.Load<SkinItem>(Prefabs + "SkinItem"));
+            States(skins, "btnApply", "BtnApply", "btnUnlock", "BtnUnlock", "btnGetInPack", "BtnGetInPack");
+            Inspector.Set(info, "skinsController", skins.GetComponent<EquipmentSkinsController>());
+            var infoTab = Inspector.Child(screen, "InfoToggleButton", true, typeof(Button)).GetComponent<Button>();
+            infoTab.onClick.AddListener(() => skins.SetActive(false));
+            var skinsTab = Inspector.Child(screen, "SkinsToggleButton", true, typeof(Button), typeof(ToggleButton)).GetComponent<Button>();
+            skinsTab.onClick.AddListener(() => { skins.SetActive(true); checkBadge(); });
+            foreach (var f in new[] { "InfoToggleButton", "SkinsToggleButton" })
+                Inspector.Set(screen.GetComponents<Component>().First(c => c.GetType().GetField(f) != null), f, f == "InfoToggleButton" ? infoTab : skinsTab);
+        }
+
+        /// <summary>Each pair names a state object the code shows or hides and the button it holds
+        /// (the one the view's On&lt;Name&gt;Click answers).</summary>
+        private static void States(GameObject screen, params string[] pairs)
+        {
+            var view = screen.GetComponents<Component>().First(c => c is CytaVan.Common.UI.UIView);
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                var state = Inspector.Child(screen, pairs[i], false);
+                Inspector.Child(state, pairs[i + 1], true);
+                Inspector.Set(view, pairs[i], state);
+            }
+        }
+
+        /// <summary>A state object of a panel holding buttons, each calling the panel's method.</summary>
+        private static void Buttons(Component panel, string state, params object[] buttons)
+        {
+            var go = Inspector.Child(panel.gameObject, state, false);
+            Inspector.Set(panel, state, go);
+            for (int i = 0; i < buttons.Length; i += 2)
+                Inspector.Child(go, (string)buttons[i], true, typeof(Button)).GetComponent<Button>().onClick.AddListener((UnityAction)buttons[i + 1]);
+        }
+
+        private static void Button(Component panel, string field, UnityAction call)
+        {
+            var go = Inspector.Child(panel.gameObject, field, false, typeof(Button));
+            go.GetComponent<Button>().onClick.AddListener(call);
+            Inspector.Set(panel, field, go);
+        }
+
+        /// <summary>Texts the code localizes: each carries a LocalizationTextUI.</summary>
+        private static void Loc(Component owner, params string[] fields)
+        {
+            foreach (var f in fields)
+                Inspector.Set(owner, f, Inspector.Child(owner.gameObject, f, true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>());
+        }
+
+        private static T Part<T>(GameObject parent, string name, bool active = true) where T : Component
+        {
+            return Inspector.Child(parent, name, active, typeof(T)).GetComponent<T>();
+        }
+
+        /// <summary>The equipment popups: the consumables each sells, the faded content the
+        /// animated ones carry, and the names they localize.</summary>
+        private static void Popups(GameObject popups)
+        {
+            Inspector.Set(popups.transform.Find("PopupGetMoreAmmoView").GetComponent<PopupGetMoreAmmoView>(), "type", ConsumableItemType.Grenade);
+            foreach (var type in new[] { typeof(PopupNewUpgradeLevelView), typeof(PopupItemAssembledView) })
+            {
+                var popup = popups.transform.Find(type.Name).gameObject;
+                popup.AddComponent<CanvasGroup>();
+                Loc(popup.GetComponent(type), "itemName");
+            }
+        }
+
+        /// <summary>Links each script of the screen to the part of the project's type on that
+        /// screen, as the screen's prefab holds them, before the stand-in links the rest.</summary>
+        private static void Local(GameObject screen)
+        {
+            var project = typeof(EquipmentLoadoutView).Assembly;
+            foreach (var c in screen.GetComponentsInChildren<MonoBehaviour>(true))
+                for (var t = c.GetType(); t != null && t.Assembly == project; t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (f.FieldType.Assembly != project || !typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) || f.GetValue(c) != null) continue;
+                        if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                        var part = screen.GetComponentsInChildren(f.FieldType, true).FirstOrDefault(p => p != c);
+                        if (part != null) f.SetValue(c, part);
+                    }
+        }
+    }
+}
