@@ -273,17 +273,13 @@ namespace PlayerHost
                 Inspector.Set(screen.GetComponents<Component>().First(c => c.GetType().GetField(f) != null), f, f == "InfoToggleButton" ? infoTab : skinsTab);
         }
 
-        /// <summary>Each pair names a state object the code shows or hides and the button it holds
+        /// <summary>Each pair names a button field the code shows or hides and the button's object
         /// (the one the view's On&lt;Name&gt;Click answers).</summary>
         private static void States(GameObject screen, params string[] pairs)
         {
             var view = screen.GetComponents<Component>().First(c => c is CytaVan.Common.UI.UIView);
             for (int i = 0; i < pairs.Length; i += 2)
-            {
-                var state = Inspector.Child(screen, pairs[i], false);
-                Inspector.Child(state, pairs[i + 1], true);
-                Inspector.Set(view, pairs[i], state);
-            }
+                Inspector.Set(view, pairs[i], Inspector.Child(screen, pairs[i + 1], false, typeof(Button)));
         }
 
         /// <summary>A state object of a panel holding buttons, each calling the panel's method.</summary>

@@ -488,9 +488,12 @@ namespace CytaVan.Plugins.Analytics
             {
                 // Other armor ids are expected as "A::B::C". The third part supplies the level
                 // from its last character, for example "Awesome::BodyArmor::AshArmor2" gives
-                // "BodyArmor 2 Ash". With fewer than three parts, itemParams[2] throws before the
-                // length check below is reached.
+                // "BodyArmor 2 Ash". Ids with another number of parts are not tracked.
                 string[] itemParams = value.Replace("::", ":").Split(':');
+                if (itemParams.Length != 3)
+                {
+                    return;
+                }
                 string arm = string.Empty;
                 if (itemParams[2].Contains("Ash"))
                 {
@@ -501,10 +504,7 @@ namespace CytaVan.Plugins.Analytics
                 // Only a single trailing digit is read, so a level of 10 would be reported as 0.
                 if (Int32.TryParse(itemParams[2][itemParams[2].Length - 1].ToString(), out armorLevel))
                 {
-                    if (itemParams != null && itemParams.Length == 3)
-                    {
-                        LogEventParamsOnce("Armor", itemParams[1] + " " + armorLevel + arm);
-                    }
+                    LogEventParamsOnce("Armor", itemParams[1] + " " + armorLevel + arm);
                 }
             }
         }
