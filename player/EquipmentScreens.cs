@@ -54,6 +54,9 @@ namespace PlayerHost
             Inspector.Set(view, "_customizationController", CustomizationScreen(hud, customization));
             Local(loadout);
             Popups(popups);
+            var connection = hud.transform.root.GetComponent<MainSceneConnection>();
+            if (connection.m_scenes.Count == 0) connection.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = "Battle", m_SceneName = "Battle" });
+            if (connection.RoomTime == null) connection.RoomTime = new[] { 300 };
         }
 
         /// <summary>A character model: the customization that dresses it from its set, and, for
@@ -114,6 +117,7 @@ namespace PlayerHost
         private static GameObject Item(Type type, bool titled)
         {
             var item = new GameObject(type.Name, typeof(ToggleButton), type);
+            Unset(item.GetComponent<ToggleButton>(), "parent");
             foreach (var state in new[] { "isOnState", "isOffState" })
             {
                 var go = Inspector.Child(item, state, true);
@@ -122,6 +126,8 @@ namespace PlayerHost
                 Inspector.Set(item.GetComponent<ToggleButton>(), state, go);
             }
             if (titled) Inspector.Set(item.GetComponent(type), "titleText", Inspector.Child(item, "titleText", true, typeof(Text)).GetComponent<Text>());
+            Inspector.Child(item, "previewIcon", true, typeof(Image), typeof(PreviewIcon));
+            Rarity(item, "rarityView");
             return item;
         }
 
@@ -185,7 +191,7 @@ namespace PlayerHost
             var info = Part<CurrentWeaponInfoPanel>(screen, "Info");
             Loc(info, "itemName", "description");
             Part<DragWeaponPreview>(info.gameObject, "dragWeaponPreview");
-            Part<RarityView>(info.gameObject, "rarityView");
+            Rarity(info.gameObject, "rarityView");
             Loc(Part<WeaponGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false), "RequiredText", "CurrentLevelText");
             var blueprints = Part<WeaponGeneralInfoBlueprintsPanel>(info.gameObject, "infoBlueprints", false);
             Buttons(blueprints, "readyState", "Assemble", (UnityAction)blueprints.OnAssembleButtonClick);
@@ -217,7 +223,7 @@ namespace PlayerHost
             Inspector.Set(controller, "Customization", customization);
             var info = Part<CurrentArmorInfoPanel>(screen, "Info");
             Loc(info, "itemName", "description");
-            Part<RarityView>(info.gameObject, "rarityView");
+            Rarity(info.gameObject, "rarityView");
             Loc(Part<ArmorGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false), "RequiredText", "CurrentLevelText");
             var blueprints = Part<ArmorGeneralInfoBlueprintsPanel>(info.gameObject, "infoBlueprints", false);
             Buttons(blueprints, "readyState", "Assemble", (UnityAction)blueprints.OnAssembleButtonClick);
@@ -253,6 +259,9 @@ namespace PlayerHost
             }
             Inspector.Set(controller, "UniverseContent", Inspector.Child(screen, "UniverseContent", true).transform);
             States(screen, "btnChoose", "BtnChoose", "btnGetNow", "BtnGetNow", "btnPacks", "BtnPacks", "btnCrates", "BtnCrates", "btnLocked", "BtnUnlock", "btnMoreInfo", "BtnMoreInfo");
+            var credits = Inspector.Child(screen, "BtnGetNowCredits", false, typeof(Button));
+            credits.GetComponent<Button>().onClick.AddListener(screen.GetComponent<EquipmentCustomizationView>().OnBtnGetNowClick);
+            Inspector.Set(screen.GetComponent<EquipmentCustomizationView>(), "btnGetNowCredits", credits);
             Local(screen);
             return controller;
         }
@@ -303,6 +312,25 @@ namespace PlayerHost
         {
             foreach (var f in fields)
                 Inspector.Set(owner, f, Inspector.Child(owner.gameObject, f, true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>());
+        }
+
+        /// <summary>A rarity badge: one effect a rarity, the item's shown.</summary>
+        private static void Rarity(GameObject parent, string name)
+        {
+            var rarity = Part<RarityView>(parent, name);
+            Inspector.Set(rarity, "rarityFXes", Enumerable.Range(0, 3).Select(i => Inspector.Child(rarity.gameObject, "Rarity" + i, false)).ToList());
+        }
+
+        /// <summary>Fields the inspector leaves empty: a missing reference, which the code sees as
+        /// null and the stand-in does not make up.</summary>
+        private static void Unset(Component owner, params string[] fields)
+        {
+            foreach (var f in fields)
+            {
+                var none = new GameObject("None");
+                UnityEngine.Object.DestroyImmediate(none);
+                Inspector.Set(owner, f, none.transform);
+            }
         }
 
         private static T Part<T>(GameObject parent, string name, bool active = true) where T : Component
