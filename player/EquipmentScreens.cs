@@ -85,7 +85,7 @@ namespace PlayerHost
             foreach (var side in new[] { "Network", "Local" })
                 Resources.RegisterPrefab("Prefabs/Character/Character_Ash/p_Character_Ash_" + side, () =>
                 {
-                    var model = new GameObject("p_Character_Ash");
+                    var model = new GameObject("p_Character_Ash_" + side);
                     foreach (var hand in new[] { "R", "L" })
                     {
                         var body = Inspector.Child(model, "additional_facilities_test_" + hand, true);
@@ -199,10 +199,11 @@ namespace PlayerHost
             var upgrade = Part<WeaponGeneralInfoUpgradePanel>(info.gameObject, "infoUpgrade", false);
             upgrade.gameObject.AddComponent<LayoutElement>();
             Inspector.Set(upgrade, "AccelerateForFreeFormat", "-{0} min");
-            Button(upgrade, "upgradeButton", upgrade.OnUpgradeButtonClick);
+            Button(upgrade, Buttons(upgrade, "readySection"), "upgradeButton", upgrade.OnUpgradeButtonClick);
             Buttons(upgrade, "progressSection", "FillNow", (UnityAction)upgrade.OnFillNowButtonClick);
-            Button(upgrade, "UpgradeNowButton", upgrade.OnUpgradeNowButtonClick);
-            Button(upgrade, "AccelerateForFreeButton", upgrade.OnAccelerateButtonClick);
+            var upgrading = Buttons(upgrade, "upgradingSection");
+            Button(upgrade, upgrading, "UpgradeNowButton", upgrade.OnUpgradeNowButtonClick);
+            Button(upgrade, upgrading, "AccelerateForFreeButton", upgrade.OnAccelerateButtonClick);
             Part<ItemRatioView>(info.gameObject, "attackRatioView");
             foreach (var p in new[] { "maxDamageParameter", "effectiveRangeParameter", "bulletsPerClipParameter", "reloadTimeParameter" })
                 Inspector.Set(info, p, Part<CurrentWeaponParameter>(info.gameObject, p));
@@ -233,10 +234,11 @@ namespace PlayerHost
             Inspector.Set(upgrade, "AccelerateForFreeFormat", "-{0} min");
             Buttons(upgrade, "readySection", "Upgrade", (UnityAction)upgrade.OnUpgradeButtonClick);
             Buttons(upgrade, "progressSection", "FillNow", (UnityAction)upgrade.OnFillNowButtonClick);
-            Button(upgrade, "UpgradeNowButton", upgrade.OnUpgradeNowButtonClick);
+            var upgrading = Buttons(upgrade, "upgradingSection");
+            Button(upgrade, upgrading, "UpgradeNowButton", upgrade.OnUpgradeNowButtonClick);
             Part<CurrentArmorParameter>(info.gameObject, "defenceParameter");
             Part<ItemRatioView>(info.gameObject, "defenceRatioView");
-            Button(upgrade, "AccelerateForFreeButton", upgrade.OnAccelerateButtonClick);
+            Button(upgrade, upgrading, "AccelerateForFreeButton", upgrade.OnAccelerateButtonClick);
             Skins(screen, info, info.CheckBadgeNew);
             Inspector.Set(controller, "currentArmorInfoPanel", info);
             States(screen, "btnEquip", "BtnEquip", "btnTrial", "BtnTrial", "btnLocked", "BtnUnlock", "btnPacks", "BtnPacks", "btnSwitchCharacter", "BtnSwitchCharacter", "btnTournament", "BtnTournament");
@@ -292,17 +294,19 @@ namespace PlayerHost
         }
 
         /// <summary>A state object of a panel holding buttons, each calling the panel's method.</summary>
-        private static void Buttons(Component panel, string state, params object[] buttons)
+        private static GameObject Buttons(Component panel, string state, params object[] buttons)
         {
             var go = Inspector.Child(panel.gameObject, state, false);
             Inspector.Set(panel, state, go);
             for (int i = 0; i < buttons.Length; i += 2)
                 Inspector.Child(go, (string)buttons[i], true, typeof(Button)).GetComponent<Button>().onClick.AddListener((UnityAction)buttons[i + 1]);
+            return go;
         }
 
-        private static void Button(Component panel, string field, UnityAction call)
+        /// <summary>A button field of a panel, in the section that shows it.</summary>
+        private static void Button(Component panel, GameObject section, string field, UnityAction call)
         {
-            var go = Inspector.Child(panel.gameObject, field, false, typeof(Button));
+            var go = Inspector.Child(section, field, true, typeof(Button));
             go.GetComponent<Button>().onClick.AddListener(call);
             Inspector.Set(panel, field, go);
         }

@@ -8,6 +8,7 @@ using EvmeTra.App;
 using EvmeTra.Game.Player;
 using EvmeTra.UI.Common;
 using EvmeTra.UI.Menu.Shop;
+using EvmeTra.UI.Popups;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -1266,6 +1267,11 @@ namespace EvmeTra.UI.Menu.Equipment
 
         private void OnCratesBtn()
         {
+            PopupFindMoreConsumesView popup = DontDestroyMonoSingleton<PopupManager>.Instance.GetRegisteredPopup<PopupFindMoreConsumesView>();
+            if (popup != null)
+            {
+                popup.OnCratesButtonClick(View.gameObject);
+            }
         }
 
         private void OnUnlockBtn()

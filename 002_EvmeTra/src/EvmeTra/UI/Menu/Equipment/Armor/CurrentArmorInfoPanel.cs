@@ -511,6 +511,8 @@ namespace EvmeTra.UI.Menu.Equipment.Armor
 
         public void CheckBadgeNew()
         {
+            if (skinsController != null && skinsBadgeNew != null)
+                skinsBadgeNew.SetActive(skinsController.HasNewSkins);
         }
 
         /// <summary>

@@ -501,6 +501,10 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
 
 		public void CheckBadgeNew()
 		{
+			if (skinsController != null && skinsBadgeNew != null)
+			{
+				skinsBadgeNew.SetActive(skinsController.HasNewSkins);
+			}
 		}
 
 		public System.Action< bool > OnViewUpdated;
