@@ -101,18 +101,10 @@ namespace EvmeTra.Tests
 
         private static void NoExceptions() { Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions)); }
 
-        /// <summary>Puts the project's statics back as a new process has them: the engine's reset
-        /// between tests leaves them, and the selections and item handlers of the last test with
-        /// them.</summary>
+        /// <summary>Puts the project's statics back as a new process has them (the engine's reset
+        /// between tests leaves them): the customization's caches and the store the ads wait for.</summary>
         private static void Fresh()
         {
-            WeaponItem.OnItemClick = null;
-            WeaponItem.CurrentDataId = null;
-            CustomizationItem.OnItemClick = null;
-            CustomizationItem.CurrentDataId = null;
-            SkinItem.OnItemClick = null;
-            Customization.OnSkinChanged = null;
-            Customization.OnSkinPreviewChanged = null;
             const System.Reflection.BindingFlags statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
             foreach (var cache in new[] { "CacheForPrimaryGun", "CacheForMelee", "CacheForSets" })
                 ((System.Collections.IDictionary)typeof(EquipmentCustomizationController).GetField(cache, statics).GetValue(null)).Clear();

@@ -31,6 +31,9 @@ namespace EvmeTra.Tests
         public void Dispose()
         {
             Engine.Logged -= Output.WriteLine;
+            // The program ends as the app closes: its objects are disabled and destroyed, so the
+            // handlers they hung on static events go with them.
+            foreach (var root in Engine.Roots()) UnityEngine.Object.DestroyImmediate(root);
             Engine.Reset();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }
