@@ -21,7 +21,8 @@ namespace PlayerHost
     /// legs, the customization screen (each with its info panel and skins), the menu's character
     /// model with its gun manager, and what the equipment popups carry. A link of a script to a
     /// part of the project's type goes to that part on the same screen; buttons the inspector ties
-    /// to a panel's method are made here; a state object holds the button it shows.
+    /// to a panel's method are made here, in the section that shows them; a button field that a
+    /// view shows or hides is the button itself.
     /// </summary>
     public static class EquipmentScreens
     {
@@ -236,9 +237,9 @@ namespace PlayerHost
             Buttons(upgrade, "progressSection", "FillNow", (UnityAction)upgrade.OnFillNowButtonClick);
             var upgrading = Buttons(upgrade, "upgradingSection");
             Button(upgrade, upgrading, "UpgradeNowButton", upgrade.OnUpgradeNowButtonClick);
+            Button(upgrade, upgrading, "AccelerateForFreeButton", upgrade.OnAccelerateButtonClick);
             Part<CurrentArmorParameter>(info.gameObject, "defenceParameter");
             Part<ItemRatioView>(info.gameObject, "defenceRatioView");
-            Button(upgrade, upgrading, "AccelerateForFreeButton", upgrade.OnAccelerateButtonClick);
             Skins(screen, info, info.CheckBadgeNew);
             Inspector.Set(controller, "currentArmorInfoPanel", info);
             States(screen, "btnEquip", "BtnEquip", "btnTrial", "BtnTrial", "btnLocked", "BtnUnlock", "btnPacks", "BtnPacks", "btnSwitchCharacter", "BtnSwitchCharacter", "btnTournament", "BtnTournament");

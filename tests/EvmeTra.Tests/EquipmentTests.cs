@@ -142,6 +142,7 @@ namespace EvmeTra.Tests
                 Tap(g, "BtnBattle");
                 Assert.True(PhotonNetwork.inRoom);
                 Assert.Equal("Battle", PhotonNetwork.room.CustomProperties["LevelName"]);
+                Assert.Contains("LoadingMatch", g.Screen());
                 Assert.Contains(Backend.Calls, c => c.ToString() == "ExecuteCloudScript/setPlayerLastRoomName");
             }
         }
