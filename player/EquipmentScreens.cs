@@ -193,7 +193,7 @@ namespace PlayerHost
             Loc(info, "itemName", "description");
             Part<DragWeaponPreview>(info.gameObject, "dragWeaponPreview");
             Rarity(info.gameObject, "rarityView");
-            Loc(Part<WeaponGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false), "RequiredText", "CurrentLevelText");
+            Levels(Part<WeaponGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false));
             var blueprints = Part<WeaponGeneralInfoBlueprintsPanel>(info.gameObject, "infoBlueprints", false);
             Buttons(blueprints, "readyState", "Assemble", (UnityAction)blueprints.OnAssembleButtonClick);
             Buttons(blueprints, "notReadyState", "AccelerateNow", (UnityAction)blueprints.OnAccelerateNowButtonClick, "FindInCrates", (UnityAction)blueprints.OnFindInCratesButtonClick);
@@ -226,7 +226,7 @@ namespace PlayerHost
             var info = Part<CurrentArmorInfoPanel>(screen, "Info");
             Loc(info, "itemName", "description");
             Rarity(info.gameObject, "rarityView");
-            Loc(Part<ArmorGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false), "RequiredText", "CurrentLevelText");
+            Levels(Part<ArmorGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false));
             var blueprints = Part<ArmorGeneralInfoBlueprintsPanel>(info.gameObject, "infoBlueprints", false);
             Buttons(blueprints, "readyState", "Assemble", (UnityAction)blueprints.OnAssembleButtonClick);
             Buttons(blueprints, "notReadyState", "AccelerateNow", (UnityAction)blueprints.OnAccelerateNowButtonClick, "FindInCrates", (UnityAction)blueprints.OnFindInCratesButtonClick);
@@ -317,6 +317,13 @@ namespace PlayerHost
         {
             foreach (var f in fields)
                 Inspector.Set(owner, f, Inspector.Child(owner.gameObject, f, true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>());
+        }
+
+        /// <summary>A locked panel's level texts: the level fills the localized text's "{0}".</summary>
+        private static void Levels(Component locked)
+        {
+            Loc(locked, "RequiredText", "CurrentLevelText");
+            foreach (var text in locked.GetComponentsInChildren<Text>(true)) text.text = "{0}";
         }
 
         /// <summary>A rarity badge: one effect a rarity, the item's shown.</summary>

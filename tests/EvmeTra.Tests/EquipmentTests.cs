@@ -172,7 +172,9 @@ namespace EvmeTra.Tests
         {
             using (var g = NewPlayer())
             {
-                Tap(g, "EquipmentBtn", "EquipmentBtnWeapon", "WeaponItem(Clone)#1", "BtnUnlock");
+                Tap(g, "EquipmentBtn", "EquipmentBtnWeapon", "WeaponItem(Clone)#1");
+                Assert.Contains("RequiredText \"2\"", g.Screen());
+                Tap(g, "BtnUnlock");
                 Assert.True(Shown<PopupGetMoreExperienceView>());
                 Assert.False(PhotonNetwork.inRoom);
                 Tap(g, "BattlesButton");
