@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using CytaVan.Common.UI;
 using CytaVan.Common.Utils.PlayFab;
@@ -60,7 +59,7 @@ namespace EvmeTra.Tests
             return new Game(() => { PlayerPrefs.SetInt("TutorialComplete", 1); if (before != null) before(); });
         }
 
-        /// <summary>Taps each named control (or presses a key) and lets a second pass.</summary>
+        /// <summary>Taps each named control (or presses a key), then lets a simulated second pass.</summary>
         private static void Tap(Game g, params string[] names)
         {
             foreach (var n in names)
