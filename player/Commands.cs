@@ -51,6 +51,7 @@ namespace PlayerHost
                 case "toggle": Toggle(arg, rest); break;
                 case "type": Type(arg, rest); break;
                 case "key": Key(arg); break;
+                case "hold": Hold(arg, rest); break;
                 case "screen": _out.Write(Screen()); break;
                 case "pause": Engine.Pause(true); Engine.Step(); break;
                 case "resume": Engine.Pause(false); Engine.Step(); break;
@@ -68,6 +69,7 @@ namespace PlayerHost
             _out.WriteLine("toggle NAME [on|off] switch the toggle named NAME");
             _out.WriteLine("type NAME TEXT      type TEXT into the input field named NAME");
             _out.WriteLine("key KEY             press a key (Escape, J, ...)");
+            _out.WriteLine("hold NAME S [DX DY] touch the control named NAME for S seconds (dragging by DX, DY pixels)");
             _out.WriteLine("screen              print the active scene: active objects and their texts");
             _out.WriteLine("pause / resume      send the app to the background / bring it back");
             _out.WriteLine("quit                leave");
@@ -136,6 +138,37 @@ namespace PlayerHost
             if (name == null || !Enum.TryParse(name, true, out key)) { _out.WriteLine("unknown key: " + (name ?? "(none)")); return; }
             Input.Press(key);
             Engine.Step();
+        }
+
+        /// <summary>A touch on the control: pointer down, a drag by (DX, DY) when given, S seconds,
+        /// pointer up; each to the scripts on the control that take pointer events.</summary>
+        private void Hold(string name, string rest)
+        {
+            var control = Find<Behaviour>(name);
+            var args = (rest ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            float[] n = args.Select(a => { float f; return float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : float.NaN; }).ToArray();
+            if (control == null || n.Length == 0 || n.Length == 2 || n.Any(float.IsNaN)) { _out.WriteLine(control == null ? "no active control named " + (name ?? "(none)") : "hold needs seconds, and a drag as two numbers"); return; }
+            var data = new UnityEngine.EventSystems.PointerEventData(null) { pointerId = 1 };
+            Pointer(control.gameObject, "OnPointerDown", data);
+            if (n.Length > 2)
+            {
+                data.delta = new Vector2(n[1], n[2]);
+                data.position = data.delta;
+                Pointer(control.gameObject, "OnDrag", data);
+            }
+            Engine.StepSeconds(n[0]);
+            Pointer(control.gameObject, "OnPointerUp", data);
+            Engine.Step();
+        }
+
+        private static void Pointer(GameObject target, string handler, UnityEngine.EventSystems.PointerEventData data)
+        {
+            foreach (var b in target.GetComponents<MonoBehaviour>())
+            {
+                var m = b.GetType().GetMethod(handler, new[] { typeof(UnityEngine.EventSystems.PointerEventData) })
+                    ?? b.GetType().GetMethod(handler, new[] { typeof(UnityEngine.EventSystems.BaseEventData) });
+                if (m != null && b.isActiveAndEnabled) m.Invoke(b, new object[] { data });
+            }
         }
 
         /// <summary>The active scene: each active object that shows something (a text, a

@@ -11,12 +11,13 @@ namespace PlayerHost
     /// The links that a scene's inspector makes from a control to a view's method, which the
     /// engine stand-in cannot know: a view's public <c>On&lt;Name&gt;Click()</c> is called by a
     /// button named &lt;Name&gt; under the view, and <c>On&lt;Name&gt;Switch(bool)</c> by a toggle
-    /// named &lt;Name&gt;. Applied to every view a scene build or Instantiate creates.
+    /// named &lt;Name&gt;; a screen's controller gets its view on its object. Applied to every view a scene build or Instantiate creates.
     /// </summary>
     public static class InspectorLinks
     {
         public static void Apply(Component component)
         {
+            AddView(component);
             if (!(component is UIView)) return;
             foreach (var m in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
             {
@@ -33,6 +34,19 @@ namespace PlayerHost
                     Control<Toggle>(component, m.Name.Substring(2, m.Name.Length - 8)).onValueChanged.AddListener(call);
                 }
             }
+        }
+
+        /// <summary>A screen's controller finds its view on its own object: a controller made
+        /// up without one gets it there.</summary>
+        private static void AddView(Component component)
+        {
+            for (var t = component.GetType(); t != null; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(UIController<>))
+                {
+                    var view = t.GetGenericArguments()[0];
+                    if (component.GetComponent(view) == null) component.gameObject.AddComponent(view);
+                    return;
+                }
         }
 
         private static T Control<T>(Component view, string name) where T : Component

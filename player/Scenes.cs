@@ -15,8 +15,9 @@ namespace PlayerHost
 
         public static void Register()
         {
+            BattlePrefabs.Register();
             Engine.RegisterScene(Splash, 0, SplashScene.Build);
-            Engine.RegisterScene(Tutorial, 1, null);
+            Engine.RegisterScene(Tutorial, 1, TutorialScene.Build);
             Engine.RegisterScene(Main, 2, () => Engine.Spawn<MainSceneConnection>());
         }
     }

@@ -1,4 +1,5 @@
 using CytaVan.Core;
+using CytaVan.Common.Utils.PlayFab;
 using CytaVan.Plugins.Analytics;
 using EvmeTra.App;
 using EvmeTra.UI.Camera;
@@ -166,6 +167,10 @@ using UnityEngine.UI;
 			curAutoAttack = EvmeTra.App.AppController.Instance.Model.InputSettings.AutoAttack;
 
 			tutorialComplete = PlayerPrefs.GetInt("TutorialComplete", 0);
+
+			// The tutorial plays with the starting loadout; the player's own settings wait in
+			// oldPlayerSettings.
+			PlayFabManager.Instance.PlayFabStore.LoadDefaultPlayerSettings();
 
 			// An infinite hold keeps the screen black until a later fade, in part 0, takes it
 			// away.

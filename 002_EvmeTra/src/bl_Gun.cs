@@ -283,16 +283,27 @@ public class bl_Gun : MonoBehaviour
         }
     }
 
-    /// <summary>What the aim meets: a wall right in front, and the player or bot in the sights.</summary>
+    /// <summary>What the aim meets: a wall right in front, and the player, bot or target (a
+    /// destructible) in the sights, which the crosshair locks on.</summary>
     private void LookAhead()
     {
         Transform root = transform.root;
         RaycastHit hit;
         Vector3 eye = root.position + Vector3.up * EyeHeight;
-        inFrontOfTheWall = Physics.Raycast(eye, root.forward, out hit, WallDistance) && hit.transform.root.GetComponent<bl_PlayerDamageManager>() == null;
-        bl_PlayerDamageManager target = Physics.Raycast(eye, root.forward, out hit, range) ? hit.transform.root.GetComponent<bl_PlayerDamageManager>() : null;
+        inFrontOfTheWall = Physics.Raycast(eye, root.forward, out hit, WallDistance) && hit.transform.root.GetComponent<bl_PlayerDamageManager>() == null
+            && hit.transform.GetComponentInParent<DestructibleObject>() == null;
+        bool seen = Physics.Raycast(eye, root.forward, out hit, range);
+        bl_PlayerDamageManager target = seen ? hit.transform.root.GetComponent<bl_PlayerDamageManager>() : null;
+        DestructibleObject prop = seen && target == null ? hit.transform.GetComponentInParent<DestructibleObject>() : null;
         _playerOnSight = target != null ? target.transform.root.name : string.Empty;
-        _enemyOnSight = target != null && !target.IsDead && !IsTeammate(GetComponentInParent<bl_PlayerSync>(), target);
+        _enemyOnSight = (target != null && !target.IsDead && !IsTeammate(GetComponentInParent<bl_PlayerSync>(), target)) || prop != null;
+        bl_GameManager gameManager = bl_UtilityHelper.GetGameManager;
+        bl_Crosshair crosshair = gameManager != null ? gameManager.GetComponent<bl_Crosshair>() : null;
+        if (crosshair != null && _enemyOnSight)
+        {
+            crosshair.Target = hit.transform;
+            crosshair.IsHumanoid = target != null;
+        }
     }
 
     /// <summary>One shot of the local player: a bullet spent, spread added, and the damage dealt
@@ -325,9 +336,14 @@ public class bl_Gun : MonoBehaviour
     }
 
     /// <summary>Deals damage to the player or bot that owns the hit object, unless it is a
-    /// teammate or this gun's own holder.</summary>
+    /// teammate or this gun's own holder, or to the destructible prop that was hit.</summary>
     private void Hit(Transform hitObject, Vector3 point, float amount)
     {
+        DestructibleObject prop = hitObject.GetComponentInParent<DestructibleObject>();
+        if (prop != null)
+        {
+            prop.GetDamage(amount, point);
+        }
         bl_PlayerDamageManager target = hitObject.root.GetComponent<bl_PlayerDamageManager>();
         if (target == null || hitObject.root == transform.root || IsTeammate(GetComponentInParent<bl_PlayerSync>(), target))
         {

@@ -129,6 +129,8 @@ public class bl_PlayerSettings : bl_PhotonHelper
             else if(myTeam == Team.Deadites.ToString()) { m_Team = Team.Deadites; }
             else { m_Team = Team.All; }
             this.gameObject.tag = LocalTag;
+            // The local player's view is the camera the scene's scripts look through.
+            EvmeTra.App.AppController.Instance.PlayerCamera = GetComponentInChildren<Camera>(true);
         }
 
         // Destroy takes effect at the end of the frame, so these scripts may still receive calls

@@ -119,6 +119,12 @@ public class bl_PlayerSync : bl_PhotonHelper
         if (m_PlayerAnimation == null) m_PlayerAnimation = GetComponent<bl_PlayerAnimator>();
         if (customization == null) customization = GetComponentInChildren<Customization>(true);
         ReadSpawnData();
+        if (!IsAI)
+        {
+            // A player's hands are in its character model, found again whenever the model changes.
+            LoadGunContainers();
+            if (customization != null) customization.OnCharacterChanged += name => LoadGunContainers();
+        }
     }
 
     /// <summary>

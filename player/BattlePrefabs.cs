@@ -1,0 +1,110 @@
+using EvmeTra.Game.Player;
+using UnityEngine;
+
+namespace PlayerHost
+{
+    /// <summary>
+    /// The prefabs that the battle instantiates by path (PhotonNetwork.Instantiate, the weapon
+    /// factory), each built as the prefab holds it: the player with its camera, arms and character
+    /// models whose hand containers the guns mount in, and the weapons in hand and as others see them.
+    /// </summary>
+    public static class BattlePrefabs
+    {
+        public const string Player = "Player";
+        private const string CharacterName = "Character_Ash";
+
+        private static readonly string[] HandContainers = { "additional_facilities_test_R/breechblock_test_R", "additional_facilities_test_R/magazine_test_R", "additional_facilities_test_L/breechblock_test_L", "additional_facilities_test_L/magazine_test_L" };
+
+        public static void Register()
+        {
+            Resources.RegisterPrefab(Player, BuildPlayer);
+            foreach (var view in new[] { "_Local", "_Network" })
+                Resources.RegisterPrefab("Prefabs/Character/" + CharacterName + "/p_" + CharacterName + view, () => Character(null, null).gameObject);
+            Gun(15, "AS_Pistols_002", bl_Gun.weaponType.Pistol);
+            Gun(1, "AS_Rifle_001", bl_Gun.weaponType.Machinegun);
+            Gun(2, "AS_ShotGun_001", bl_Gun.weaponType.Shotgun);
+            Gun(4, "AS_Knife_001", bl_Gun.weaponType.Knife);
+            Gun(3, "Grenade", bl_Gun.weaponType.Launcher);
+        }
+
+        private static GameObject BuildPlayer()
+        {
+            var player = new GameObject(Player, typeof(PhotonView), typeof(CharacterController), typeof(bl_PlayerSettings), typeof(bl_PlayerMovement),
+                typeof(bl_PlayerDamageManager), typeof(bl_PlayerSync), typeof(bl_PlayerAnimator), typeof(PlayerSettingsStorage), typeof(Slots), typeof(Armor), typeof(Customization));
+            var storage = player.GetComponent<PlayerSettingsStorage>();
+            var network = Character(player.transform, "NetworkModel");
+            var camera = new GameObject("PlayerCamera", typeof(Camera), typeof(AudioListener));
+            camera.transform.SetParent(player.transform, false);
+            camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+            var arms = new GameObject("Arms", typeof(bl_GunManager));
+            arms.transform.SetParent(camera.transform, false);
+            var local = Character(arms.transform, "LocalModel");
+            var trajectory = new GameObject("Trajectory", typeof(LineRenderer), typeof(TrajectoryPath));
+            trajectory.transform.SetParent(player.transform, false);
+
+            var customization = player.GetComponent<Customization>();
+            BattleScene.Set(customization, "networkModelContainer", network.parent);
+            BattleScene.Set(customization, "localModelContainer", local.parent);
+            BattleScene.Set(customization, "playerSettingsStorage", storage);
+            BattleScene.Set(player.GetComponent<Slots>(), "playerSettingsStorage", storage);
+            BattleScene.Set(player.GetComponent<Armor>(), "playerSettingsStorage", storage);
+            var sync = player.GetComponent<bl_PlayerSync>();
+            sync.m_PlayerAnimation = player.GetComponent<bl_PlayerAnimator>();
+            sync.customization = customization;
+            var guns = arms.GetComponent<bl_GunManager>();
+            guns.animatorContainer = local.parent;
+            BattleScene.Set(guns, "trajectoryPath", trajectory.GetComponent<TrajectoryPath>());
+            BattleScene.Set(guns, "settingsStorage", storage);
+            BattleScene.Set(guns, "slots", player.GetComponent<Slots>());
+            BattleScene.Set(guns, "playerSync", sync);
+            BattleScene.Set(guns, "customization", customization);
+            return player;
+        }
+
+        /// <summary>A character model (with its Animator) in a container, holding the hand
+        /// containers that weapon models mount in.</summary>
+        private static Transform Character(Transform parent, string container)
+        {
+            var model = new GameObject(CharacterName, typeof(Animator)).transform;
+            if (parent != null)
+            {
+                var holder = new GameObject(container).transform;
+                holder.SetParent(parent, false);
+                model.SetParent(holder, false);
+            }
+            foreach (var path in HandContainers)
+            {
+                var names = path.Split('/');
+                var body = model.Find(names[0]) ?? New(names[0], model);
+                New(names[1], body);
+            }
+            return model;
+        }
+
+        private static Transform New(string name, Transform parent)
+        {
+            var t = new GameObject(name).transform;
+            t.SetParent(parent, false);
+            return t;
+        }
+
+        /// <summary>A weapon in hand and its model as other players see it, at the weapon
+        /// factory's paths.</summary>
+        private static void Gun(int id, string name, bl_Gun.weaponType type)
+        {
+            Resources.RegisterPrefab("Prefabs/Weapons/" + name, () =>
+            {
+                var gun = new GameObject(name, typeof(bl_Gun), typeof(AudioSource)).GetComponent<bl_Gun>();
+                gun.GunID = id;
+                gun.typeOfGun = type;
+                return gun.gameObject;
+            });
+            Resources.RegisterPrefab("Prefabs/Weapons/Network/" + name, () =>
+            {
+                var gun = new GameObject(name, typeof(bl_NetworkGun)).GetComponent<bl_NetworkGun>();
+                gun.typeOfGun = type;
+                return gun.gameObject;
+            });
+        }
+    }
+}
