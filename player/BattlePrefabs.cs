@@ -11,6 +11,8 @@ namespace PlayerHost
     public static class BattlePrefabs
     {
         public const string Player = "Player";
+        public const string Bot = "Prefabs/AI/Bot";
+        public const string Deadite = "Prefabs/AI/Deadite";
         private const string CharacterName = "Character_Ash";
 
         private static readonly string[] HandContainers = { "additional_facilities_test_R/breechblock_test_R", "additional_facilities_test_R/magazine_test_R", "additional_facilities_test_L/breechblock_test_L", "additional_facilities_test_L/magazine_test_L" };
@@ -18,6 +20,8 @@ namespace PlayerHost
         public static void Register()
         {
             Resources.RegisterPrefab(Player, BuildPlayer);
+            Resources.RegisterPrefab(Bot, () => BuildBot("Bot"));
+            Resources.RegisterPrefab(Deadite, () => BuildBot("Deadite"));
             foreach (var view in new[] { "_Local", "_Network" })
                 Resources.RegisterPrefab("Prefabs/Character/" + CharacterName + "/p_" + CharacterName + view, () => Character(null, null).gameObject);
             Gun(15, "AS_Pistols_002", bl_Gun.weaponType.Pistol);
@@ -61,6 +65,26 @@ namespace PlayerHost
             return player;
         }
 
+        /// <summary>A bot: its network sync, its simple attack, health and a body to be hit.</summary>
+        private static GameObject BuildBot(string name)
+        {
+            var bot = new GameObject(name, typeof(PhotonView), typeof(CapsuleCollider), typeof(bl_AISync), typeof(bl_AIHumanoid),
+                typeof(bl_PlayerDamageManager), typeof(bl_PlayerAnimator), typeof(Customization));
+            var model = Character(null, null);
+            model.SetParent(bot.transform, false);
+            var sync = bot.GetComponent<bl_AISync>();
+            sync.m_PlayerAnimation = bot.GetComponent<bl_PlayerAnimator>();
+            sync.customization = bot.GetComponent<Customization>();
+            BattleScene.Set(sync.customization, "networkModelContainer", bot.transform);
+            var behavior = new GameObject("Behavior", typeof(UnitBehaviorInitializer)).GetComponent<UnitBehaviorInitializer>();
+            behavior.transform.SetParent(bot.transform, false);
+            BattleScene.Set(behavior, "_aiSync", sync);
+            BattleScene.Set(behavior, "_animator", sync.m_PlayerAnimation);
+            BattleScene.Set(behavior, "_agent", bot.GetComponent<UnityEngine.AI.NavMeshAgent>());
+            BattleScene.Set(sync, "_behaviorInitializer", behavior);
+            return bot;
+        }
+
         /// <summary>A character model (with its Animator) in a container, holding the hand
         /// containers that weapon models mount in.</summary>
         private static Transform Character(Transform parent, string container)
@@ -97,6 +121,14 @@ namespace PlayerHost
                 var gun = new GameObject(name, typeof(bl_Gun), typeof(AudioSource)).GetComponent<bl_Gun>();
                 gun.GunID = id;
                 gun.typeOfGun = type;
+                return gun.gameObject;
+            });
+            Resources.RegisterPrefab("Prefabs/Weapons/AI/" + name, () =>
+            {
+                var gun = new GameObject(name, typeof(bl_Gun), typeof(AudioSource)).GetComponent<bl_Gun>();
+                gun.GunID = id;
+                gun.typeOfGun = type;
+                gun.isAIGun = true;
                 return gun.gameObject;
             });
             Resources.RegisterPrefab("Prefabs/Weapons/Network/" + name, () =>

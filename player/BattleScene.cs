@@ -33,6 +33,10 @@ namespace PlayerHost
         {
             Manager(false);
             SpawnPoint(Team.All, new Vector3(0f, 0f, -10f), Vector3.forward);
+            SpawnPoint(Team.Delta, new Vector3(-10f, 0f, -10f), Vector3.forward);
+            SpawnPoint(Team.Recon, new Vector3(10f, 0f, 10f), Vector3.back);
+            SpawnPoint(Team.Players, new Vector3(0f, 0f, -10f), Vector3.forward);
+            SpawnPoint(Team.Deadites, new Vector3(0f, 0f, 20f), Vector3.back);
         }
 
         internal static bl_GameManager Manager(bool tutor)
@@ -41,6 +45,8 @@ namespace PlayerHost
             var gm = manager.GetComponent<bl_GameManager>();
             gm.IsTutor = tutor;
             gm.Player_Team_1 = gm.Player_Team_2 = Resources.Load<GameObject>(BattlePrefabs.Player);
+            gm.Bot_Easy_Team_1 = gm.Bot_Easy_Team_2 = Resources.Load<GameObject>(BattlePrefabs.Bot);
+            gm.Bot_Deatite = Resources.Load<GameObject>(BattlePrefabs.Deadite);
             var scene = new GameObject("SceneController", typeof(SceneController)).GetComponent<SceneController>();
             scene.SceneType = SceneType.Battle;
             var birds = new GameObject("Birds", typeof(FlockRoamingArea), typeof(LandingSpotController)).GetComponent<FlockRoamingArea>();
@@ -94,7 +100,9 @@ namespace PlayerHost
             Part<LeftTouchPad>(controls, "MoveJoystick", typeof(EventTrigger));
             Part<TouchControlsKit.TCKTouchpad>(controls, "LookTouchpad", typeof(EventTrigger));
             Set(touch, "_btnFire", Press(touch, "btnFire", "Attack").gameObject);
-            Set(touch, "_btnMeleeAttack", Press(touch, "btnMelee", "AttackMelee").gameObject);
+            var melee = Press(touch, "btnMelee", "AttackMelee");
+            Part<EvmeTra.UI.Menu.Equipment.PreviewIcon>(melee, "Icon", typeof(Image));
+            Set(touch, "_btnMeleeAttack", melee.gameObject);
             var grenade = Press(touch, "btnGrenade", "AttackGrenade");
             Slot(grenade, "Grenade");
             Set(touch, "_btnGrenade", grenade.gameObject);

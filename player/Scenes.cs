@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.StandIn;
 
 namespace PlayerHost
@@ -18,7 +19,18 @@ namespace PlayerHost
             BattlePrefabs.Register();
             Engine.RegisterScene(Splash, 0, SplashScene.Build);
             Engine.RegisterScene(Tutorial, 1, TutorialScene.Build);
-            Engine.RegisterScene(Main, 2, () => Engine.Spawn<MainSceneConnection>());
+            Engine.RegisterScene(Main, 2, MainScene);
+            Engine.RegisterScene(BattleScene.Map, 3, BattleScene.Build);
+        }
+
+        /// <summary>The menu's connection, with its inspector lists: the levels (the battle map)
+        /// the match lengths and the match's loading screen.</summary>
+        private static void MainScene()
+        {
+            var connection = Engine.Spawn<MainSceneConnection>();
+            connection.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = "Town", m_SceneName = BattleScene.Map });
+            connection.RoomTime = new[] { 300 };
+            connection.LoadingMatchPrefab = new GameObject("LoadingMatch", typeof(EvmeTra.UI.Common.LoadingMatch));
         }
     }
 }
