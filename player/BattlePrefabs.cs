@@ -1,5 +1,6 @@
 using EvmeTra.Game.Player;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace PlayerHost
 {
@@ -13,6 +14,7 @@ namespace PlayerHost
         public const string Player = "Player";
         public const string Bot = "Prefabs/AI/Bot";
         public const string Deadite = "Prefabs/AI/Deadite";
+        public const string Lootbox = "Prefabs/UI/Lootbox";
         private const string CharacterName = "Character_Ash";
 
         private static readonly string[] HandContainers = { "additional_facilities_test_R/breechblock_test_R", "additional_facilities_test_R/magazine_test_R", "additional_facilities_test_L/breechblock_test_L", "additional_facilities_test_L/magazine_test_L" };
@@ -22,6 +24,7 @@ namespace PlayerHost
             Resources.RegisterPrefab(Player, BuildPlayer);
             Resources.RegisterPrefab(Bot, () => BuildBot("Bot"));
             Resources.RegisterPrefab(Deadite, () => BuildBot("Deadite"));
+            Resources.RegisterPrefab(Lootbox, BuildLootbox);
             foreach (var view in new[] { "_Local", "_Network" })
                 Resources.RegisterPrefab("Prefabs/Character/" + CharacterName + "/p_" + CharacterName + view, () => Character(null, null).gameObject);
             Gun(15, "AS_Pistols_002", bl_Gun.weaponType.Pistol);
@@ -63,6 +66,14 @@ namespace PlayerHost
             BattleScene.Set(guns, "playerSync", sync);
             BattleScene.Set(guns, "customization", customization);
             return player;
+        }
+
+        /// <summary>An award box: tapping it opens it (its button calls OnLootboxClick).</summary>
+        private static GameObject BuildLootbox()
+        {
+            var box = new GameObject("Lootbox", typeof(Button), typeof(EvmeTra.UI.Game.PopupResults.LootboxView), typeof(EvmeTra.UI.Game.PopupResults.LootboxController), typeof(BattleScene.ClickCalls));
+            box.GetComponent<BattleScene.ClickCalls>().Set("OnLootboxClick");
+            return box;
         }
 
         /// <summary>A bot: its network sync, its simple attack, health and a body to be hit.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using CytaVan.Core;
+using EvmeTra.Game;
 using EvmeTra.Game.Player;
 using EvmeTra.PlayerControls;
 using EvmeTra.UI.Common.Settings;
@@ -33,10 +34,10 @@ namespace PlayerHost
         {
             Manager(false);
             SpawnPoint(Team.All, new Vector3(0f, 0f, -10f), Vector3.forward);
-            SpawnPoint(Team.Delta, new Vector3(-10f, 0f, -10f), Vector3.forward);
-            SpawnPoint(Team.Recon, new Vector3(10f, 0f, 10f), Vector3.back);
-            SpawnPoint(Team.Players, new Vector3(0f, 0f, -10f), Vector3.forward);
-            SpawnPoint(Team.Deadites, new Vector3(0f, 0f, 20f), Vector3.back);
+            SpawnPoint(Team.Delta, new Vector3(0f, 0f, -40f), Vector3.forward);
+            SpawnPoint(Team.Recon, new Vector3(0f, 0f, 40f), Vector3.back);
+            SpawnPoint(Team.Players, new Vector3(0f, 0f, -40f), Vector3.forward);
+            SpawnPoint(Team.Deadites, new Vector3(0f, 0f, 40f), Vector3.back);
         }
 
         internal static bl_GameManager Manager(bool tutor)
@@ -77,12 +78,23 @@ namespace PlayerHost
             Set(settings, "btnRecord", Part<ReplayKitInfo>(settings, "Record", typeof(Button)));
             Set(settings, "btnBroadcast", Part<ReplayKitInfo>(settings, "Broadcast", typeof(Button)));
             Set(pause, "_inGameSettingsController", settings.GetComponent<SettingsController>());
-            Part<ResultsView>(canvas, "Results", typeof(ResultsController), typeof(Animator));
+            Results(canvas);
+            var spectator = Part<SpectatorView>(canvas, "Spectator", typeof(SpectatorController));
+            spectator.Panels = Part<RectTransform>(spectator, "Panels");
+            spectator.Panels.gameObject.SetActive(false);
+            spectator.KillerName = Part<Text>(spectator.Panels, "KillerName");
+            spectator.LeagueName = Label(spectator.Panels, "LeagueName", string.Empty);
+            var respawn = Part<Transform>(spectator.Panels, "Respawn");
+            Set(spectator.GetComponent<SpectatorController>(), "timer", Part<GameplayTimer>(respawn, "Timer"));
+            Set(manager.GetComponent<bl_RoomMenu>(), "_spectator", spectator.GetComponent<SpectatorController>());
 
             var hud = Part<GamePlayHUDView>(canvas, "HUD", typeof(GamePlayHUDController));
+            foreach (var timer in new[] { "grenadeTimer", "energyTimer", "energyCooldownTimer" })
+                Set(hud.GetComponent<GamePlayHUDController>(), timer, Hidden(hud, timer).AddComponent<GameplayTimer>());
             Part<CrossHairView>(hud, "CrossHair", typeof(CrossHairController));
             var medKit = Press(hud, "MedKit", "MedKit").gameObject.AddComponent<MedKitButtonController>();
             Set(medKit, "disableState", Hidden(medKit, "Disabled"));
+            Set(medKit, "activeStateTimer", Hidden(medKit, "Healing").AddComponent<GameplayTimer>());
             Slot(medKit, "MedKit");
             Set(Part<HPController>(hud, "HP"), "medKitButtonController", medKit);
             Part<ArmorController>(hud, "Armor");
@@ -90,9 +102,28 @@ namespace PlayerHost
             Part<Text>(hud, "RoundTime", typeof(CountdownUpdater));
             var feed = Part<KillFeedController>(hud, "KillFeed");
             var rows = new MessageItem[3];
-            for (int i = 0; i < rows.Length; i++) rows[i] = Part<MessageItem>(feed, "Line" + i, typeof(CanvasGroup));
+            for (int i = 0; i < rows.Length; i++)
+            {
+                var row = rows[i] = Part<MessageItem>(feed, "Line" + i, typeof(CanvasGroup));
+                var kill = Hidden(row, "Kill");
+                Set(row, "_killMessage", new MessageItem.KillMessage { parent = kill, killer = Part<Text>(kill.transform, "Killer"), weapon = Part<Image>(kill.transform, "Weapon"), victim = Part<Text>(kill.transform, "Victim") });
+                var other = Hidden(row, "Other");
+                Set(row, "_otherMessage", new MessageItem.OtherMessage { parent = other, message = Part<Text>(other.transform, "Message") });
+                var suicide = Hidden(row, "Suicide");
+                Set(row, "_suicideMessage", new MessageItem.SuicideMessage { parent = suicide, killer = Part<Text>(suicide.transform, "Killer"), message = Part<Text>(suicide.transform, "Message") });
+            }
             Set(feed, "_messageItems", rows);
             Set(hud, "_killFeedController", feed);
+
+            Part<bl_DamageIndicator>(hud, "DamageIndicator");
+            var fx = Part<FullscreenFX>(canvas, "FullscreenFX");
+            foreach (var effect in new[] { "WhiteFlash", "Damage", "Toxic", "Healing", "Kill" })
+            {
+                var go = Hidden(fx, effect);
+                go.AddComponent<Image>();
+                go.AddComponent<HideAfter>();
+                typeof(FullscreenFX).GetField(effect).SetValue(fx, go);
+            }
 
             var controls = new GameObject("PlayerControls").transform;
             controls.SetParent(canvas, false);
@@ -109,6 +140,75 @@ namespace PlayerHost
             Set(manager.GetComponent<bl_RoomMenu>(), "_playerControls", controls.gameObject);
             Set(manager.GetComponent<bl_RoomMenu>(), "_gamePlayHud", hud.GetComponent<GamePlayHUDController>());
             Set(manager.GetComponent<bl_Crosshair>(), "_crossRoot", hud.GetComponentInChildren<CrossHairController>());
+        }
+
+        /// <summary>The results: the live scoreboard, and the end-of-match pages (scoreboard,
+        /// experience, rewards; tournament and survival pages) with their page dots and buttons.
+        /// The end page's intro animation calls OnStartAnimationFinished when it has played.</summary>
+        private static void Results(Transform canvas)
+        {
+            var results = Part<ResultsView>(canvas, "Results", typeof(ResultsController), typeof(Animator));
+            results.PopupResults = Scoreboard(results, "PopupResults", false).gameObject;
+            results.PopupResults.SetActive(false);
+            var match = Part<MatchResultsView>(results, "MatchResults", typeof(MatchResultsController), typeof(Animator), typeof(ClipEvent));
+            match.gameObject.SetActive(false);
+            match.GetComponent<ClipEvent>().Set(1f, "OnStartAnimationFinished");
+            results.MatchResults = match.gameObject;
+            match.ScoreboardAnimator = Scoreboard(match, "Scoreboard", true).gameObject.AddComponent<Animator>();
+            match.ExperienceAnimator = Page<MatchResultsExperienceView, MatchResultsExperienceController>(match, "Experience");
+            match.ExperienceAnimator.GetComponent<MatchResultsExperienceView>().LeagueName = Label(match.ExperienceAnimator, "League", string.Empty);
+            match.RewardsAnimator = Page<MatchResultsRewardsView, MatchResultsRewardsController>(match, "Rewards");
+            var rewards = match.RewardsAnimator.GetComponent<MatchResultsRewardsView>();
+            rewards.AdButtonHint = Label(rewards, "AdHint", "Watch an ad: {0} more");
+            rewards.PremiumButtonHint = Label(rewards, "PremiumHint", "Unlock {0} more");
+            Set(rewards.GetComponent<MatchResultsRewardsController>(), "lootboxPrefab", Resources.Load<LootboxController>(BattlePrefabs.Lootbox));
+            match.TournamentAnimator = Page<MatchResultsTournamentView, MatchResultsTournamentController>(match, "Tournament");
+            match.EvilDeadAnimator = Page<MatchResultEvilDeadView, MatchResultEvilDeadController>(match, "EvilDead");
+            match.PaginatorParent = Part<RectTransform>(match, "Pages", typeof(ToggleGroup));
+            match.PaginatorPage = Part<RectTransform>(match, "PageDot", typeof(Toggle));
+            match.PaginatorPage.gameObject.SetActive(false);
+            Part<Animator>(match.PaginatorPage, "Current");
+            match.BigTitleText = Label(match, "Title", string.Empty);
+            foreach (var nav in new[] { "PreviosNavButton", "NextNavButton" })
+            {
+                var button = Part<EvmeTra.UI.Common.NavButton>(match, nav);
+                Set(button, "enabledState", Part<Transform>(button, "On").gameObject);
+                Set(button, "disabledState", Part<Transform>(button, "Off").gameObject);
+                typeof(MatchResultsView).GetField(nav).SetValue(match, button);
+            }
+            var controller = match.GetComponent<MatchResultsController>();
+            match.QuitButton = Part<Button>(match, "Quit").gameObject;
+            match.QuitButton.GetComponent<Button>().onClick.AddListener(match.OnBtnQuitClick);
+            match.GreenQuitButton = Part<Button>(match, "GreenQuit").gameObject;
+            match.GreenQuitButton.GetComponent<Button>().onClick.AddListener(match.OnBtnNextMatchClick);
+            match.NextButton = Part<Button>(match, "Next").gameObject;
+            match.NextButton.GetComponent<Button>().onClick.AddListener(match.OnBtnNextClick);
+            match.PrevButton = Part<Button>(match, "Prev").gameObject;
+            match.PrevButton.GetComponent<Button>().onClick.AddListener(match.OnBtnPreviosClick);
+            match.ShareButton = Part<Button>(match, "Share").gameObject;
+            match.ShareButton.GetComponent<Button>().onClick.AddListener(controller.OnBtnShareClick);
+        }
+
+        /// <summary>A scoreboard: a row template for each team's list (copied per player).</summary>
+        private static PopupResultsView Scoreboard(Component parent, string name, bool matchResults)
+        {
+            var board = Part<PopupResultsView>(parent, name, typeof(PopupResultsController));
+            Set(board.GetComponent<PopupResultsController>(), "MatchResults", matchResults);
+            Set(board, "_deathMatchResults", Part<DeathMatchResults>(board, "DM"));
+            Set(board, "_teamDeathMatchResults", Part<TeamDeathMatchResults>(board, "TDM"));
+            Set(board, "_evilDeadMatchResults", Part<EvilDeadMatchResults>(board, "ED"));
+            board.itemView = Part<PopupResultsItemView>(Part<Transform>(board, "Players"), "Row");
+            board.blueItemView = Part<PopupResultsItemView>(Part<Transform>(board, "Blue"), "Row");
+            board.redItemView = Part<PopupResultsItemView>(Part<Transform>(board, "Red"), "Row");
+            board.itemViewEvilDead = Part<PopupResultsItemView>(Part<Transform>(board, "Survivors"), "Row");
+            return board;
+        }
+
+        private static Animator Page<TView, TController>(Component parent, string name) where TView : Component where TController : Component
+        {
+            var page = Part<Animator>(parent, name, typeof(TView), typeof(TController));
+            page.gameObject.SetActive(false);
+            return page;
         }
 
         /// <summary>A touch button: pressing it presses the virtual button (its event trigger's
@@ -159,6 +259,31 @@ namespace PlayerHost
             var part = go.GetComponent<T>() ?? go.AddComponent<T>();
             foreach (var t in with) if (go.GetComponent(t) == null) go.AddComponent(t);
             return part;
+        }
+
+        /// <summary>An animation clip's event: when the object shows, the clip plays for its
+        /// length and then calls the method on the object's scripts.</summary>
+        internal sealed class ClipEvent : MonoBehaviour
+        {
+            private float _length;
+            private string _method;
+
+            public void Set(float length, string method) { _length = length; _method = method; }
+
+            private void OnEnable() { if (_method != null) Invoke("Fire", _length); }
+
+            private void Fire() { SendMessage(_method); }
+        }
+
+        /// <summary>A button's click listener as the scene or prefab saves it (kept by a copy):
+        /// it calls the named method on the object's scripts.</summary>
+        internal sealed class ClickCalls : MonoBehaviour
+        {
+            [SerializeField] private string _method;
+
+            public void Set(string method) { _method = method; }
+
+            private void Awake() { GetComponent<Button>().onClick.AddListener(() => SendMessage(_method)); }
         }
 
         /// <summary>Sets a serialized field by name, as the scene's inspector holds it.</summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using CytaVan.Common.Utils.PlayFab;
 using EvmeTra.App;
 using EvmeTra.Game.Player;
+using EvmeTra.UI.Game.Common;
 using EvmeTra.UI.Menu.Equipment;
 using UnityEngine;
 using CrossPlatformInputManager = UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager;
@@ -112,6 +113,7 @@ public class bl_Gun : MonoBehaviour
     private AudioClip _fireSound;
     private string _playerOnSight = string.Empty;
     private bool _enemyOnSight;
+    private AmmoController _ammoShown;
 
     /// <summary>Takes input and fires while true; a gun put away or shown as a preview is off.</summary>
     public bool Enabled
@@ -268,6 +270,7 @@ public class bl_Gun : MonoBehaviour
         }
 
         LookAhead();
+        ShowAmmo();
         if (typeOfGun == weaponType.Knife || typeOfGun == weaponType.Launcher)
         {
             return;
@@ -281,6 +284,24 @@ public class bl_Gun : MonoBehaviour
         {
             CheckReloading();
         }
+    }
+
+    /// <summary>The HUD shows the local player's gun in hand: its icon, the clip and the reload.</summary>
+    private void ShowAmmo()
+    {
+        bl_GameManager gameManager = bl_UtilityHelper.GetGameManager;
+        bl_RoomMenu roomMenu = gameManager != null ? gameManager.GetComponent<bl_RoomMenu>() : null;
+        AmmoController ammo = roomMenu != null && roomMenu.GamePlayHUD != null ? roomMenu.GamePlayHUD.GetComponentInChildren<AmmoController>(true) : null;
+        if (ammo == null || typeOfGun == weaponType.Knife || typeOfGun == weaponType.Launcher)
+        {
+            return;
+        }
+        if (ammo != _ammoShown)
+        {
+            _ammoShown = ammo;
+            ammo.SetWeaponIcon(previewIcon);
+        }
+        ammo.SetBulletsLeft(BulletsLeft, bulletsPerClip, isReloading);
     }
 
     /// <summary>What the aim meets: a wall right in front, and the player, bot or target (a

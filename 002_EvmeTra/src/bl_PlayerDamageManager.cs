@@ -1,5 +1,10 @@
 using System;
+using EvmeTra.App;
+using EvmeTra.Game;
+using EvmeTra.Game.Player;
+using EvmeTra.UI.Game.Common;
 using UnityEngine;
+using CrossPlatformInputManager = UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 /// <summary>
@@ -20,8 +25,12 @@ public class bl_PlayerDamageManager : bl_PhotonHelper
     public int ScorePerKill = 100;
     /// <summary>Seconds before a dead player or bot comes back.</summary>
     public float RespawnTime = 5f;
+    /// <summary>Seconds a medkit takes to heal the local player to full.</summary>
+    public float MedKitTime = 5f;
 
     private bool _dead;
+    private float _healLeft;
+    private float _healRate;
 
     public bool IsDead
     {
@@ -51,6 +60,11 @@ public class bl_PlayerDamageManager : bl_PhotonHelper
             return;
         }
         bl_GameManager.isAlive = true;
+        bl_GameManager gameManager = bl_UtilityHelper.GetGameManager;
+        if (gameManager != null && gameManager.GetComponent<bl_RoomMenu>().Spectator != null)
+        {
+            gameManager.GetComponent<bl_RoomMenu>().Spectator.Hide();
+        }
         // The match counters start at zero, so the scoreboard and the round end find them.
         var start = new Hashtable();
         foreach (string key in new[] { "Kills", "Deaths", "Score", "AssistScore" })
@@ -60,12 +74,60 @@ public class bl_PlayerDamageManager : bl_PhotonHelper
         if (start.Count > 0) PhotonNetwork.player.SetCustomProperties(start);
     }
 
-    /// <summary>Takes the damage the info carries; nothing happens to the dead or for no damage.</summary>
+    /// <summary>
+    /// The local player's medkit (its button, while a slot holds one) heals to full over
+    /// MedKitTime; the HUD shows health, the healing time left and the armour.
+    /// </summary>
+    void Update()
+    {
+        if (!IsLocalPlayer)
+        {
+            return;
+        }
+        if (_healLeft > 0f && !_dead)
+        {
+            float step = Mathf.Min(Time.deltaTime, _healLeft);
+            health = Mathf.Min(health + _healRate * step, maxHealth);
+            _healLeft -= step;
+        }
+        else if (!_dead && health < maxHealth && CrossPlatformInputManager.GetButtonDown("MedKit") && GetComponent<Slots>() != null && GetComponent<Slots>().UseSlot("MedKit"))
+        {
+            _healRate = (maxHealth - health) / Mathf.Max(MedKitTime, 0.01f);
+            _healLeft = MedKitTime;
+            ShowFX(AppController.Instance.FullscreenFX != null ? AppController.Instance.FullscreenFX.Healing : null);
+        }
+        bl_GameManager gameManager = bl_UtilityHelper.GetGameManager;
+        GameObject hud = gameManager != null && gameManager.GetComponent<bl_RoomMenu>().GamePlayHUD != null ? gameManager.GetComponent<bl_RoomMenu>().GamePlayHUD.gameObject : null;
+        if (hud == null)
+        {
+            return;
+        }
+        HPController hp = hud.GetComponentInChildren<HPController>(true);
+        if (hp != null) hp.SetHp(health, maxHealth, _healLeft);
+        ArmorController armorView = hud.GetComponentInChildren<ArmorController>(true);
+        Armor armor = GetComponent<Armor>();
+        if (armorView != null && armor != null) armorView.SetArmor(armor.CurrentValue, armor.MaxValue);
+    }
+
+    /// <summary>Takes the damage the info carries; nothing happens to the dead or for no damage.
+    /// The local player sees the hit: a full-screen flash (white for a flash hit) and the
+    /// direction it came from.</summary>
     public void GetDamage(bl_OnDamageInfo info)
     {
         if (_dead || info == null || info.mDamage <= 0f)
         {
             return;
+        }
+        if (IsLocalPlayer)
+        {
+            FullscreenFX fx = AppController.Instance.FullscreenFX;
+            ShowFX(fx == null ? null : info.mFlash ? fx.WhiteFlash : fx.Damage);
+            bl_DamageIndicator indicator = FindObjectOfType<bl_DamageIndicator>();
+            if (indicator != null && info.mFrom != OwnerName)
+            {
+                indicator.target = transform;
+                indicator.AttackFrom(info.mDirection);
+            }
         }
         health = Mathf.Max(health - info.mDamage, 0f);
         if (health <= 0f)
@@ -104,6 +166,7 @@ public class bl_PlayerDamageManager : bl_PhotonHelper
         {
             AddToPlayer(PhotonNetwork.player, "Kills", 1, "Score", ScorePerKill);
             AddTeamScore(killerTeam);
+            ShowFX(AppController.Instance.FullscreenFX != null ? AppController.Instance.FullscreenFX.Kill : null);
         }
         else if (botKiller != null && PhotonNetwork.isMasterClient)
         {
@@ -133,7 +196,23 @@ public class bl_PlayerDamageManager : bl_PhotonHelper
                 roomMenu.isPlaying = false;
                 roomMenu.RespawnIn = RespawnTime;
                 roomMenu.ShowPause();
+                // The death screen shows who killed the player until the respawn.
+                if (roomMenu.Spectator != null)
+                {
+                    roomMenu.Spectator.Show(RespawnTime, suicide);
+                    roomMenu.Spectator.ChangeFollowInfo(killer);
+                }
             }
+        }
+    }
+
+    /// <summary>Plays a full-screen effect (it hides itself again).</summary>
+    private static void ShowFX(GameObject effect)
+    {
+        if (effect != null)
+        {
+            effect.SetActive(false);
+            effect.SetActive(true);
         }
     }
 

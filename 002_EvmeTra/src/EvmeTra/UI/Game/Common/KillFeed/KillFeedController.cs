@@ -47,6 +47,61 @@ namespace EvmeTra.UI.Game.Common.KillFeed
             Vector2 pos = rectTransform.anchoredPosition;
             pos.y = OriginalY;
             rectTransform.anchoredPosition = pos;
+            bl_EventHandler.OnKillFeed += OnKillFeed;
+        }
+
+        private void OnDisable()
+        {
+            bl_EventHandler.OnKillFeed -= OnKillFeed;
+        }
+
+        /// <summary>Seconds a line stays in the feed.</summary>
+        [SerializeField]
+        float lineTime = 5f;
+        readonly System.Collections.Generic.List<KillFeedDesc> lines = new System.Collections.Generic.List<KillFeedDesc>();
+        float slide = 1f;
+
+        /// <summary>
+        /// A kill, suicide or join/leave line goes on top of the feed, its names coloured: the local
+        /// player white, a teammate blue, an enemy red. Join and leave lines carry their text as a
+        /// localization key.
+        /// </summary>
+        void OnKillFeed(string killer, string killed, string howKill, string team, int gunID, int weaponLevel, bool headShot)
+        {
+            string myTeam = PhotonNetwork.player.CustomProperties["Team"] as string;
+            var line = new KillFeedDesc { m_Killer = killer, m_Killed = killed, m_HowKill = howKill, m_GunID = gunID };
+            line.m_KillerColor = killer == PhotonNetwork.player.NickName ? ColorKeys.MineColor : team == myTeam && team != Team.All.ToString() ? ColorKeys.MyTeamColor : ColorKeys.OtherTeamColor;
+            line.m_KilledColor = killed == PhotonNetwork.player.NickName ? ColorKeys.MineColor : ColorKeys.OtherTeamColor;
+            if (gunID == 777 || gunID == 888)
+            {
+                line.m_HowKill = CytaVan.Core.Localization.Instance.GetValueByKey(howKill, howKill);
+            }
+            lines.Insert(0, line);
+            if (lines.Count > _messageItems.Length)
+            {
+                lines.RemoveAt(lines.Count - 1);
+            }
+            slide = 0f;
+            UpdateKillFeed(lines);
+        }
+
+        /// <summary>Lines age, fade and leave; the feed slides down by a row when one comes.</summary>
+        void Update()
+        {
+            for (int i = 0; i < lines.Count; i++)
+            {
+                lines[i].Progress += Time.deltaTime / lineTime;
+                UpdateAlpha(i, lines[i]);
+            }
+            if (lines.RemoveAll(l => l.Progress >= 1f) > 0)
+            {
+                UpdateKillFeed(lines);
+            }
+            if (slide < 1f)
+            {
+                slide = Mathf.Min(1f, slide + Time.deltaTime * 4f);
+                Animate(slide);
+            }
         }
 
         public void UpdateAlpha(int i, KillFeedDesc killFeed)
