@@ -15,6 +15,7 @@ namespace PlayerHost
         public const string Bot = "Prefabs/AI/Bot";
         public const string Deadite = "Prefabs/AI/Deadite";
         public const string Lootbox = "Prefabs/UI/Lootbox";
+        public const string MiniMap = "Prefabs/UI/MiniMap";
         private const string CharacterName = "Character_Ash";
 
         private static readonly string[] HandContainers = { "additional_facilities_test_R/breechblock_test_R", "additional_facilities_test_R/magazine_test_R", "additional_facilities_test_L/breechblock_test_L", "additional_facilities_test_L/magazine_test_L" };
@@ -25,6 +26,7 @@ namespace PlayerHost
             Resources.RegisterPrefab(Bot, () => BuildBot("Bot"));
             Resources.RegisterPrefab(Deadite, () => BuildBot("Deadite"));
             Resources.RegisterPrefab(Lootbox, BuildLootbox);
+            Resources.RegisterPrefab(MiniMap, () => new GameObject("MiniMap", typeof(Camera), typeof(bl_MiniMap)));
             foreach (var view in new[] { "_Local", "_Network" })
                 Resources.RegisterPrefab("Prefabs/Character/" + CharacterName + "/p_" + CharacterName + view, () => Character(null, null).gameObject);
             Gun(15, "AS_Pistols_002", bl_Gun.weaponType.Pistol);
@@ -38,6 +40,7 @@ namespace PlayerHost
         {
             var player = new GameObject(Player, typeof(PhotonView), typeof(CharacterController), typeof(bl_PlayerSettings), typeof(bl_PlayerMovement),
                 typeof(bl_PlayerDamageManager), typeof(bl_PlayerSync), typeof(bl_PlayerAnimator), typeof(PlayerSettingsStorage), typeof(Slots), typeof(Armor), typeof(Customization));
+            player.GetComponent<CharacterController>().center = Vector3.up;
             var storage = player.GetComponent<PlayerSettingsStorage>();
             var network = Character(player.transform, "NetworkModel");
             var camera = new GameObject("PlayerCamera", typeof(Camera), typeof(AudioListener));
@@ -46,6 +49,7 @@ namespace PlayerHost
             var arms = new GameObject("Arms", typeof(bl_GunManager));
             arms.transform.SetParent(camera.transform, false);
             var local = Character(arms.transform, "LocalModel");
+            new GameObject("MiniMapMarker", typeof(MiniMapMarker)).transform.SetParent(player.transform, false);
             var trajectory = new GameObject("Trajectory", typeof(LineRenderer), typeof(TrajectoryPath));
             trajectory.transform.SetParent(player.transform, false);
 
@@ -81,6 +85,7 @@ namespace PlayerHost
         {
             var bot = new GameObject(name, typeof(PhotonView), typeof(CapsuleCollider), typeof(bl_AISync), typeof(bl_AIHumanoid),
                 typeof(bl_PlayerDamageManager), typeof(bl_PlayerAnimator), typeof(Customization));
+            bot.GetComponent<CapsuleCollider>().center = Vector3.up;
             var model = Character(null, null);
             model.SetParent(bot.transform, false);
             var sync = bot.GetComponent<bl_AISync>();

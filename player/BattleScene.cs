@@ -33,11 +33,12 @@ namespace PlayerHost
         public static void Build()
         {
             Manager(false);
-            SpawnPoint(Team.All, new Vector3(0f, 0f, -10f), Vector3.forward);
-            SpawnPoint(Team.Delta, new Vector3(0f, 0f, -40f), Vector3.forward);
-            SpawnPoint(Team.Recon, new Vector3(0f, 0f, 40f), Vector3.back);
-            SpawnPoint(Team.Players, new Vector3(0f, 0f, -40f), Vector3.forward);
-            SpawnPoint(Team.Deadites, new Vector3(0f, 0f, 40f), Vector3.back);
+            for (int i = 0; i < 4; i++) SpawnPoint(Team.All, new Vector3(i * 60f, 0f, -10f), Vector3.forward);
+            SpawnPoint(Team.Delta, new Vector3(0f, 0f, -15f), Vector3.forward);
+            SpawnPoint(Team.Recon, new Vector3(0f, 0f, 15f), Vector3.back);
+            SpawnPoint(Team.Players, new Vector3(0f, 0f, -15f), Vector3.forward);
+            SpawnPoint(Team.Deadites, new Vector3(0f, 0f, 15f), Vector3.back);
+            new GameObject("MiniMapScene", typeof(MiniMapScene)).GetComponent<MiniMapScene>().MiniMapPrefab = Resources.Load<GameObject>(BattlePrefabs.MiniMap);
         }
 
         internal static bl_GameManager Manager(bool tutor)
@@ -100,6 +101,8 @@ namespace PlayerHost
             Part<ArmorController>(hud, "Armor");
             Part<AmmoController>(hud, "Ammo");
             Part<Text>(hud, "RoundTime", typeof(CountdownUpdater));
+            Press(hud, "ScoreBoard", "ScoreBoard");
+            Press(hud, "Pause", "Pause");
             var feed = Part<KillFeedController>(hud, "KillFeed");
             var rows = new MessageItem[3];
             for (int i = 0; i < rows.Length; i++)
@@ -115,7 +118,9 @@ namespace PlayerHost
             Set(feed, "_messageItems", rows);
             Set(hud, "_killFeedController", feed);
 
-            Part<bl_DamageIndicator>(hud, "DamageIndicator");
+            var indicator = Part<bl_DamageIndicator>(hud, "DamageIndicator");
+            Set(indicator, "itemPrefab", Part<RectTransform>(indicator, "Arrow", typeof(Image)));
+            indicator.transform.Find("Arrow").gameObject.SetActive(false);
             var fx = Part<FullscreenFX>(canvas, "FullscreenFX");
             foreach (var effect in new[] { "WhiteFlash", "Damage", "Toxic", "Healing", "Kill" })
             {
@@ -225,6 +230,8 @@ namespace PlayerHost
             up.callback.AddListener(data => handler.SetUpState());
             trigger.triggers.Add(down);
             trigger.triggers.Add(up);
+            foreach (var type in new[] { EventTriggerType.PointerEnter, EventTriggerType.PointerExit, EventTriggerType.Drag })
+                trigger.triggers.Add(new EventTrigger.Entry { eventID = type });
             button.onClick.AddListener(() => { handler.SetDownState(); handler.SetUpState(); });
             return button;
         }

@@ -140,8 +140,9 @@ namespace PlayerHost
             Engine.Step();
         }
 
-        /// <summary>A touch on the control: pointer down, a drag by (DX, DY) when given, S seconds,
-        /// pointer up; each to the scripts on the control that take pointer events.</summary>
+        /// <summary>A touch on the control: pointer enter and down, a drag by (DX, DY) when given,
+        /// S seconds, pointer up and exit; each to the scripts on the control that take pointer
+        /// events.</summary>
         private void Hold(string name, string rest)
         {
             var control = Find<Behaviour>(name);
@@ -149,6 +150,7 @@ namespace PlayerHost
             float[] n = args.Select(a => { float f; return float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : float.NaN; }).ToArray();
             if (control == null || n.Length == 0 || n.Length == 2 || n.Any(float.IsNaN)) { _out.WriteLine(control == null ? "no active control named " + (name ?? "(none)") : "hold needs seconds, and a drag as two numbers"); return; }
             var data = new UnityEngine.EventSystems.PointerEventData(null) { pointerId = 1 };
+            Pointer(control.gameObject, "OnPointerEnter", data);
             Pointer(control.gameObject, "OnPointerDown", data);
             if (n.Length > 2)
             {
@@ -158,6 +160,7 @@ namespace PlayerHost
             }
             Engine.StepSeconds(n[0]);
             Pointer(control.gameObject, "OnPointerUp", data);
+            Pointer(control.gameObject, "OnPointerExit", data);
             Engine.Step();
         }
 

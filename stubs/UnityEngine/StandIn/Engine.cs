@@ -82,9 +82,11 @@ namespace UnityEngine.StandIn
 
         // ---------------------------------------------------------------- setup
 
-        /// <summary>Forgets every object, scene, timer and pending callback, and the clock.</summary>
+        /// <summary>Ends the last run as the app ends (its objects are destroyed: OnDisable,
+        /// OnDestroy), then forgets every object, scene, timer and pending callback, and the clock.</summary>
         public static void Reset()
         {
+            foreach (var root in Roots()) DestroyNow(root);
             foreach (var go in Objects) { go._destroyed = true; foreach (var c in go._components) c._destroyed = true; }
             Objects.Clear(); Components.Clear(); Scenes.Clear(); Invokes.Clear(); PostedActions.Clear();
             DestroyQueue.Clear(); Deferred.Clear(); AsyncLoads.Clear(); Coroutines.Clear();

@@ -8,7 +8,10 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public Material material { get; set; }
+        private Material _material;
+
+        /// <summary>The graphic's material: the default UI material until one is set.</summary>
+        public Material material { get { return _material ?? (_material = new Material { name = "Default UI Material" }); } set { _material = value; } }
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 

@@ -1,0 +1,240 @@
+using System.Linq;
+using CytaVan.Common.Utils.PlayFab;
+using PlayerHost;
+using PlayFab.StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace EvmeTra.Tests
+{
+    /// <summary>The battle (O1-O15): a signed-in player plays an own game on the battle map.</summary>
+    public class BattleTests
+    {
+        /// <summary>Starts signed in (privacy read, a named account), waits for the main menu and
+        /// starts an own game of the mode as the menu's start does; the match loads.</summary>
+        internal static Game Battle(GameMode mode, int roundSeconds = 600)
+        {
+            Random.InitState(3);
+            var game = new Game(() =>
+            {
+                PlayerPrefs.SetInt("TutorialComplete", 1);
+                PlayerPrefs.SetInt("DAndDGDPRIsRead", 1);
+                Backend.AddAccount("Tester").Logins["Google"] = "standin-server-auth-code-1";
+            });
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.insideLobby, 30));
+            game.Do("wait 5");
+            var menu = Object.FindObjectOfType<MainSceneConnection>();
+            menu.SetRoundTime(roundSeconds);
+            menu.OwnGame(1, mode);
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BattleScene.Map, 30));
+            game.Do("wait 8");
+            return game;
+        }
+
+        internal static GameObject Player { get { return bl_UtilityHelper.GetGameManager.OurPlayer; } }
+
+        /// <summary>The text shown on the active object at the path (under the game's canvas).</summary>
+        internal static string Text(string path) { return GameObject.Find("GameUI/" + path).GetComponent<UnityEngine.UI.Text>().text; }
+
+        [Fact]
+        public void GameManagerSpawnsThePlayerAtItsPointAndFillsTheRoomWithBots()
+        {
+            using (var game = Battle(GameMode.FFA))
+            {
+                Assert.Contains("DeployCountdown \"Deploy in", game.Screen());
+                game.Do("click Deploy");
+                game.Do("step 5");
+                Assert.Contains(Object.FindObjectsOfType<bl_SpawnPoint>(), p => p.m_Team == Team.All && Vector3.Distance(p.transform.position, Player.transform.position) < 0.01f);
+                Assert.Equal("Tester", Player.name);
+                var gm = bl_UtilityHelper.GetGameManager;
+                Assert.Equal(7, gm.Bots.Count);
+                Assert.Equal(8, gm.GetComponent<bl_RoomMenu>().GetPlayerList.Count);
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
+    
+        [Fact]
+        public void RoomFlowDeploysOnTheCountdownPausesAndQuitsToTheMenu()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                game.Do("wait 22");
+                Assert.NotNull(Player);
+                Assert.DoesNotContain("DeployCountdown", game.Screen());
+                game.Do("key Escape");
+                Assert.Contains("Resume [button]", game.Screen());
+                game.Do("click Quit");
+                game.Do("wait 2");
+                Assert.Equal(Scenes.Main, SceneManager.GetActiveScene().name);
+                Assert.Equal("None", PhotonNetwork.player.CustomProperties["Team"]);
+            }
+        }
+
+        [Fact]
+        public void RoundClockCountsDownThenTheRoundEndsAndSavesTheStatistics()
+        {
+            using (var game = Battle(GameMode.TDM, 30))
+            {
+                game.Do("click Deploy");
+                game.Do("wait 5");
+                Assert.Matches("00:2[0-9]", Text("HUD/RoundTime"));
+                Assert.True((bool)PhotonNetwork.room.CustomProperties["RoomClosed"]);
+                game.Do("wait 30");
+                Assert.Contains("MatchResults", game.Screen());
+                Assert.Equal(1, Backend.Current.Statistics["NumOfBattles"]);
+            }
+        }
+    
+        internal static void Deploy(Game game)
+        {
+            game.Do("click Deploy");
+            game.Do("wait 1");
+        }
+
+        /// <summary>An enemy's hit on the local player (Wolf is a bot of the other team's name).</summary>
+        internal static void Hit(float damage, Vector3 from)
+        {
+            Player.GetComponent<bl_PlayerDamageManager>().GetDamage(new bl_OnDamageInfo { mDamage = damage, mFrom = "Wolf", mDirection = from });
+        }
+
+        [Fact]
+        public void PlayerIsTheLocalOneWithItsCameraAndTheMoveStickWalksIt()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                Assert.Equal(bl_PlayerSettings.LocalTag, Player.tag);
+                Assert.Same(Player.GetComponentInChildren<Camera>(), EvmeTra.App.AppController.Instance.PlayerCamera);
+                Assert.Contains(Player.GetComponent<bl_PlayerSettings>().m_Team, new[] { Team.Delta, Team.Recon });
+                var start = Player.transform.position;
+                game.Do("hold MoveJoystick 1 0 100");
+                Assert.InRange(Vector3.Distance(start, Player.transform.position), 6f, 7f);
+            }
+        }
+
+        [Fact]
+        public void GunSpendsAndReloadsItsClipTheKnifeStrikesAndAGrenadeIsThrown()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                Assert.Equal("30", Text("HUD/Ammo/lblCountCurrent"));
+                game.Do("hold btnFire 0.55");
+                Assert.Equal("24", Text("HUD/Ammo/lblCountCurrent"));
+                game.Do("hold btnFire 3");
+                game.Do("wait 3");
+                var guns = Player.GetComponentInChildren<bl_GunManager>();
+                Assert.Equal(30, guns.CurrentGun.BulletsLeft);
+                Assert.Equal(3, guns.CurrentGun.NumberOfClips);
+
+                var melee = GameObject.Find("GameUI/PlayerControls/Controls/btnMelee").GetComponent<UnityEngine.EventSystems.EventTrigger>();
+                melee.OnPointerDown(null);
+                game.Do("wait 0.5");
+                Assert.Equal(bl_Gun.weaponType.Knife, guns.CurrentGun.typeOfGun);
+                Assert.True(guns.CurrentGun.isFiring);
+                melee.OnPointerUp(null);
+                game.Do("wait 2");
+                Assert.Equal(bl_Gun.weaponType.Machinegun, guns.CurrentGun.typeOfGun);
+
+                game.Do("hold btnGrenade 1.5");
+                game.Do("wait 3");
+                Assert.Equal("2", Text("PlayerControls/Controls/btnGrenade/GrenadeCount"));
+                Assert.Equal(bl_Gun.weaponType.Machinegun, guns.CurrentGun.typeOfGun);
+            }
+        }
+
+        [Fact]
+        public void ArmourShowsAndAMedkitHealsFromItsSlot()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                Assert.Equal("0008", Text("HUD/Armor/lblCount"));
+                Hit(60, Vector3.zero);
+                game.Do("step");
+                Assert.Equal("0040", Text("HUD/HP/lblCount"));
+                game.Do("click MedKit");
+                game.Do("wait 6");
+                Assert.Equal("0100", Text("HUD/HP/lblCount"));
+                Assert.Equal("2", Text("HUD/MedKit/MedKitCount"));
+                Assert.Contains("\"MedKits\":2", Backend.Current.Data["Progress"].Value);
+            }
+        }
+
+        [Fact]
+        public void CombatHudShowsHealthAmmoClockAndAKillInTheFeed()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                Assert.Equal("0100", Text("HUD/HP/lblCount"));
+                Assert.Equal("030", Text("HUD/Ammo/lblCountTotal"));
+                Assert.Matches("09:[45][0-9]", Text("HUD/RoundTime"));
+                game.Do("hold btnFire 2");
+                Assert.Matches("Line0\\s+Kill\\s+Killer \"Tester\"\\s+Victim \"[A-Za-z]+\"", game.Screen());
+                Assert.Equal(100, PhotonNetwork.player.CustomProperties["Score"]);
+            }
+        }
+
+        [Fact]
+        public void AHitFlashesTheScreenAndPointsToWhereItCameFrom()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                Hit(10, Player.transform.position - Player.transform.forward * 10f);
+                game.Do("step");
+                Assert.True(GameObject.Find("GameUI/FullscreenFX/Damage") != null);
+                Assert.Single(Object.FindObjectsOfType<RectTransform>(), r => r.name == "Arrow(Clone)");
+                game.Do("wait 1.5");
+                Assert.Null(GameObject.Find("GameUI/FullscreenFX/Damage"));
+            }
+        }
+
+        [Fact]
+        public void MiniMapFollowsTheLocalPlayer()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                game.Do("hold MoveJoystick 0.5 0 100");
+                Assert.Equal(Player.transform.position + Vector3.up * 50f, Object.FindObjectOfType<bl_MiniMap>().transform.position);
+            }
+        }
+
+        [Fact]
+        public void DeathScreenShowsTheKillerUntilThePlayerDeploysAgain()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                Hit(150, Vector3.zero);
+                game.Do("step");
+                Assert.Equal("Wolf", Text("Spectator/Panels/KillerName"));
+                Assert.Contains("Respawn in 5", game.Screen());
+                game.Do("wait 6");
+                Deploy(game);
+                Assert.Null(GameObject.Find("GameUI/Spectator/Panels"));
+                Assert.Equal(1, PhotonNetwork.player.CustomProperties["Deaths"]);
+            }
+        }
+
+        [Fact]
+        public void ScoreboardListsEveryoneWhileItsButtonIsHeld()
+        {
+            using (var game = Battle(GameMode.FFA))
+            {
+                Deploy(game);
+                var button = GameObject.Find("GameUI/HUD/ScoreBoard").GetComponent<UnityEngine.EventSystems.EventTrigger>();
+                button.OnPointerDown(null);
+                game.Do("step 2");
+                Assert.Equal(8, Object.FindObjectsOfType<EvmeTra.UI.Game.PopupResults.PopupResultsItemView>().Count(r => r.name == "Row(Clone)"));
+                button.OnPointerUp(null);
+                game.Do("step 2");
+                Assert.Null(GameObject.Find("GameUI/Results/PopupResults"));
+            }
+        }
+    }
+}
