@@ -16,6 +16,7 @@ namespace PlayerHost
         public const string Deadite = "Prefabs/AI/Deadite";
         public const string Lootbox = "Prefabs/UI/Lootbox";
         public const string MiniMap = "Prefabs/UI/MiniMap";
+        public const string ComboItem = "Prefabs/UI/ComboItem";
         private const string CharacterName = "Character_Ash";
 
         private static readonly string[] HandContainers = { "additional_facilities_test_R/breechblock_test_R", "additional_facilities_test_R/magazine_test_R", "additional_facilities_test_L/breechblock_test_L", "additional_facilities_test_L/magazine_test_L" };
@@ -26,6 +27,7 @@ namespace PlayerHost
             Resources.RegisterPrefab(Bot, () => BuildBot("Bot"));
             Resources.RegisterPrefab(Deadite, () => BuildBot("Deadite"));
             Resources.RegisterPrefab(Lootbox, BuildLootbox);
+            Resources.RegisterPrefab(ComboItem, () => new GameObject("ComboItem", typeof(EvmeTra.UI.Game.Common.ComboItem)));
             Resources.RegisterPrefab(MiniMap, () => new GameObject("MiniMap", typeof(Camera), typeof(bl_MiniMap)));
             foreach (var view in new[] { "_Local", "_Network" })
                 Resources.RegisterPrefab("Prefabs/Character/" + CharacterName + "/p_" + CharacterName + view, () => Character(null, null).gameObject);
@@ -34,6 +36,7 @@ namespace PlayerHost
             Gun(2, "AS_ShotGun_001", bl_Gun.weaponType.Shotgun);
             Gun(4, "AS_Knife_001", bl_Gun.weaponType.Knife);
             Gun(3, "Grenade", bl_Gun.weaponType.Launcher);
+            Gun(34, "AVED_Knuckles", bl_Gun.weaponType.Knife);
         }
 
         private static GameObject BuildPlayer()

@@ -32,7 +32,8 @@ namespace PlayerHost
 
         public static void Build()
         {
-            Manager(false);
+            var gm = Manager(false);
+            gm.DeaditeSpawnManager = gm.gameObject.AddComponent<DeaditeSpawnManager>();
             for (int i = 0; i < 4; i++) SpawnPoint(Team.All, new Vector3(i * 60f, 0f, -10f), Vector3.forward);
             SpawnPoint(Team.Delta, new Vector3(0f, 0f, -15f), Vector3.forward);
             SpawnPoint(Team.Recon, new Vector3(0f, 0f, 15f), Vector3.back);
@@ -74,6 +75,30 @@ namespace PlayerHost
             Set(pause, "resumeButton", Press(pause, "Resume", "resume").gameObject);
             Set(pause, "respawnInButton", Part<Button>(pause, "RespawnIn").gameObject);
             Press(pause, "Quit", "leftroom");
+            var loadout = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutView>(pause, "Loadout", typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController));
+            Set(pause, "equipmentLoadoutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
+            var preview = Part<Customization>(loadout, "Preview");
+            Set(preview, "isPreview", true);
+            Set(preview, "networkModelContainer", preview.transform);
+            Set(loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>(), "previewCustomization", preview);
+            var tiles = new[] { "primaryWeaponTile", "meleeTile", "chestGearTile", "legGearTile" };
+            for (int i = 0; i < tiles.Length; i++)
+            {
+                var tile = Part<EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile>(loadout, tiles[i]);
+                Set(tile, "type", (EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile.Type)i);
+                typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutView).GetField(tiles[i]).SetValue(loadout, tile);
+            }
+            loadout.characterTile = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutCharacterTile>(loadout, "Character");
+            Set(loadout.characterTile, "characterName", Label(loadout.characterTile, "Name", string.Empty));
+            Set(loadout.characterTile, "universeTitle", Label(loadout.characterTile, "Universe", string.Empty));
+            var universes = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseView>(loadout, "Universes", typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseController));
+            Set(universes, "_loadOutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
+            foreach (var universe in new[] { "ALPHA", "AWESOME" })
+            {
+                var item = Part<EvmeTra.UI.Menu.Equipment.UniverseItem>(universes, universe, typeof(Button), typeof(ToggleButton), typeof(ClickCalls));
+                Set(item, "universeName", universe);
+                item.GetComponent<ClickCalls>().Set("Toggle");
+            }
             var settings = Part<SettingsView>(pause, "Settings", typeof(SettingsController));
             settings.gameObject.SetActive(false);
             Set(settings, "btnRecord", Part<ReplayKitInfo>(settings, "Record", typeof(Button)));
@@ -103,6 +128,11 @@ namespace PlayerHost
             Part<Text>(hud, "RoundTime", typeof(CountdownUpdater));
             Press(hud, "ScoreBoard", "ScoreBoard");
             Press(hud, "Pause", "Pause");
+            var combos = Part<CombosView>(hud, "Combos", typeof(CombosController));
+            Set(combos, "stackPanel", Part<RectTransform>(combos, "Stack"));
+            Set(combos.GetComponent<CombosController>(), "ComboItemPrefab", Resources.Load<ComboItem>(BattlePrefabs.ComboItem));
+            Set(combos.GetComponent<CombosController>(), "ComboNewWaveItemPrefab", Resources.Load<ComboItem>(BattlePrefabs.ComboItem));
+            Set(hud, "_combosController", combos.GetComponent<CombosController>());
             var feed = Part<KillFeedController>(hud, "KillFeed");
             var rows = new MessageItem[3];
             for (int i = 0; i < rows.Length; i++)

@@ -236,5 +236,40 @@ namespace EvmeTra.Tests
                 Assert.Null(GameObject.Find("GameUI/Results/PopupResults"));
             }
         }
+    
+        [Fact]
+        public void PauseMenuChangesTheLoadoutInTheMatch()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                game.Do("key Escape");
+                game.Do("wait 0.5");
+                game.Do("click AWESOME");
+                game.Do("click LoadoutsBtnApply");
+                game.Do("click Resume");
+                game.Do("wait 0.5");
+                Assert.Equal(1, PlayFabManager.Instance.PlayerSettings.CurrentLoadout);
+                Assert.Equal(2, Player.GetComponentInChildren<bl_GunManager>().CurrentGun.GunID);
+                Assert.DoesNotContain("Loadout", game.Screen());
+            }
+        }
+    
+        [Fact]
+        public void SurvivalModeSendsDeaditesInWavesAndTheNextWaveWhenOneFalls()
+        {
+            using (var game = Battle(GameMode.ED))
+            {
+                Deploy(game);
+                game.Do("wait 6");
+                Assert.Contains("title \"Wave 1\"", game.Screen());
+                Assert.Equal(5, Object.FindObjectsOfType<bl_AISync>().Count(b => b.Team == Team.Deadites));
+                game.Do("hold btnFire 6");
+                game.Do("wait 2");
+                Assert.Contains("title \"Wave 2\"", game.Screen());
+                Assert.Equal(1, PhotonNetwork.player.CustomProperties["Wave"]);
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
     }
 }
