@@ -110,6 +110,7 @@ namespace PlayerHost
             spectator.Panels.gameObject.SetActive(false);
             spectator.KillerName = Part<Text>(spectator.Panels, "KillerName");
             spectator.LeagueName = Label(spectator.Panels, "LeagueName", string.Empty);
+            spectator.WeaponLevel = Part<Text>(Part<Transform>(spectator.Panels, "Weapon"), "Level");
             var respawn = Part<Transform>(spectator.Panels, "Respawn");
             Set(spectator.GetComponent<SpectatorController>(), "timer", Part<GameplayTimer>(respawn, "Timer"));
             Set(manager.GetComponent<bl_RoomMenu>(), "_spectator", spectator.GetComponent<SpectatorController>());
@@ -190,8 +191,12 @@ namespace PlayerHost
             match.GetComponent<ClipEvent>().Set(1f, "OnStartAnimationFinished");
             results.MatchResults = match.gameObject;
             match.ScoreboardAnimator = Scoreboard(match, "Scoreboard", true).gameObject.AddComponent<Animator>();
+            Slides(match.ScoreboardAnimator);
             match.ExperienceAnimator = Page<MatchResultsExperienceView, MatchResultsExperienceController>(match, "Experience");
-            match.ExperienceAnimator.GetComponent<MatchResultsExperienceView>().LeagueName = Label(match.ExperienceAnimator, "League", string.Empty);
+            var experience = match.ExperienceAnimator.GetComponent<MatchResultsExperienceView>();
+            experience.LeagueName = Label(experience, "League", string.Empty);
+            experience.LeaguePosRatingText = Part<Text>(Part<Transform>(experience, "RatingUp"), "Value");
+            experience.LeagueNegRatingText = Part<Text>(Part<Transform>(experience, "RatingDown"), "Value");
             match.RewardsAnimator = Page<MatchResultsRewardsView, MatchResultsRewardsController>(match, "Rewards");
             var rewards = match.RewardsAnimator.GetComponent<MatchResultsRewardsView>();
             rewards.AdButtonHint = Label(rewards, "AdHint", "Watch an ad: {0} more");
@@ -243,7 +248,15 @@ namespace PlayerHost
         {
             var page = Part<Animator>(parent, name, typeof(TView), typeof(TController));
             page.gameObject.SetActive(false);
+            Slides(page);
             return page;
+        }
+
+        /// <summary>A results page slides out (its clip's event hides it).</summary>
+        private static void Slides(Animator page)
+        {
+            foreach (var slide in new[] { "LeftOut", "RightOut" })
+                page.gameObject.AddComponent<ClipEvent>().Set(0.3f, "OnFadeOut", slide);
         }
 
         /// <summary>A touch button: pressing it presses the virtual button (its event trigger's
@@ -304,10 +317,21 @@ namespace PlayerHost
         {
             private float _length;
             private string _method;
+            private string _trigger;
 
-            public void Set(float length, string method) { _length = length; _method = method; }
+            /// <summary>The clip plays when the object shows, or when its Animator gets the
+            /// trigger.</summary>
+            public void Set(float length, string method, string trigger = null) { _length = length; _method = method; _trigger = trigger; }
 
-            private void OnEnable() { if (_method != null) Invoke("Fire", _length); }
+            private void OnEnable() { if (_method != null && _trigger == null) Invoke("Fire", _length); }
+
+            private void Update()
+            {
+                var animator = GetComponent<Animator>();
+                if (_trigger == null || animator == null || !animator.GetBool(_trigger)) return;
+                animator.ResetTrigger(_trigger);
+                Invoke("Fire", _length);
+            }
 
             private void Fire() { SendMessage(_method); }
         }

@@ -271,5 +271,54 @@ namespace EvmeTra.Tests
                 Assert.Empty(Engine.Exceptions);
             }
         }
+    
+        /// <summary>A 20-second team match in which the player kills one enemy, played to its results.</summary>
+        internal static Game WonMatch()
+        {
+            var game = Battle(GameMode.TDM, 20);
+            Deploy(game);
+            game.Do("hold btnFire 2");
+            game.Do("wait 20");
+            return game;
+        }
+
+        [Fact]
+        public void ResultsPagesShowTheOutcomeTheScoreboardAndTheExperience()
+        {
+            using (var game = WonMatch())
+            {
+                Assert.Contains("Title \"Victory\"", game.Screen());
+                Assert.Equal(8, Object.FindObjectsOfType<EvmeTra.UI.Game.PopupResults.PopupResultsItemView>().Count(r => r.name == "Row(Clone)"));
+                Assert.Equal(1, Backend.Current.Statistics["NumOfWins"]);
+                game.Do("click Next");
+                game.Do("wait 1");
+                Assert.NotNull(GameObject.Find("GameUI/Results/MatchResults/Experience"));
+                Assert.Null(GameObject.Find("GameUI/Results/MatchResults/Scoreboard"));
+            }
+        }
+
+        [Fact]
+        public void AwardBoxesOpenUntilNoneAreLeftThenTheMatchCanBeLeft()
+        {
+            using (var game = WonMatch())
+            {
+                game.Do("click Next");
+                game.Do("wait 1");
+                game.Do("click Next");
+                game.Do("wait 1");
+                Assert.Equal("YOU HAVE 4 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
+                Assert.Contains("Quit [button, off]", game.Screen());
+                for (int i = 0; i < 4; i++)
+                {
+                    game.Do("click Lootbox(Clone)");
+                    game.Do("wait 1");
+                }
+                Assert.Equal("YOU HAVE 0 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
+                Assert.Equal(4, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/getReward"));
+                game.Do("click Quit");
+                game.Do("wait 3");
+                Assert.Equal(Scenes.Main, SceneManager.GetActiveScene().name);
+            }
+        }
     }
 }
