@@ -161,6 +161,11 @@ namespace PlayerHost
                 typeof(FullscreenFX).GetField(effect).SetValue(fx, go);
             }
 
+            var hint = Part<Text>(hud, "TrainingHint");
+            hint.text = "Training match: win it against the bots";
+            hint.gameObject.SetActive(false);
+            Set(manager.GetComponent<bl_RoundTime>(), "trainingMatchHint", hint.gameObject);
+
             var controls = new GameObject("PlayerControls").transform;
             controls.SetParent(canvas, false);
             var touch = Part<PlayerControlsController>(controls, "Controls");

@@ -14,22 +14,32 @@ namespace EvmeTra.Tests
     {
         /// <summary>Starts signed in (privacy read, a named account), waits for the main menu and
         /// starts an own game of the mode as the menu's start does; the match loads.</summary>
-        internal static Game Battle(GameMode mode, int roundSeconds = 600)
+        internal static Game Battle(GameMode mode, int roundSeconds = 600, string progress = null)
         {
             Random.InitState(3);
-            var game = new Game(() =>
-            {
-                PlayerPrefs.SetInt("TutorialComplete", 1);
-                PlayerPrefs.SetInt("DAndDGDPRIsRead", 1);
-                Backend.AddAccount("Tester").Logins["Google"] = "standin-server-auth-code-1";
-            });
-            Assert.True(Engine.RunUntil(() => PhotonNetwork.insideLobby, 30));
-            game.Do("wait 5");
+            var game = Menu(progress);
             var menu = Object.FindObjectOfType<MainSceneConnection>();
             menu.SetRoundTime(roundSeconds);
             menu.OwnGame(1, mode);
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BattleScene.Map, 30));
             game.Do("wait 8");
+            return game;
+        }
+
+        /// <summary>Starts signed in (privacy read, a named account with the saved progress) and
+        /// waits until the main menu shows.</summary>
+        internal static Game Menu(string progress = null)
+        {
+            var game = new Game(() =>
+            {
+                PlayerPrefs.SetInt("TutorialComplete", 1);
+                PlayerPrefs.SetInt("DAndDGDPRIsRead", 1);
+                var account = Backend.AddAccount("Tester");
+                account.Logins["Google"] = "standin-server-auth-code-1";
+                if (progress != null) account.Data["Progress"] = new PlayFab.ClientModels.UserDataRecord { Value = progress };
+            });
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.insideLobby, 30));
+            game.Do("wait 5");
             return game;
         }
 
@@ -273,9 +283,9 @@ namespace EvmeTra.Tests
         }
     
         /// <summary>A 20-second team match in which the player kills one enemy, played to its results.</summary>
-        internal static Game WonMatch()
+        internal static Game WonMatch(string progress = null)
         {
-            var game = Battle(GameMode.TDM, 20);
+            var game = Battle(GameMode.TDM, 20, progress);
             Deploy(game);
             game.Do("hold btnFire 2");
             game.Do("wait 20");

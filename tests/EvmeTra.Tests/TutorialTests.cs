@@ -36,5 +36,39 @@ namespace EvmeTra.Tests
                 Assert.Empty(Engine.Exceptions);
             }
         }
+    
+        [Fact]
+        public void OptionsReplayTheTutorialOfflineWithTheStartingLoadout()
+        {
+            using (var game = BattleTests.Menu())
+            {
+                var store = CytaVan.Common.Utils.PlayFab.PlayFabManager.Instance.PlayFabStore;
+                var own = store.PlayerSettings;
+                game.Do("click BtnOptions");
+                game.Do("click BtnTutor");
+                game.Do("wait 5");
+                Assert.Equal(Scenes.Tutorial, SceneManager.GetActiveScene().name);
+                Assert.True(PhotonNetwork.offlineMode);
+                Assert.Same(own, store.oldPlayerSettings);
+                Assert.NotSame(own, store.PlayerSettings);
+            }
+        }
+
+        [Fact]
+        public void TrainingMatchIsClosedShowsItsHintAndHandsALevelUpToTheMenu()
+        {
+            using (var game = BattleTests.Battle(GameMode.TDM, 20, "{\"CurrentLevel\":1,\"Experience\":250}"))
+            {
+                BattleTests.Deploy(game);
+                Assert.Equal("Training match: win it against the bots", BattleTests.Text("HUD/TrainingHint"));
+                Assert.True((bool)PhotonNetwork.room.CustomProperties["RoomClosed"]);
+                game.Do("hold btnFire 2");
+                game.Do("wait 20");
+                Assert.Equal(2, CytaVan.Common.Utils.PlayFab.PlayFabManager.Instance.PlayerSettings.Progress.CurrentLevel);
+                Assert.Equal(1, MainSceneConnection.oldLevelNumber);
+                Assert.True(MainSceneConnection.showTrainingPopup);
+                Assert.Contains("\"Experience\":350", PlayFab.StandIn.Backend.Current.Data["Progress"].Value);
+            }
+        }
     }
 }
