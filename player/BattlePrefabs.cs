@@ -17,6 +17,8 @@ namespace PlayerHost
         public const string Lootbox = "Prefabs/UI/Lootbox";
         public const string MiniMap = "Prefabs/UI/MiniMap";
         public const string ComboItem = "Prefabs/UI/ComboItem";
+        public const string Rain = "Prefabs/FX/Rain";
+        public const string Debris = "Prefabs/FX/BarrelDebris";
         private const string CharacterName = "Character_Ash";
 
         private static readonly string[] HandContainers = { "additional_facilities_test_R/breechblock_test_R", "additional_facilities_test_R/magazine_test_R", "additional_facilities_test_L/breechblock_test_L", "additional_facilities_test_L/magazine_test_L" };
@@ -28,6 +30,8 @@ namespace PlayerHost
             Resources.RegisterPrefab(Deadite, () => BuildBot("Deadite"));
             Resources.RegisterPrefab(Lootbox, BuildLootbox);
             Resources.RegisterPrefab(ComboItem, () => new GameObject("ComboItem", typeof(EvmeTra.UI.Game.Common.ComboItem)));
+            Resources.RegisterPrefab(Rain, () => new GameObject("Rain", typeof(ParticleSystem), typeof(ParticleSystemRenderer)));
+            Resources.RegisterPrefab(Debris, () => new GameObject("BarrelDebris", typeof(MeshRenderer)));
             Resources.RegisterPrefab(MiniMap, () => new GameObject("MiniMap", typeof(Camera), typeof(bl_MiniMap)));
             foreach (var view in new[] { "_Local", "_Network" })
                 Resources.RegisterPrefab("Prefabs/Character/" + CharacterName + "/p_" + CharacterName + view, () => Character(null, null).gameObject);

@@ -40,6 +40,49 @@ namespace PlayerHost
             SpawnPoint(Team.Players, new Vector3(0f, 0f, -15f), Vector3.forward);
             SpawnPoint(Team.Deadites, new Vector3(0f, 0f, 15f), Vector3.back);
             new GameObject("MiniMapScene", typeof(MiniMapScene)).GetComponent<MiniMapScene>().MiniMapPrefab = Resources.Load<GameObject>(BattlePrefabs.MiniMap);
+            Environment(UnityEngine.Object.FindObjectOfType<SceneController>());
+        }
+
+        /// <summary>The map's surroundings: a house (battle maps cast no shadows on it) and a
+        /// barricade used only in survival, the weather with its rain, sky and sun, music,
+        /// ambience and random sounds, a barrel that breaks, a picture frame and a waving flag.</summary>
+        private static void Environment(SceneController scene)
+        {
+            new GameObject("House", typeof(MeshRenderer), typeof(BuildingsController)).transform.position = new Vector3(20f, 0f, 0f);
+            scene.ToolsSceneGameObjectsController = new SceneController.SceneGameObjectController { GameMode_ED = new[] { new GameObject("SurvivalBarricade", typeof(MeshRenderer)) } };
+
+            var weather = new GameObject("Weather", typeof(WeatherController)).GetComponent<WeatherController>();
+            weather.RainPrefab = Resources.Load<GameObject>(BattlePrefabs.Rain);
+            weather.Sky = new GameObject("Sky", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+            weather.DirectionLight = new GameObject("Sun", typeof(Light)).GetComponent<Light>();
+            weather.DirectionLight.type = LightType.Directional;
+            weather.CountParticleControlLine = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            weather.targetColorFog = Color.gray;
+            weather.targetDensityFog = 0.04f;
+            weather.targetColorSun = new Color(0.6f, 0.6f, 0.7f);
+            weather.targetIntensitySun = 0.5f;
+
+            var music = new GameObject("Music", typeof(AudioSource), typeof(MusicController)).GetComponent<AudioSource>();
+            music.clip = Resources.Load<AudioClip>("Sounds/Music/battle");
+            music.loop = true;
+            Set(music.GetComponent<MusicController>(), "GameMode_ED", Resources.Load<AudioClip>("Sounds/Music/survival"));
+            var ambience = new GameObject("Ambience", typeof(AmbienceController)).GetComponent<AmbienceController>();
+            ambience._ambienceDistance = new AmbienceController.AmbienceDistance { weitTime = 4f, audioSource = Part<AudioSource>(ambience, "Speaker"), ambienceDistanceRoot = ambience.transform.Find("Speaker") };
+            ambience._ambienceDistance.ambienceClip = new[] { new AmbienceController.AudioClipItem { audioClip = Resources.Load<AudioClip>("Sounds/Ambience/wind") }, new AmbienceController.AudioClipItem { audioClip = Resources.Load<AudioClip>("Sounds/Ambience/crows") } };
+            var sounds = new GameObject("RandomSounds", typeof(AudioSource), typeof(RandomSoundFxController)).GetComponent<RandomSoundFxController>();
+            sounds.audioSource = sounds.GetComponent<AudioSource>();
+            sounds.weitTime = 3f;
+            sounds.ambienceClip = new[] { new RandomSoundFxController.AudioClipItem { audioClip = Resources.Load<AudioClip>("Sounds/Fx/dog") } };
+
+            var barrel = new GameObject("Barrel", typeof(CapsuleCollider), typeof(DestructibleProps)).GetComponent<DestructibleProps>();
+            barrel.transform.position = new Vector3(0f, 0f, -5f);
+            barrel.GetComponent<CapsuleCollider>().center = Vector3.up;
+            barrel.health = 60f;
+            barrel.DestroyPrefab = Resources.Load<GameObject>(BattlePrefabs.Debris);
+
+            var frame = new GameObject("PictureFrame", typeof(PictureFrameSetup)).GetComponent<PictureFrameSetup>();
+            frame.Pictures = new[] { Part<MeshRenderer>(frame, "Landscape").gameObject, Part<MeshRenderer>(frame, "Portrait").gameObject, Part<MeshRenderer>(frame, "Map").gameObject };
+            new GameObject("Flag", typeof(MeshRenderer), typeof(ScrollingUVs_Layers));
         }
 
         internal static bl_GameManager Manager(bool tutor)

@@ -74,10 +74,22 @@ namespace UnityEngine
     public class Animation : Behaviour { }
 
     /// <summary>Serialized curves are not loaded: a curve is empty and evaluates to 0, as an empty
-    /// curve does.</summary>
+    /// curve does; a straight curve (Linear) evaluates along its line, held at its ends.</summary>
     [Serializable]
     public class AnimationCurve
     {
-        public float Evaluate(float time) { return 0f; }
+        private float[] _line;
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve { _line = new[] { timeStart, valueStart, timeEnd, valueEnd } };
+        }
+
+        public float Evaluate(float time)
+        {
+            if (_line == null) return 0f;
+            float t = _line[2] == _line[0] ? 1f : Mathf.Clamp01((time - _line[0]) / (_line[2] - _line[0]));
+            return _line[1] + (_line[3] - _line[1]) * t;
+        }
     }
 }

@@ -170,5 +170,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { Values[name] = value; }
         public void SetTexture(string name, Texture value) { Values[name] = value; }
         public void SetTextureOffset(string name, Vector2 value) { Values[name + "_ST.offset"] = value; }
+        public Vector2 GetTextureOffset(string name) { object v; return Values.TryGetValue(name + "_ST.offset", out v) ? (Vector2)v : Vector2.zero; }
     }
 }

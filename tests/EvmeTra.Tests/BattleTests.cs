@@ -234,7 +234,7 @@ namespace EvmeTra.Tests
         [Fact]
         public void ScoreboardListsEveryoneWhileItsButtonIsHeld()
         {
-            using (var game = Battle(GameMode.FFA))
+            using (var game = Battle(GameMode.TDM))
             {
                 Deploy(game);
                 var button = GameObject.Find("GameUI/HUD/ScoreBoard").GetComponent<UnityEngine.EventSystems.EventTrigger>();
@@ -273,6 +273,7 @@ namespace EvmeTra.Tests
                 Deploy(game);
                 game.Do("wait 6");
                 Assert.Contains("title \"Wave 1\"", game.Screen());
+                Assert.NotNull(GameObject.Find("SurvivalBarricade"));
                 Assert.Equal(5, Object.FindObjectsOfType<bl_AISync>().Count(b => b.Team == Team.Deadites));
                 game.Do("hold btnFire 6");
                 game.Do("wait 2");
