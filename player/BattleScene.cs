@@ -80,9 +80,22 @@ namespace PlayerHost
             barrel.health = 60f;
             barrel.DestroyPrefab = Resources.Load<GameObject>(BattlePrefabs.Debris);
 
+            Zone<DeathTrigger>("DeathZone", new Vector3(6f, 0f, -15f));
+            Zone<DragMovements>("Quicksand", new Vector3(-6f, 0f, -15f));
+
             var frame = new GameObject("PictureFrame", typeof(PictureFrameSetup)).GetComponent<PictureFrameSetup>();
             frame.Pictures = new[] { Part<MeshRenderer>(frame, "Landscape").gameObject, Part<MeshRenderer>(frame, "Portrait").gameObject, Part<MeshRenderer>(frame, "Map").gameObject };
             new GameObject("Flag", typeof(MeshRenderer), typeof(ScrollingUVs_Layers));
+        }
+
+        /// <summary>A trigger zone (2 m across) on the ground.</summary>
+        private static void Zone<T>(string name, Vector3 position) where T : Component
+        {
+            var zone = new GameObject(name, typeof(BoxCollider), typeof(T));
+            zone.transform.position = position;
+            zone.GetComponent<BoxCollider>().isTrigger = true;
+            zone.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+            zone.GetComponent<BoxCollider>().center = Vector3.up;
         }
 
         internal static bl_GameManager Manager(bool tutor)
@@ -221,6 +234,8 @@ namespace PlayerHost
             var grenade = Press(touch, "btnGrenade", "AttackGrenade");
             Slot(grenade, "Grenade");
             Set(touch, "_btnGrenade", grenade.gameObject);
+            var switcher = controls.gameObject.AddComponent<LocalPlayerUISwitcher>();
+            Set(switcher, "controllers", new System.Collections.Generic.List<TouchControlsKit.ControllerBase> { controls.Find("LookTouchpad").GetComponent<TouchControlsKit.TCKTouchpad>() });
             Set(manager.GetComponent<bl_RoomMenu>(), "_playerControls", controls.gameObject);
             Set(manager.GetComponent<bl_RoomMenu>(), "_gamePlayHud", hud.GetComponent<GamePlayHUDController>());
             Set(manager.GetComponent<bl_Crosshair>(), "_crossRoot", hud.GetComponentInChildren<CrossHairController>());

@@ -125,6 +125,23 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
+        public void AQuicksandZoneDragsThePlayerAndADeathZoneKillsItByItsOwnHand()
+        {
+            using (var game = Battle(GameMode.ED))
+            {
+                Deploy(game);
+                game.Do("hold MoveJoystick 1.35 -100 0");
+                var stopped = Player.transform.position;
+                game.Do("wait 1");
+                Assert.InRange(stopped.x - Player.transform.position.x, 0.3f, 0.6f);
+                game.Do("hold MoveJoystick 3 100 0");
+                Assert.Equal(1, PhotonNetwork.player.CustomProperties["Deaths"]);
+                Assert.Equal(1, bl_GameManager.SuicideCount);
+                Assert.Equal("Tester", Text("Spectator/Panels/KillerName"));
+            }
+        }
+
+        [Fact]
         public void GunSpendsAndReloadsItsClipTheKnifeStrikesAndAGrenadeIsThrown()
         {
             using (var game = Battle(GameMode.TDM))
