@@ -343,9 +343,50 @@ namespace EvmeTra.Tests
                 }
                 Assert.Equal("YOU HAVE 0 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
                 Assert.Equal(4, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/getReward"));
+                // The store keeps its controller in a static field, so in this test process only
+                // the first program start runs the store's start, which starts the ads.
+                AdsManager.Instance.Initialize();
+                game.Do("step 2");
+                game.Do("click BtnOneForFree");
+                game.Do("wait 3");
+                Assert.Equal("YOU HAVE 2 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
+                game.Do("click BtnUnlockAll");
+                game.Do("wait 1");
+                Assert.Equal("YOU HAVE 5 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
+                Assert.Contains(Backend.Calls, c => c.ToString() == "ExecuteCloudScript/unlockAwardBoxes");
+                for (int i = 0; i < 5; i++) game.Do("click Lootbox(Clone)");
                 game.Do("click Quit");
                 game.Do("wait 3");
                 Assert.Equal(Scenes.Main, SceneManager.GetActiveScene().name);
+            }
+        }
+    
+        [Fact]
+        public void TeamMatchSplitsTheRoomEvenlyAndSparesTeammates()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                var room = bl_UtilityHelper.GetGameManager.GetComponent<bl_RoomMenu>();
+                Assert.Equal(4, room.GetDeltaPlayerList.Count);
+                Assert.Equal(4, room.GetReconPlayerList.Count);
+                game.Do("hold btnFire 2");
+                var mine = Player.GetComponent<bl_PlayerSettings>().m_Team;
+                Assert.All(Object.FindObjectsOfType<bl_AISync>().Where(b => b.Team == mine), b => Assert.Equal(100f, b.GetComponent<bl_PlayerDamageManager>().health));
+                Assert.Contains(Object.FindObjectsOfType<bl_AISync>(), b => b.Team != mine && b.GetComponent<bl_PlayerDamageManager>().IsDead);
+            }
+        }
+
+        [Fact]
+        public void AMedkitIsNotSpentAtFullHealth()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                game.Do("click MedKit");
+                game.Do("wait 1");
+                Assert.Equal("3", Text("HUD/MedKit/MedKitCount"));
+                Assert.Equal("0100", Text("HUD/HP/lblCount"));
             }
         }
     }

@@ -70,5 +70,18 @@ namespace EvmeTra.Tests
                 Assert.Contains("\"Experience\":350", PlayFab.StandIn.Backend.Current.Data["Progress"].Value);
             }
         }
+    
+        [Fact]
+        public void TutorialWaitsUntilTheLookPadIsTouched()
+        {
+            using (var game = new Game())
+            {
+                game.Do("wait 43");
+                game.Do("click ShowDevice");
+                game.Do("wait 6");
+                Assert.Contains("Hint \"Look around with the right pad\"", game.Screen());
+                Assert.Null(GameObject.Find("GameUI/PlayerControls/MoveJoystick"));
+            }
+        }
     }
 }
