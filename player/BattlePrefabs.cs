@@ -105,6 +105,16 @@ namespace PlayerHost
             BattleScene.Set(behavior, "_animator", sync.m_PlayerAnimation);
             BattleScene.Set(behavior, "_agent", bot.GetComponent<UnityEngine.AI.NavMeshAgent>());
             BattleScene.Set(sync, "_behaviorInitializer", behavior);
+            if (name == "Deadite")
+            {
+                var voice = bot.AddComponent<RandomSoundFxMFController>();
+                voice.audioSource = bot.AddComponent<AudioSource>();
+                voice.AISync = sync;
+                voice.weitTime = 5f;
+                voice.AmbienceClipDefault = voice.AmbienceMClips = new[] { new RandomSoundFxMFController.AudioClipItem { audioClip = Resources.Load<AudioClip>("Sounds/Deadite/groan") } };
+                voice.AmbienceFClips = new[] { new RandomSoundFxMFController.AudioClipItem { audioClip = Resources.Load<AudioClip>("Sounds/Deadite/scream") } };
+                voice.AmbienceMonserClips = new[] { new RandomSoundFxMFController.AudioClipItem { audioClip = Resources.Load<AudioClip>("Sounds/Deadite/roar") } };
+            }
             return bot;
         }
 

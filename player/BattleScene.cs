@@ -142,6 +142,11 @@ namespace PlayerHost
             {
                 var tile = Part<EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile>(loadout, tiles[i]);
                 Set(tile, "type", (EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile.Type)i);
+                foreach (var status in new[] { "defaultStatus", "readyStatus", "upgradingStatus", "trialStatus" })
+                {
+                    var shown = Hidden(tile, status);
+                    Set(tile, status, new EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile.EquipmentLoadoutTileStatus { statusObject = shown, upgradeLevelText = Part<Text>(shown.transform, "Level"), countdownText = Part<Text>(shown.transform, "Countdown") });
+                }
                 typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutView).GetField(tiles[i]).SetValue(loadout, tile);
             }
             loadout.characterTile = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutCharacterTile>(loadout, "Character");

@@ -23,18 +23,18 @@ namespace PlayerHost
 
             var parts = tutor.Part_Source = new CutScene_Tutor.part_Base_Source();
             parts.LandingSpotScene = Object.FindObjectOfType<LandingSpotController>();
-            parts.FadeWhite = Child<CameraFade>(tutor, "FadeWhite", typeof(CanvasGroup), typeof(Image));
-            parts.FadeBlack = Child<CameraFade>(tutor, "FadeBlack", typeof(CanvasGroup), typeof(Image));
-            parts.target0 = Child<OffScreenTargetCanvas>(tutor, "target0", typeof(Image));
-            parts.target1 = Child<OnScreenTargetCanvas>(tutor, "target1", typeof(Image));
-            parts.target2 = Child<OnScreenTargetCanvas>(tutor, "target2", typeof(Image));
-            parts.TopHint = Child<Animator>(tutor, "TopHint");
+            parts.FadeWhite = BattleScene.Part<CameraFade>(tutor, "FadeWhite", typeof(CanvasGroup), typeof(Image));
+            parts.FadeBlack = BattleScene.Part<CameraFade>(tutor, "FadeBlack", typeof(CanvasGroup), typeof(Image));
+            parts.target0 = BattleScene.Part<OffScreenTargetCanvas>(tutor, "target0", typeof(Image));
+            parts.target1 = BattleScene.Part<OnScreenTargetCanvas>(tutor, "target1", typeof(Image));
+            parts.target2 = BattleScene.Part<OnScreenTargetCanvas>(tutor, "target2", typeof(Image));
+            parts.TopHint = BattleScene.Part<Animator>(tutor, "TopHint");
             parts.TopHint.gameObject.SetActive(false);
             parts.TopHintText = BattleScene.Label(parts.TopHint, "Hint", string.Empty).GetComponent<CytaVan.Core.LocalizationTextUI>();
-            parts.BannetDecal = Child<SkinnedMeshManager>(tutor, "Bannet");
-            Child<CharacterParts>(parts.BannetDecal, "Bones");
+            parts.BannetDecal = BattleScene.Part<SkinnedMeshManager>(tutor, "Bannet");
+            BattleScene.Part<CharacterParts>(parts.BannetDecal, "Bones");
             // The device prompt closes on a tap; the pads show their help until touched.
-            parts.ShowDevice = Child<Button>(tutor, "ShowDevice").gameObject;
+            parts.ShowDevice = BattleScene.Part<Button>(tutor, "ShowDevice").gameObject;
             parts.ShowDevice.GetComponent<Button>().onClick.AddListener(tutor.HideDivice);
             var controls = manager.GetComponent<bl_RoomMenu>().PlayerControls.transform;
             parts.PlayerControlPanel = controls.gameObject;
@@ -73,13 +73,6 @@ namespace PlayerHost
             entry.callback.AddListener(data => onTouch());
             pad.GetComponent<EventTrigger>().triggers.Add(entry);
             return pad;
-        }
-
-        internal static T Child<T>(Component parent, string name, params System.Type[] with) where T : Component
-        {
-            var go = new GameObject(name, with);
-            go.transform.SetParent(parent.transform, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
     }
 }

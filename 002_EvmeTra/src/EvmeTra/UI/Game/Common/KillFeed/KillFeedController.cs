@@ -21,6 +21,12 @@ namespace EvmeTra.UI.Game.Common.KillFeed
 
         float itemHeight = 72;
 
+        /// <summary>Seconds a line stays in the feed.</summary>
+        [SerializeField]
+        float lineTime = 5f;
+        readonly System.Collections.Generic.List<KillFeedDesc> lines = new System.Collections.Generic.List<KillFeedDesc>();
+        float slide = 1f;
+
         void Awake()
         {
             rectTransform = GetComponent<RectTransform>();
@@ -54,12 +60,6 @@ namespace EvmeTra.UI.Game.Common.KillFeed
         {
             bl_EventHandler.OnKillFeed -= OnKillFeed;
         }
-
-        /// <summary>Seconds a line stays in the feed.</summary>
-        [SerializeField]
-        float lineTime = 5f;
-        readonly System.Collections.Generic.List<KillFeedDesc> lines = new System.Collections.Generic.List<KillFeedDesc>();
-        float slide = 1f;
 
         /// <summary>
         /// A kill, suicide or join/leave line goes on top of the feed, its names coloured: the local
