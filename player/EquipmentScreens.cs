@@ -55,13 +55,11 @@ namespace PlayerHost
             Inspector.Set(view, "_customizationController", CustomizationScreen(hud, customization));
             Local(loadout);
             Popups(popups);
-            var connection = hud.transform.root.GetComponent<MainSceneConnection>();
-            if (connection.m_scenes.Count == 0) connection.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = "Battle", m_SceneName = "Battle" });
-            if (connection.RoomTime == null) connection.RoomTime = new[] { 300 };
         }
 
         /// <summary>A character model: the customization that dresses it from its set, and, for
-        /// the menu's preview, the gun manager that loads the guns into its hands.</summary>
+        /// the menu's preview, the gun manager that loads the guns into its hands (no player's
+        /// sync: no one else sees them).</summary>
         private static Customization Model(GameObject character, bool preview)
         {
             var container = Inspector.Child(character, "Model", true).transform;
@@ -71,46 +69,19 @@ namespace PlayerHost
             if (!preview) return customization;
             var guns = character.AddComponent<bl_GunManager>();
             Inspector.Set(guns, "customization", customization);
+            Unset<bl_PlayerSync>(guns, "playerSync");
             Inspector.Set(guns, "isPreview", true);
             guns.animatorContainer = container;
             return customization;
         }
 
-        /// <summary>What the prefabs the equipment screens load hold: the list items, the character
-        /// model with the bones the guns go to, each gun of the catalog with its preview.</summary>
+        /// <summary>What the list items the equipment screens load hold (the character model and
+        /// the guns are the battle's prefabs, BattlePrefabs).</summary>
         private static void RegisterPrefabs()
         {
             Resources.RegisterPrefab(Prefabs + "WeaponItem", () => Item(typeof(WeaponItem), true));
             Resources.RegisterPrefab(Prefabs + "CustomizationItem", () => Item(typeof(CustomizationItem), true));
             Resources.RegisterPrefab(Prefabs + "SkinItem", () => Item(typeof(SkinItem), false));
-            foreach (var side in new[] { "Network", "Local" })
-                Resources.RegisterPrefab("Prefabs/Character/Character_Ash/p_Character_Ash_" + side, () =>
-                {
-                    var model = new GameObject("p_Character_Ash_" + side);
-                    foreach (var hand in new[] { "R", "L" })
-                    {
-                        var body = Inspector.Child(model, "additional_facilities_test_" + hand, true);
-                        Inspector.Child(body, "breechblock_test_" + hand, true);
-                        Inspector.Child(body, "magazine_test_" + hand, true);
-                    }
-                    return model;
-                });
-            Gun(1, "AS_Rifle_001", bl_Gun.weaponType.Machinegun);
-            Gun(2, "AS_ShotGun_001", bl_Gun.weaponType.Shotgun);
-            Gun(4, "AS_Knife_001", bl_Gun.weaponType.Knife);
-            Gun(38, "Medikit", bl_Gun.weaponType.Shotgun);
-        }
-
-        private static void Gun(int id, string name, bl_Gun.weaponType type)
-        {
-            Resources.RegisterPrefab("Prefabs/Weapons/" + name, () =>
-            {
-                var gun = new GameObject(name, typeof(bl_Gun)).GetComponent<bl_Gun>();
-                gun.GunID = id;
-                gun.typeOfGun = type;
-                return gun.gameObject;
-            });
-            Resources.RegisterPrefab("Prefabs/Weapons/Preview/" + name, () => new GameObject(name, typeof(GunPreview)));
         }
 
         /// <summary>A list item: a toggle button with its on and off states, each holding the
@@ -118,7 +89,7 @@ namespace PlayerHost
         private static GameObject Item(Type type, bool titled)
         {
             var item = new GameObject(type.Name, typeof(ToggleButton), type);
-            Unset(item.GetComponent<ToggleButton>(), "parent");
+            Unset<Transform>(item.GetComponent<ToggleButton>(), "parent");
             foreach (var state in new[] { "isOnState", "isOffState" })
             {
                 var go = Inspector.Child(item, state, true);
@@ -335,13 +306,15 @@ namespace PlayerHost
 
         /// <summary>Fields the inspector leaves empty: a missing reference, which the code sees as
         /// null and the stand-in does not make up.</summary>
-        private static void Unset(Component owner, params string[] fields)
+        private static void Unset<T>(Component owner, params string[] fields) where T : Component
         {
             foreach (var f in fields)
             {
                 var none = new GameObject("None");
+                none.SetActive(false);
+                var missing = none.GetComponent<T>() ?? none.AddComponent<T>();
                 UnityEngine.Object.DestroyImmediate(none);
-                Inspector.Set(owner, f, none.transform);
+                Inspector.Set(owner, f, missing);
             }
         }
 

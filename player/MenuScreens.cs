@@ -30,11 +30,6 @@ namespace PlayerHost
 
         public static void Build(GameObject root, GameObject hud, GameObject popups, GameObject preview)
         {
-            // The battle maps' list: the match loader shows the first one's preview.
-            var connection = root.GetComponent<MainSceneConnection>();
-            if (connection.m_scenes.Count == 0)
-                connection.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = "Battle", m_SceneName = "Battle" });
-
             var view = hud.GetComponent<MenuHUDView>() ?? hud.AddComponent<MenuHUDView>();
             var custom = Inspector.Child(hud, "ContainerCustom", false);
             view.ContainerCustom = custom;

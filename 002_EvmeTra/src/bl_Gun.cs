@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using CytaVan.Common.Utils.PlayFab;
 using EvmeTra.App;
 using EvmeTra.Game.Player;
+using EvmeTra.UI.Game.Common;
 using EvmeTra.UI.Menu.Equipment;
 using UnityEngine;
 using CrossPlatformInputManager = UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager;
@@ -112,6 +113,7 @@ public class bl_Gun : MonoBehaviour
     private AudioClip _fireSound;
     private string _playerOnSight = string.Empty;
     private bool _enemyOnSight;
+    private AmmoController _ammoShown;
 
     /// <summary>Takes input and fires while true; a gun put away or shown as a preview is off.</summary>
     public bool Enabled
@@ -268,6 +270,7 @@ public class bl_Gun : MonoBehaviour
         }
 
         LookAhead();
+        ShowAmmo();
         if (typeOfGun == weaponType.Knife || typeOfGun == weaponType.Launcher)
         {
             return;
@@ -283,16 +286,45 @@ public class bl_Gun : MonoBehaviour
         }
     }
 
-    /// <summary>What the aim meets: a wall right in front, and the player or bot in the sights.</summary>
+    /// <summary>The HUD shows the local player's gun in hand: its icon, the clip and the reload.</summary>
+    private void ShowAmmo()
+    {
+        bl_GameManager gameManager = bl_UtilityHelper.GetGameManager;
+        bl_RoomMenu roomMenu = gameManager != null ? gameManager.GetComponent<bl_RoomMenu>() : null;
+        AmmoController ammo = roomMenu != null && roomMenu.GamePlayHUD != null ? roomMenu.GamePlayHUD.GetComponentInChildren<AmmoController>(true) : null;
+        if (ammo == null || typeOfGun == weaponType.Knife || typeOfGun == weaponType.Launcher)
+        {
+            return;
+        }
+        if (ammo != _ammoShown)
+        {
+            _ammoShown = ammo;
+            ammo.SetWeaponIcon(previewIcon);
+        }
+        ammo.SetBulletsLeft(BulletsLeft, bulletsPerClip, isReloading);
+    }
+
+    /// <summary>What the aim meets: a wall right in front, and the player, bot or target (a
+    /// destructible) in the sights, which the crosshair locks on.</summary>
     private void LookAhead()
     {
         Transform root = transform.root;
         RaycastHit hit;
         Vector3 eye = root.position + Vector3.up * EyeHeight;
-        inFrontOfTheWall = Physics.Raycast(eye, root.forward, out hit, WallDistance) && hit.transform.root.GetComponent<bl_PlayerDamageManager>() == null;
-        bl_PlayerDamageManager target = Physics.Raycast(eye, root.forward, out hit, range) ? hit.transform.root.GetComponent<bl_PlayerDamageManager>() : null;
+        inFrontOfTheWall = Physics.Raycast(eye, root.forward, out hit, WallDistance) && hit.transform.root.GetComponent<bl_PlayerDamageManager>() == null
+            && hit.transform.GetComponentInParent<DestructibleObject>() == null;
+        bool seen = Physics.Raycast(eye, root.forward, out hit, range);
+        bl_PlayerDamageManager target = seen ? hit.transform.root.GetComponent<bl_PlayerDamageManager>() : null;
+        DestructibleObject prop = seen && target == null ? hit.transform.GetComponentInParent<DestructibleObject>() : null;
         _playerOnSight = target != null ? target.transform.root.name : string.Empty;
-        _enemyOnSight = target != null && !target.IsDead && !IsTeammate(GetComponentInParent<bl_PlayerSync>(), target);
+        _enemyOnSight = (target != null && !target.IsDead && !IsTeammate(GetComponentInParent<bl_PlayerSync>(), target)) || prop != null;
+        bl_GameManager gameManager = bl_UtilityHelper.GetGameManager;
+        bl_Crosshair crosshair = gameManager != null ? gameManager.GetComponent<bl_Crosshair>() : null;
+        if (crosshair != null && _enemyOnSight)
+        {
+            crosshair.Target = hit.transform;
+            crosshair.IsHumanoid = target != null;
+        }
     }
 
     /// <summary>One shot of the local player: a bullet spent, spread added, and the damage dealt
@@ -325,9 +357,14 @@ public class bl_Gun : MonoBehaviour
     }
 
     /// <summary>Deals damage to the player or bot that owns the hit object, unless it is a
-    /// teammate or this gun's own holder.</summary>
+    /// teammate or this gun's own holder, or to the destructible prop that was hit.</summary>
     private void Hit(Transform hitObject, Vector3 point, float amount)
     {
+        DestructibleObject prop = hitObject.GetComponentInParent<DestructibleObject>();
+        if (prop != null)
+        {
+            prop.GetDamage(amount, point);
+        }
         bl_PlayerDamageManager target = hitObject.root.GetComponent<bl_PlayerDamageManager>();
         if (target == null || hitObject.root == transform.root || IsTeammate(GetComponentInParent<bl_PlayerSync>(), target))
         {

@@ -445,8 +445,8 @@ namespace EvmeTra.Tests
                 Assert.Equal(1, settings.Loadouts[0].PrimaryWeaponID);
                 Assert.Contains("\"CurrentLevel\":1", Backend.Current.Data["Progress"].Value);
                 Assert.True(Backend.Current.Data.ContainsKey("Loadouts"));
-                Assert.Equal(8, PlayFab.PlayFabStore.BotSettings.Bots.Count);
-                Assert.Equal(4, PlayFab.PlayFabStore.ItemInitSettings["Weapon"].Count);
+                Assert.Equal(10, PlayFab.PlayFabStore.BotSettings.Bots.Count);
+                Assert.Equal(5, PlayFab.PlayFabStore.ItemInitSettings["Weapon"].Count);
                 var ash = EvmeTra.Game.Player.Customization.CharacterData.Characters.Single(c => c.Uid == "Character_Ash");
                 Assert.Equal(10f, ash.BodyArmor.Items.Single(i => i.Uid == "BodyArmor::ash_heavy").Amount);
                 Assert.NotEqual(1, PlayFab.PlayFabStore.ServerDateTime.Year);

@@ -140,7 +140,7 @@ namespace EvmeTra.Tests
                 Assert.Equal(1, Player.CurrentLoadout);
                 Tap(g, "BtnBattle");
                 Assert.True(PhotonNetwork.inRoom);
-                Assert.Equal("Battle", PhotonNetwork.room.CustomProperties["LevelName"]);
+                Assert.Equal("Battle_Town", PhotonNetwork.room.CustomProperties["LevelName"]);
                 Assert.Contains("LoadingMatch", g.Screen());
                 Assert.Contains(Backend.Calls, c => c.ToString() == "ExecuteCloudScript/setPlayerLastRoomName");
             }
@@ -281,7 +281,7 @@ namespace EvmeTra.Tests
                 Assert.Equal(60m, PopupManager.Instance.GetRegisteredPopup<PopupNotEnoughCurrencyView>().Price);
                 Tap(g, "key Escape", "key Escape");
                 Assert.Contains("amountText \"x15\"", g.Screen());
-                Assert.Equal(1, Player.Slots["Grenade"]);
+                Assert.Equal(3, Player.Slots["Grenade"]);
             }
         }
 
@@ -354,8 +354,8 @@ namespace EvmeTra.Tests
                 Assert.Equal("custom0", model.CurrentSetName);
                 Assert.Contains("Hair::ash_default", model.Sets["custom0"].ActiveItems);
                 Assert.NotNull(Find("Character/Model/p_Character_Ash_Network(Clone)"));
-                Assert.Equal(new[] { 1, 2, 4, 38 }, model.GetComponentsInChildren<bl_Gun>(true).Select(gun => gun.GunID).OrderBy(i => i));
-                Assert.Equal(new[] { 1, 2, 4, 38 }, Player.Weapons.Select(w => w.GunID).OrderBy(i => i));
+                Assert.Equal(new[] { 1, 2, 3, 4, 38 }, model.GetComponentsInChildren<bl_Gun>(true).Select(gun => gun.GunID).OrderBy(i => i));
+                Assert.Equal(new[] { 1, 2, 3, 4, 38 }, Player.Weapons.Select(w => w.GunID).OrderBy(i => i));
                 NoExceptions();
             }
         }

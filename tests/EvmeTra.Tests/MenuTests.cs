@@ -142,7 +142,7 @@ namespace EvmeTra.Tests
                 g.Do("click Sidebar/BtnTutor");
                 g.Do("wait 3");
                 Assert.Equal("Tutorial", SceneManager.GetActiveScene().name);
-                Assert.False(PhotonNetwork.connected);
+                Assert.True(PhotonNetwork.offlineMode); // the tutorial's offline room, which starts only once disconnected
             }
         }
 

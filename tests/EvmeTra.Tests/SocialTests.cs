@@ -409,11 +409,11 @@ namespace EvmeTra.Tests
                 OpenProfile(g);
                 g.Do("click BtnChangeNickname");
                 Assert.Contains("premiumChangePriceText \"50\"", Shown(g, "ChangePlayerNamePopupView"));
-                g.Do("type inputField Hawk");
+                g.Do("type inputField Osprey");
                 g.Do("wait 1");
                 g.Do("click PremiumChangeButton");
                 g.Do("wait 8");
-                Assert.Equal("Hawk", Backend.Current.DisplayName);
+                Assert.Equal("Osprey", Backend.Current.DisplayName);
                 Assert.Equal(0, Backend.Current.Currencies["GD"]);
                 Assert.Empty(Engine.Exceptions);
             }
@@ -440,7 +440,7 @@ namespace EvmeTra.Tests
                 }
                 Assert.Equal("Falcon", Backend.Current.DisplayName);
 
-                g.Do("type inputField Hawk");
+                g.Do("type inputField Osprey");
                 g.Do("wait 1");
                 g.Do("click PremiumChangeButton");
                 g.Do("wait 2");
