@@ -220,7 +220,7 @@ public class RangeAttack : Action {
 				return;
 			}
 
-			if (this.dataHolder.Value.Me.RoomMenu.GetGameMode == default(GameMode) && otherAiSync != null &&
+			if (this.dataHolder.Value.Me.RoomMenu.GetGameMode == GameMode.TDM && otherAiSync != null &&
 			    myAiSync.Team == otherAiSync.Team)
 			{
 				return;

@@ -31,6 +31,7 @@ namespace EvmeTra
 
         private void CalculateFearPoint()
         {
+            fearPoint = GetFearPoint();
         }
 
         private Vector3 GetFearPoint()
