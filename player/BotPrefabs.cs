@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using EvmeTra.App;
+using EvmeTra.Game.Player;
+using UnityEngine;
+using UnityEngine.AI;
+
+namespace PlayerHost
+{
+    /// <summary>
+    /// The bots as the game manager's inspector links them: the prefabs it instantiates by path
+    /// (Prefabs/AI/...), a fighter of each team and a deadite, each a networked character with its
+    /// sync, health, animator, navigation agent and behaviour-tree initializer; the weapons a bot
+    /// holds (the weapon factory's Prefabs/Weapons/AI/...); and the behaviour-tree prefabs that the
+    /// trees pool copies, each reading its layout from Resources/BehaviorTrees.
+    /// </summary>
+    public static class BotPrefabs
+    {
+        private const string Path = "Prefabs/AI/";
+
+        public static void Register()
+        {
+            Resources.RegisterPrefab(Path + "Bot_Easy_Team_1", () => Bot("Bot_Easy_Team_1", typeof(UnitBehaviorInitializer)));
+            Resources.RegisterPrefab(Path + "Bot_Easy_Team_2", () => Bot("Bot_Easy_Team_2", typeof(UnitBehaviorInitializer)));
+            Resources.RegisterPrefab(Path + "Bot_Deatite", () => Bot("Bot_Deatite", typeof(DeaditeBehaviorInitializer)));
+            foreach (var tree in new[] { "Bot", "Deadite", "BossAsh" })
+            {
+                var layout = "BehaviorTrees/" + tree;
+                Resources.RegisterPrefab(Path + tree + "BehaviorTree", () =>
+                {
+                    var go = new GameObject(tree + "BehaviorTree");
+                    go.AddComponent<BehaviorTree>().layoutPath = layout;
+                    return go;
+                });
+            }
+            Gun(1, "AS_Rifle_001", bl_Gun.weaponType.Machinegun, 100f, 60);
+            Gun(34, "AVED_Knuckles", bl_Gun.weaponType.Knife, 2f, 2);
+            Gun(23, "AVED_Boomstick_003", bl_Gun.weaponType.Shotgun, 20f, 15);
+            Gun(35, "AVED_Ash_EvilHand_001", bl_Gun.weaponType.Knife, 2.5f, 2);
+        }
+
+        /// <summary>The game manager's links to the bots and their trees.</summary>
+        public static void Link(bl_GameManager gm)
+        {
+            gm.Bot_Easy_Team_1 = Resources.Load<GameObject>(Path + "Bot_Easy_Team_1");
+            gm.Bot_Easy_Team_2 = Resources.Load<GameObject>(Path + "Bot_Easy_Team_2");
+            gm.Bot_Deatite = Resources.Load<GameObject>(Path + "Bot_Deatite");
+            gm.BehaviorTreesPrefab = Resources.Load<BehaviorTree>(Path + "BotBehaviorTree");
+            gm.BehaviorTreesDeaditePrefab = Resources.Load<BehaviorTree>(Path + "DeaditeBehaviorTree");
+            gm.BehaviorTreesBossPrefabs = new List<DeaditeBosses>
+            {
+                new DeaditeBosses { Type = DeaditeType.BossAsh, Tree = Resources.Load<BehaviorTree>(Path + "BossAshBehaviorTree") }
+            };
+        }
+
+        private static GameObject Bot(string name, System.Type initializer)
+        {
+            var bot = new GameObject(name, typeof(PhotonView), typeof(CapsuleCollider), typeof(NavMeshAgent), typeof(bl_AISync),
+                typeof(bl_PlayerDamageManager), typeof(bl_PlayerMovement), typeof(bl_PlayerAnimator), typeof(Customization), initializer);
+            bot.GetComponent<CapsuleCollider>().center = Vector3.up;
+            var models = new GameObject("NetworkModel").transform;
+            models.SetParent(bot.transform, false);
+            var model = new GameObject("Character_Bot", typeof(Animator)).transform;
+            model.SetParent(models, false);
+            foreach (var hand in new[] { "_R", "_L" })
+            {
+                var body = Part("additional_facilities_test" + hand, model);
+                Part("breechblock_test" + hand, body);
+                Part("magazine_test" + hand, body);
+            }
+
+            var sync = bot.GetComponent<bl_AISync>();
+            var customization = bot.GetComponent<Customization>();
+            sync.m_PlayerAnimation = bot.GetComponent<bl_PlayerAnimator>();
+            sync.customization = customization;
+            BattleScene.Set(customization, "networkModelContainer", models);
+            var ai = (UnitBehaviorInitializer)bot.GetComponent(initializer);
+            BattleScene.Set(sync, "_behaviorInitializer", ai);
+            ai.AISync = sync;
+            ai.Controller = bot.GetComponent<bl_PlayerMovement>();
+            ai.Animator = bot.GetComponent<bl_PlayerAnimator>();
+            ai.Agent = bot.GetComponent<NavMeshAgent>();
+            ai.DamageManager = bot.GetComponent<bl_PlayerDamageManager>();
+            // Left empty in the prefab: the tree comes from the trees pool, the patrol path and
+            // the wall points from the map.
+            ai._behaviorTree = None<BehaviorTree>();
+            BattleScene.Set(ai, "_patrolPath", None<EvmeTra.Game.PatrolPath>());
+            BattleScene.Set(ai, "_wallPoint", None<EvmeTra.Game.WallPoint>());
+            return bot;
+        }
+
+        /// <summary>A link the prefab leaves empty. The stand-in makes up every empty link of a
+        /// prefab and of its copies, so an empty one is held by a component already destroyed,
+        /// which compares equal to null as an empty link does.</summary>
+        private static T None<T>() where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            var none = go.AddComponent<T>();
+            Object.DestroyImmediate(go);
+            return none;
+        }
+
+        /// <summary>A weapon as a bot holds it, at the weapon factory's path for bots.</summary>
+        private static void Gun(int id, string name, bl_Gun.weaponType type, float range, int effectiveRange)
+        {
+            Resources.RegisterPrefab("Prefabs/Weapons/AI/" + name, () =>
+            {
+                var gun = new GameObject(name, typeof(bl_Gun), typeof(AudioSource)).GetComponent<bl_Gun>();
+                gun.GunID = id;
+                gun.typeOfGun = type;
+                gun.range = range;
+                gun.effectiveRange = effectiveRange;
+                return gun.gameObject;
+            });
+        }
+
+        private static Transform Part(string name, Transform parent)
+        {
+            var t = new GameObject(name).transform;
+            t.SetParent(parent, false);
+            return t;
+        }
+    }
+}
