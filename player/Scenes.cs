@@ -16,7 +16,7 @@ namespace PlayerHost
         public static void Register()
         {
             BattlePrefabs.Register();
-            BotPrefabs.Register();
+            BattleAI.Register();
             Engine.RegisterScene(Splash, 0, SplashScene.Build);
             Engine.RegisterScene(Tutorial, 1, TutorialScene.Build);
             Engine.RegisterScene(Main, 2, () => Engine.Spawn<MainSceneConnection>());

@@ -1,5 +1,6 @@
 // Stand-in for Unluck Software's flocking kit: a flock controller keeps its roaming area and its
-// birds (FlockChild children, made or removed to the amount asked); a bird flies at a steady speed
+// birds (FlockChild children, made or removed to the amount asked, each a copy of its bird prefab
+// when it has one); a bird flies at a steady speed
 // to a waypoint in the area and picks a new one when it arrives or is told to wander; a landing
 // spot controller scares its flock's birds into wandering.
 using UnityEngine;
@@ -8,6 +9,10 @@ public class FlockController : MonoBehaviour
 {
     private Vector3 _roamingArea = new Vector3(25f, 10f, 25f);
 
+    /// <summary>The bird a new child is copied from, with what the prefab holds under it; a blank
+    /// bird when unset.</summary>
+    public FlockChild _childPrefab;
+
     public void SetRoamingArea(Vector3 size) { _roamingArea = size; }
 
     public void SetChildAmount(int amount)
@@ -15,6 +20,11 @@ public class FlockController : MonoBehaviour
         var children = GetComponentsInChildren<FlockChild>(true);
         for (int i = children.Length; i < amount; i++)
         {
+            if (_childPrefab != null)
+            {
+                Instantiate(_childPrefab, transform, false);
+                continue;
+            }
             var child = new GameObject("FlockChild");
             child.transform.SetParent(transform, false);
             child.AddComponent<FlockChild>();

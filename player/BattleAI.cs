@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BehaviorDesigner.Runtime;
 using EvmeTra.App;
+using EvmeTra.Game;
 using EvmeTra.Game.Player;
 using UnityEngine;
 using UnityEngine.AI;
@@ -8,13 +9,14 @@ using UnityEngine.AI;
 namespace PlayerHost
 {
     /// <summary>
-    /// The bots as the game manager's inspector links them: the prefabs it instantiates by path
-    /// (Prefabs/AI/...), a fighter of each team and a deadite, each a networked character with its
-    /// sync, health, animator, navigation agent and behaviour-tree initializer; the weapons a bot
-    /// holds (the weapon factory's Prefabs/Weapons/AI/...); and the behaviour-tree prefabs that the
-    /// trees pool copies, each reading its layout from Resources/BehaviorTrees.
+    /// The battle's AI as the map and the game manager's inspector hold it: the bot prefabs the
+    /// manager instantiates by path (Prefabs/AI/...), a fighter of each team and a deadite, each a
+    /// networked character with its sync, health, animator, navigation agent and behaviour-tree
+    /// initializer; the weapons a bot holds (the weapon factory's Prefabs/Weapons/AI/...); the
+    /// behaviour-tree prefabs that the trees pool copies, each reading its layout from
+    /// Resources/BehaviorTrees; the map's patrol path and wall points; and the birds' flock.
     /// </summary>
-    public static class BotPrefabs
+    public static class BattleAI
     {
         private const string Path = "Prefabs/AI/";
 
@@ -37,6 +39,44 @@ namespace PlayerHost
             Gun(34, "AVED_Knuckles", bl_Gun.weaponType.Knife, 2f, 2);
             Gun(23, "AVED_Boomstick_003", bl_Gun.weaponType.Shotgun, 20f, 15);
             Gun(35, "AVED_Ash_EvilHand_001", bl_Gun.weaponType.Knife, 2.5f, 2);
+            Resources.RegisterPrefab("Flock/Bird", Bird);
+            Resources.RegisterPrefab("Flock", () =>
+            {
+                var flock = new GameObject("Flock").AddComponent<FlockController>();
+                flock._childPrefab = Resources.Load<FlockChild>("Flock/Bird");
+                return flock.gameObject;
+            });
+        }
+
+        /// <summary>The map's patrol route around the middle and the wall points deadites run
+        /// up to.</summary>
+        public static void Waypoints()
+        {
+            var path = new GameObject("PatrolPath", typeof(PatrolPath)).GetComponent<PatrolPath>();
+            BattleScene.Set(path, "_pathPoints", Points(path, new Vector3(-15f, 0f, 0f), new Vector3(0f, 0f, 15f), new Vector3(15f, 0f, 0f), new Vector3(0f, 0f, -15f)));
+            var wall = new GameObject("WallPoint", typeof(WallPoint)).GetComponent<WallPoint>();
+            BattleScene.Set(wall, "_points", Points(wall, new Vector3(-8f, 0f, 8f), new Vector3(8f, 0f, 8f)));
+        }
+
+        private static Transform[] Points(Component holder, params Vector3[] at)
+        {
+            var points = new Transform[at.Length];
+            for (int i = 0; i < at.Length; i++)
+            {
+                points[i] = Part("Point" + i, holder.transform);
+                points[i].position = at[i];
+            }
+            return points;
+        }
+
+        /// <summary>A bird of the flock, with the trigger under it that sends it off now and then.</summary>
+        private static GameObject Bird()
+        {
+            var bird = new GameObject("Bird", typeof(FlockChild));
+            var trigger = new GameObject("WaypointTrigger", typeof(FlockWaypointTrigger));
+            trigger.transform.SetParent(bird.transform, false);
+            trigger.GetComponent<FlockWaypointTrigger>()._flockChild = bird.GetComponent<FlockChild>();
+            return bird;
         }
 
         /// <summary>The game manager's links to the bots and their trees.</summary>
@@ -84,8 +124,8 @@ namespace PlayerHost
             // Left empty in the prefab: the tree comes from the trees pool, the patrol path and
             // the wall points from the map.
             ai._behaviorTree = None<BehaviorTree>();
-            BattleScene.Set(ai, "_patrolPath", None<EvmeTra.Game.PatrolPath>());
-            BattleScene.Set(ai, "_wallPoint", None<EvmeTra.Game.WallPoint>());
+            BattleScene.Set(ai, "_patrolPath", None<PatrolPath>());
+            BattleScene.Set(ai, "_wallPoint", None<WallPoint>());
             return bot;
         }
 
