@@ -31,7 +31,8 @@ namespace PlayerHost
 
         public static void Build()
         {
-            Manager(false);
+            BattleAI.Link(Manager(false));
+            BattleAI.Waypoints();
             SpawnPoint(Team.All, new Vector3(0f, 0f, -10f), Vector3.forward);
             SpawnPoint(Team.Delta, new Vector3(-10f, 0f, -10f), Vector3.forward);
             SpawnPoint(Team.Recon, new Vector3(10f, 0f, 10f), Vector3.back);
