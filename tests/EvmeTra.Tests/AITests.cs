@@ -77,6 +77,77 @@ namespace EvmeTra.Tests
             }
         }
 
+        [Fact]
+        public void EachBotRunsAPooledTreeBoundToItsPartsAndTheTreesServeTheNextMatch()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Assert.True(Engine.RunUntil(() => Bots().Length >= 2, 30));
+                game.Do("wait 1");
+                var path = UnityEngine.Object.FindObjectOfType<PatrolPath>();
+                foreach (var bot in Bots())
+                {
+                    var me = Data(bot).Me;
+                    Assert.Equal("BehaviorTrees/Bot", Tree(bot).layoutPath);
+                    Assert.StartsWith("ShareBehaviorTree_", Tree(bot).name);
+                    Assert.Same(bot, me.AISync);
+                    Assert.Same(bot.GetComponent<NavMeshAgent>(), me.Agent);
+                    Assert.Same(bot.Gun, me.Gun);
+                    Assert.Same(path, me.MovementSettings.PatrolPath);
+                    Assert.False(me.MovementSettings.RandomPatrol);
+                    Assert.Equal(bot.Gun.range - 10, me.AttackSettings.StartAtackRange);
+                }
+                var trees = Bots().Select(Tree).ToList();
+
+                game.Do("click Quit");
+                Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.Main, 30));
+                Assert.All(trees, t => Assert.False(t == null || t.gameObject.activeSelf));
+                game.Do("wait 5");
+                UnityEngine.Object.FindObjectOfType<MainSceneConnection>().OwnGame(1, GameMode.TDM);
+                Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BattleScene.Map && Bots().Length >= trees.Count, 60));
+                Assert.Empty(Bots().Select(Tree).Except(trees));
+                NoTaskFailed();
+            }
+        }
+
+        [Fact]
+        public void BotsTargetOnlyTheOtherTeamStandWhenStunnedAndRunWhenAfraid()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Assert.True(Engine.RunUntil(() => Bots().Length >= 2, 30));
+                for (int i = 0; i < 40; i++)
+                {
+                    game.Do("step 10");
+                    foreach (var bot in Bots().Where(b => Data(b).Enemy.Exist))
+                        Assert.NotEqual(bot.Team, Data(bot).Enemy.AttackTarget.GetComponent<bl_AISync>().Team);
+                }
+
+                // The effects hold on every bot, the ones that come back too, as long as they last.
+                Action<float, bool, bool> hold = (seconds, stun, fear) =>
+                {
+                    for (float t = 0; t < seconds; t += Time.deltaTime)
+                    {
+                        foreach (var bot in Bots()) { Data(bot).Me.Effects.InStun = stun; Data(bot).Me.Effects.InFear = fear; }
+                        game.Do("step");
+                    }
+                };
+                Func<string> state = () => string.Join(";", Bots().OrderBy(b => b.name).Select(b => b.name + b.transform.position + b.kills));
+                hold(10, true, false);
+                var still = state();
+                hold(5, true, false);
+                Assert.Equal(still, state());
+
+                hold(10, false, true);
+                var kills = Bots().Sum(b => b.kills);
+                var before = Bots().ToDictionary(b => b, b => b.transform.position);
+                hold(5, false, true);
+                Assert.Equal(kills, Bots().Sum(b => b.kills));
+                Assert.Contains(Bots(), b => b.transform.position != before[b]);
+                NoTaskFailed();
+            }
+        }
+
         private static int Shown(string screen, string label)
         {
             var m = System.Text.RegularExpressions.Regex.Match(screen, label + " \"(\\d*)\"");
