@@ -148,6 +148,63 @@ namespace EvmeTra.Tests
             }
         }
 
+        [Fact]
+        public void BotsWithoutAnEnemyWalkTheMapsPatrolPath()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Assert.True(Engine.RunUntil(() => Bots().Length >= 2, 30));
+                var points = UnityEngine.Object.FindObjectOfType<PatrolPath>().PathPoints;
+                var bot = Bots()[0];
+                Assert.True(Engine.RunUntil(() => Data(bot).Me.MovementSettings.Target != null, 5));
+                Assert.Contains(Data(bot).Me.MovementSettings.Target, points);
+                var goal = Data(bot).Me.MovementSettings.Target.position;
+                Assert.True(Engine.RunUntil(() => Vector3.Distance(bot.transform.position, goal) < 0.6f, 10), "the bot reaches its patrol point");
+                NoTaskFailed();
+            }
+        }
+
+        [Fact]
+        public void BirdsFlyOverTheMapAndTheirTriggersSendThemOff()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                var flock = UnityEngine.Object.FindObjectOfType<FlockRoamingArea>().CurFlockBehaviour;
+                var birds = flock.GetComponentsInChildren<FlockChild>();
+                Assert.NotEmpty(birds);
+                var at = birds.Select(b => b.transform.position).ToList();
+                game.Do("wait 3");
+                for (int i = 0; i < birds.Length; i++)
+                {
+                    var trigger = birds[i].GetComponentInChildren<FlockWaypointTrigger>();
+                    Assert.Same(birds[i], trigger._flockChild);
+                    Assert.True(trigger.IsInvoking("Trigger"));
+                    Assert.NotEqual(at[i], birds[i].transform.position);
+                }
+                Assert.DoesNotContain(Engine.Exceptions, e => e.StackTrace.Contains("Flock"));
+            }
+        }
+
+        /// <summary>The bots' damage against players follows the player's record (the remote
+        /// difficulty rules), and how soon bots may attack the player follows the wins.</summary>
+        [Theory]
+        [InlineData(0, 0, 0.9f, false)]
+        [InlineData(0, 1, 0.7f, false)]
+        [InlineData(0, 3, 1f, false)]
+        [InlineData(2, 5, 1.2f, true)]
+        public void BotsDifficultyFollowsThePlayersRecord(int wins, int battles, float coef, bool attackAfterSixSeconds)
+        {
+            using (var game = Battle(GameMode.TDM, wins, battles))
+            {
+                foreach (var v in new[] { "MidDamage:0.9", "LowDamage:0.7", "LowestDamage:0.5", "HighDamage:1.2", "HigherDamage:1.4", "MaxDamage:1.6" })
+                    RemoteConfig.Values[v.Split(':')[0]] = v.Split(':')[1];
+                Assert.True(Engine.RunUntil(() => Bots().Length >= 2, 30));
+                game.Do("wait 6");
+                Assert.All(Bots(), b => Assert.Equal(coef, Data(b).Me.AttackSettings.RemoteDmgCoef));
+                Assert.Equal(attackAfterSixSeconds, TreesController.Instance.CanAtackPlayer);
+            }
+        }
+
         private static int Shown(string screen, string label)
         {
             var m = System.Text.RegularExpressions.Regex.Match(screen, label + " \"(\\d*)\"");
