@@ -148,6 +148,27 @@ namespace EvmeTra.Tests
             }
         }
 
+        /// <summary>A deadite rises and hunts the player down through its tree; the boss has a
+        /// tree of its own kind.</summary>
+        [Theory]
+        [InlineData(DeaditeType.Common, "BehaviorTrees/Deadite")]
+        [InlineData(DeaditeType.BossAsh, "BehaviorTrees/BossAsh")]
+        public void DeaditesHuntThePlayerThroughTheirTrees(DeaditeType type, string layout)
+        {
+            using (var game = Battle(GameMode.ED, wins: 1))
+            {
+                Assert.True(Engine.RunUntil(() => GameObject.Find("Tester") != null, 30), "the player is deployed");
+                var player = GameObject.Find("Tester").GetComponent<bl_PlayerDamageManager>();
+                var gm = UnityEngine.Object.FindObjectOfType<bl_GameManager>();
+                var unit = gm.SpawnBot(Team.Deadites, string.Empty, "Deadite1", 0, 0, 0, 0, bl_Gun.weaponType.Count, string.Empty, string.Empty, 0, type).GetComponent<bl_AISync>();
+                Assert.True(Engine.RunUntil(() => player.health < player.maxHealth, 90), "the player is hurt");
+                Assert.Equal(layout, Tree(unit).layoutPath);
+                Assert.Same(unit, Data(unit).Me.AISync);
+                Assert.Equal(250f, Data(unit).Me.AttackSettings.LookRange);
+                NoTaskFailed();
+            }
+        }
+
         [Fact]
         public void BotsWithoutAnEnemyWalkTheMapsPatrolPath()
         {
