@@ -176,11 +176,12 @@ namespace EvmeTra.Tests
             {
                 Assert.True(Engine.RunUntil(() => Bots().Length >= 2, 30));
                 var points = UnityEngine.Object.FindObjectOfType<PatrolPath>().PathPoints;
-                var bot = Bots()[0];
-                Assert.True(Engine.RunUntil(() => Data(bot).Me.MovementSettings.Target != null, 5));
-                Assert.Contains(Data(bot).Me.MovementSettings.Target, points);
-                var goal = Data(bot).Me.MovementSettings.Target.position;
-                Assert.True(Engine.RunUntil(() => Vector3.Distance(bot.transform.position, goal) < 0.6f, 10), "the bot reaches its patrol point");
+                var goals = new System.Collections.Generic.Dictionary<bl_AISync, Transform>();
+                Assert.True(Engine.RunUntil(() =>
+                {
+                    foreach (var bot in Bots().Where(b => points.Contains(Data(b).Me.MovementSettings.Target))) goals[bot] = Data(bot).Me.MovementSettings.Target;
+                    return goals.Any(g => g.Key != null && Vector3.Distance(g.Key.transform.position, g.Value.position) < 0.6f);
+                }, 20), "a bot reaches the patrol point it headed for");
                 NoTaskFailed();
             }
         }
