@@ -1,5 +1,6 @@
 using EvmeTra.Game.Player;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace PlayerHost
 {
@@ -13,6 +14,8 @@ namespace PlayerHost
         public const string Player = "Player";
         public const string Bot = "Prefabs/AI/Bot";
         public const string Deadite = "Prefabs/AI/Deadite";
+        public const string Lootbox = "Prefabs/UI/Lootbox";
+        public const string MiniMap = "Prefabs/UI/MiniMap";
         private const string CharacterName = "Character_Ash";
 
         private static readonly string[] HandContainers = { "additional_facilities_test_R/breechblock_test_R", "additional_facilities_test_R/magazine_test_R", "additional_facilities_test_L/breechblock_test_L", "additional_facilities_test_L/magazine_test_L" };
@@ -22,6 +25,8 @@ namespace PlayerHost
             Resources.RegisterPrefab(Player, BuildPlayer);
             Resources.RegisterPrefab(Bot, () => BuildBot("Bot"));
             Resources.RegisterPrefab(Deadite, () => BuildBot("Deadite"));
+            Resources.RegisterPrefab(Lootbox, BuildLootbox);
+            Resources.RegisterPrefab(MiniMap, () => new GameObject("MiniMap", typeof(Camera), typeof(bl_MiniMap)));
             foreach (var view in new[] { "_Local", "_Network" })
                 Resources.RegisterPrefab("Prefabs/Character/" + CharacterName + "/p_" + CharacterName + view, () => Character(null, null).gameObject);
             Gun(15, "AS_Pistols_002", bl_Gun.weaponType.Pistol);
@@ -35,6 +40,7 @@ namespace PlayerHost
         {
             var player = new GameObject(Player, typeof(PhotonView), typeof(CharacterController), typeof(bl_PlayerSettings), typeof(bl_PlayerMovement),
                 typeof(bl_PlayerDamageManager), typeof(bl_PlayerSync), typeof(bl_PlayerAnimator), typeof(PlayerSettingsStorage), typeof(Slots), typeof(Armor), typeof(Customization));
+            player.GetComponent<CharacterController>().center = Vector3.up;
             var storage = player.GetComponent<PlayerSettingsStorage>();
             var network = Character(player.transform, "NetworkModel");
             var camera = new GameObject("PlayerCamera", typeof(Camera), typeof(AudioListener));
@@ -43,6 +49,7 @@ namespace PlayerHost
             var arms = new GameObject("Arms", typeof(bl_GunManager));
             arms.transform.SetParent(camera.transform, false);
             var local = Character(arms.transform, "LocalModel");
+            new GameObject("MiniMapMarker", typeof(MiniMapMarker)).transform.SetParent(player.transform, false);
             var trajectory = new GameObject("Trajectory", typeof(LineRenderer), typeof(TrajectoryPath));
             trajectory.transform.SetParent(player.transform, false);
 
@@ -65,11 +72,20 @@ namespace PlayerHost
             return player;
         }
 
+        /// <summary>An award box: tapping it opens it (its button calls OnLootboxClick).</summary>
+        private static GameObject BuildLootbox()
+        {
+            var box = new GameObject("Lootbox", typeof(Button), typeof(EvmeTra.UI.Game.PopupResults.LootboxView), typeof(EvmeTra.UI.Game.PopupResults.LootboxController), typeof(BattleScene.ClickCalls));
+            box.GetComponent<BattleScene.ClickCalls>().Set("OnLootboxClick");
+            return box;
+        }
+
         /// <summary>A bot: its network sync, its simple attack, health and a body to be hit.</summary>
         private static GameObject BuildBot(string name)
         {
             var bot = new GameObject(name, typeof(PhotonView), typeof(CapsuleCollider), typeof(bl_AISync), typeof(bl_AIHumanoid),
                 typeof(bl_PlayerDamageManager), typeof(bl_PlayerAnimator), typeof(Customization));
+            bot.GetComponent<CapsuleCollider>().center = Vector3.up;
             var model = Character(null, null);
             model.SetParent(bot.transform, false);
             var sync = bot.GetComponent<bl_AISync>();
