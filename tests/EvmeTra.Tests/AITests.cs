@@ -23,6 +23,7 @@ namespace EvmeTra.Tests
         /// as the own-game screen's play button does.</summary>
         private static Game Battle(GameMode mode, int wins = 0, int battles = 0)
         {
+            UnityEngine.Random.InitState(5);
             var game = new Game(() =>
             {
                 PlayerPrefs.SetInt("TutorialComplete", 1);

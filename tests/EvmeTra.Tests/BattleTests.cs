@@ -172,8 +172,11 @@ namespace EvmeTra.Tests
                 Assert.Equal("0100", Text("HUD/HP/lblCount"));
                 Assert.Equal("030", Text("HUD/Ammo/lblCountTotal"));
                 Assert.Matches("09:[45][0-9]", Text("HUD/RoundTime"));
+                // The bots fight one another through their trees: an enemy one comes in front of the gun.
+                var enemy = Object.FindObjectsOfType<bl_AISync>().First(b => b.Team != Player.GetComponent<bl_PlayerSettings>().m_Team && !b.GetComponent<bl_PlayerDamageManager>().IsDead);
+                enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(Player.transform.position + Player.transform.forward * 4f);
                 game.Do("hold btnFire 2");
-                Assert.Matches("Line0\\s+Kill\\s+Killer \"Tester\"\\s+Victim \"[A-Za-z]+\"", game.Screen());
+                Assert.Matches("Line[0-2]\\s+Kill\\s+Killer \"Tester\"\\s+Victim \"[A-Za-z]+\"", game.Screen());
                 Assert.Equal(100, PhotonNetwork.player.CustomProperties["Score"]);
             }
         }
