@@ -35,7 +35,6 @@ namespace PlayerHost
                     return go;
                 });
             }
-            Gun(1, "AS_Rifle_001", bl_Gun.weaponType.Machinegun, 100f, 60);
             Gun(34, "AVED_Knuckles", bl_Gun.weaponType.Knife, 2f, 2);
             Gun(23, "AVED_Boomstick_003", bl_Gun.weaponType.Shotgun, 20f, 15);
             Gun(35, "AVED_Ash_EvilHand_001", bl_Gun.weaponType.Knife, 2.5f, 2);
