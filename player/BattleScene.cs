@@ -34,6 +34,8 @@ namespace PlayerHost
         {
             var gm = Manager(false);
             gm.DeaditeSpawnManager = gm.gameObject.AddComponent<DeaditeSpawnManager>();
+            BattleAI.Link(gm);
+            BattleAI.Waypoints();
             for (int i = 0; i < 4; i++) SpawnPoint(Team.All, new Vector3(i * 60f, 0f, -10f), Vector3.forward);
             SpawnPoint(Team.Delta, new Vector3(0f, 0f, -15f), Vector3.forward);
             SpawnPoint(Team.Recon, new Vector3(0f, 0f, 15f), Vector3.back);

@@ -200,8 +200,11 @@ namespace EvmeTra.Tests
                 Assert.Equal("0100", Text("HUD/HP/lblCount"));
                 Assert.Equal("030", Text("HUD/Ammo/lblCountTotal"));
                 Assert.Matches("09:[45][0-9]", Text("HUD/RoundTime"));
+                // The bots fight one another through their trees: an enemy one comes in front of the gun.
+                var enemy = Object.FindObjectsOfType<bl_AISync>().First(b => b.Team != Player.GetComponent<bl_PlayerSettings>().m_Team && !b.GetComponent<bl_PlayerDamageManager>().IsDead);
+                enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(Player.transform.position + Player.transform.forward * 4f);
                 game.Do("hold btnFire 2");
-                Assert.Matches("Line0\\s+Kill\\s+Killer \"Tester\"\\s+Victim \"[A-Za-z]+\"", game.Screen());
+                Assert.Matches("Line[0-2]\\s+Kill\\s+Killer \"Tester\"\\s+Victim \"[A-Za-z]+\"", game.Screen());
                 Assert.Equal(100, PhotonNetwork.player.CustomProperties["Score"]);
             }
         }
@@ -371,6 +374,8 @@ namespace EvmeTra.Tests
                 var room = bl_UtilityHelper.GetGameManager.GetComponent<bl_RoomMenu>();
                 Assert.Equal(4, room.GetDeltaPlayerList.Count);
                 Assert.Equal(4, room.GetReconPlayerList.Count);
+                // The bots hold still (their trees stop): only the player's fire is in question.
+                foreach (var tree in Object.FindObjectsOfType<BehaviorDesigner.Runtime.BehaviorTree>()) tree.DisableBehavior();
                 game.Do("hold btnFire 2");
                 var mine = Player.GetComponent<bl_PlayerSettings>().m_Team;
                 Assert.All(Object.FindObjectsOfType<bl_AISync>().Where(b => b.Team == mine), b => Assert.Equal(100f, b.GetComponent<bl_PlayerDamageManager>().health));
