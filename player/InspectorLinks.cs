@@ -17,16 +17,25 @@ namespace PlayerHost
     /// is called when editing of the view's input field ends, <c>On&lt;Name&gt;TextChanging()</c>
     /// when its text changes. Applied to every view a scene build or Instantiate creates. A
     /// screen's view and its controller (UIController&lt;TView&gt;) sit on one object: either one
-    /// made alone gets the other (a view whose controller is not one type alone gets none).
+    /// made alone gets the other (a view whose controller is not one type alone gets none). The
+    /// list rows and panels that carry their own controls (<see cref="Parts"/>) are linked as views are.
     /// </summary>
     public static class InspectorLinks
     {
         private static Dictionary<Type, Type[]> _controllers;
 
+        /// <summary>Rows and panels whose prefab's controls call their own methods: the friends
+        /// list, search, lobby and invitation rows.</summary>
+        private static readonly HashSet<Type> Parts = new HashSet<Type>
+        {
+            typeof(EvmeTra.UI.Menu.Friends.FriendItem), typeof(EvmeTra.UI.Menu.Friends.SearchFriend), typeof(EvmeTra.UI.Menu.Friends.NotificationItem),
+            typeof(EvmeTra.UI.Menu.MatchLobby.FriendItem), typeof(EvmeTra.UI.Menu.MatchLobby.SquadMemberItem)
+        };
+
         public static void Apply(Component component)
         {
             Pair(component);
-            if (!(component is UIView)) return;
+            if (!(component is UIView) && !Parts.Contains(component.GetType())) return;
             foreach (var m in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (m.ReturnType != typeof(void) || !m.Name.StartsWith("On", StringComparison.Ordinal) || m.IsGenericMethod) continue;

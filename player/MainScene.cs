@@ -56,6 +56,7 @@ namespace PlayerHost
             Inspector.Child(playFab, "PlayFabLogin", true, typeof(PlayFabLogin));
             Inspector.Child(playFab, "PlayFabStore", true, typeof(PlayFabStore));
             Inspector.Child(playFab, "PlayFabGameService", true, typeof(PlayFabGameService));
+            MultiplayerScreens.Build(root, hud);
         }
 
         /// <summary>The 3D character preview: the character and the anchors the menu screens move

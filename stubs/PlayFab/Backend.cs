@@ -39,6 +39,8 @@ namespace PlayFab.StandIn
         public readonly Dictionary<string, List<string>> Friends = new Dictionary<string, List<string>>();
         public JObject Invitation;
         public string LastRoom;
+        /// <summary>Playing now on another device (the signed-in player here is online too).</summary>
+        public bool Online;
         public DateTime LastDailyBonus;
 
         public string FacebookId { get { string token; return Logins.TryGetValue("Facebook", out token) ? Facebook.Unity.FB.UserOf(token) : null; } }

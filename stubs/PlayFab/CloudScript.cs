@@ -243,7 +243,7 @@ namespace PlayFab.StandIn
 
         private static JObject OnlineStatus(Account t)
         {
-            return new JObject { ["isOnline"] = t == Backend.Current, ["room"] = t.LastRoom ?? "", ["playerInfo"] = AnotherInfo(t) };
+            return new JObject { ["isOnline"] = t == Backend.Current || t.Online, ["room"] = t.LastRoom ?? "", ["playerInfo"] = AnotherInfo(t) };
         }
 
         private static JObject PlayerInfo(Account a, Account t)

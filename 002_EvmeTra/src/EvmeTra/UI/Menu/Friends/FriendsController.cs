@@ -12,7 +12,8 @@ namespace EvmeTra.UI.Menu.Friends
     /// from every friend list PlayFab loads. Opening it asks PlayFab for the list again, so the
     /// list, recent teams and search show current tags; back returns to home. Recent teams and
     /// search ask it who is a friend, and the recent-team items are kept here too, so both tabs
-    /// share them.
+    /// share them. While the screen is open, the friends' online status is asked for once a
+    /// second, one friend at a time in turn, as the match lobby does.
     /// </summary>
     public class FriendsController : UIController<FriendsView>
     {
@@ -28,6 +29,7 @@ namespace EvmeTra.UI.Menu.Friends
         private readonly List<FriendItem> friendItems = new List<FriendItem>();
         private readonly List<FriendItem> recentPlayerItems = new List<FriendItem>();
         private bool subscribed;
+        private int checkOnlineItemId;
 
         public List<FriendItem> FriendItems { get { return friendItems; } }
 
@@ -46,12 +48,24 @@ namespace EvmeTra.UI.Menu.Friends
             View.OnBtnBackClickEvent += OnBackBtn;
             SwitchHint();
             DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabLogin.GetFriendsList(null, string.Empty, false);
+            InvokeRepeating("CheckFriends", 0, 1f);
         }
 
         protected override void _OnDisable()
         {
             base._OnDisable();
             View.OnBtnBackClickEvent -= OnBackBtn;
+            CancelInvoke("CheckFriends");
+        }
+
+        private void CheckFriends()
+        {
+            if (friendItems.Count == 0)
+            {
+                return;
+            }
+            checkOnlineItemId %= friendItems.Count;
+            friendItems[checkOnlineItemId++].TryUpdateOnlineStatus();
         }
 
         private void OnDestroy()

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CytaVan.Common.UI;
+using PlayFab.ClientModels;
+using PlayFab.StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace EvmeTra.Tests
+{
+    /// <summary>Multiplayer: matchmaking, own game, the match lobby, invitations, friends,
+    /// regions, lost connection, players not found, voice chat.</summary>
+    public class MultiplayerTests
+    {
+        // ---------------------------------------------------------------- helpers
+
+        /// <summary>A returning player (consent read, name and progress on the server) in the
+        /// menu; trained players get the match lobby before a battle.</summary>
+        private static Game Menu(Action<Account> before = null, bool trained = false)
+        {
+            var g = new Game(() =>
+            {
+                PlayerPrefs.SetInt("TutorialComplete", 1);
+                PlayerPrefs.SetInt("DAndDGDPRIsRead", 1);
+                var a = Backend.AddAccount("Falcon");
+                a.Logins["Google"] = "standin-server-auth-code-1";
+                a.Data["Progress"] = new UserDataRecord { Value = "{\"CurrentLevel\":7,\"Experience\":6100,\"TrainingCompleted\":" + (trained ? "true" : "false") + "}" };
+                if (before != null) before(a);
+            });
+            g.Do("wait 9");
+            return g;
+        }
+
+        private static Account Player(string name) { return Backend.Accounts.Single(a => a.DisplayName == name); }
+
+        /// <summary>Makes the two players friends, with the tags each side sees.</summary>
+        private static void Befriend(Account a, Account b, string aTags = null, string bTags = null)
+        {
+            a.Friends[b.PlayFabId] = (aTags ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            b.Friends[a.PlayFabId] = (bTags ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        }
+
+        private static bool Shown<T>() where T : PopupView
+        {
+            var p = PopupManager.Instance.GetRegisteredPopup<T>();
+            return p != null && p.gameObject.activeInHierarchy;
+        }
+
+        // ---------------------------------------------------------------- I5. friends
+
+        [Fact]
+        public void FriendsScreenListsSearchesAddsAcceptsAndRemovesFriends()
+        {
+            Account me = null;
+            using (var g = Menu(a => { me = a; Befriend(a, Player("Raven")); Befriend(a, Player("Kestrel"), "incoming", "outgoing"); }))
+            {
+                g.Do("click BtnFriends");
+                g.Do("wait 3");
+                var screen = g.Screen();
+                Assert.Contains("nickNameText \"Raven\"", screen);
+                Assert.Contains("levelText \"09\"", screen);
+                Assert.Contains("nickNameText \"Kestrel\"", screen);
+
+                g.Do("click AcceptFriendButton");
+                g.Do("wait 1");
+                Assert.Empty(me.Friends[Player("Kestrel").PlayFabId]);
+
+                g.Do("click RemoveFriendButton");
+                Assert.True(Shown<EvmeTra.UI.Popups.PopupDeleteFriendView>());
+                g.Do("click DeleteButton");
+                g.Do("wait 1");
+                Assert.False(me.Friends.ContainsKey(Player("Raven").PlayFabId));
+                Assert.DoesNotContain("\"Raven\"", g.Screen());
+
+                g.Do("click TabSearch");
+                g.Do("type SearchFriend/inputField Moth");
+                g.Do("wait 1");
+                Assert.Contains("nickNameText \"Moth\"", g.Screen());
+                g.Do("click SearchFriend/content/FriendItem(Clone)/Add/AddFriendButton");
+                g.Do("wait 1");
+                Assert.Equal(new[] { "incoming", "showNotification", "showNotificationIcon" }, Player("Moth").Friends[me.PlayFabId]);
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
+    }
+}
