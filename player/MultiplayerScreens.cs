@@ -1,5 +1,7 @@
 using CytaVan.Core;
+using EvmeTra.UI.Menu.ChangingRegion;
 using EvmeTra.UI.Menu.Friends;
+using EvmeTra.UI.Popups;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,7 +9,7 @@ namespace PlayerHost
 {
     /// <summary>The main scene's multiplayer screens, with what their inspector sets: the friends
     /// screen (its tabs: the friends list, recent teammates, the search) and the friend row
-    /// prefab with each button inside the state that shows it.</summary>
+    /// prefab with each button inside the state that shows it; the region list.</summary>
     public static class MultiplayerScreens
     {
         public static void Build(GameObject root, GameObject hud)
@@ -28,6 +30,27 @@ namespace PlayerHost
             var search = Inspector.Child(friends, "SearchFriend", false, typeof(SearchFriend));
             Inspector.Set(search.GetComponent<SearchFriend>(), "friendItemPrefab", row);
             Tab(tabs, "TabSearch", search, false);
+
+            Regions(root.transform.Find("Popups/PopupChangeRegionView").gameObject);
+        }
+
+        /// <summary>The region list: a row for each region, which a tap selects, and the change
+        /// button.</summary>
+        private static void Regions(GameObject popup)
+        {
+            var view = popup.GetComponent<PopupChangeRegionView>();
+            Inspector.Set(view, "changeButton", Inspector.Child(popup, "ChangeButton", true, typeof(Button)).GetComponent<Button>());
+            var main = Inspector.Child(popup, "main", true);
+            Inspector.Set(view, "main", main);
+            var content = Inspector.Child(main, "content", true);
+            Inspector.Set(view, "content", content.transform);
+            foreach (CloudRegionCode code in System.Enum.GetValues(typeof(CloudRegionCode)))
+            {
+                if (code == CloudRegionCode.none) continue;
+                var item = Inspector.Child(content, "ItemRegion_" + code, true, typeof(ToggleButton), typeof(Button), typeof(ItemRegion));
+                Inspector.Set(item.GetComponent<ItemRegion>(), "region", code);
+                item.GetComponent<Button>().onClick.AddListener(item.GetComponent<ToggleButton>().Toggle);
+            }
         }
 
         /// <summary>A friend row: its buttons inside the states that show them, the league name

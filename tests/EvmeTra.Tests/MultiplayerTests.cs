@@ -85,5 +85,44 @@ namespace EvmeTra.Tests
                 Assert.Empty(Engine.Exceptions);
             }
         }
+        // ---------------------------------------------------------------- I6. region
+
+        [Fact]
+        public void RegionPopupListsPingsAndReconnectsToTheChosenRegion()
+        {
+            using (var g = Menu())
+            {
+                Assert.Contains("regionText \"EU\"", g.Screen());
+                g.Do("click RegionBtn");
+                g.Do("wait 1");
+                Assert.Contains("regionCode \"US\"\n            regionTitle \"region_us\"\n            regionPing \"110 MS\"", g.Screen().Replace("\r", ""));
+                g.Do("click ItemRegion_us");
+                g.Do("click ChangeButton");
+                g.Do("wait 6");
+                Assert.Equal(CloudRegionCode.us, PhotonHandler.BestRegionCodeInPreferences);
+                Assert.Equal(110, PhotonNetwork.GetPing());
+                Assert.True(PhotonNetwork.insideLobby);
+                Assert.Contains("regionText \"US\"", g.Screen());
+                Assert.Equal("us", PlayerPrefs.GetString("PUNCloudBestRegion"));
+            }
+        }
+
+        // ---------------------------------------------------------------- I7. lost connection
+
+        [Fact]
+        public void LostConnectionInTheMenuShowsItsCauseAndReconnectGoesBackToTheLobby()
+        {
+            using (var g = Menu())
+            {
+                PhotonStandIn.FailConnection(DisconnectCause.DisconnectByServerTimeout);
+                g.Do("wait 1");
+                Assert.Contains("Title \"ERROR 1 .\"", g.Screen());
+                g.Do("click BtnReconnect");
+                g.Do("wait 6");
+                Assert.True(PhotonNetwork.insideLobby);
+                Assert.False(Shown<EvmeTra.UI.Menu.Popups.LostConnection.PopupLostConnectionView>());
+                Assert.Contains("playerName \"Falcon\"", g.Screen());
+            }
+        }
     }
 }
