@@ -1,37 +1,157 @@
 using CytaVan.Core;
+using EvmeTra.UI.Common;
+using EvmeTra.UI.Menu;
 using EvmeTra.UI.Menu.ChangingRegion;
 using EvmeTra.UI.Menu.Friends;
+using EvmeTra.UI.Menu.Home;
+using EvmeTra.UI.Menu.MatchLobby;
+using EvmeTra.UI.Menu.OwnGame;
 using EvmeTra.UI.Popups;
 using UnityEngine;
 using UnityEngine.UI;
+using FriendRow = EvmeTra.UI.Menu.Friends.FriendItem;
+using LobbyRow = EvmeTra.UI.Menu.MatchLobby.FriendItem;
 
 namespace PlayerHost
 {
-    /// <summary>The main scene's multiplayer screens, with what their inspector sets: the friends
-    /// screen (its tabs: the friends list, recent teammates, the search) and the friend row
-    /// prefab with each button inside the state that shows it; the region list.</summary>
+    /// <summary>The main scene's multiplayer screens, with what their inspector sets: the battle
+    /// buttons of the home's career and tournament panels, the own-game screen (map list, mode
+    /// pages), the match lobby (squad, friends and recent tabs), the friends screen (friends,
+    /// recent teammates and search tabs), the invitation toasts, the region list, and the prefabs
+    /// of their rows, each button inside the state that shows it.</summary>
     public static class MultiplayerScreens
     {
         public static void Build(GameObject root, GameObject hud)
         {
-            var row = Prefab<FriendItem>("Prefabs/UI/Friends/FriendItem", FriendRow);
+            var connection = root.GetComponent<MainSceneConnection>();
+            var home = hud.transform.Find("Home").GetComponent<HomeView>();
+            home.CareerGO = connection.careerGO = BattleNow(home.gameObject, "CareerGO", connection);
+            home.TournamentGO = connection.tournamentGO = BattleNow(home.gameObject, "TournamentGO", connection);
+            Inspector.Child(root, "Background", true, typeof(BackgroundView), typeof(BackgroundController));
+
+            OwnGame(hud);
+            Lobby(hud);
+            Friends(hud);
+            var toasts = Inspector.Child(root, "PopupNotification", false, typeof(PopupNotificationView));
+            Inspector.Set(toasts.GetComponent<PopupNotificationView>(), "notificationItemPrefab", Prefab<NotificationItem>("Prefabs/UI/Friends/NotificationItem", () =>
+            {
+                var item = new GameObject("NotificationItem", typeof(NotificationItem));
+                States(item, "inMatch:AcceptInvitationIntoTheMatchButton,RejectInvitationIntoTheMatchButton", "inFriends:AcceptInvitationInFriendsButton,RejectInvitationInFriendsButton");
+                return item;
+            }));
+            connection.popupNotification = toasts.GetComponent<PopupNotificationView>();
+            Regions(root.transform.Find("Popups/PopupChangeRegionView").gameObject);
+        }
+
+        /// <summary>A home panel with its battle button, which starts a quick match.</summary>
+        private static GameObject BattleNow(GameObject home, string name, MainSceneConnection connection)
+        {
+            var panel = Inspector.Child(home, name, true);
+            Inspector.Child(panel, "BtnBattleNow", true, typeof(Button)).GetComponent<Button>().onClick.AddListener(connection.BattleNow);
+            return panel;
+        }
+
+        /// <summary>The own-game screen: the maps in a scroll list (a tap makes one ready), a page
+        /// dot per mode, the mode pages with their animator, and the start button with its label.</summary>
+        private static void OwnGame(GameObject hud)
+        {
+            var screen = Inspector.Child(hud, "OwnGame", false, typeof(OwnGameView), typeof(OwnGameController));
+            var view = screen.GetComponent<OwnGameView>();
+            var controller = screen.GetComponent<OwnGameController>();
+            var scroll = Inspector.Child(screen, "Maps", true, typeof(ScrollRect)).GetComponent<ScrollRect>();
+            scroll.content = (RectTransform)Inspector.Child(scroll.gameObject, "Content", true, typeof(HorizontalLayoutGroup)).transform;
+            Inspector.Set(view, "scrollRect", scroll);
+            Inspector.Set(controller, "Content", scroll.content);
+            Inspector.Set(controller, "MapItemPrefab", Prefab<MapItem>("Prefabs/UI/OwnGame/MapItem", () => new GameObject("MapItem", typeof(ToggleButton), typeof(Button), typeof(Calls), typeof(MapItem))));
+            Inspector.Set(controller, "paginatorParent", (RectTransform)Inspector.Child(screen, "Paginator", true, typeof(ToggleGroup)).transform);
+            Inspector.Set(controller, "paginatorButton", Prefab<RectTransform>("Prefabs/UI/OwnGame/PaginatorButton", () =>
+            {
+                var dot = new GameObject("PaginatorButton", typeof(Toggle));
+                Inspector.Child(dot, "Active", false, typeof(Animator));
+                return dot;
+            }));
+            Inspector.Set(view, "gameMode", Inspector.Child(screen, "GameMode", true, typeof(OwnGameGameMode)).GetComponent<OwnGameGameMode>());
+            foreach (var nav in new[] { "btnPrevios:BtnPrevios", "btnNext:BtnNext" })
+            {
+                var parts = nav.Split(':');
+                var button = Inspector.Child(screen, parts[1] + "Nav", true, typeof(NavButton));
+                Inspector.Set(button.GetComponent<NavButton>(), "enabledState", StateWith(button, parts[1] + "On", parts[1], true));
+                Inspector.Set(view, parts[0], button.GetComponent<NavButton>());
+            }
+            var start = Inspector.Child(screen, "BtnStart", true, typeof(Button));
+            Inspector.Set(view, "btnStart", start);
+            Inspector.Set(view, "lobbyButtonLocTextUI", Inspector.Child(start, "Label", true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<LocalizationTextUI>());
+            Inspector.Set(view, "btnUnlock", Inspector.Child(screen, "BtnUnlock", true, typeof(Button)));
+            Inspector.Set(view, "RequiredText", Inspector.Child(screen, "RequiredText", true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>());
+        }
+
+        /// <summary>The match lobby: the squad (the inviter and three sockets, each with its
+        /// kick-out button), the sidebar with the friends and recent-players tabs that invite, the
+        /// start and waiting buttons.</summary>
+        private static void Lobby(GameObject hud)
+        {
+            var screen = Inspector.Child(hud, "MatchLobby", false, typeof(MatchLobbyView), typeof(MatchLobbyController));
+            var view = screen.GetComponent<MatchLobbyView>();
+            var controller = screen.GetComponent<MatchLobbyController>();
+            var squad = Inspector.Child(screen, "Squad", true);
+            foreach (var member in new[] { "inviterItem:Inviter", "socket1Item:Socket1", "socket2Item:Socket2", "socket3Item:Socket3" })
+            {
+                var parts = member.Split(':');
+                var item = Inspector.Child(squad, parts[1], true, typeof(SquadMemberItem));
+                States(item, "btnKickOut:KickOutButton");
+                Inspector.Set(controller, parts[0], item.GetComponent<SquadMemberItem>());
+            }
+            var sidebar = Inspector.Child(screen, "Sidebar", true, typeof(LayoutElement));
+            Inspector.Set(controller, "sidebar", sidebar);
+            var tabs = Inspector.Child(sidebar, "Tabs", true, typeof(TabsController)).GetComponent<TabsController>();
+            foreach (var tab in new[] { "Friends:friends", "Recent:recent" })
+            {
+                var parts = tab.Split(':');
+                var panel = Inspector.Child(tabs.gameObject, parts[0], false);
+                var list = Inspector.Child(panel, parts[1] + "List", true);
+                Inspector.Set(controller, parts[1] + "List", list);
+                Inspector.Set(controller, parts[1] + "ScrollRect", Inspector.Child(list, "ScrollRect", true, typeof(ScrollRect)).GetComponent<ScrollRect>());
+                Inspector.Set(controller, parts[1] + "EmptyListHint", Inspector.Child(panel, "EmptyListHint", false));
+                Inspector.Child(sidebar, "Btn" + parts[0] + "Tab", true, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => tabs.ToggleTab(panel.transform));
+            }
+            Inspector.Set(controller, "tabsController", tabs);
+            Inspector.Set(controller, "friendItemPrefab", Prefab<LobbyRow>("Prefabs/UI/MatchLobby/FriendItem", () =>
+            {
+                var item = new GameObject("FriendItem", typeof(LobbyRow));
+                States(item, "btnInvite:InviteFriendButton");
+                return item;
+            }));
+            view.btnStart = Inspector.Child(screen, "BtnStart", true, typeof(Button));
+            view.btnWaiting = Inspector.Child(screen, "BtnWaiting", false);
+        }
+
+        /// <summary>The friends screen: its tabs (the friends list, recent teammates, the search),
+        /// each showing rows of the friend row prefab.</summary>
+        private static void Friends(GameObject hud)
+        {
+            var row = Prefab<FriendRow>("Prefabs/UI/Friends/FriendItem", () =>
+            {
+                var item = new GameObject("FriendItem", typeof(FriendRow));
+                States(item, "Add:AddFriendButton", "Delete:RemoveFriendButton", "Block:BlockFriendButton", "Request:AcceptFriendButton", "BlackList:UnblockFriendButton", "inMatchStatus:JoinMatchButton");
+                Inspector.Set(item.GetComponent<FriendRow>(), "leagueName", Inspector.Child(item, "leagueName", true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>());
+                return item;
+            });
             var friends = Inspector.Child(hud, "Friends", false, typeof(FriendsView), typeof(FriendsController));
             var tabs = Inspector.Child(friends, "Tabs", true, typeof(ToggleGroup)).GetComponent<ToggleGroup>();
-            var list = Inspector.Child(friends, "FriendsList", true);
+            var panel = Inspector.Child(friends, "FriendsList", true);
+            var list = Inspector.Child(panel, "list", true);
             var controller = friends.GetComponent<FriendsController>();
-            Inspector.Set(controller, "list", Inspector.Child(list, "list", true));
-            Inspector.Set(controller, "scrollRect", Inspector.Child(list.transform.Find("list").gameObject, "scrollRect", true, typeof(ScrollRect)).GetComponent<ScrollRect>());
-            Inspector.Set(controller, "emptyListHint", Inspector.Child(list, "emptyListHint", false));
+            Inspector.Set(controller, "list", list);
+            Inspector.Set(controller, "scrollRect", Inspector.Child(list, "scrollRect", true, typeof(ScrollRect)).GetComponent<ScrollRect>());
+            Inspector.Set(controller, "emptyListHint", Inspector.Child(panel, "emptyListHint", false));
             Inspector.Set(controller, "friendItemPrefab", row);
-            Tab(tabs, "TabFriends", list, true);
+            Tab(tabs, "TabFriends", panel, true);
             var recent = Inspector.Child(friends, "RecentTeams", false, typeof(RecentTeams));
             Inspector.Set(recent.GetComponent<RecentTeams>(), "friendItemPrefab", row);
             Tab(tabs, "TabRecent", recent, false);
             var search = Inspector.Child(friends, "SearchFriend", false, typeof(SearchFriend));
             Inspector.Set(search.GetComponent<SearchFriend>(), "friendItemPrefab", row);
             Tab(tabs, "TabSearch", search, false);
-
-            Regions(root.transform.Find("Popups/PopupChangeRegionView").gameObject);
         }
 
         /// <summary>The region list: a row for each region, which a tap selects, and the change
@@ -47,31 +167,9 @@ namespace PlayerHost
             foreach (CloudRegionCode code in System.Enum.GetValues(typeof(CloudRegionCode)))
             {
                 if (code == CloudRegionCode.none) continue;
-                var item = Inspector.Child(content, "ItemRegion_" + code, true, typeof(ToggleButton), typeof(Button), typeof(ItemRegion));
+                var item = Inspector.Child(content, "ItemRegion_" + code, true, typeof(ToggleButton), typeof(Button), typeof(Calls), typeof(ItemRegion));
                 Inspector.Set(item.GetComponent<ItemRegion>(), "region", code);
-                item.GetComponent<Button>().onClick.AddListener(item.GetComponent<ToggleButton>().Toggle);
             }
-        }
-
-        /// <summary>A friend row: its buttons inside the states that show them, the league name
-        /// with its localized text.</summary>
-        private static GameObject FriendRow()
-        {
-            var row = new GameObject("FriendItem", typeof(FriendItem));
-            foreach (var state in new[] { "Add:AddFriendButton", "Delete:RemoveFriendButton", "Block:BlockFriendButton", "Request:AcceptFriendButton", "BlackList:UnblockFriendButton", "inMatchStatus:JoinMatchButton" })
-            {
-                var parts = state.Split(':');
-                Inspector.Set(row.GetComponent<FriendItem>(), parts[0], StateWith(row, parts[0], parts[1], true));
-            }
-            Inspector.Set(row.GetComponent<FriendItem>(), "leagueName", Inspector.Child(row, "leagueName", true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>());
-            return row;
-        }
-
-        /// <summary>The prefab at the path (an asset, as a scene's inspector names it), built once.</summary>
-        private static T Prefab<T>(string path, System.Func<GameObject> build) where T : Component
-        {
-            Resources.RegisterPrefab(path, build);
-            return Resources.Load<T>(path);
         }
 
         /// <summary>A tab: its toggle in the group shows its panel while on.</summary>
@@ -83,12 +181,40 @@ namespace PlayerHost
             toggle.onValueChanged.AddListener(panel.SetActive);
         }
 
+        /// <summary>The row's states ("field:Control,Control"), each set on the row's script and
+        /// holding its controls.</summary>
+        private static void States(GameObject row, params string[] states)
+        {
+            var script = row.GetComponents<MonoBehaviour>()[0];
+            foreach (var state in states)
+            {
+                var parts = state.Split(':');
+                var go = Inspector.Child(row, parts[0], true);
+                foreach (var control in parts[1].Split(',')) Inspector.Child(go, control, true, typeof(Button));
+                Inspector.Set(script, parts[0], go);
+            }
+        }
+
         /// <summary>A state object holding the named control.</summary>
         private static GameObject StateWith(GameObject owner, string state, string control, bool active)
         {
             var go = Inspector.Child(owner, state, active);
-            Inspector.Child(go, control, true);
+            Inspector.Child(go, control, true, typeof(Button));
             return go;
+        }
+
+        /// <summary>The prefab at the path (an asset, as a scene's inspector names it), built once.</summary>
+        private static T Prefab<T>(string path, System.Func<GameObject> build) where T : Component
+        {
+            Resources.RegisterPrefab(path, build);
+            return Resources.Load<T>(path);
+        }
+
+        /// <summary>A row's button as its prefab saves it (kept by a copy): a tap toggles the
+        /// row's toggle button.</summary>
+        internal sealed class Calls : MonoBehaviour
+        {
+            private void Awake() { GetComponent<Button>().onClick.AddListener(GetComponent<ToggleButton>().Toggle); }
         }
     }
 }

@@ -124,5 +124,47 @@ namespace EvmeTra.Tests
                 Assert.Contains("playerName \"Falcon\"", g.Screen());
             }
         }
+        // ---------------------------------------------------------------- I4. invitations
+
+        /// <summary>The other player's match lobby, which this player is invited into.</summary>
+        private static void InvitedBy(Account me, Account inviter, string region = "eu")
+        {
+            var invitation = Newtonsoft.Json.Linq.JObject.Parse("{\"inviter\":\"" + inviter.PlayFabId + "\",\"region\":\"" + region + "\",\"room\":\"LovattoRoom 1_77\",\"socket1\":{\"playFabId\":\"" + me.PlayFabId + "\",\"state\":\"invited\"}}");
+            me.Invitation = inviter.Invitation = invitation;
+            PhotonStandIn.AddRoom("LovattoRoom 1_77", 8, new ExitGames.Client.Photon.Hashtable { { "GameMode", "TDM" }, { "MatchLobby", true }, { "RoomClosed", true }, { "LevelName", "Battle_Town" } }, inviter.DisplayName);
+        }
+
+        [Fact]
+        public void FriendRequestToastAcceptsAndMatchInvitationJoinsTheInvitersLobby()
+        {
+            Account me = null;
+            using (var g = Menu(a => { me = a; Befriend(a, Player("Raven")); }, trained: true))
+            {
+                Befriend(me, Player("Kestrel"), "incoming,showNotification,showNotificationIcon", "outgoing");
+                g.Do("wait 10");
+                Assert.Contains("inFriendsPlayerNickName \"Kestrel\"", g.Screen());
+                g.Do("click AcceptInvitationInFriendsButton");
+                g.Do("wait 1");
+                Assert.Empty(me.Friends[Player("Kestrel").PlayFabId]);
+                Assert.Empty(Player("Kestrel").Friends[me.PlayFabId]);
+
+                InvitedBy(me, Player("Raven"));
+                g.Do("wait 10");
+                var screen = g.Screen();
+                Assert.Contains("inMatchPlayerNickName \"Raven\"", screen);
+                Assert.Contains("regionName \"EU\"", screen);
+                g.Do("click AcceptInvitationIntoTheMatchButton");
+                g.Do("wait 3");
+                Assert.Equal("accepted", (string)me.Invitation["socket1"]["state"]);
+                Assert.Equal("LovattoRoom 1_77", PhotonNetwork.room.Name);
+                g.Do("wait 10");
+                screen = g.Screen();
+                Assert.Contains("Inviter\n          nickNameText \"Raven\"", screen.Replace("\r", ""));
+                Assert.Contains("Socket1\n          nickNameText \"Falcon\"", screen.Replace("\r", ""));
+                Assert.Contains("gameModeText \"Team deathmatch\"", screen);
+                Assert.DoesNotContain("BtnStart", screen);
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
     }
 }
