@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CytaVan.Common.UI;
+using EvmeTra.UI.Popups;
 using PlayFab.ClientModels;
 using PlayFab.StandIn;
 using UnityEngine;
@@ -69,7 +70,7 @@ namespace EvmeTra.Tests
                 Assert.Empty(me.Friends[Player("Kestrel").PlayFabId]);
 
                 g.Do("click RemoveFriendButton");
-                Assert.True(Shown<EvmeTra.UI.Popups.PopupDeleteFriendView>());
+                Assert.True(Shown<PopupDeleteFriendView>());
                 g.Do("click DeleteButton");
                 g.Do("wait 1");
                 Assert.False(me.Friends.ContainsKey(Player("Raven").PlayFabId));
@@ -85,6 +86,45 @@ namespace EvmeTra.Tests
                 Assert.Empty(Engine.Exceptions);
             }
         }
+        [Fact]
+        public void BlockedFriendIsUnblockedOutOfTheListUnknownNameIsRejectedRecentPlayersCanBeAdded()
+        {
+            Account me = null;
+            using (var g = Menu(a =>
+            {
+                me = a;
+                Befriend(a, Player("Raven"));
+                a.Data["Progress"].Value = a.Data["Progress"].Value.TrimEnd('}') + ",\"RecentPlayers\":[{\"Name\":\"Moth\",\"PlayFabId\":\"" + Player("Moth").PlayFabId + "\"}]}";
+            }))
+            {
+                var raven = Player("Raven").PlayFabId;
+                g.Do("click BtnFriends");
+                g.Do("wait 2");
+                g.Do("click BlockFriendButton");
+                g.Do("click BlockButton");
+                g.Do("wait 1");
+                Assert.Equal(new[] { "blocked", "notFriend" }, me.Friends[raven]);
+                g.Do("click UnblockFriendButton");
+                g.Do("wait 1");
+                Assert.False(me.Friends.ContainsKey(raven));
+                Assert.DoesNotContain("\"Raven\"", g.Screen());
+
+                g.Do("click TabRecent");
+                g.Do("wait 1");
+                Assert.Contains("nickNameText \"Moth\"", g.Screen());
+                g.Do("click RecentTeams/scrollRect/Content/FriendItem(Clone)/Add/AddFriendButton");
+                g.Do("wait 1");
+                Assert.Equal(new[] { "outgoing" }, me.Friends[Player("Moth").PlayFabId]);
+
+                g.Do("click TabSearch");
+                g.Do("type SearchFriend/inputField Nobody");
+                g.Do("wait 1");
+                Assert.NotNull(GameObject.Find("rejectHint"));
+                Assert.Null(GameObject.Find("defaultHint"));
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
+
         // ---------------------------------------------------------------- I6. region
 
         [Fact]
@@ -164,6 +204,35 @@ namespace EvmeTra.Tests
                 Assert.Contains("gameModeText \"Team deathmatch\"", screen);
                 Assert.DoesNotContain("BtnStart", screen);
                 Assert.Empty(Engine.Exceptions);
+            }
+        }
+        [Fact]
+        public void InvitationFromAnotherRegionMovesThereBeforeJoiningAndARejectedOneFreesTheSocket()
+        {
+            Account me = null;
+            using (var g = Menu(a => { me = a; Befriend(a, Player("Raven")); Befriend(a, Player("Moth")); }, trained: true))
+            {
+                InvitedBy(me, Player("Raven"), "us");
+                g.Do("wait 10");
+                g.Do("click AcceptInvitationIntoTheMatchButton");
+                var screen = g.Screen();
+                Assert.Contains("curRegionCode \"EU\"", screen);
+                Assert.Contains("nextRegionCode \"US\"", screen);
+                g.Do("click PopupMatchRegionView/ChangeButton");
+                g.Do("wait 6");
+                Assert.Equal(CloudRegionCode.us, PhotonHandler.BestRegionCodeInPreferences);
+                Assert.Equal("LovattoRoom 1_77", PhotonNetwork.room.Name);
+                Assert.False(Shown<PopupMatchRegionView>());
+            }
+            using (var g = Menu(a => { me = a; Befriend(a, Player("Moth")); }, trained: true))
+            {
+                InvitedBy(me, Player("Moth"));
+                g.Do("wait 10");
+                g.Do("click RejectInvitationIntoTheMatchButton");
+                g.Do("wait 1");
+                Assert.True(me.Invitation["socket1"].Type == Newtonsoft.Json.Linq.JTokenType.Null);
+                Assert.False(PhotonNetwork.inRoom);
+                Assert.DoesNotContain("inMatchPlayerNickName", g.Screen());
             }
         }
     }
