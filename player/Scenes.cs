@@ -15,9 +15,11 @@ namespace PlayerHost
 
         public static void Register()
         {
+            BattlePrefabs.Register();
             Engine.RegisterScene(Splash, 0, SplashScene.Build);
-            Engine.RegisterScene(Tutorial, 1, null);
+            Engine.RegisterScene(Tutorial, 1, TutorialScene.Build);
             Engine.RegisterScene(Main, 2, MainScene.Build);
+            Engine.RegisterScene(BattleScene.Map, 3, BattleScene.Build);
         }
     }
 }
