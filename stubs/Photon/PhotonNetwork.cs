@@ -1,7 +1,8 @@
 // Stand-in for Photon PUN classic's PhotonNetwork. The game server is not rebuilt: this is a
 // local room service. Connecting (any AppID, custom auth as given) reaches the master server and
 // joins the lobby; rooms live here in memory (a test may add some through PhotonStandIn); the
-// creator of a room is its master client; offline mode makes its room at once. RPCs and
+// creator of a room is its master client; offline mode makes its room at once; a player who
+// joins a room follows its master's level (automaticallySyncScene). RPCs and
 // Instantiate act locally. The callbacks reach the scripts by name, as PUN sends them, on a later
 // frame through the engine's frame loop.
 using System;
@@ -284,6 +285,9 @@ public static class PhotonNetwork
             }
             Enter(target);
             Raise("OnJoinedRoom");
+            object scene;
+            if (automaticallySyncScene && target.CustomProperties.TryGetValue(SceneKey, out scene) && scene is string)
+                LoadLevel((string)scene);
         });
         return true;
     }
@@ -363,8 +367,17 @@ public static class PhotonNetwork
     {
     }
 
-    /// <summary>Loads the scene by name (the master's level, which the room's players follow).</summary>
-    public static void LoadLevel(string levelName) { SceneManager.LoadScene(levelName); }
+    /// <summary>The room property that names the master's level, as PUN keeps it: a player who
+    /// joins the room with automaticallySyncScene on loads that level.</summary>
+    public const string SceneKey = "curScn";
+
+    /// <summary>Loads the scene by name; the master's level is kept in its room for the players
+    /// who join later.</summary>
+    public static void LoadLevel(string levelName)
+    {
+        if (automaticallySyncScene && _room != null && isMasterClient) _room._props[SceneKey] = levelName;
+        SceneManager.LoadScene(levelName);
+    }
 
     // ---------------------------------------------------------------- objects
 

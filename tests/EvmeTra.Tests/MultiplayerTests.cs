@@ -50,6 +50,58 @@ namespace EvmeTra.Tests
             return p != null && p.gameObject.activeInHierarchy;
         }
 
+        // ---------------------------------------------------------------- I1. quick match
+
+        /// <summary>Another player's room in the lobby, made as the game makes its rooms.</summary>
+        private static void OthersRoom(string name, int masterLevel, params object[] more)
+        {
+            var props = new ExitGames.Client.Photon.Hashtable { { "GameMode", "TDM" }, { "LevelName", "Battle_Town" }, { "MasterLevel", masterLevel }, { "RoomClosed", false }, { "Tournament", false }, { "Waiting", true }, { "TimeRoom", 300 }, { "CustomSceneName", "Town" }, { "FirstBlood", 0 }, { "MatchLobby", false }, { PhotonNetwork.SceneKey, "Battle_Town" } };
+            for (int i = 0; i < more.Length; i += 2) props[more[i]] = more[i + 1];
+            PhotonStandIn.AddRoom(name, 8, props, "Raven");
+        }
+
+        [Fact]
+        public void BattleNowMakesARoomWithItsLobbyPropertiesAndLoadsTheBattleMap()
+        {
+            using (var g = Menu())
+            {
+                OthersRoom("LovattoRoom 1_10", 7);
+                g.Do("click BtnBattleNow");
+                g.Do("wait 6");
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                var room = PhotonNetwork.room;
+                Assert.StartsWith("LovattoRoom 1_", room.Name);
+                Assert.NotEqual("LovattoRoom 1_10", room.Name);
+                Assert.True(PhotonNetwork.isMasterClient);
+                Assert.Equal("TDM", room.CustomProperties["GameMode"]);
+                Assert.Equal("Battle_Town", room.CustomProperties["LevelName"]);
+                Assert.Equal(7, room.CustomProperties["MasterLevel"]);
+                Assert.Equal(true, room.CustomProperties["RoomClosed"]);
+                Assert.Equal(room.Name, Backend.Current.LastRoom);
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void QuickMatchJoinsTheOpenRoomNearestInLevelAndFollowsItsMaster()
+        {
+            using (var g = Menu(a => a.Statistics["NumOfWins"] = 1))
+            {
+                OthersRoom("LovattoRoom 1_10", 2);
+                OthersRoom("LovattoRoom 1_20", 9);
+                OthersRoom("LovattoRoom 1_30", 7, "RoomClosed", true);
+                OthersRoom("LovattoRoom 1_40", 7, "GameMode", "ED");
+                OthersRoom("LovattoRoom 1_50", 7, "Tournament", true);
+                OthersRoom("Other 1_60", 7);
+                g.Do("click BtnBattleNow");
+                g.Do("wait 6");
+                Assert.Equal("LovattoRoom 1_20", PhotonNetwork.room.Name);
+                Assert.False(PhotonNetwork.isMasterClient);
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
+
         // ---------------------------------------------------------------- I5. friends
 
         [Fact]
