@@ -102,6 +102,35 @@ namespace EvmeTra.Tests
             }
         }
 
+        // ---------------------------------------------------------------- I2. own game
+
+        [Fact]
+        public void OwnGameStartsTheChosenModeOnTheChosenMapJoiningOnlyARoomOfBoth()
+        {
+            using (var g = Menu(a => a.Statistics["NumOfWins"] = 1))
+            {
+                OthersRoom("LovattoRoom 1_10", 7, "GameMode", "FFA");
+                OthersRoom("LovattoRoom 1_20", 3);
+                g.Do("click OwnGameBtn");
+                g.Do("wait 1");
+                Assert.Contains("titleText \"Town\"", g.Screen());
+                g.Do("click MapItem(Clone)");
+                g.Do("click BtnNext");
+                g.Do("click BtnStart");
+                g.Do("wait 6");
+                Assert.Equal("LovattoRoom 1_20", PhotonNetwork.room.Name);
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+            }
+            using (var g = Menu())
+            {
+                g.Do("click OwnGameBtn");
+                g.Do("click BtnStart");
+                g.Do("wait 6");
+                Assert.Equal("FFA", PhotonNetwork.room.CustomProperties["GameMode"]);
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+            }
+        }
+
         // ---------------------------------------------------------------- I5. friends
 
         [Fact]
