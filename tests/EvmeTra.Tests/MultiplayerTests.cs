@@ -44,6 +44,12 @@ namespace EvmeTra.Tests
             b.Friends[a.PlayFabId] = (bTags ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
+        /// <summary>The text on the active object at the path under the menu.</summary>
+        private static string Label(string path)
+        {
+            return GameObject.Find("MainSceneConnection/MenuHUD/" + path).GetComponent<UnityEngine.UI.Text>().text;
+        }
+
         private static bool Shown<T>() where T : PopupView
         {
             var p = PopupManager.Instance.GetRegisteredPopup<T>();
@@ -245,6 +251,36 @@ namespace EvmeTra.Tests
                 Assert.Contains("playerName \"Falcon\"", g.Screen());
             }
         }
+        // ---------------------------------------------------------------- I3. match lobby
+
+        [Fact]
+        public void LobbyInvitesAFriendWhoJoinsAndStartsTheSquadsMatch()
+        {
+            Account me = null, raven = null;
+            using (var g = Menu(a => { me = a; a.Statistics["NumOfWins"] = 1; raven = Player("Raven"); raven.Online = true; Befriend(a, raven); }, trained: true))
+            {
+                g.Do("click BtnBattleNow");
+                g.Do("wait 3");
+                Assert.Equal(true, PhotonNetwork.room.CustomProperties["MatchLobby"]);
+                Assert.Equal(true, PhotonNetwork.room.CustomProperties["RoomClosed"]);
+                Assert.Equal("Falcon", Label("MatchLobby/Squad/Inviter/nickNameText"));
+                g.Do("click InviteFriendButton");
+                g.Do("wait 1");
+                Assert.Equal(raven.PlayFabId, (string)raven.Invitation["socket1"]["playFabId"]);
+                Assert.Equal(PhotonNetwork.room.Name, (string)raven.Invitation["room"]);
+
+                raven.Invitation["socket1"]["state"] = "accepted";
+                var guest = PhotonStandIn.AddRemotePlayer("Raven");
+                g.Do("wait 10");
+                Assert.Equal("Raven", Label("MatchLobby/Squad/Socket1/nickNameText"));
+                g.Do("click MatchLobby/BtnStart");
+                g.Do("wait 6");
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.Equal(false, PhotonNetwork.room.CustomProperties["RoomClosed"]);
+                Assert.Equal(true, guest.CustomProperties["JoinedFromLobby"]);
+            }
+        }
+
         // ---------------------------------------------------------------- I4. invitations
 
         /// <summary>The other player's match lobby, which this player is invited into.</summary>
@@ -280,8 +316,8 @@ namespace EvmeTra.Tests
                 Assert.Equal("LovattoRoom 1_77", PhotonNetwork.room.Name);
                 g.Do("wait 10");
                 screen = g.Screen();
-                Assert.Contains("Inviter\n          nickNameText \"Raven\"", screen.Replace("\r", ""));
-                Assert.Contains("Socket1\n          nickNameText \"Falcon\"", screen.Replace("\r", ""));
+                Assert.Equal("Raven", Label("MatchLobby/Squad/Inviter/nickNameText"));
+                Assert.Equal("Falcon", Label("MatchLobby/Squad/Socket1/nickNameText"));
                 Assert.Contains("gameModeText \"Team deathmatch\"", screen);
                 Assert.DoesNotContain("BtnStart", screen);
                 Assert.Empty(Engine.Exceptions);
