@@ -281,6 +281,72 @@ namespace EvmeTra.Tests
             }
         }
 
+        [Fact]
+        public void LobbyKicksOutAGuestAndAsksBeforeStartingWithoutTheOnesNotReady()
+        {
+            Account me = null;
+            using (var g = Menu(a =>
+            {
+                me = a;
+                a.Statistics["NumOfWins"] = 1;
+                foreach (var name in new[] { "Raven", "Moth" }) { Player(name).Online = true; Befriend(a, Player(name)); }
+            }, trained: true))
+            {
+                g.Do("click BtnBattleNow");
+                g.Do("wait 3");
+                g.Do("click InviteFriendButton");
+                g.Do("wait 1");
+                g.Do("click InviteFriendButton");
+                g.Do("wait 10");
+                var kicked = Label("MatchLobby/Squad/Socket2/nickNameText");
+                Assert.Contains(kicked, new[] { "Raven", "Moth" });
+                g.Do("click Socket2/btnKickOut/KickOutButton");
+                g.Do("wait 1");
+                Assert.Equal(Newtonsoft.Json.Linq.JTokenType.Null, me.Invitation["socket2"].Type);
+                Assert.NotEqual(Newtonsoft.Json.Linq.JTokenType.Null, me.Invitation["socket1"].Type);
+
+                g.Do("click MatchLobby/BtnStart");
+                Assert.True(Shown<PopupGuestsNotReadyView>());
+                Assert.True(PhotonNetwork.room.CustomProperties["MatchLobby"] is bool b && b);
+                g.Do("click StartButton");
+                g.Do("wait 6");
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+            }
+        }
+
+        [Fact]
+        public void LobbyQuitIsConfirmedAndAGuestWhoseMasterLeftSeesTheMatchCanceled()
+        {
+            Account me = null;
+            using (var g = Menu(a => { me = a; a.Statistics["NumOfWins"] = 1; }, trained: true))
+            {
+                g.Do("click BtnBattleNow");
+                g.Do("wait 3");
+                g.Do("click MatchLobby/BtnBack");
+                Assert.True(Shown<PopupQuitLobbyView>());
+                g.Do("click QuitButton");
+                g.Do("wait 2");
+                Assert.False(PhotonNetwork.inRoom);
+                Assert.Contains("BtnBattleNow", g.Screen());
+                Assert.DoesNotContain("MatchLobby", g.Screen());
+            }
+            using (var g = Menu(a => { me = a; Befriend(a, Player("Raven")); }, trained: true))
+            {
+                InvitedBy(me, Player("Raven"));
+                g.Do("wait 10");
+                g.Do("click AcceptInvitationIntoTheMatchButton");
+                g.Do("wait 10");
+                Assert.Equal("Raven", Label("MatchLobby/Squad/Inviter/nickNameText"));
+                me.Invitation = Player("Raven").Invitation = null;
+                g.Do("wait 10");
+                Assert.Contains("MatchLobby", g.Screen());
+                g.Do("wait 10");
+                Assert.True(Shown<PopupMatchCanceledView>());
+                Assert.DoesNotContain("MatchLobby", g.Screen());
+                Assert.False(PhotonNetwork.inRoom);
+            }
+        }
+
         // ---------------------------------------------------------------- I4. invitations
 
         /// <summary>The other player's match lobby, which this player is invited into.</summary>
