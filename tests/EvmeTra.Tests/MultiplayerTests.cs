@@ -347,6 +347,32 @@ namespace EvmeTra.Tests
             }
         }
 
+        // ---------------------------------------------------------------- I8. players not found
+
+        [Fact]
+        public void TournamentMatchWithoutOpponentsReturnsToPlayersNotFoundWhoseBattleSearchesAgain()
+        {
+            using (var g = Menu(a =>
+            {
+                PlayerPrefs.SetInt("showTournamentControlsInfo", 0);
+                a.Data["Tournament"] = new UserDataRecord { Value = "{\"currentTournament\":\"tournament-1\",\"isNeedShowPopupInfo\":false}" };
+            }))
+            {
+                g.Do("click TournamentGO/BtnBattleNow");
+                g.Do("wait 8");
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.Equal(true, PhotonNetwork.room.CustomProperties["Tournament"]);
+                g.Do("wait 95");
+                Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+                g.Do("wait 8");
+                Assert.True(Shown<PopupPlayersNotFoundView>());
+                g.Do("click PopupPlayersNotFoundView/BtnBattleNow");
+                g.Do("wait 8");
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
+
         // ---------------------------------------------------------------- I4. invitations
 
         /// <summary>The other player's match lobby, which this player is invited into.</summary>
