@@ -251,6 +251,30 @@ namespace EvmeTra.Tests
                 Assert.Contains("playerName \"Falcon\"", g.Screen());
             }
         }
+
+        [Fact]
+        public void ConnectionLostInABattleShowsTheLostConnectionPopupBackInTheMenu()
+        {
+            MainSceneConnection.IsDisconnected = false;
+            using (var g = Menu())
+            {
+                g.Do("click BtnBattleNow");
+                g.Do("wait 8");
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                PhotonStandIn.FailConnection(DisconnectCause.InternetConnectionFailure);
+                g.Do("wait 1");
+                Assert.True(MainSceneConnection.IsDisconnected);
+                g.Do("click Pause/Quit");
+                g.Do("wait 2");
+                Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+                Assert.True(Shown<EvmeTra.UI.Menu.Popups.LostConnection.PopupLostConnectionView>());
+                g.Do("click BtnReconnect");
+                g.Do("wait 6");
+                Assert.False(MainSceneConnection.IsDisconnected);
+                Assert.True(PhotonNetwork.insideLobby);
+                Assert.Contains("BtnBattleNow", g.Screen());
+            }
+        }
         // ---------------------------------------------------------------- I3. match lobby
 
         [Fact]
