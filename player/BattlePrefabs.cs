@@ -42,7 +42,7 @@ namespace PlayerHost
         private static GameObject BuildPlayer()
         {
             var player = new GameObject(Player, typeof(PhotonView), typeof(CharacterController), typeof(bl_PlayerSettings), typeof(bl_PlayerMovement),
-                typeof(bl_PlayerDamageManager), typeof(bl_PlayerSync), typeof(bl_PlayerAnimator), typeof(PlayerSettingsStorage), typeof(Slots), typeof(Armor), typeof(Customization));
+                typeof(bl_PlayerDamageManager), typeof(bl_PlayerSync), typeof(bl_PlayerAnimator), typeof(PlayerSettingsStorage), typeof(Slots), typeof(Armor), typeof(Customization), typeof(PhotonVoiceRecorder), typeof(PhotonVoiceSpeaker));
             player.GetComponent<CharacterController>().center = Vector3.up;
             var storage = player.GetComponent<PlayerSettingsStorage>();
             var network = Character(player.transform, "NetworkModel");

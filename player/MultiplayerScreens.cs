@@ -1,5 +1,10 @@
 using CytaVan.Core;
+using System.Linq;
+using EvmeTra.Settings;
 using EvmeTra.UI.Common;
+using EvmeTra.UI.Common.Settings;
+using EvmeTra.UI.Game.GamePlayHUD;
+using EvmeTra.UI.Game.Pause;
 using EvmeTra.UI.Menu;
 using EvmeTra.UI.Menu.ChangingRegion;
 using EvmeTra.UI.Menu.Friends;
@@ -8,6 +13,7 @@ using EvmeTra.UI.Menu.MatchLobby;
 using EvmeTra.UI.Menu.OwnGame;
 using EvmeTra.UI.Popups;
 using UnityEngine;
+using UnityEngine.StandIn;
 using UnityEngine.UI;
 using FriendRow = EvmeTra.UI.Menu.Friends.FriendItem;
 using LobbyRow = EvmeTra.UI.Menu.MatchLobby.FriendItem;
@@ -18,7 +24,8 @@ namespace PlayerHost
     /// buttons of the home's career and tournament panels, the own-game screen (map list, mode
     /// pages), the match lobby (squad, friends and recent tabs), the friends screen (friends,
     /// recent teammates and search tabs), the invitation toasts, the region list, and the prefabs
-    /// of their rows, each button inside the state that shows it.</summary>
+    /// of their rows, each button inside the state that shows it; the battle map's voice chat
+    /// switches and microphone test.</summary>
     public static class MultiplayerScreens
     {
         public static void Build(GameObject root, GameObject hud)
@@ -41,6 +48,32 @@ namespace PlayerHost
             }));
             connection.popupNotification = toasts.GetComponent<PopupNotificationView>();
             Regions(root.transform.Find("Popups/PopupChangeRegionView").gameObject);
+        }
+
+        /// <summary>The battle map's voice parts: the HUD's voice chat switches (everyone, the
+        /// player's own microphone), and the in-game settings' microphone test with the pause
+        /// panel's button that opens the settings.</summary>
+        public static void Voice()
+        {
+            var hud = Engine.FindAll<GamePlayHUDView>().First().gameObject;
+            var voice = Inspector.Child(hud, "VoiceChat", true, typeof(VoiceChatSettings)).GetComponent<VoiceChatSettings>();
+            Inspector.Set(voice, "btnVoiceChat_All", Switch(voice.gameObject, "BtnVoiceChatAll"));
+            Inspector.Set(voice, "btnVoiceChat_You", Switch(voice.gameObject, "BtnVoiceChatYou"));
+            var settings = Engine.FindAll<SettingsView>().First();
+            BattleScene.Press(Engine.FindAll<PauseView>().First(), "BtnSettings", "Settings");
+            var test = Switch(settings.gameObject, "MicTest");
+            test.gameObject.AddComponent<AudioSource>();
+            Inspector.Set(test.gameObject.AddComponent<MicrophonePlayback>(), "toggleButton", test);
+        }
+
+        /// <summary>An on/off switch: a toggle button of its own (not in a group) that a tap
+        /// turns over.</summary>
+        private static ToggleButton Switch(GameObject parent, string name)
+        {
+            var toggle = Inspector.Child(parent, name, true, typeof(ToggleButton), typeof(Button), typeof(Calls)).GetComponent<ToggleButton>();
+            Inspector.Set(toggle, "allowSwitchOff", true);
+            Inspector.Set(toggle, "parentAsToggleGroup", false);
+            return toggle;
         }
 
         /// <summary>A home panel with its battle button, which starts a quick match.</summary>

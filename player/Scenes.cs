@@ -19,7 +19,7 @@ namespace PlayerHost
             Engine.RegisterScene(Splash, 0, SplashScene.Build);
             Engine.RegisterScene(Tutorial, 1, TutorialScene.Build);
             Engine.RegisterScene(Main, 2, MainScene.Build);
-            Engine.RegisterScene(BattleScene.Map, 3, BattleScene.Build);
+            Engine.RegisterScene(BattleScene.Map, 3, () => { BattleScene.Build(); MultiplayerScreens.Voice(); });
         }
     }
 }

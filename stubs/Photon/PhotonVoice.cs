@@ -74,7 +74,8 @@ public class PhotonVoiceNetwork : MonoBehaviour
         if (s == ClientState.Uninitialized || s == ClientState.PeerCreated || s == ClientState.Disconnected || s == ClientState.Disconnecting) return;
         var client = Client;
         client.Change(ClientState.Disconnecting);
-        Engine.Post(() => { if (client.State == ClientState.Disconnecting) client.Change(ClientState.Disconnected); });
+        // A disconnected voice client is back to a fresh peer, which its callers connect again.
+        Engine.Post(() => { if (client.State == ClientState.Disconnecting) client.Change(ClientState.PeerCreated); });
     }
 
     public class VoiceClient

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
+using VoiceState = global::ClientState;
 
 namespace EvmeTra.Tests
 {
@@ -393,6 +394,50 @@ namespace EvmeTra.Tests
                 g.Do("click PopupPlayersNotFoundView/BtnBattleNow");
                 g.Do("wait 8");
                 Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.Empty(Engine.Exceptions);
+            }
+        }
+
+        // ---------------------------------------------------------------- I9. voice chat
+
+        [Fact]
+        public void VoiceChatSwitchesConnectTransmitAndAreKeptAndTheMicTestLoopsTheMicrophone()
+        {
+            using (var g = Menu())
+            {
+                g.Do("click BtnBattleNow");
+                g.Do("wait 12");
+                Assert.Equal(VoiceState.Joined, PhotonVoiceNetwork.ClientState);
+                g.Do("click Deploy");
+                g.Do("wait 1");
+                var recorder = bl_UtilityHelper.GetGameManager.OurPlayer.GetComponent<PhotonVoiceRecorder>();
+                Assert.False(recorder.Transmit);
+                g.Do("click BtnVoiceChatYou");
+                Assert.True(recorder.Transmit);
+                g.Do("click BtnVoiceChatAll");
+                g.Do("wait 1");
+                Assert.Equal(VoiceState.PeerCreated, PhotonVoiceNetwork.ClientState);
+                Assert.Equal(0, PlayerPrefs.GetInt("VoiceChatConnect"));
+                g.Do("click BtnVoiceChatYou");
+                g.Do("wait 1");
+                Assert.Equal(VoiceState.Joined, PhotonVoiceNetwork.ClientState);
+                Assert.Equal(1, PlayerPrefs.GetInt("VoiceChatConnect"));
+                g.Do("pause");
+                Assert.NotEqual(VoiceState.Joined, PhotonVoiceNetwork.ClientState);
+                g.Do("resume");
+                g.Do("wait 1");
+                Assert.Equal(VoiceState.Joined, PhotonVoiceNetwork.ClientState);
+
+                g.Do("click HUD/Pause");
+                g.Do("wait 1");
+                g.Do("click BtnSettings");
+                g.Do("click MicTest");
+                var loop = UnityEngine.Object.FindObjectOfType<EvmeTra.Settings.MicrophonePlayback>().GetComponent<AudioSource>();
+                Assert.True(Microphone.IsRecording(null));
+                Assert.True(loop.isPlaying);
+                g.Do("click MicTest");
+                Assert.False(Microphone.IsRecording(null));
+                Assert.False(loop.isPlaying);
                 Assert.Empty(Engine.Exceptions);
             }
         }
