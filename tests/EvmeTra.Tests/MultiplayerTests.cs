@@ -213,6 +213,21 @@ namespace EvmeTra.Tests
             }
         }
 
+        [Fact]
+        public void FriendInAMatchIsJoinedFromTheFriendsList()
+        {
+            using (var g = Menu(a => { Befriend(a, Player("Raven")); Player("Raven").Online = true; Player("Raven").LastRoom = "LovattoRoom 1_20"; }))
+            {
+                OthersRoom("LovattoRoom 1_20", 9);
+                g.Do("click BtnFriends");
+                g.Do("wait 3");
+                g.Do("click JoinMatchButton");
+                g.Do("wait 6");
+                Assert.Equal("LovattoRoom 1_20", PhotonNetwork.room.Name);
+                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+            }
+        }
+
         // ---------------------------------------------------------------- I6. region
 
         [Fact]
