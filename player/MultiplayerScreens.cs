@@ -1,5 +1,5 @@
-using CytaVan.Core;
 using System.Linq;
+using CytaVan.Core;
 using EvmeTra.Settings;
 using EvmeTra.UI.Common;
 using EvmeTra.UI.Common.Settings;
@@ -34,7 +34,8 @@ namespace PlayerHost
             var home = hud.transform.Find("Home").GetComponent<HomeView>();
             home.CareerGO = connection.careerGO = BattleNow(home.gameObject, "CareerGO", connection);
             home.TournamentGO = connection.tournamentGO = BattleNow(home.gameObject, "TournamentGO", connection);
-            Inspector.Child(root, "Background", true, typeof(BackgroundView), typeof(BackgroundController));
+            if (!Engine.FindAll<BackgroundView>().Any())
+                Inspector.Child(root, "Background", true, typeof(BackgroundView), typeof(BackgroundController));
 
             OwnGame(hud);
             Lobby(hud);
