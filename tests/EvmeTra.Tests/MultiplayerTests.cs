@@ -20,9 +20,12 @@ namespace EvmeTra.Tests
         // ---------------------------------------------------------------- helpers
 
         /// <summary>A returning player (consent read, name and progress on the server) in the
-        /// menu; trained players get the match lobby before a battle.</summary>
+        /// menu; trained players get the match lobby before a battle. The menu's statics start as
+        /// a new process has them.</summary>
         private static Game Menu(Action<Account> before = null, bool trained = false)
         {
+            MainSceneConnection.IsDisconnected = MainSceneConnection.playersNotFound = false;
+            MainSceneConnection.nextMatchId = 0;
             var g = new Game(() =>
             {
                 PlayerPrefs.SetInt("TutorialComplete", 1);
@@ -271,7 +274,6 @@ namespace EvmeTra.Tests
         [Fact]
         public void ConnectionLostInABattleShowsTheLostConnectionPopupBackInTheMenu()
         {
-            MainSceneConnection.IsDisconnected = false;
             using (var g = Menu())
             {
                 g.Do("click BtnBattleNow");
