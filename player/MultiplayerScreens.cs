@@ -32,8 +32,8 @@ namespace PlayerHost
         {
             var connection = root.GetComponent<MainSceneConnection>();
             var home = hud.transform.Find("Home").GetComponent<HomeView>();
-            home.CareerGO = connection.careerGO = BattleNow(home.gameObject, "CareerGO", connection);
-            home.TournamentGO = connection.tournamentGO = BattleNow(home.gameObject, "TournamentGO", connection);
+            home.CareerGO = connection.careerGO = BattleNow(home.CareerGO ?? Inspector.Child(home.gameObject, "CareerGO", true), connection);
+            home.TournamentGO = connection.tournamentGO = BattleNow(home.TournamentGO ?? Inspector.Child(home.gameObject, "TournamentGO", true), connection);
             if (!Engine.FindAll<BackgroundView>().Any())
                 Inspector.Child(root, "Background", true, typeof(BackgroundView), typeof(BackgroundController));
 
@@ -77,10 +77,10 @@ namespace PlayerHost
             return toggle;
         }
 
-        /// <summary>A home panel with its battle button, which starts a quick match.</summary>
-        private static GameObject BattleNow(GameObject home, string name, MainSceneConnection connection)
+        /// <summary>A home panel (the one a builder made, or a new one) with its battle button,
+        /// which starts a quick match; the connection shows the same panels.</summary>
+        private static GameObject BattleNow(GameObject panel, MainSceneConnection connection)
         {
-            var panel = Inspector.Child(home, name, true);
             Inspector.Child(panel, "BtnBattleNow", true, typeof(Button)).GetComponent<Button>().onClick.AddListener(connection.BattleNow);
             return panel;
         }
