@@ -65,6 +65,7 @@ namespace PlayerHost
             MenuScreens.Build(root, hud, popups, preview);
             SocialScreens.Build(root);
             EquipmentScreens.Build(hud, home, preview, popups);
+            MultiplayerScreens.Build(root, hud);
         }
 
         /// <summary>The 3D character preview: the character and the anchors the menu screens move

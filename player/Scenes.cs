@@ -1,4 +1,3 @@
-using UnityEngine;
 using UnityEngine.StandIn;
 
 namespace PlayerHost
@@ -21,7 +20,7 @@ namespace PlayerHost
             Engine.RegisterScene(Splash, 0, SplashScene.Build);
             Engine.RegisterScene(Tutorial, 1, TutorialScene.Build);
             Engine.RegisterScene(Main, 2, MainScene.Build);
-            Engine.RegisterScene(BattleScene.Map, 3, BattleScene.Build);
+            Engine.RegisterScene(BattleScene.Map, 3, () => { BattleScene.Build(); MultiplayerScreens.Voice(); });
         }
     }
 }

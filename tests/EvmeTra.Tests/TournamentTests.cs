@@ -174,24 +174,10 @@ namespace EvmeTra.Tests
             }
         }
 
-        /// <summary>The menu scene with its inspector's level list naming the battle map, which
-        /// loads empty here (the battle is another issue's).</summary>
-        private static void WithBattleMap()
-        {
-            Engine.RegisterScene(PlayerHost.Scenes.Main, 2, () =>
-            {
-                PlayerHost.MainScene.Build();
-                var menu = Engine.FindAll<MainSceneConnection>().Single();
-                menu.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = "Town", m_SceneName = "Battle_Town" });
-                menu.RoomTime = new[] { 300 };
-            });
-            Engine.RegisterScene("Battle_Town", 3, null);
-        }
-
         [Fact]
         public void BattleNowShowsTheControlsOnceThenEntersTheTournamentMatch()
         {
-            using (var g = Start(() => { Returning(7, Playing()); WithBattleMap(); }))
+            using (var g = Start(() => { Returning(7, Playing()); }))
             {
                 Menu(g);
                 g.Do("click TournamentLeaderboardBtn");
@@ -215,7 +201,7 @@ namespace EvmeTra.Tests
             using (var g = Start(() =>
             {
                 Returning(7, Playing());
-                WithBattleMap();
+               
                 PlayerPrefs.SetInt("showTournamentControlsInfo", 0);
                 Server.SetAttempts("tournament-1", 0);
             }))
@@ -440,7 +426,7 @@ namespace EvmeTra.Tests
         [Fact]
         public void InTheLastMinutesABattleIsRefusedWithTheTimeLeft()
         {
-            using (var g = Start(() => { Returning(7, Playing()); WithBattleMap(); Server.SetSchedule("tournament-1", DateTime.Now.AddDays(-1), DateTime.Now.AddMinutes(5)); }))
+            using (var g = Start(() => { Returning(7, Playing()); Server.SetSchedule("tournament-1", DateTime.Now.AddDays(-1), DateTime.Now.AddMinutes(5)); }))
             {
                 Menu(g);
                 g.Do("click TournamentLeaderboardBtn");
@@ -453,7 +439,7 @@ namespace EvmeTra.Tests
         [Fact]
         public void AFinishedTournamentSendsThePlayerBackToCareerAndShowsTheResults()
         {
-            using (var g = Start(() => { Returning(7, Playing()); WithBattleMap(); Scored(500, "Raven", 300); }))
+            using (var g = Start(() => { Returning(7, Playing()); Scored(500, "Raven", 300); }))
             {
                 UntilSignedIn();
                 var end = DateTime.Now.AddSeconds(3);
