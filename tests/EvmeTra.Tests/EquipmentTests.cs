@@ -207,7 +207,7 @@ namespace EvmeTra.Tests
         {
             using (var g = Returning(""))
             {
-                Tap(g, "EquipmentBtn", "EquipmentBtnArmor", "CustomizationItem(Clone)#2", "AccelerateNow", "Assemble", "BtnEquip", "BtnBack");
+                Tap(g, "EquipmentBtn", "EquipmentBtnArmor", "CustomizationItem(Clone)#2", "AccelerateNow", "Assemble", "BtnEquip", "EquipmentArmor/BtnBack");
                 Assert.Equal(25, Gold);
                 Assert.Equal("BodyArmor::ash_heavy", (string)Saved("Loadouts")[0]["ArmorSet"]["BodyArmor"]);
                 Assert.Contains("BodyArmor::ash_heavy", (string)Saved("Loadouts")[0]["CustomizationSet"]);
@@ -240,7 +240,7 @@ namespace EvmeTra.Tests
             {
                 Tap(g, "EquipmentBtn", "EquipmentBtnCustomization", "TabHair", "Hair/CustomizationItem(Clone)#2");
                 Assert.Contains("GetNowCreditsPrice \"100\"", g.Screen());
-                Tap(g, "BtnGetNowCredits", "BtnBack");
+                Tap(g, "BtnGetNowCredits", "EquipmentCustomization/BtnBack");
                 Assert.Equal(400, Backend.Current.Currencies["CS"]);
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "Hair::ash_long");
                 Assert.Contains("Hair::ash_long", (string)Saved("Loadouts")[0]["CustomizationSet"]);
@@ -292,7 +292,7 @@ namespace EvmeTra.Tests
             {
                 Tap(g, "EquipmentBtn", "EquipmentBtnWeapon", "WeaponItem(Clone)#1");
                 Assert.Contains("TrialButtonPrice \"10\"", g.Screen());
-                Tap(g, "BtnTrial", "BtnBack");
+                Tap(g, "BtnTrial", "EquipmentWeapon/BtnBack");
                 Assert.Equal(40, Gold);
                 Assert.Equal(38, (int)Saved("Loadouts")[0]["PrimaryWeaponID"]);
                 Assert.Contains("countdownText \"00:59:5", g.Screen());
@@ -304,7 +304,7 @@ namespace EvmeTra.Tests
         public void ATrialEndsOnTheServersClockNotTheDevices()
         {
             // The server's clock is two hours ahead: a trial the device would count as an hour
-            // from its end is over, and opening the weapons ends it.
+            // from its end is over, and the menu's notice ends it (the loadout gets its previous gun).
             try
             {
                 using (var g = Returning(a => Backend.ClockOffset = TimeSpan.FromHours(2), "", "Weapons", "[{\"GunID\":38,\"ItemID\":\"evmeTra_weapon_38\",\"TrialTimestamp\":" + In(60) + "}]", "Loadouts", "[" + Loadout(38, 1) + "]"))
@@ -312,7 +312,8 @@ namespace EvmeTra.Tests
                     Tap(g, "EquipmentBtn");
                     Assert.DoesNotContain("trialStatus", g.Screen());
                     Tap(g, "EquipmentBtnWeapon");
-                    Assert.Equal(0d, (double)Saved("Weapons").Single(w => (int)w["GunID"] == 38)["TrialTimestamp"]);
+                    Assert.Equal(0d, Weapon(38).TrialTimestamp);
+                    Assert.Equal(1, Player.Loadouts[0].PrimaryWeaponID);
                 }
             }
             finally { Backend.ClockOffset = TimeSpan.Zero; }
