@@ -102,7 +102,6 @@ namespace PlayerHost
             Inspector.Set(notification, "parentAsToggleGroup", false);
             Inspector.Set(notification, "isOnState", Localized(notification.gameObject, "On", "title_on").gameObject);
             Inspector.Set(notification, "isOffState", Localized(notification.gameObject, "Off", "title_off").gameObject);
-            notification.GetComponent<Button>().onClick.AddListener(notification.Toggle);
             Inspector.Set(main, "notification", notification);
             Inspector.Set(main, "btnRestorePurchases", Inspector.Child(main.gameObject, "BtnRestorePurchases", true, typeof(Button)).GetComponent<Button>());
             Inspector.Set(main, "btnReplayKit", Inspector.Child(main.gameObject, "BtnReplayKit", true, typeof(Button)).GetComponent<Button>());

@@ -69,7 +69,7 @@ namespace PlayerHost
         /// turns over.</summary>
         private static ToggleButton Switch(GameObject parent, string name)
         {
-            var toggle = Inspector.Child(parent, name, true, typeof(ToggleButton), typeof(Button), typeof(Calls)).GetComponent<ToggleButton>();
+            var toggle = Inspector.Child(parent, name, true, typeof(ToggleButton), typeof(Button)).GetComponent<ToggleButton>();
             Inspector.Set(toggle, "allowSwitchOff", true);
             Inspector.Set(toggle, "parentAsToggleGroup", false);
             return toggle;
@@ -94,7 +94,7 @@ namespace PlayerHost
             scroll.content = (RectTransform)Inspector.Child(scroll.gameObject, "Content", true, typeof(HorizontalLayoutGroup)).transform;
             Inspector.Set(view, "scrollRect", scroll);
             Inspector.Set(controller, "Content", scroll.content);
-            Inspector.Set(controller, "MapItemPrefab", Prefab<MapItem>("Prefabs/UI/OwnGame/MapItem", () => new GameObject("MapItem", typeof(ToggleButton), typeof(Button), typeof(Calls), typeof(MapItem))));
+            Inspector.Set(controller, "MapItemPrefab", Prefab<MapItem>("Prefabs/UI/OwnGame/MapItem", () => new GameObject("MapItem", typeof(ToggleButton), typeof(Button), typeof(MapItem))));
             Inspector.Set(controller, "paginatorParent", (RectTransform)Inspector.Child(screen, "Paginator", true, typeof(ToggleGroup)).transform);
             Inspector.Set(controller, "paginatorButton", Prefab<RectTransform>("Prefabs/UI/OwnGame/PaginatorButton", () =>
             {
@@ -199,7 +199,7 @@ namespace PlayerHost
             foreach (CloudRegionCode code in System.Enum.GetValues(typeof(CloudRegionCode)))
             {
                 if (code == CloudRegionCode.none) continue;
-                var item = Inspector.Child(content, "ItemRegion_" + code, true, typeof(ToggleButton), typeof(Button), typeof(Calls), typeof(ItemRegion));
+                var item = Inspector.Child(content, "ItemRegion_" + code, true, typeof(ToggleButton), typeof(Button), typeof(ItemRegion));
                 Inspector.Set(item.GetComponent<ItemRegion>(), "region", code);
             }
         }
@@ -240,13 +240,6 @@ namespace PlayerHost
         {
             Resources.RegisterPrefab(path, build);
             return Resources.Load<T>(path);
-        }
-
-        /// <summary>A row's button as its prefab saves it (kept by a copy): a tap toggles the
-        /// row's toggle button.</summary>
-        internal sealed class Calls : MonoBehaviour
-        {
-            private void Awake() { GetComponent<Button>().onClick.AddListener(GetComponent<ToggleButton>().Toggle); }
         }
     }
 }
