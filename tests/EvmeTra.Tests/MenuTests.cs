@@ -106,10 +106,10 @@ namespace EvmeTra.Tests
                 Assert.Contains("PopupWhatIsNew", g.Screen());
                 g.Do("click PopupWhatIsNew/BtnClose");
                 g.Do("click BtnFriends");
-                Assert.True(Shown("FriendsController"));
+                Assert.True(Shown("Friends"));
                 Assert.False(Shown("Home"));
                 g.Do("key Escape");
-                Assert.False(Shown("FriendsController"));
+                Assert.False(Shown("Friends"));
                 Assert.True(Shown("Home"));
                 g.Do("click Home/BtnDailyBonus");
                 Assert.Contains("PopupDailyBonusView", g.Screen());
@@ -160,13 +160,13 @@ namespace EvmeTra.Tests
                 g.Do("key Escape");
                 Assert.True(background.CanvasHome.activeSelf && !background.CanvasCommon.activeSelf);
                 var character = Engine.FindAll<EvmeTra.UI.Menu.Home.HomeView>().Single().CharacterOnLevel.transform;
-                Assert.Equal("CharacterMain", character.parent.name);
+                Assert.Equal("CharacterOnLevel", character.name);
                 g.Do("drag CharacterArea 30");
                 Assert.Equal(345f, character.eulerAngles.y, 1);
                 Assert.Equal(-4.67f, GameObject.Find("MenuCamera").transform.localPosition.z, 2);
                 g.Do("click CharacterArea");
                 Assert.False(Shown("Home"));
-                Assert.True(Shown("EquipmentLoadoutController"));
+                Assert.True(Shown("EquipmentLoadout"));
             }
         }
 

@@ -241,7 +241,7 @@ namespace EvmeTra.Tests
                 Assert.Contains("regionText \"EU\"", g.Screen());
                 g.Do("click RegionBtn");
                 g.Do("wait 1");
-                Assert.Contains("regionCode \"US\"\n            regionTitle \"region_us\"\n            regionPing \"110 MS\"", g.Screen().Replace("\r", ""));
+                Assert.Contains("regionCode \"US\"\n            regionTitle \"USA, East\"\n            regionPing \"110 MS\"", g.Screen().Replace("\r", ""));
                 g.Do("click ItemRegion_us");
                 g.Do("click ChangeButton");
                 g.Do("wait 6");
