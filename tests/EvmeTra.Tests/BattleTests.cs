@@ -104,6 +104,21 @@ namespace EvmeTra.Tests
             game.Do("wait 1");
         }
 
+        /// <summary>The bots fight across the map through their trees; a test of the player's own
+        /// fire has them hold still at their team's spawn point (trees and walk stopped), as the map
+        /// starts them: the enemies ahead of the player's gun, its teammates beside it.</summary>
+        internal static void BotsHoldStill()
+        {
+            var points = Object.FindObjectsOfType<bl_SpawnPoint>();
+            foreach (var bot in Object.FindObjectsOfType<bl_AISync>())
+            {
+                foreach (var tree in bot.GetComponentsInChildren<BehaviorDesigner.Runtime.BehaviorTree>()) tree.DisableBehavior();
+                var agent = bot.GetComponent<UnityEngine.AI.NavMeshAgent>();
+                agent.Warp(points.First(p => p.m_Team == bot.Team).transform.position);
+                agent.isStopped = true;
+            }
+        }
+
         /// <summary>An enemy's hit on the local player (Wolf is a bot of the other team's name).</summary>
         internal static void Hit(float damage, Vector3 from)
         {
@@ -296,6 +311,8 @@ namespace EvmeTra.Tests
                 Assert.Contains("title \"Wave 1\"", game.Screen());
                 Assert.NotNull(GameObject.Find("SurvivalBarricade"));
                 Assert.Equal(5, Object.FindObjectsOfType<bl_AISync>().Count(b => b.Team == Team.Deadites));
+                // A player without a win is spared for a minute, so the deadites roam the map.
+                BotsHoldStill();
                 game.Do("hold btnFire 6");
                 game.Do("wait 2");
                 Assert.Contains("title \"Wave 2\"", game.Screen());
@@ -374,11 +391,13 @@ namespace EvmeTra.Tests
                 var room = bl_UtilityHelper.GetGameManager.GetComponent<bl_RoomMenu>();
                 Assert.Equal(4, room.GetDeltaPlayerList.Count);
                 Assert.Equal(4, room.GetReconPlayerList.Count);
-                // The bots hold still (their trees stop): only the player's fire is in question.
-                foreach (var tree in Object.FindObjectsOfType<BehaviorDesigner.Runtime.BehaviorTree>()) tree.DisableBehavior();
-                game.Do("hold btnFire 2");
+                // The bots hold still: only the player's fire is in question. They fought through
+                // their trees before, so a teammate may already be hurt.
+                BotsHoldStill();
                 var mine = Player.GetComponent<bl_PlayerSettings>().m_Team;
-                Assert.All(Object.FindObjectsOfType<bl_AISync>().Where(b => b.Team == mine), b => Assert.Equal(100f, b.GetComponent<bl_PlayerDamageManager>().health));
+                var before = Object.FindObjectsOfType<bl_AISync>().Where(b => b.Team == mine).ToDictionary(b => b, b => b.GetComponent<bl_PlayerDamageManager>().health);
+                game.Do("hold btnFire 2");
+                Assert.All(before, b => Assert.Equal(b.Value, b.Key.GetComponent<bl_PlayerDamageManager>().health));
                 Assert.Contains(Object.FindObjectsOfType<bl_AISync>(), b => b.Team != mine && b.GetComponent<bl_PlayerDamageManager>().IsDead);
             }
         }

@@ -53,6 +53,7 @@ namespace EvmeTra.Tests
             using (var game = BattleTests.Battle(GameMode.TDM))
             {
                 BattleTests.Deploy(game);
+                BattleTests.BotsHoldStill();
                 game.Do("hold btnFire 0.3");
                 Assert.Null(GameObject.Find("Barrel"));
                 Assert.NotNull(GameObject.Find("BarrelDebris(Clone)"));
