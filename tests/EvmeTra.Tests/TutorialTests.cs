@@ -1,3 +1,4 @@
+using System.Linq;
 using PlayerHost;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -62,12 +63,19 @@ namespace EvmeTra.Tests
                 BattleTests.Deploy(game);
                 Assert.Equal("Training match: win it against the bots", BattleTests.Text("HUD/TrainingHint"));
                 Assert.True((bool)PhotonNetwork.room.CustomProperties["RoomClosed"]);
+                // The bots fight one another through their trees: an enemy one comes in front of
+                // the gun, and others may follow it, so the match's score (100 a kill) is added to
+                // the 250 the player had.
+                var enemy = Object.FindObjectsOfType<bl_AISync>().First(b => b.Team != BattleTests.Player.GetComponent<bl_PlayerSettings>().m_Team && !b.GetComponent<bl_PlayerDamageManager>().IsDead);
+                enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(BattleTests.Player.transform.position + BattleTests.Player.transform.forward * 4f);
                 game.Do("hold btnFire 2");
+                var score = (int)PhotonNetwork.player.CustomProperties["Score"];
+                Assert.True(score >= 100);
                 game.Do("wait 20");
                 Assert.Equal(2, CytaVan.Common.Utils.PlayFab.PlayFabManager.Instance.PlayerSettings.Progress.CurrentLevel);
                 Assert.Equal(1, MainSceneConnection.oldLevelNumber);
                 Assert.True(MainSceneConnection.showTrainingPopup);
-                Assert.Contains("\"Experience\":350", PlayFab.StandIn.Backend.Current.Data["Progress"].Value);
+                Assert.Contains("\"Experience\":" + (250 + score), PlayFab.StandIn.Backend.Current.Data["Progress"].Value);
             }
         }
     
