@@ -158,9 +158,8 @@ namespace PlayerHost
             Set(universes, "_loadOutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
             foreach (var universe in new[] { "ALPHA", "AWESOME" })
             {
-                var item = Part<EvmeTra.UI.Menu.Equipment.UniverseItem>(universes, universe, typeof(Button), typeof(ToggleButton), typeof(ClickCalls));
+                var item = Part<EvmeTra.UI.Menu.Equipment.UniverseItem>(universes, universe, typeof(Button), typeof(ToggleButton));
                 Set(item, "universeName", universe);
-                item.GetComponent<ClickCalls>().Set("Toggle");
             }
             var settings = Part<SettingsView>(pause, "Settings", typeof(SettingsController));
             settings.gameObject.SetActive(false);

@@ -448,7 +448,7 @@ namespace EvmeTra.Tests
                 Assert.Equal(10, PlayFab.PlayFabStore.BotSettings.Bots.Count);
                 Assert.Equal(5, PlayFab.PlayFabStore.ItemInitSettings["Weapon"].Count);
                 // The catalog's character, added after the data file's own entry of the same one.
-                var ash = EvmeTra.Game.Player.Customization.CharacterData.Characters.Last(c => c.Uid == "Character_Ash");
+                var ash = EvmeTra.Game.Player.Customization.CharacterData.Characters.Single(c => c.Uid == "Character_Ash");
                 Assert.Equal(10f, ash.BodyArmor.Items.Single(i => i.Uid == "BodyArmor::ash_heavy").Amount);
                 Assert.NotEqual(1, PlayFab.PlayFabStore.ServerDateTime.Year);
             }
