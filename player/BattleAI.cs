@@ -52,9 +52,9 @@ namespace PlayerHost
         public static void Waypoints()
         {
             var path = new GameObject("PatrolPath", typeof(PatrolPath)).GetComponent<PatrolPath>();
-            BattleScene.Set(path, "_pathPoints", Points(path, new Vector3(-15f, 0f, 0f), new Vector3(0f, 0f, 15f), new Vector3(15f, 0f, 0f), new Vector3(0f, 0f, -15f)));
+            Inspector.Set(path, "_pathPoints", Points(path, new Vector3(-15f, 0f, 0f), new Vector3(0f, 0f, 15f), new Vector3(15f, 0f, 0f), new Vector3(0f, 0f, -15f)));
             var wall = new GameObject("WallPoint", typeof(WallPoint)).GetComponent<WallPoint>();
-            BattleScene.Set(wall, "_points", Points(wall, new Vector3(-8f, 0f, 8f), new Vector3(8f, 0f, 8f)));
+            Inspector.Set(wall, "_points", Points(wall, new Vector3(-8f, 0f, 8f), new Vector3(8f, 0f, 8f)));
         }
 
         private static Transform[] Points(Component holder, params Vector3[] at)
@@ -112,9 +112,9 @@ namespace PlayerHost
             var customization = bot.GetComponent<Customization>();
             sync.m_PlayerAnimation = bot.GetComponent<bl_PlayerAnimator>();
             sync.customization = customization;
-            BattleScene.Set(customization, "networkModelContainer", models);
+            Inspector.Set(customization, "networkModelContainer", models);
             var ai = (UnitBehaviorInitializer)bot.GetComponent(initializer);
-            BattleScene.Set(sync, "_behaviorInitializer", ai);
+            Inspector.Set(sync, "_behaviorInitializer", ai);
             ai.AISync = sync;
             ai.Controller = bot.GetComponent<bl_PlayerMovement>();
             ai.Animator = bot.GetComponent<bl_PlayerAnimator>();
@@ -123,8 +123,8 @@ namespace PlayerHost
             // Left empty in the prefab: the tree comes from the trees pool, the patrol path and
             // the wall points from the map.
             ai._behaviorTree = None<BehaviorTree>();
-            BattleScene.Set(ai, "_patrolPath", None<PatrolPath>());
-            BattleScene.Set(ai, "_wallPoint", None<WallPoint>());
+            Inspector.Set(ai, "_patrolPath", None<PatrolPath>());
+            Inspector.Set(ai, "_wallPoint", None<WallPoint>());
             return bot;
         }
 

@@ -68,21 +68,21 @@ namespace PlayerHost
             trajectory.transform.SetParent(player.transform, false);
 
             var customization = player.GetComponent<Customization>();
-            BattleScene.Set(customization, "networkModelContainer", network.parent);
-            BattleScene.Set(customization, "localModelContainer", local.parent);
-            BattleScene.Set(customization, "playerSettingsStorage", storage);
-            BattleScene.Set(player.GetComponent<Slots>(), "playerSettingsStorage", storage);
-            BattleScene.Set(player.GetComponent<Armor>(), "playerSettingsStorage", storage);
+            Inspector.Set(customization, "networkModelContainer", network.parent);
+            Inspector.Set(customization, "localModelContainer", local.parent);
+            Inspector.Set(customization, "playerSettingsStorage", storage);
+            Inspector.Set(player.GetComponent<Slots>(), "playerSettingsStorage", storage);
+            Inspector.Set(player.GetComponent<Armor>(), "playerSettingsStorage", storage);
             var sync = player.GetComponent<bl_PlayerSync>();
             sync.m_PlayerAnimation = player.GetComponent<bl_PlayerAnimator>();
             sync.customization = customization;
             var guns = arms.GetComponent<bl_GunManager>();
             guns.animatorContainer = local.parent;
-            BattleScene.Set(guns, "trajectoryPath", trajectory.GetComponent<TrajectoryPath>());
-            BattleScene.Set(guns, "settingsStorage", storage);
-            BattleScene.Set(guns, "slots", player.GetComponent<Slots>());
-            BattleScene.Set(guns, "playerSync", sync);
-            BattleScene.Set(guns, "customization", customization);
+            Inspector.Set(guns, "trajectoryPath", trajectory.GetComponent<TrajectoryPath>());
+            Inspector.Set(guns, "settingsStorage", storage);
+            Inspector.Set(guns, "slots", player.GetComponent<Slots>());
+            Inspector.Set(guns, "playerSync", sync);
+            Inspector.Set(guns, "customization", customization);
             return player;
         }
 
@@ -105,13 +105,13 @@ namespace PlayerHost
             var sync = bot.GetComponent<bl_AISync>();
             sync.m_PlayerAnimation = bot.GetComponent<bl_PlayerAnimator>();
             sync.customization = bot.GetComponent<Customization>();
-            BattleScene.Set(sync.customization, "networkModelContainer", bot.transform);
+            Inspector.Set(sync.customization, "networkModelContainer", bot.transform);
             var behavior = new GameObject("Behavior", typeof(UnitBehaviorInitializer)).GetComponent<UnitBehaviorInitializer>();
             behavior.transform.SetParent(bot.transform, false);
-            BattleScene.Set(behavior, "_aiSync", sync);
-            BattleScene.Set(behavior, "_animator", sync.m_PlayerAnimation);
-            BattleScene.Set(behavior, "_agent", bot.GetComponent<UnityEngine.AI.NavMeshAgent>());
-            BattleScene.Set(sync, "_behaviorInitializer", behavior);
+            Inspector.Set(behavior, "_aiSync", sync);
+            Inspector.Set(behavior, "_animator", sync.m_PlayerAnimation);
+            Inspector.Set(behavior, "_agent", bot.GetComponent<UnityEngine.AI.NavMeshAgent>());
+            Inspector.Set(sync, "_behaviorInitializer", behavior);
             if (name == "Deadite")
             {
                 var voice = bot.AddComponent<RandomSoundFxMFController>();

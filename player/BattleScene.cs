@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using CytaVan.Core;
 using EvmeTra.Game;
 using EvmeTra.Game.Player;
@@ -67,7 +66,7 @@ namespace PlayerHost
             var music = new GameObject("Music", typeof(AudioSource), typeof(MusicController)).GetComponent<AudioSource>();
             music.clip = Resources.Load<AudioClip>("Sounds/Music/battle");
             music.loop = true;
-            Set(music.GetComponent<MusicController>(), "GameMode_ED", Resources.Load<AudioClip>("Sounds/Music/survival"));
+            Inspector.Set(music.GetComponent<MusicController>(), "GameMode_ED", Resources.Load<AudioClip>("Sounds/Music/survival"));
             var ambience = new GameObject("Ambience", typeof(AmbienceController)).GetComponent<AmbienceController>();
             ambience._ambienceDistance = new AmbienceController.AmbienceDistance { weitTime = 4f, audioSource = Part<AudioSource>(ambience, "Speaker"), ambienceDistanceRoot = ambience.transform.Find("Speaker") };
             ambience._ambienceDistance.ambienceClip = new[] { new AmbienceController.AudioClipItem { audioClip = Resources.Load<AudioClip>("Sounds/Ambience/wind") }, new AmbienceController.AudioClipItem { audioClip = Resources.Load<AudioClip>("Sounds/Ambience/crows") } };
@@ -125,47 +124,47 @@ namespace PlayerHost
         {
             var canvas = new GameObject("GameUI", typeof(Canvas)).transform;
             var pause = Part<PauseView>(canvas, "Pause", typeof(PauseController), typeof(CanvasGroup));
-            Set(pause, "_deployCountdownText", Label(pause, "DeployCountdown", "Deploy in {0}"));
-            Set(pause, "_respawnInCountdownText", Label(pause, "RespawnCountdown", "Respawn in {0}"));
-            Set(pause, "btnReplayKitRecord", Part<ReplayKitInfo>(pause, "Record", typeof(Button)));
-            Set(pause, "btnReplayKitBroadcast", Part<ReplayKitInfo>(pause, "Broadcast", typeof(Button)));
-            Set(pause, "deployButton", Press(pause, "Deploy", "resume").gameObject);
-            Set(pause, "resumeButton", Press(pause, "Resume", "resume").gameObject);
-            Set(pause, "respawnInButton", Part<Button>(pause, "RespawnIn").gameObject);
+            Inspector.Set(pause, "_deployCountdownText", Label(pause, "DeployCountdown", "Deploy in {0}"));
+            Inspector.Set(pause, "_respawnInCountdownText", Label(pause, "RespawnCountdown", "Respawn in {0}"));
+            Inspector.Set(pause, "btnReplayKitRecord", Part<ReplayKitInfo>(pause, "Record", typeof(Button)));
+            Inspector.Set(pause, "btnReplayKitBroadcast", Part<ReplayKitInfo>(pause, "Broadcast", typeof(Button)));
+            Inspector.Set(pause, "deployButton", Press(pause, "Deploy", "resume").gameObject);
+            Inspector.Set(pause, "resumeButton", Press(pause, "Resume", "resume").gameObject);
+            Inspector.Set(pause, "respawnInButton", Part<Button>(pause, "RespawnIn").gameObject);
             Press(pause, "Quit", "leftroom");
             var loadout = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutView>(pause, "Loadout", typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController));
-            Set(pause, "equipmentLoadoutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
+            Inspector.Set(pause, "equipmentLoadoutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
             var preview = Part<Customization>(loadout, "Preview");
-            Set(preview, "isPreview", true);
-            Set(preview, "networkModelContainer", preview.transform);
-            Set(loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>(), "previewCustomization", preview);
+            Inspector.Set(preview, "isPreview", true);
+            Inspector.Set(preview, "networkModelContainer", preview.transform);
+            Inspector.Set(loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>(), "previewCustomization", preview);
             var tiles = new[] { "primaryWeaponTile", "meleeTile", "chestGearTile", "legGearTile" };
             for (int i = 0; i < tiles.Length; i++)
             {
                 var tile = Part<EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile>(loadout, tiles[i]);
-                Set(tile, "type", (EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile.Type)i);
+                Inspector.Set(tile, "type", (EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile.Type)i);
                 foreach (var status in new[] { "defaultStatus", "readyStatus", "upgradingStatus", "trialStatus" })
                 {
                     var shown = Hidden(tile, status);
-                    Set(tile, status, new EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile.EquipmentLoadoutTileStatus { statusObject = shown, upgradeLevelText = Part<Text>(shown.transform, "Level"), countdownText = Part<Text>(shown.transform, "Countdown") });
+                    Inspector.Set(tile, status, new EvmeTra.UI.Menu.Equipment.EquipmentLoadoutTile.EquipmentLoadoutTileStatus { statusObject = shown, upgradeLevelText = Part<Text>(shown.transform, "Level"), countdownText = Part<Text>(shown.transform, "Countdown") });
                 }
                 typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutView).GetField(tiles[i]).SetValue(loadout, tile);
             }
             loadout.characterTile = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutCharacterTile>(loadout, "Character");
-            Set(loadout.characterTile, "characterName", Label(loadout.characterTile, "Name", string.Empty));
-            Set(loadout.characterTile, "universeTitle", Label(loadout.characterTile, "Universe", string.Empty));
+            Inspector.Set(loadout.characterTile, "characterName", Label(loadout.characterTile, "Name", string.Empty));
+            Inspector.Set(loadout.characterTile, "universeTitle", Label(loadout.characterTile, "Universe", string.Empty));
             var universes = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseView>(loadout, "Universes", typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseController));
-            Set(universes, "_loadOutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
+            Inspector.Set(universes, "_loadOutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
             foreach (var universe in new[] { "ALPHA", "AWESOME" })
             {
                 var item = Part<EvmeTra.UI.Menu.Equipment.UniverseItem>(universes, universe, typeof(Button), typeof(ToggleButton));
-                Set(item, "universeName", universe);
+                Inspector.Set(item, "universeName", universe);
             }
             var settings = Part<SettingsView>(pause, "Settings", typeof(SettingsController));
             settings.gameObject.SetActive(false);
-            Set(settings, "btnRecord", Part<ReplayKitInfo>(settings, "Record", typeof(Button)));
-            Set(settings, "btnBroadcast", Part<ReplayKitInfo>(settings, "Broadcast", typeof(Button)));
-            Set(pause, "_inGameSettingsController", settings.GetComponent<SettingsController>());
+            Inspector.Set(settings, "btnRecord", Part<ReplayKitInfo>(settings, "Record", typeof(Button)));
+            Inspector.Set(settings, "btnBroadcast", Part<ReplayKitInfo>(settings, "Broadcast", typeof(Button)));
+            Inspector.Set(pause, "_inGameSettingsController", settings.GetComponent<SettingsController>());
             Results(canvas);
             var spectator = Part<SpectatorView>(canvas, "Spectator", typeof(SpectatorController));
             spectator.Panels = Part<RectTransform>(spectator, "Panels");
@@ -174,45 +173,45 @@ namespace PlayerHost
             spectator.LeagueName = Label(spectator.Panels, "LeagueName", string.Empty);
             spectator.WeaponLevel = Part<Text>(Part<Transform>(spectator.Panels, "Weapon"), "Level");
             var respawn = Part<Transform>(spectator.Panels, "Respawn");
-            Set(spectator.GetComponent<SpectatorController>(), "timer", Part<GameplayTimer>(respawn, "Timer"));
-            Set(manager.GetComponent<bl_RoomMenu>(), "_spectator", spectator.GetComponent<SpectatorController>());
+            Inspector.Set(spectator.GetComponent<SpectatorController>(), "timer", Part<GameplayTimer>(respawn, "Timer"));
+            Inspector.Set(manager.GetComponent<bl_RoomMenu>(), "_spectator", spectator.GetComponent<SpectatorController>());
 
             var hud = Part<GamePlayHUDView>(canvas, "HUD", typeof(GamePlayHUDController));
             foreach (var timer in new[] { "grenadeTimer", "energyTimer", "energyCooldownTimer" })
-                Set(hud.GetComponent<GamePlayHUDController>(), timer, Hidden(hud, timer).AddComponent<GameplayTimer>());
+                Inspector.Set(hud.GetComponent<GamePlayHUDController>(), timer, Hidden(hud, timer).AddComponent<GameplayTimer>());
             Part<CrossHairView>(hud, "CrossHair", typeof(CrossHairController));
             var medKit = Press(hud, "MedKit", "MedKit").gameObject.AddComponent<MedKitButtonController>();
-            Set(medKit, "disableState", Hidden(medKit, "Disabled"));
-            Set(medKit, "activeStateTimer", Hidden(medKit, "Healing").AddComponent<GameplayTimer>());
+            Inspector.Set(medKit, "disableState", Hidden(medKit, "Disabled"));
+            Inspector.Set(medKit, "activeStateTimer", Hidden(medKit, "Healing").AddComponent<GameplayTimer>());
             Slot(medKit, "MedKit");
-            Set(Part<HPController>(hud, "HP"), "medKitButtonController", medKit);
+            Inspector.Set(Part<HPController>(hud, "HP"), "medKitButtonController", medKit);
             Part<ArmorController>(hud, "Armor");
             Part<AmmoController>(hud, "Ammo");
             Part<Text>(hud, "RoundTime", typeof(CountdownUpdater));
             Press(hud, "ScoreBoard", "ScoreBoard");
             Press(hud, "Pause", "Pause");
             var combos = Part<CombosView>(hud, "Combos", typeof(CombosController));
-            Set(combos, "stackPanel", Part<RectTransform>(combos, "Stack"));
-            Set(combos.GetComponent<CombosController>(), "ComboItemPrefab", Resources.Load<ComboItem>(BattlePrefabs.ComboItem));
-            Set(combos.GetComponent<CombosController>(), "ComboNewWaveItemPrefab", Resources.Load<ComboItem>(BattlePrefabs.ComboItem));
-            Set(hud, "_combosController", combos.GetComponent<CombosController>());
+            Inspector.Set(combos, "stackPanel", Part<RectTransform>(combos, "Stack"));
+            Inspector.Set(combos.GetComponent<CombosController>(), "ComboItemPrefab", Resources.Load<ComboItem>(BattlePrefabs.ComboItem));
+            Inspector.Set(combos.GetComponent<CombosController>(), "ComboNewWaveItemPrefab", Resources.Load<ComboItem>(BattlePrefabs.ComboItem));
+            Inspector.Set(hud, "_combosController", combos.GetComponent<CombosController>());
             var feed = Part<KillFeedController>(hud, "KillFeed");
             var rows = new MessageItem[3];
             for (int i = 0; i < rows.Length; i++)
             {
                 var row = rows[i] = Part<MessageItem>(feed, "Line" + i, typeof(CanvasGroup));
                 var kill = Hidden(row, "Kill");
-                Set(row, "_killMessage", new MessageItem.KillMessage { parent = kill, killer = Part<Text>(kill.transform, "Killer"), weapon = Part<Image>(kill.transform, "Weapon"), victim = Part<Text>(kill.transform, "Victim") });
+                Inspector.Set(row, "_killMessage", new MessageItem.KillMessage { parent = kill, killer = Part<Text>(kill.transform, "Killer"), weapon = Part<Image>(kill.transform, "Weapon"), victim = Part<Text>(kill.transform, "Victim") });
                 var other = Hidden(row, "Other");
-                Set(row, "_otherMessage", new MessageItem.OtherMessage { parent = other, message = Part<Text>(other.transform, "Message") });
+                Inspector.Set(row, "_otherMessage", new MessageItem.OtherMessage { parent = other, message = Part<Text>(other.transform, "Message") });
                 var suicide = Hidden(row, "Suicide");
-                Set(row, "_suicideMessage", new MessageItem.SuicideMessage { parent = suicide, killer = Part<Text>(suicide.transform, "Killer"), message = Part<Text>(suicide.transform, "Message") });
+                Inspector.Set(row, "_suicideMessage", new MessageItem.SuicideMessage { parent = suicide, killer = Part<Text>(suicide.transform, "Killer"), message = Part<Text>(suicide.transform, "Message") });
             }
-            Set(feed, "_messageItems", rows);
-            Set(hud, "_killFeedController", feed);
+            Inspector.Set(feed, "_messageItems", rows);
+            Inspector.Set(hud, "_killFeedController", feed);
 
             var indicator = Part<bl_DamageIndicator>(hud, "DamageIndicator");
-            Set(indicator, "itemPrefab", Part<RectTransform>(indicator, "Arrow", typeof(Image)));
+            Inspector.Set(indicator, "itemPrefab", Part<RectTransform>(indicator, "Arrow", typeof(Image)));
             indicator.transform.Find("Arrow").gameObject.SetActive(false);
             var fx = Part<FullscreenFX>(canvas, "FullscreenFX");
             foreach (var effect in new[] { "WhiteFlash", "Damage", "Toxic", "Healing", "Kill" })
@@ -226,25 +225,25 @@ namespace PlayerHost
             var hint = Part<Text>(hud, "TrainingHint");
             hint.text = "Training match: win it against the bots";
             hint.gameObject.SetActive(false);
-            Set(manager.GetComponent<bl_RoundTime>(), "trainingMatchHint", hint.gameObject);
+            Inspector.Set(manager.GetComponent<bl_RoundTime>(), "trainingMatchHint", hint.gameObject);
 
             var controls = new GameObject("PlayerControls").transform;
             controls.SetParent(canvas, false);
             var touch = Part<PlayerControlsController>(controls, "Controls");
             Part<LeftTouchPad>(controls, "MoveJoystick", typeof(EventTrigger));
             Part<TouchControlsKit.TCKTouchpad>(controls, "LookTouchpad", typeof(EventTrigger));
-            Set(touch, "_btnFire", Press(touch, "btnFire", "Attack").gameObject);
+            Inspector.Set(touch, "_btnFire", Press(touch, "btnFire", "Attack").gameObject);
             var melee = Press(touch, "btnMelee", "AttackMelee");
             Part<EvmeTra.UI.Menu.Equipment.PreviewIcon>(melee, "Icon", typeof(Image));
-            Set(touch, "_btnMeleeAttack", melee.gameObject);
+            Inspector.Set(touch, "_btnMeleeAttack", melee.gameObject);
             var grenade = Press(touch, "btnGrenade", "AttackGrenade");
             Slot(grenade, "Grenade");
-            Set(touch, "_btnGrenade", grenade.gameObject);
+            Inspector.Set(touch, "_btnGrenade", grenade.gameObject);
             var switcher = controls.gameObject.AddComponent<LocalPlayerUISwitcher>();
-            Set(switcher, "controllers", new System.Collections.Generic.List<TouchControlsKit.ControllerBase> { controls.Find("LookTouchpad").GetComponent<TouchControlsKit.TCKTouchpad>() });
-            Set(manager.GetComponent<bl_RoomMenu>(), "_playerControls", controls.gameObject);
-            Set(manager.GetComponent<bl_RoomMenu>(), "_gamePlayHud", hud.GetComponent<GamePlayHUDController>());
-            Set(manager.GetComponent<bl_Crosshair>(), "_crossRoot", hud.GetComponentInChildren<CrossHairController>());
+            Inspector.Set(switcher, "controllers", new System.Collections.Generic.List<TouchControlsKit.ControllerBase> { controls.Find("LookTouchpad").GetComponent<TouchControlsKit.TCKTouchpad>() });
+            Inspector.Set(manager.GetComponent<bl_RoomMenu>(), "_playerControls", controls.gameObject);
+            Inspector.Set(manager.GetComponent<bl_RoomMenu>(), "_gamePlayHud", hud.GetComponent<GamePlayHUDController>());
+            Inspector.Set(manager.GetComponent<bl_Crosshair>(), "_crossRoot", hud.GetComponentInChildren<CrossHairController>());
         }
 
         /// <summary>The results: the live scoreboard, and the end-of-match pages (scoreboard,
@@ -270,7 +269,7 @@ namespace PlayerHost
             var rewards = match.RewardsAnimator.GetComponent<MatchResultsRewardsView>();
             rewards.AdButtonHint = Label(rewards, "AdHint", "Watch an ad: {0} more");
             rewards.PremiumButtonHint = Label(rewards, "PremiumHint", "Unlock {0} more");
-            Set(rewards.GetComponent<MatchResultsRewardsController>(), "lootboxPrefab", Resources.Load<LootboxController>(BattlePrefabs.Lootbox));
+            Inspector.Set(rewards.GetComponent<MatchResultsRewardsController>(), "lootboxPrefab", Resources.Load<LootboxController>(BattlePrefabs.Lootbox));
             match.TournamentAnimator = Page<MatchResultsTournamentView, MatchResultsTournamentController>(match, "Tournament");
             match.EvilDeadAnimator = Page<MatchResultEvilDeadView, MatchResultEvilDeadController>(match, "EvilDead");
             match.PaginatorParent = Part<RectTransform>(match, "Pages", typeof(ToggleGroup));
@@ -281,8 +280,8 @@ namespace PlayerHost
             foreach (var nav in new[] { "PreviosNavButton", "NextNavButton" })
             {
                 var button = Part<EvmeTra.UI.Common.NavButton>(match, nav);
-                Set(button, "enabledState", Part<Transform>(button, "On").gameObject);
-                Set(button, "disabledState", Part<Transform>(button, "Off").gameObject);
+                Inspector.Set(button, "enabledState", Part<Transform>(button, "On").gameObject);
+                Inspector.Set(button, "disabledState", Part<Transform>(button, "Off").gameObject);
                 typeof(MatchResultsView).GetField(nav).SetValue(match, button);
             }
             var controller = match.GetComponent<MatchResultsController>();
@@ -302,10 +301,10 @@ namespace PlayerHost
         private static PopupResultsView Scoreboard(Component parent, string name, bool matchResults)
         {
             var board = Part<PopupResultsView>(parent, name, typeof(PopupResultsController));
-            Set(board.GetComponent<PopupResultsController>(), "MatchResults", matchResults);
-            Set(board, "_deathMatchResults", Part<DeathMatchResults>(board, "DM"));
-            Set(board, "_teamDeathMatchResults", Part<TeamDeathMatchResults>(board, "TDM"));
-            Set(board, "_evilDeadMatchResults", Part<EvilDeadMatchResults>(board, "ED"));
+            Inspector.Set(board.GetComponent<PopupResultsController>(), "MatchResults", matchResults);
+            Inspector.Set(board, "_deathMatchResults", Part<DeathMatchResults>(board, "DM"));
+            Inspector.Set(board, "_teamDeathMatchResults", Part<TeamDeathMatchResults>(board, "TDM"));
+            Inspector.Set(board, "_evilDeadMatchResults", Part<EvilDeadMatchResults>(board, "ED"));
             board.itemView = Part<PopupResultsItemView>(Part<Transform>(board, "Players"), "Row");
             board.blueItemView = Part<PopupResultsItemView>(Part<Transform>(board, "Blue"), "Row");
             board.redItemView = Part<PopupResultsItemView>(Part<Transform>(board, "Red"), "Row");
@@ -352,8 +351,8 @@ namespace PlayerHost
         private static void Slot(Component button, string slot)
         {
             var view = Part<SlotView>(button, slot + "Count");
-            Set(view, "slotName", slot);
-            Set(view, "labelValue", view.gameObject.AddComponent<Text>());
+            Inspector.Set(view, "slotName", slot);
+            Inspector.Set(view, "labelValue", view.gameObject.AddComponent<Text>());
         }
 
         private static GameObject Hidden(Component parent, string name)
@@ -414,17 +413,6 @@ namespace PlayerHost
             public void Set(string method) { _method = method; }
 
             private void Awake() { GetComponent<Button>().onClick.AddListener(() => SendMessage(_method)); }
-        }
-
-        /// <summary>Sets a serialized field by name, as the scene's inspector holds it.</summary>
-        internal static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         internal static void SpawnPoint(Team team, Vector3 position, Vector3 facing)

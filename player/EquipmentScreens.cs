@@ -46,7 +46,7 @@ namespace PlayerHost
             view.ammoTile = Consumable(loadout, "EquipmentBtnGrenade", ConsumableItemType.Grenade);
             view.medkitTile = Consumable(loadout, "EquipmentBtnMedikit", ConsumableItemType.MedKit);
             view.characterTile = Part<EquipmentLoadoutCharacterTile>(loadout, "EquipmentBtnCustomization");
-            Loc(view.characterTile, "characterName", "universeTitle");
+            Inspector.Localized(view.characterTile, "characterName", "universeTitle");
             Universes(loadout, "ASH_VS_EVIL_DEAD", "AWESOME");
             Inspector.Set(view, "_weaponController", Weapon(hud, "EquipmentWeapon", EquipmentWeaponController.Type.PrimaryWeapon, customization));
             Inspector.Set(view, "_meleeController", Weapon(hud, "EquipmentMelee", EquipmentWeaponController.Type.Melee, customization));
@@ -161,7 +161,7 @@ namespace PlayerHost
             Inspector.Set(controller, "WeaponItem", Resources.Load<WeaponItem>(Prefabs + "WeaponItem"));
             Inspector.Set(controller, "Customization", customization);
             var info = Part<CurrentWeaponInfoPanel>(screen, "Info");
-            Loc(info, "itemName", "description");
+            Inspector.Localized(info, "itemName", "description");
             Part<DragWeaponPreview>(info.gameObject, "dragWeaponPreview");
             Rarity(info.gameObject, "rarityView");
             Levels(Part<WeaponGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false));
@@ -195,7 +195,7 @@ namespace PlayerHost
             Inspector.Set(controller, "CustomizationItem", Resources.Load<CustomizationItem>(Prefabs + "CustomizationItem"));
             Inspector.Set(controller, "Customization", customization);
             var info = Part<CurrentArmorInfoPanel>(screen, "Info");
-            Loc(info, "itemName", "description");
+            Inspector.Localized(info, "itemName", "description");
             Rarity(info.gameObject, "rarityView");
             Levels(Part<ArmorGeneralInfoLockedPanel>(info.gameObject, "infoLocked", false));
             var blueprints = Part<ArmorGeneralInfoBlueprintsPanel>(info.gameObject, "infoBlueprints", false);
@@ -283,17 +283,10 @@ namespace PlayerHost
             Inspector.Set(panel, field, go);
         }
 
-        /// <summary>Texts the code localizes: each carries a LocalizationTextUI.</summary>
-        private static void Loc(Component owner, params string[] fields)
-        {
-            foreach (var f in fields)
-                Inspector.Set(owner, f, Inspector.Child(owner.gameObject, f, true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>());
-        }
-
         /// <summary>A locked panel's level texts: the level fills the localized text's "{0}".</summary>
         private static void Levels(Component locked)
         {
-            Loc(locked, "RequiredText", "CurrentLevelText");
+            Inspector.Localized(locked, "RequiredText", "CurrentLevelText");
             foreach (var text in locked.GetComponentsInChildren<Text>(true)) text.text = "{0}";
         }
 
@@ -332,7 +325,7 @@ namespace PlayerHost
             {
                 var popup = popups.transform.Find(type.Name).gameObject;
                 popup.AddComponent<CanvasGroup>();
-                Loc(popup.GetComponent(type), "itemName");
+                Inspector.Localized(popup.GetComponent(type), "itemName");
             }
         }
 

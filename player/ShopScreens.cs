@@ -18,7 +18,7 @@ namespace PlayerHost
         {
             var store = Inspector.Child(hud, "StoreMainPage", false, typeof(StoreMainPageView), typeof(StoreMainPageController));
             var focus = Inspector.Child(store, "InFocus", true, typeof(InFocusView), typeof(InFocusController));
-            Localized(focus.GetComponent<InFocusView>(), "_name", "_desc");
+            Inspector.Localized(focus.GetComponent<InFocusView>(), "_name", "_desc");
             var unlock = Inspector.Child(focus, "BtnUnlock", false);
             Inspector.Set(focus.GetComponent<InFocusView>(), "_btnUnlock", unlock);
             Buy(focus.GetComponent<InFocusView>(), "_buyController", unlock);
@@ -46,7 +46,7 @@ namespace PlayerHost
                 for (int i = 0; i < 4; i++)
                 {
                     var type = Inspector.Child(card.gameObject, "Type" + i, false, typeof(CrateItemTypeView), typeof(CrateItemTypeController));
-                    Localized(type.GetComponent<CrateItemTypeView>(), "_description");
+                    Inspector.Localized(type.GetComponent<CrateItemTypeView>(), "_description");
                     types.Add(type.GetComponent<CrateItemTypeController>());
                 }
                 Inspector.Set(card.View, "_itemTypes", types);
@@ -66,7 +66,7 @@ namespace PlayerHost
             foreach (var template in new[] { "_itemController", "_itemGoldController", "_itemCretidsController" })
                 Inspector.Set(notEnough, template, offer);
             var info = popups.Find(typeof(PopupPackInfoView).Name).GetComponent<PopupPackInfoView>();
-            Localized(info, "_title", "_desc");
+            Inspector.Localized(info, "_title", "_desc");
             var row = Inspector.Child(info.gameObject, "Row", false, typeof(PopupPackInfoItemView), typeof(PopupPackInfoItemController)).GetComponent<PopupPackInfoItemView>();
             foreach (var layout in new[] { "ItemKillsignData", "ItemEquipmentData", "ItemSkinData" }) Layout(row, layout);
             Inspector.Set(info, "_itemController", row.GetComponent<PopupPackInfoItemController>());
@@ -90,7 +90,7 @@ namespace PlayerHost
         private static TController Card<TView, TController>(Component parent, string name, params string[] localized) where TView : Component where TController : Component
         {
             var card = Inspector.Child(parent.gameObject, name, false, typeof(TView), typeof(TController));
-            Localized(card.GetComponent<TView>(), localized);
+            Inspector.Localized(card.GetComponent<TView>(), localized);
             Buy(card.GetComponent<TView>(), "_buyController", card);
             return card.GetComponent<TController>();
         }
@@ -123,15 +123,8 @@ namespace PlayerHost
         private static void Layout(Component owner, string field)
         {
             var data = Inspector.Child(owner.gameObject, field, false, typeof(RewardItemData)).GetComponent<RewardItemData>();
-            Localized(data, "Title", "UniverseName", "Description");
+            Inspector.Localized(data, "Title", "UniverseName", "Description");
             Inspector.Set(owner, field, data);
-        }
-
-        /// <summary>Texts that show a localisation key the code sets.</summary>
-        private static void Localized(Component owner, params string[] fields)
-        {
-            foreach (var f in fields)
-                Inspector.Set(owner, f, Inspector.Child(owner.gameObject, f.TrimStart('_'), true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>());
         }
     }
 }
