@@ -362,24 +362,17 @@ namespace EvmeTra.Tests
         public void LevelRiseShowsTheLevelUpPopupWithTheServersReward()
         {
             MainSceneConnection.oldLevelNumber = 6;
-            try
+            using (var g = Start(() => Returning()))
             {
-                using (var g = Start(() => Returning()))
-                {
-                    g.Do("wait 10");
-                    Assert.True(Shown<EvmeTra.UI.Menu.Popups.PopupWhatIsNew>(), "what's new comes first in the chain");
-                    Assert.False(Shown<PopupNewExperienceLevelView>());
-                    g.Do("key Escape");
-                    g.Do("wait 1");
-                    Assert.True(Shown<PopupNewExperienceLevelView>());
-                    Assert.Equal(5, Popup<PopupNewExperienceLevelView>().vc["GD"]);
-                    Assert.Equal(55, Backend.Current.Currencies["GD"]);
-                    Assert.Equal(-1, MainSceneConnection.oldLevelNumber);
-                }
-            }
-            finally
-            {
-                MainSceneConnection.oldLevelNumber = -1;
+                g.Do("wait 10");
+                Assert.True(Shown<EvmeTra.UI.Menu.Popups.PopupWhatIsNew>(), "what's new comes first in the chain");
+                Assert.False(Shown<PopupNewExperienceLevelView>());
+                g.Do("key Escape");
+                g.Do("wait 1");
+                Assert.True(Shown<PopupNewExperienceLevelView>());
+                Assert.Equal(5, Popup<PopupNewExperienceLevelView>().vc["GD"]);
+                Assert.Equal(55, Backend.Current.Currencies["GD"]);
+                Assert.Equal(-1, MainSceneConnection.oldLevelNumber);
             }
         }
 

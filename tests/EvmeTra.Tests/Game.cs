@@ -35,6 +35,11 @@ namespace EvmeTra.Tests
             // handlers they hung on static events go with them.
             foreach (var root in Engine.Roots()) UnityEngine.Object.DestroyImmediate(root);
             Engine.Reset();
+            // The menu's statics, which the battle hands back to it, start over with the next process.
+            MainSceneConnection.oldLevelNumber = -1;
+            MainSceneConnection.showTrainingPopup = MainSceneConnection.showGameModeLoading = false;
+            MainSceneConnection.IsDisconnected = MainSceneConnection.playersNotFound = false;
+            MainSceneConnection.currentMatchId = MainSceneConnection.nextMatchId = 0;
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }
     }

@@ -20,12 +20,9 @@ namespace EvmeTra.Tests
         // ---------------------------------------------------------------- helpers
 
         /// <summary>A returning player (consent read, name and progress on the server) in the
-        /// menu; trained players get the match lobby before a battle. The menu's statics start as
-        /// a new process has them.</summary>
+        /// menu; trained players get the match lobby before a battle.</summary>
         private static Game Menu(Action<Account> before = null, bool trained = false)
         {
-            MainSceneConnection.IsDisconnected = MainSceneConnection.playersNotFound = false;
-            MainSceneConnection.nextMatchId = 0;
             var g = new Game(() =>
             {
                 PlayerPrefs.SetInt("TutorialComplete", 1);

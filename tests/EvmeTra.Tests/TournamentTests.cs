@@ -356,20 +356,13 @@ namespace EvmeTra.Tests
         public void ReachingTheRequiredLevelUnlocksTournamentsAfterTheLevelUp()
         {
             MainSceneConnection.oldLevelNumber = 4;
-            try
+            using (var g = Start(() => Returning(5)))
             {
-                using (var g = Start(() => Returning(5)))
-                {
-                    Menu(g);
-                    Assert.True(Shown<EvmeTra.UI.Popups.PopupNewExperienceLevelView>());
-                    g.Do("key Escape");
-                    g.Do("wait 1");
-                    Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentUnlockedView>());
-                }
-            }
-            finally
-            {
-                MainSceneConnection.oldLevelNumber = -1;
+                Menu(g);
+                Assert.True(Shown<EvmeTra.UI.Popups.PopupNewExperienceLevelView>());
+                g.Do("key Escape");
+                g.Do("wait 1");
+                Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentUnlockedView>());
             }
         }
 
