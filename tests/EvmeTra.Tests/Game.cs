@@ -31,6 +31,8 @@ namespace EvmeTra.Tests
         public void Dispose()
         {
             Engine.Logged -= Output.WriteLine;
+            // What the engine logged as thrown while the test ran fails it, as the user saw it.
+            var thrown = string.Join("\n", Engine.Exceptions);
             // The program ends as the app closes: its objects are disabled and destroyed, so the
             // handlers they hung on static events go with them.
             foreach (var root in Engine.Roots()) UnityEngine.Object.DestroyImmediate(root);
@@ -41,6 +43,7 @@ namespace EvmeTra.Tests
             MainSceneConnection.IsDisconnected = MainSceneConnection.playersNotFound = false;
             MainSceneConnection.currentMatchId = MainSceneConnection.nextMatchId = 0;
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+            Assert.True(thrown.Length == 0, thrown);
         }
     }
 }
