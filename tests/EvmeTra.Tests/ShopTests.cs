@@ -81,11 +81,11 @@ namespace EvmeTra.Tests
                 Assert.Contains("MainSale", store);
                 Assert.DoesNotContain("Home", Part(g, "MenuHUD"));
                 g.Do("click StoreMainPage/BtnCrates");
-                Assert.Contains("crate_weapons", Part(g, "Crates"));
+                Assert.Contains("Weapon crate", Part(g, "Crates"));
                 Assert.Equal(string.Empty, Part(g, "StoreMainPage"));
                 g.Do("click ShopBtnPacks");
                 Assert.Equal(string.Empty, Part(g, "Crates"));
-                Assert.Contains("pack_free_title", Part(g, "Packs"));
+                Assert.Contains("Free pack", Part(g, "Packs"));
                 g.Do("click ShopBtnBack");
                 Assert.Contains("InFocus", Part(g, "StoreMainPage"));
                 Assert.Equal(string.Empty, Part(g, "Shop"));
@@ -166,7 +166,7 @@ namespace EvmeTra.Tests
             using (var g = Menu())
             {
                 Tab(g, "Currency");
-                Assert.Contains("bonusCount \"gold_99_free\"", Part(g, "CreditsPack(Clone)"));
+                Assert.Contains("bonusCount \"+99 gold free\"", Part(g, "CreditsPack(Clone)"));
                 Assert.DoesNotContain("bonusCount", Part(g, "GoldPack(Clone)"));
             }
         }
@@ -185,10 +185,10 @@ namespace EvmeTra.Tests
                 Assert.Equal(600, Credits);
                 Assert.True(Owns("image_killsign_01"));
                 Assert.Contains("count \"100\"", Part(g, "PopupYourRewardView"));
-                Assert.DoesNotContain("pack_free_title", Part(g, "Packs"));
+                Assert.DoesNotContain("Free pack", Part(g, "Packs"));
                 g.Do("click ShopBtnCrates");
                 g.Do("click ShopBtnPacks");
-                Assert.DoesNotContain("pack_free_title", Part(g, "Packs"));
+                Assert.DoesNotContain("Free pack", Part(g, "Packs"));
                 Assert.Contains("Currency pack", Part(g, "Packs"));
             }
         }
@@ -203,9 +203,9 @@ namespace EvmeTra.Tests
                 var info = Part(g, "PopupPackInfoView");
                 Assert.Contains("title \"Currency pack\"", info);
                 Assert.Contains("price \"$0.99\"", info);
-                Assert.Contains("Title \"skin_gold\"", info);
-                Assert.Contains("Title \"item_gold\"", info);
-                Assert.Contains("Title \"item_credits\"", info);
+                Assert.Contains("Title \"Golden skin\"", info);
+                Assert.Contains("Title \"Gold\"", info);
+                Assert.Contains("Title \"Credits\"", info);
                 g.Do("click PopupPackInfoView/Buy");
                 g.Do("wait 1");
                 Assert.Equal(string.Empty, Part(g, "PopupPackInfoView"));
@@ -246,7 +246,7 @@ namespace EvmeTra.Tests
                 g.Do("click crateItem(Clone)/Buy/BuyBtnBuy");
                 g.Do("wait 3");
                 Assert.Contains(Gold, new[] { 5, 10 });
-                Assert.Contains("Title \"weapon_kits\"", Part(g, "PopupYourRewardView"));
+                Assert.Contains("Title \"Weapon kits\"", Part(g, "PopupYourRewardView"));
                 g.Do("click PopupYourRewardView/Hide");
                 g.Do("click crateFreeItem/Buy/BuyBtnBuy");
                 g.Do("wait 4");
@@ -299,7 +299,7 @@ namespace EvmeTra.Tests
             {
                 Tab(g, "BlackMarket");
                 var market = Part(g, "BlackMarket");
-                Assert.Contains("title \"weapon_2_name\"", market);
+                Assert.Contains("title \"Combat shotgun\"", market);
                 Assert.Contains("Count \"300\"", market);
                 Assert.Contains("TimeTextRemain \"23:59:", market);
                 g.Do("click Row0/Item(Clone)/Buy/BuyBtnBuy#2");
@@ -310,11 +310,11 @@ namespace EvmeTra.Tests
                 g.Do("click BlackMarketRefresh");
                 g.Do("wait 2");
                 Assert.Equal(150, Gold);
-                Assert.Contains("title \"weapon_38_name\"", Part(g, "BlackMarket"));
+                Assert.Contains("title \"Double-barrel shotgun\"", Part(g, "BlackMarket"));
                 g.Do("click BlackMarketAds");
                 g.Do("wait 2");
                 Assert.Equal(50, Gold);
-                Assert.Contains("title \"weapon_2_name\"", Part(g, "BlackMarket"));
+                Assert.Contains("title \"Combat shotgun\"", Part(g, "BlackMarket"));
                 Assert.True(CytaVan.Common.Utils.PlayFab.PlayFabManager.Instance.PlayerSettings.Progress.FreeBMRefreshTime > DateTime.Now);
                 g.Do("click BlackMarketRefresh");
                 Assert.Contains("textPrice \"50\"", Part(g, "PopupNotEnoughCurrencyView"));
@@ -393,14 +393,14 @@ namespace EvmeTra.Tests
             {
                 g.Do("click BtnStore");
                 var focus = Part(g, "InFocus");
-                Assert.Contains("name \"skin_gold\"", focus);
+                Assert.Contains("name \"Golden skin\"", focus);
                 Assert.Contains("Count \"40\"", focus);
                 g.Do("click StoreMainPage/BtnBuy");
                 g.Do("wait 3");
                 Assert.Equal(10, Gold);
                 Assert.True(Owns("skin_weapon_1_gold"));
-                Assert.Contains("Title \"skin_gold\"", Part(g, "PopupYourRewardView"));
-                Assert.Contains("name \"weapon_38_name\"", Part(g, "InFocus"));
+                Assert.Contains("Title \"Golden skin\"", Part(g, "PopupYourRewardView"));
+                Assert.Contains("name \"Double-barrel shotgun\"", Part(g, "InFocus"));
             }
         }
 

@@ -338,17 +338,17 @@ namespace EvmeTra.Tests
             using (var g = Start(() => Returning(7, Playing())))
             {
                 Menu(g);
-                Assert.Contains("TournamentRewardsTitle \"gameon_prize_1\" NextReward [button] TournamentRewardsRank \"1-1\"", Flat(g));
+                Assert.Contains("TournamentRewardsTitle \"Gold prize\" NextReward [button] TournamentRewardsRank \"1-1\"", Flat(g));
                 g.Do("click NextReward");
-                Assert.Contains("TournamentRewardsTitle \"gameon_prize_2\" NextReward [button] TournamentRewardsRank \"2-3\"", Flat(g));
+                Assert.Contains("TournamentRewardsTitle \"Silver prize\" NextReward [button] TournamentRewardsRank \"2-3\"", Flat(g));
                 g.Do("click TournamentInfoBtn");
                 g.Do("click BtnTournamentRewards");
                 Assert.False(Shown<EvmeTra.UI.Popups.PopupTournamentInfoView>());
                 var screen = Flat(g);
-                Assert.Contains("Title \"gameon_prize_1\" Description \"This set includes:\\nskin_chrome\\n\" rank \"1-1\"", screen);
-                Assert.Contains("Title \"gameon_prize_2\" Description \"This set includes:\\nskin_red\\n\" rank \"2-3\"", screen);
-                Assert.Contains("Title \"gameon_prize_3\" Description \"gameon_prize_desc\" rank \"4-25\"", screen);
-                Assert.Contains("itemName \"tournament_skins\" openSkins \"0\" maxSkins \"3\"", screen);
+                Assert.Contains("Title \"Gold prize\" Description \"This set includes:\\nChrome skin\\n\" rank \"1-1\"", screen);
+                Assert.Contains("Title \"Silver prize\" Description \"This set includes:\\nRed skin\\n\" rank \"2-3\"", screen);
+                Assert.Contains("Title \"Bronze prize\" Description \"A tournament prize with gold and items.\" rank \"4-25\"", screen);
+                Assert.Contains("itemName \"Tournament skins\" openSkins \"0\" maxSkins \"3\"", screen);
             }
         }
 
