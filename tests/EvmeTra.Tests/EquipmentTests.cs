@@ -120,7 +120,7 @@ namespace EvmeTra.Tests
             {
                 Tap(g, "EquipmentBtn");
                 var screen = g.Screen();
-                foreach (var shown in new[] { "itemName \"WEAPON_1_NAME\"", "itemName \"WEAPON_4_NAME\"", "itemName \"ARMOR_ASH\"", "itemName \"LEGS_ASH\"",
+                foreach (var shown in new[] { "itemName \"ASSAULT RIFLE\"", "itemName \"COMBAT KNIFE\"", "itemName \"LIGHT JACKET\"", "itemName \"JEANS\"",
                     "amountText \"x10\"", "attackRatioText \"235\"", "defenseRatioText \"8\"", "universeTitle \"Ash vs Evil Dead\"" })
                     Assert.Contains(shown, screen);
                 Tap(g, "EquipmentBtnBack");
@@ -135,7 +135,7 @@ namespace EvmeTra.Tests
             using (var g = Returning("", "Loadouts", "[" + Loadout(1) + "," + Loadout(2) + "]"))
             {
                 Tap(g, "EquipmentBtn", "AWESOME");
-                Assert.Contains("itemName \"WEAPON_2_NAME\"", g.Screen());
+                Assert.Contains("itemName \"COMBAT SHOTGUN\"", g.Screen());
                 Assert.Contains("universeTitle \"Awesome\"", g.Screen());
                 Assert.Equal(1, Player.CurrentLoadout);
                 Tap(g, "BtnBattle");
@@ -211,7 +211,7 @@ namespace EvmeTra.Tests
                 Assert.Equal(25, Gold);
                 Assert.Equal("BodyArmor::ash_heavy", (string)Saved("Loadouts")[0]["ArmorSet"]["BodyArmor"]);
                 Assert.Contains("BodyArmor::ash_heavy", (string)Saved("Loadouts")[0]["CustomizationSet"]);
-                Assert.Contains("itemName \"ARMOR_ASH_HEAVY\"", g.Screen());
+                Assert.Contains("itemName \"HEAVY ARMOR\"", g.Screen());
                 Assert.Contains("defenseRatioText \"13\"", g.Screen());
                 NoExceptions();
             }

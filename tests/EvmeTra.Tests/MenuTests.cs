@@ -434,6 +434,12 @@ namespace EvmeTra.Tests
                 Assert.Equal("German", PlayerPrefs.GetString("Language"));
                 var buttons = Engine.FindAll<EvmeTra.UI.Options.OptionsLanguageView>().Single().LanguageButtons;
                 Assert.Equal(new[] { "German" }, buttons.Where(b => b.Toggle.IsOn).Select(b => b.Language));
+                g.Do("click OptionsLanguage/BtnBack");
+                g.Do("click OptionsMain/BtnBack");
+                g.Do("click EquipmentBtn");
+                Assert.Contains("itemName \"STURMGEWEHR\"", g.Screen());
+                g.Do("click EquipmentBtnWeapon");
+                Assert.Contains("titleText \"Doppelläufige Schrotflinte\"", g.Screen());
             }
             using (var g = Menu(before: () => PlayerPrefs.SetString("Language", "French")))
             {

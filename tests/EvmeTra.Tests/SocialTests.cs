@@ -149,7 +149,7 @@ namespace EvmeTra.Tests
             {
                 g.Do("click LeaguesBtn");
                 var leagues = Shown(g, "Leagues");
-                foreach (var text in new[] { "CurrentLeagueName \"Silver\"", "CurrentMin \"500\"", "CurrentMax \"999\"", "MatchBonusValue \"10\"", "WelcomeRewardText \"CRATE_WEAPONS\"", "CurrentRating \"600\"" })
+                foreach (var text in new[] { "CurrentLeagueName \"Silver\"", "CurrentMin \"500\"", "CurrentMax \"999\"", "MatchBonusValue \"10\"", "WelcomeRewardText \"WEAPON CRATE\"", "CurrentRating \"600\"" })
                     Assert.Contains(text, leagues);
                 Assert.Matches("League2 \\[button\\]\\s+ScrollbarProgress \\[bar: 0.2\\]", leagues);
 

@@ -495,7 +495,7 @@ namespace EvmeTra.UI.Menu.Equipment
             }
 
             if (titleText != null) {
-                titleText.text = (type == Type.Universe) ? string.Empty : DataItem.Name;
+                titleText.text = (type == Type.Universe) ? string.Empty : MonoSingleton<CytaVan.Core.Localization>.Instance.GetValueByKey(DataItem.Name);
             }
 
             PlayerSettingsData ps = PlayFabManager.Instance.PlayerSettings;

@@ -580,7 +580,7 @@ namespace EvmeTra.UI.Menu.Equipment
             }
             if (itemName != null)
             {
-                itemName.text = settings.GunName.ToUpper();
+                itemName.text = MonoSingleton<CytaVan.Core.Localization>.Instance.GetValueByKey(settings.GunName).ToUpper();
             }
             previewIcon.sprite = WeaponFactory.GetPreviewGunSprite(settings.PreviewIcon);
 
@@ -701,7 +701,7 @@ namespace EvmeTra.UI.Menu.Equipment
 
                         if (itemName != null)
                         {
-                            itemName.text = item.Name.ToUpper();
+                            itemName.text = MonoSingleton<CytaVan.Core.Localization>.Instance.GetValueByKey(item.Name).ToUpper();
                         }
                         if (!string.IsNullOrEmpty(item.PreviewIcon))
                         {

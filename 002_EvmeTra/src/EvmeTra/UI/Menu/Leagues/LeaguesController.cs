@@ -75,7 +75,7 @@ namespace EvmeTra.UI.Menu.Leagues
                     CrateInitSettings crateInitSettings = Crates.Find(c => c.ItemID == currentLeagueData.WelcomeReward);
                     if (crateInitSettings != null)
                     {
-                        View.WelcomeRewardText.text = crateInitSettings.DisplayName.ToUpper();
+                        View.WelcomeRewardText.text = MonoSingleton<CytaVan.Core.Localization>.Instance.GetValueByKey(crateInitSettings.DisplayName).ToUpper();
                         View.WelcomeRewardImage.UpdateView(crateInitSettings.PreviewIcon, false);
                     }
                 }

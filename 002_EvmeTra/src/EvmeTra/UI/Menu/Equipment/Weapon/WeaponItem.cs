@@ -534,7 +534,7 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
         {
             if (titleText != null)
             {
-                titleText.text = sett.GunName;
+                titleText.text = MonoSingleton<CytaVan.Core.Localization>.Instance.GetValueByKey(sett.GunName);
             }
 
             if (rarityView != null)
