@@ -85,11 +85,12 @@ namespace PlayerHost
         }
 
         /// <summary>A list item: a toggle button with its on and off states, each holding the
-        /// "locked" and "unlocked" marks.</summary>
+        /// "locked" and "unlocked" marks; made one by one, it collects its group anew on each tap.</summary>
         private static GameObject Item(Type type, bool titled)
         {
             var item = new GameObject(type.Name, typeof(ToggleButton), type);
             Unset<Transform>(item.GetComponent<ToggleButton>(), "parent");
+            Inspector.Set(item.GetComponent<ToggleButton>(), "alwaysRefresh", true);
             foreach (var state in new[] { "isOnState", "isOffState" })
             {
                 var go = Inspector.Child(item, state, true);
@@ -232,12 +233,23 @@ namespace PlayerHost
                 Inspector.Child(screen, "Tab" + tab, true, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => tabs.ToggleTab(content));
             }
             Inspector.Set(controller, "UniverseContent", Inspector.Child(screen, "UniverseContent", true).transform);
+            Tone(screen, "hairSlider", controller.OnHairToneValueChanged);
+            Tone(screen, "beardSlider", controller.OnBeardToneValueChanged);
             States(screen, "btnChoose", "BtnChoose", "btnGetNow", "BtnGetNow", "btnPacks", "BtnPacks", "btnCrates", "BtnCrates", "btnLocked", "BtnUnlock", "btnMoreInfo", "BtnMoreInfo");
             var credits = Inspector.Child(screen, "BtnGetNowCredits", false, typeof(Button));
             credits.GetComponent<Button>().onClick.AddListener(screen.GetComponent<EquipmentCustomizationView>().OnBtnGetNowClick);
             Inspector.Set(screen.GetComponent<EquipmentCustomizationView>(), "btnGetNowCredits", credits);
             Local(screen);
             return controller;
+        }
+
+        /// <summary>A tone slider of the customization screen: 0 to 100, each move tells the screen.</summary>
+        private static void Tone(GameObject screen, string field, UnityAction changed)
+        {
+            var slider = Part<Slider>(screen, field);
+            slider.maxValue = 100f;
+            slider.onValueChanged.AddListener(v => changed());
+            Inspector.Set(screen.GetComponent<EquipmentCustomizationView>(), field, slider);
         }
 
         /// <summary>The skins tab of an info panel, and the two tab buttons: info hides the skins,

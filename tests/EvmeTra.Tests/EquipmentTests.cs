@@ -173,7 +173,9 @@ namespace EvmeTra.Tests
             {
                 Tap(g, "EquipmentBtn", "EquipmentBtnWeapon", "WeaponItem(Clone)#1");
                 Assert.Contains("RequiredText \"2\"", g.Screen());
-                Tap(g, "BtnUnlock");
+                Tap(g, "WeaponItem(Clone)#2");
+                Assert.DoesNotContain("RequiredText", g.Screen());
+                Tap(g, "WeaponItem(Clone)#1", "BtnUnlock");
                 Assert.True(Shown<PopupGetMoreExperienceView>());
                 Assert.False(PhotonNetwork.inRoom);
                 Tap(g, "BattlesButton");
@@ -207,7 +209,8 @@ namespace EvmeTra.Tests
         {
             using (var g = Returning(""))
             {
-                Tap(g, "EquipmentBtn", "EquipmentBtnArmor", "CustomizationItem(Clone)#2", "AccelerateNow", "Assemble", "BtnEquip", "EquipmentArmor/BtnBack");
+                Tap(g, "EquipmentBtn", "EquipmentBtnArmor", "CustomizationItem(Clone)#2", "CustomizationItem(Clone)#1", "CustomizationItem(Clone)#2",
+                    "AccelerateNow", "Assemble", "BtnEquip", "EquipmentArmor/BtnBack");
                 Assert.Equal(25, Gold);
                 Assert.Equal("BodyArmor::ash_heavy", (string)Saved("Loadouts")[0]["ArmorSet"]["BodyArmor"]);
                 Assert.Contains("BodyArmor::ash_heavy", (string)Saved("Loadouts")[0]["CustomizationSet"]);
@@ -240,10 +243,12 @@ namespace EvmeTra.Tests
             {
                 Tap(g, "EquipmentBtn", "EquipmentBtnCustomization", "TabHair", "Hair/CustomizationItem(Clone)#2");
                 Assert.Contains("GetNowCreditsPrice \"100\"", g.Screen());
+                g.Do("slide hairSlider 20");
                 Tap(g, "BtnGetNowCredits", "EquipmentCustomization/BtnBack");
                 Assert.Equal(400, Backend.Current.Currencies["CS"]);
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "Hair::ash_long");
                 Assert.Contains("Hair::ash_long", (string)Saved("Loadouts")[0]["CustomizationSet"]);
+                Assert.Equal(0.2, (double)JToken.Parse((string)Saved("Loadouts")[0]["CustomizationSet"])["HairColorFactor"], 3);
                 NoExceptions();
             }
         }
@@ -257,7 +262,7 @@ namespace EvmeTra.Tests
                 Assert.True(Find("EquipmentWeapon/Info/skinsBadgeNew").activeSelf);
                 Tap(g, "SkinsToggleButton");
                 Assert.False(Find("EquipmentWeapon/Info/skinsBadgeNew").activeSelf);
-                Tap(g, "SkinItem(Clone)#2");
+                Tap(g, "SkinItem(Clone)#2", "SkinItem(Clone)#1", "SkinItem(Clone)#2");
                 Assert.Contains("UnlockPrice \"40\"", g.Screen());
                 Tap(g, "BtnUnlock");
                 Assert.Equal(10, Gold);
