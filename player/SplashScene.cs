@@ -8,17 +8,20 @@ using UnityEngine.UI;
 
 namespace PlayerHost
 {
-    /// <summary>Scene 0: the persistent-object bootstrap, the native SDK objects, the
-    /// anti-cheat detectors and their listener.</summary>
+    /// <summary>Scene 0: the persistent-object bootstrap, which on the run's first load wakes
+    /// the native SDK objects (asleep under it) and keeps the anti-cheat listener with its
+    /// detectors.</summary>
     public static class SplashScene
     {
         public static void Build()
         {
-            Engine.Spawn<DontDestroyController>();
-            Engine.Spawn<CytaVanSDK>();
-            Engine.Spawn<PushService>();
-            Engine.Spawn<RichMediaService>();
-            AntiCheat(Engine.Spawn<AntiCheatDetectorListener>());
+            var bootstrap = Engine.Spawn<DontDestroyController>();
+            var sdk = new[] { Engine.Spawn<CytaVanSDK>(null, bootstrap.transform).gameObject, Engine.Spawn<PushService>(null, bootstrap.transform).gameObject, Engine.Spawn<RichMediaService>(null, bootstrap.transform).gameObject };
+            foreach (var go in sdk) go.SetActive(false);
+            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects", sdk);
+            var listener = Engine.Spawn<AntiCheatDetectorListener>();
+            AntiCheat(listener);
+            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects2", new[] { listener.gameObject });
             var splash = new GameObject("Splash", typeof(SplashView), typeof(SplashController));
             var hint = new GameObject("hintText", typeof(Text), typeof(LocalizationTextUI));
             hint.transform.SetParent(splash.transform, false);

@@ -11,7 +11,6 @@ using EvmeTra.Utils;
 using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.StandIn;
-using PlayerHost;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -152,27 +151,18 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
-        public void BootstrapActivatesAndKeepsItsListedObjectsOncePerRun()
+        public void BootstrapWakesAndKeepsTheSplashServicesOncePerRun()
         {
-            Fresh(typeof(DontDestroyController), "initialized");
-            for (int run = 0; run < 2; run++)
+            using (var g = Start())
             {
-                GameObject shown = null, kept = null;
-                using (var g = Start(() => Engine.RegisterScene(Scenes.Splash, 0, () =>
-                {
-                    SplashScene.Build();
-                    var bootstrap = Engine.FindAll<DontDestroyController>().Single();
-                    shown = Inspector.Child(bootstrap.gameObject, "Shown", false);
-                    kept = new GameObject("Kept");
-                    Inspector.Set(bootstrap, "dontDestroyOnLoadObjects", new[] { shown });
-                    Inspector.Set(bootstrap, "dontDestroyOnLoadObjects2", new[] { kept });
-                })))
-                {
-                    Assert.Equal(run == 0, shown.activeSelf && shown.transform.parent == null);
-                    g.Do("wait 6");
-                    Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
-                    Assert.Equal(run == 0, kept != null);
-                }
+                g.Do("wait 6");
+                Assert.True(UnityEngine.Object.FindObjectOfType<PushService>() != null && UnityEngine.Object.FindObjectOfType<AntiCheatDetectorListener>() != null);
+                // The battle sends a player without a connection back to scene 0 (bl_RoundTime):
+                // the services kept from the first load are not made twice.
+                SceneManager.LoadScene(0);
+                g.Do("wait 6");
+                Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { Engine.FindAll<CytaVanSDK>().Count(), Engine.FindAll<PushService>().Count(), Engine.FindAll<RichMediaService>().Count() });
             }
         }
 

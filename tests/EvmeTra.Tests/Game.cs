@@ -42,6 +42,8 @@ namespace EvmeTra.Tests
             MainSceneConnection.showTrainingPopup = MainSceneConnection.showGameModeLoading = false;
             MainSceneConnection.IsDisconnected = MainSceneConnection.playersNotFound = false;
             MainSceneConnection.currentMatchId = MainSceneConnection.nextMatchId = 0;
+            // So does the bootstrap's first load, which wakes the splash's services.
+            typeof(DontDestroyController).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
             Assert.True(thrown.Length == 0, thrown);
         }
