@@ -90,12 +90,15 @@ namespace PlayerHost
             return preview;
         }
 
-        /// <summary>The tournament parts: the home page's mode buttons and tournament panel (with
+        /// <summary>The tournament parts: the mode popup's tournament button in its panel for
+        /// players of the required level, the home page's mode buttons and tournament panel (with
         /// its prize preview), the tournament leaderboard screen with its rows, the controls
         /// popup's button, the results popup's two answers, the prize row the rewards popup
         /// copies and its count of the prize skins held.</summary>
         private static void Tournament(GameObject popups, GameObject hud, GameObject home)
         {
+            var mode = popups.transform.Find(nameof(PopupGameModeView)).GetComponent<PopupGameModeView>();
+            Inspector.Set(mode, "tournamentActive", StateWith(mode.gameObject, "tournamentActive", "TournamentButton"));
             var view = home.GetComponent<HomeView>();
             view.GameModeActiveButton = StateWith(home, "GameModeActiveButton", "GameModeBtn");
             view.GameModeInactiveButton = StateWith(home, "GameModeInactiveButton", "GameModeInactiveBtn");

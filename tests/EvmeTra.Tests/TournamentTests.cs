@@ -245,16 +245,17 @@ namespace EvmeTra.Tests
         [Fact]
         public void OnALaterLaunchTheModePopupOffersTheRunningTournament()
         {
-            using (var g = Start(() => { PlayerPrefs.SetInt("LaunchCount", 2); Returning(7); }))
-            {
-                g.Do("wait 9");
-                Assert.True(Shown<EvmeTra.UI.Popups.PopupGameModeView>());
-                var screen = Flat(g);
-                Assert.Contains("currentEventTimeText \"5d 23:59:", screen);
-                g.Do("click TournamentButton");
-                g.Do("wait 8");
-                Assert.Equal("tournament-1", (string)Saved("Tournament")["currentTournament"]);
-            }
+            // Below the required level the popup holds no tournament button.
+            foreach (var level in new[] { 1, 7 })
+                using (var g = Start(() => { PlayerPrefs.SetInt("LaunchCount", 2); Returning(level); }))
+                {
+                    g.Do("wait 9");
+                    Assert.True(Shown<EvmeTra.UI.Popups.PopupGameModeView>());
+                    Assert.Contains("currentEventTimeText \"5d 23:59:", Flat(g));
+                    g.Do("click TournamentButton");
+                    g.Do("wait 8");
+                    Assert.Equal(level == 7, Backend.Current.Data.ContainsKey("Tournament") && (string)Saved("Tournament")["currentTournament"] == "tournament-1");
+                }
         }
 
         [Fact]
