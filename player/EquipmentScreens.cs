@@ -34,6 +34,7 @@ namespace PlayerHost
             var character = preview.transform.Find("Character").gameObject;
             var customization = Model(character, true);
             var onLevel = Model(new GameObject("CharacterOnLevel"), false);
+            onLevel.transform.position = new Vector3(0f, 0f, 5f); // the home page's spot on the level, in front of its camera
             Inspector.Set(home.GetComponent<HomeView>(), "_characterOnLevel", onLevel.gameObject);
 
             var loadout = Inspector.Child(hud, "EquipmentLoadout", false, typeof(EquipmentLoadoutView), typeof(EquipmentLoadoutController));

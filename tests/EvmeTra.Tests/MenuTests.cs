@@ -155,12 +155,14 @@ namespace EvmeTra.Tests
             {
                 var background = Engine.FindAll<EvmeTra.UI.Menu.BackgroundView>().Single();
                 Assert.True(background.CanvasHome.activeSelf && !background.CanvasCommon.activeSelf);
+                var character = Engine.FindAll<EvmeTra.UI.Menu.Home.HomeView>().Single().CharacterOnLevel.transform;
+                var spot = character.position;
                 g.Do("click BtnOptions");
                 Assert.True(background.CanvasCommon.activeSelf && !background.CanvasHome.activeSelf);
                 g.Do("key Escape");
                 Assert.True(background.CanvasHome.activeSelf && !background.CanvasCommon.activeSelf);
-                var character = Engine.FindAll<EvmeTra.UI.Menu.Home.HomeView>().Single().CharacterOnLevel.transform;
                 Assert.Equal("CharacterOnLevel", character.name);
+                Assert.Equal(spot, character.position);
                 g.Do("drag CharacterArea 30");
                 Assert.Equal(345f, character.eulerAngles.y, 1);
                 Assert.Equal(-4.67f, GameObject.Find("MenuCamera").transform.localPosition.z, 2);
