@@ -26,6 +26,8 @@ namespace PlayerHost
             Rows(sale, "_contentRows", 2);
             foreach (var template in new[] { "_mainSaleItemController", "_mainCurrencyItemController", "_mainCratesItemController" })
                 Inspector.Set(sale, template, Card<MainSaleItemView, MainSaleItemController>(sale, Name(template), "_title", "_desc"));
+            // The crates card leads to the shop's crates and has no buy control (a missing link).
+            Object.DestroyImmediate(sale.MainCratesItemController.GetComponentInChildren<BuyController>(true).gameObject);
 
             var shop = Inspector.Child(hud, "Shop", false, typeof(ShopView), typeof(ShopController));
             var market = Page<BlackMarketView, BlackMarketController>(shop, "BlackMarket", 3);

@@ -232,6 +232,9 @@ namespace EvmeTra.Tests
                 g.Do("wait 3");
                 Assert.Equal(60, Gold);
                 Assert.Equal(2, snap.NumPages);
+                // The last page, the crates card, leads to the shop's crates.
+                g.Do("click MainSale/ShowInfo");
+                Assert.Contains("crate_weapons", Part(g, "Crates"));
             }
         }
 
