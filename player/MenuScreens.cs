@@ -100,7 +100,9 @@ namespace PlayerHost
             var notification = Inspector.Child(main.gameObject, "Notification", true, typeof(ToggleButton), typeof(Button)).GetComponent<ToggleButton>();
             Inspector.Set(notification, "allowSwitchOff", true);
             Inspector.Set(notification, "parentAsToggleGroup", false);
-            Inspector.Set(notification, "isOnState", Localized(notification.gameObject, "On", "title_on").gameObject);
+            var on = Localized(notification.gameObject, "On", "title_on").gameObject;
+            on.SetActive(false); // the switch is saved showing off, its initial value
+            Inspector.Set(notification, "isOnState", on);
             Inspector.Set(notification, "isOffState", Localized(notification.gameObject, "Off", "title_off").gameObject);
             Inspector.Set(main, "notification", notification);
             Inspector.Set(main, "btnRestorePurchases", Inspector.Child(main.gameObject, "BtnRestorePurchases", true, typeof(Button)).GetComponent<Button>());

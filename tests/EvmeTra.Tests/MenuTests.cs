@@ -286,15 +286,19 @@ namespace EvmeTra.Tests
         [Fact]
         public void ButtonsSoundAndTheNotificationSwitchTogglesItsPreference()
         {
-            using (var g = Menu())
+            // The second launch allows the notifications, and the switch shows them on.
+            using (var g = Menu(before: () => PlayerPrefs.SetInt("AllowNotificationsFlag", 1)))
             {
                 g.Do("click BtnOptions");
                 Assert.Contains(Engine.FindAll<AudioSource>(), s => s.clip != null && s.clip.name == "onPointerClickAudio");
+                Assert.Equal(1, PlayerPrefs.GetInt("isAllowNotification"));
+                Assert.Contains("On \"On\"", g.Screen());
+                Assert.DoesNotContain("Off \"Off\"", g.Screen());
+                g.Do("click Notification");
+                Assert.Equal(0, PlayerPrefs.GetInt("isAllowNotification"));
                 g.Do("click Notification");
                 Assert.Contains("On \"On\"", g.Screen());
                 Assert.Equal(1, PlayerPrefs.GetInt("isAllowNotification"));
-                g.Do("click Notification");
-                Assert.Equal(0, PlayerPrefs.GetInt("isAllowNotification"));
             }
         }
 

@@ -40,8 +40,10 @@ namespace EvmeTra.UI.Options
 
             View.Notification.OnToggleButtonClick += OnSwitchNotification;
             // The toggle is read from the "isAllowNotification" preference on every open; any
-            // value above 0 means on, and a missing key reads as 0 (off).
+            // value above 0 means on, and a missing key reads as 0 (off). On the first open the
+            // toggle wakes after this page and sets its initial value, so that is kept too.
             View.Notification.IsOn = (PlayerPrefs.GetInt("isAllowNotification", 0) > 0);
+            View.Notification.InitialValue = View.Notification.IsOn;
 
             // The ReplayKit button is shown only where ReplayKitManager reports the API as
             // available.
