@@ -35,6 +35,8 @@ namespace PlayerHost
                     Inspector.Set(popup.GetComponent(type), "btnContinueEnable", StateWith(popup, "btnContinueEnable", "Continue"));
                 else if (type == typeof(PopupLostConnectionView))
                     Inspector.Child(popup, "BtnReconnect", true, typeof(Button)).GetComponent<Button>().onClick.AddListener(popup.GetComponent<PopupLostConnectionView>().OnBtnReconnect);
+                else if (type == typeof(PopupAlreadyLoggedInView))
+                    Inspector.Child(popup, "Message", true, typeof(Text)).GetComponent<Text>().text = "This account is signed in on another device.";
             }
 
             // The orchestrator comes after the popups, so that its links find them.

@@ -468,6 +468,7 @@ namespace EvmeTra.Tests
                 Backend.Current.SessionTicket = "another-device";
                 g.Do("wait 10");
                 Assert.True(Shown<PopupAlreadyLoggedInView>());
+                Assert.Contains("\"This account is signed in on another device.\"", g.Screen());
                 Backend.Current.SessionTicket = ticket;
                 g.Do("wait 10");
                 Assert.False(Shown<PopupAlreadyLoggedInView>());
