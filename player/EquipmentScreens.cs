@@ -54,6 +54,7 @@ namespace PlayerHost
             Inspector.Set(view, "_armorController", Armor(hud, "EquipmentArmor", CustomizationItem.Type.BodyArmor, "CharacterBodyArmor", customization));
             Inspector.Set(view, "_shoesController", Armor(hud, "EquipmentShoes", CustomizationItem.Type.LegsArmor, "CharacterLegsArmor", customization));
             Inspector.Set(view, "_customizationController", CustomizationScreen(hud, customization));
+            Unhide(loadout, "EquipmentBtnHide");
             Local(loadout);
             Popups(popups);
         }
@@ -184,6 +185,7 @@ namespace PlayerHost
             Skins(screen, info, info.CheckBadgeNew);
             Inspector.Set(controller, "currentWeaponInfoPanel", info);
             States(screen, "btnEquip", "BtnEquip", "btnTrial", "BtnTrial", "btnLocked", "BtnUnlock", "btnPacks", "BtnPacks", "btnSwitchCharacter", "BtnSwitchCharacter", "btnTournament", "BtnTournament");
+            Unhide(screen, "BtnHide");
             Local(screen);
             return controller;
         }
@@ -216,6 +218,7 @@ namespace PlayerHost
             Skins(screen, info, info.CheckBadgeNew);
             Inspector.Set(controller, "currentArmorInfoPanel", info);
             States(screen, "btnEquip", "BtnEquip", "btnTrial", "BtnTrial", "btnLocked", "BtnUnlock", "btnPacks", "BtnPacks", "btnSwitchCharacter", "BtnSwitchCharacter", "btnTournament", "BtnTournament");
+            Unhide(screen, "BtnHide");
             Local(screen);
             return controller;
         }
@@ -240,8 +243,19 @@ namespace PlayerHost
             var credits = Inspector.Child(screen, "BtnGetNowCredits", false, typeof(Button));
             credits.GetComponent<Button>().onClick.AddListener(screen.GetComponent<EquipmentCustomizationView>().OnBtnGetNowClick);
             Inspector.Set(screen.GetComponent<EquipmentCustomizationView>(), "btnGetNowCredits", credits);
+            Unhide(screen, "BtnHide");
             Local(screen);
             return controller;
+        }
+
+        /// <summary>The way back from a screen's Hide (which only hides the screen): beside the
+        /// screen, a Show button that the Hide shows, and that shows the screen again and hides
+        /// itself.</summary>
+        private static void Unhide(GameObject screen, string hide)
+        {
+            var show = Inspector.Child(screen.transform.parent.gameObject, hide.Replace("Hide", "Show"), false, typeof(Button));
+            Inspector.Child(screen, hide, true, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => show.SetActive(true));
+            show.GetComponent<Button>().onClick.AddListener(() => { show.SetActive(false); screen.SetActive(true); });
         }
 
         /// <summary>A tone slider of the customization screen: 0 to 100, each move tells the screen.</summary>

@@ -123,8 +123,12 @@ namespace EvmeTra.Tests
                 foreach (var shown in new[] { "itemName \"WEAPON_1_NAME\"", "itemName \"WEAPON_4_NAME\"", "itemName \"ARMOR_ASH\"", "itemName \"LEGS_ASH\"",
                     "amountText \"x10\"", "attackRatioText \"235\"", "defenseRatioText \"8\"", "universeTitle \"Ash vs Evil Dead\"" })
                     Assert.Contains(shown, screen);
-                Tap(g, "EquipmentBtnBack");
+                // A screen's Hide leaves the top bar and a way to show the screen again.
+                Tap(g, "EquipmentBtnHide");
+                Assert.DoesNotContain("EquipmentLoadout", g.Screen());
+                Tap(g, "EquipmentBtnShow", "EquipmentBtnWeapon", "BtnHide", "BtnShow", "EquipmentWeapon/BtnBack", "EquipmentBtnBack");
                 Assert.Contains("EquipmentBtn [button]", g.Screen());
+                Assert.Contains("playerName", g.Screen());
                 NoExceptions();
             }
         }
