@@ -34,7 +34,7 @@ namespace PlayerHost
             var character = preview.transform.Find("Character").gameObject;
             var customization = Model(character, true);
             var onLevel = Model(new GameObject("CharacterOnLevel"), false);
-            onLevel.transform.position = new Vector3(0f, 0f, 5f); // the home page's spot on the level, in front of its camera
+            onLevel.transform.position = new Vector3(0f, 0f, 5f); // its spot on the home page's level
             Inspector.Set(home.GetComponent<HomeView>(), "_characterOnLevel", onLevel.gameObject);
 
             var loadout = Inspector.Child(hud, "EquipmentLoadout", false, typeof(EquipmentLoadoutView), typeof(EquipmentLoadoutController));
@@ -87,7 +87,8 @@ namespace PlayerHost
         }
 
         /// <summary>A list item: a toggle button with its on and off states, each holding the
-        /// "locked" and "unlocked" marks; made one by one, it collects its group anew on each tap.</summary>
+        /// "locked" and "unlocked" marks; made one by one, it collects its group anew on each
+        /// tap.</summary>
         private static GameObject Item(Type type, bool titled)
         {
             var item = new GameObject(type.Name, typeof(ToggleButton), type);

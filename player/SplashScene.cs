@@ -1,5 +1,6 @@
 using CodeStage.AntiCheat.Detectors;
 using CytaVan.Core;
+using System.Linq;
 using System.Reflection;
 using EvmeTra.UI.Game.SplashScreen;
 using UnityEngine;
@@ -16,9 +17,8 @@ namespace PlayerHost
         public static void Build()
         {
             var bootstrap = Engine.Spawn<DontDestroyController>();
-            var sdk = new[] { Engine.Spawn<CytaVanSDK>(null, bootstrap.transform).gameObject, Engine.Spawn<PushService>(null, bootstrap.transform).gameObject, Engine.Spawn<RichMediaService>(null, bootstrap.transform).gameObject };
-            foreach (var go in sdk) go.SetActive(false);
-            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects", sdk);
+            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects", new[] { typeof(CytaVanSDK), typeof(PushService), typeof(RichMediaService) }
+                .Select(t => Inspector.Child(bootstrap.gameObject, t.Name, false, t)).ToArray());
             var listener = Engine.Spawn<AntiCheatDetectorListener>();
             AntiCheat(listener);
             Inspector.Set(bootstrap, "dontDestroyOnLoadObjects2", new[] { listener.gameObject });
