@@ -34,6 +34,7 @@ namespace PlayerHost
             var character = preview.transform.Find("Character").gameObject;
             var customization = Model(character, true);
             var onLevel = Model(new GameObject("CharacterOnLevel"), false);
+            onLevel.transform.position = new Vector3(0f, 0f, 5f); // its spot on the home page's level
             Inspector.Set(home.GetComponent<HomeView>(), "_characterOnLevel", onLevel.gameObject);
 
             var loadout = Inspector.Child(hud, "EquipmentLoadout", false, typeof(EquipmentLoadoutView), typeof(EquipmentLoadoutController));
@@ -53,6 +54,7 @@ namespace PlayerHost
             Inspector.Set(view, "_armorController", Armor(hud, "EquipmentArmor", CustomizationItem.Type.BodyArmor, "CharacterBodyArmor", customization));
             Inspector.Set(view, "_shoesController", Armor(hud, "EquipmentShoes", CustomizationItem.Type.LegsArmor, "CharacterLegsArmor", customization));
             Inspector.Set(view, "_customizationController", CustomizationScreen(hud, customization));
+            Unhide(loadout, "EquipmentBtnHide");
             Local(loadout);
             Popups(popups);
         }
@@ -85,11 +87,13 @@ namespace PlayerHost
         }
 
         /// <summary>A list item: a toggle button with its on and off states, each holding the
-        /// "locked" and "unlocked" marks.</summary>
+        /// "locked" and "unlocked" marks; made one by one, it collects its group anew on each
+        /// tap.</summary>
         private static GameObject Item(Type type, bool titled)
         {
             var item = new GameObject(type.Name, typeof(ToggleButton), type);
             Unset<Transform>(item.GetComponent<ToggleButton>(), "parent");
+            Inspector.Set(item.GetComponent<ToggleButton>(), "alwaysRefresh", true);
             foreach (var state in new[] { "isOnState", "isOffState" })
             {
                 var go = Inspector.Child(item, state, true);
@@ -182,6 +186,7 @@ namespace PlayerHost
             Skins(screen, info, info.CheckBadgeNew);
             Inspector.Set(controller, "currentWeaponInfoPanel", info);
             States(screen, "btnEquip", "BtnEquip", "btnTrial", "BtnTrial", "btnLocked", "BtnUnlock", "btnPacks", "BtnPacks", "btnSwitchCharacter", "BtnSwitchCharacter", "btnTournament", "BtnTournament");
+            Unhide(screen, "BtnHide");
             Local(screen);
             return controller;
         }
@@ -214,6 +219,7 @@ namespace PlayerHost
             Skins(screen, info, info.CheckBadgeNew);
             Inspector.Set(controller, "currentArmorInfoPanel", info);
             States(screen, "btnEquip", "BtnEquip", "btnTrial", "BtnTrial", "btnLocked", "BtnUnlock", "btnPacks", "BtnPacks", "btnSwitchCharacter", "BtnSwitchCharacter", "btnTournament", "BtnTournament");
+            Unhide(screen, "BtnHide");
             Local(screen);
             return controller;
         }
@@ -232,12 +238,34 @@ namespace PlayerHost
                 Inspector.Child(screen, "Tab" + tab, true, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => tabs.ToggleTab(content));
             }
             Inspector.Set(controller, "UniverseContent", Inspector.Child(screen, "UniverseContent", true).transform);
+            Tone(screen, "hairSlider", controller.OnHairToneValueChanged);
+            Tone(screen, "beardSlider", controller.OnBeardToneValueChanged);
             States(screen, "btnChoose", "BtnChoose", "btnGetNow", "BtnGetNow", "btnPacks", "BtnPacks", "btnCrates", "BtnCrates", "btnLocked", "BtnUnlock", "btnMoreInfo", "BtnMoreInfo");
             var credits = Inspector.Child(screen, "BtnGetNowCredits", false, typeof(Button));
             credits.GetComponent<Button>().onClick.AddListener(screen.GetComponent<EquipmentCustomizationView>().OnBtnGetNowClick);
             Inspector.Set(screen.GetComponent<EquipmentCustomizationView>(), "btnGetNowCredits", credits);
+            Unhide(screen, "BtnHide");
             Local(screen);
             return controller;
+        }
+
+        /// <summary>The way back from a screen's Hide (which only hides the screen): beside the
+        /// screen, a Show button that the Hide shows, and that shows the screen again and hides
+        /// itself.</summary>
+        private static void Unhide(GameObject screen, string hide)
+        {
+            var show = Inspector.Child(screen.transform.parent.gameObject, hide.Replace("Hide", "Show"), false, typeof(Button));
+            Inspector.Child(screen, hide, true, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => show.SetActive(true));
+            show.GetComponent<Button>().onClick.AddListener(() => { show.SetActive(false); screen.SetActive(true); });
+        }
+
+        /// <summary>A tone slider of the customization screen: 0 to 100, each move tells the screen.</summary>
+        private static void Tone(GameObject screen, string field, UnityAction changed)
+        {
+            var slider = Part<Slider>(screen, field);
+            slider.maxValue = 100f;
+            slider.onValueChanged.AddListener(v => changed());
+            Inspector.Set(screen.GetComponent<EquipmentCustomizationView>(), field, slider);
         }
 
         /// <summary>The skins tab of an info panel, and the two tab buttons: info hides the skins,

@@ -1,5 +1,6 @@
 using CodeStage.AntiCheat.Detectors;
 using CytaVan.Core;
+using System.Linq;
 using System.Reflection;
 using EvmeTra.UI.Game.SplashScreen;
 using UnityEngine;
@@ -8,17 +9,19 @@ using UnityEngine.UI;
 
 namespace PlayerHost
 {
-    /// <summary>Scene 0: the persistent-object bootstrap, the native SDK objects, the
-    /// anti-cheat detectors and their listener.</summary>
+    /// <summary>Scene 0: the persistent-object bootstrap, which on the run's first load wakes
+    /// the native SDK objects (asleep under it) and keeps the anti-cheat listener with its
+    /// detectors.</summary>
     public static class SplashScene
     {
         public static void Build()
         {
-            Engine.Spawn<DontDestroyController>();
-            Engine.Spawn<CytaVanSDK>();
-            Engine.Spawn<PushService>();
-            Engine.Spawn<RichMediaService>();
-            AntiCheat(Engine.Spawn<AntiCheatDetectorListener>());
+            var bootstrap = Engine.Spawn<DontDestroyController>();
+            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects", new[] { typeof(CytaVanSDK), typeof(PushService), typeof(RichMediaService) }
+                .Select(t => Inspector.Child(bootstrap.gameObject, t.Name, false, t)).ToArray());
+            var listener = Engine.Spawn<AntiCheatDetectorListener>();
+            AntiCheat(listener);
+            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects2", new[] { listener.gameObject });
             var splash = new GameObject("Splash", typeof(SplashView), typeof(SplashController));
             var hint = new GameObject("hintText", typeof(Text), typeof(LocalizationTextUI));
             hint.transform.SetParent(splash.transform, false);

@@ -123,8 +123,12 @@ namespace EvmeTra.Tests
                 foreach (var shown in new[] { "itemName \"ASSAULT RIFLE\"", "itemName \"COMBAT KNIFE\"", "itemName \"LIGHT JACKET\"", "itemName \"JEANS\"",
                     "amountText \"x10\"", "attackRatioText \"235\"", "defenseRatioText \"8\"", "universeTitle \"Ash vs Evil Dead\"" })
                     Assert.Contains(shown, screen);
-                Tap(g, "EquipmentBtnBack");
+                // A screen's Hide leaves the top bar and a way to show the screen again.
+                Tap(g, "EquipmentBtnHide");
+                Assert.DoesNotContain("EquipmentLoadout", g.Screen());
+                Tap(g, "EquipmentBtnShow", "EquipmentBtnWeapon", "BtnHide", "BtnShow", "EquipmentWeapon/BtnBack", "EquipmentBtnBack");
                 Assert.Contains("EquipmentBtn [button]", g.Screen());
+                Assert.Contains("playerName", g.Screen());
                 NoExceptions();
             }
         }
@@ -173,7 +177,9 @@ namespace EvmeTra.Tests
             {
                 Tap(g, "EquipmentBtn", "EquipmentBtnWeapon", "WeaponItem(Clone)#1");
                 Assert.Contains("RequiredText \"2\"", g.Screen());
-                Tap(g, "BtnUnlock");
+                Tap(g, "WeaponItem(Clone)#2");
+                Assert.DoesNotContain("RequiredText", g.Screen());
+                Tap(g, "WeaponItem(Clone)#1", "BtnUnlock");
                 Assert.True(Shown<PopupGetMoreExperienceView>());
                 Assert.False(PhotonNetwork.inRoom);
                 Tap(g, "BattlesButton");
@@ -207,7 +213,8 @@ namespace EvmeTra.Tests
         {
             using (var g = Returning(""))
             {
-                Tap(g, "EquipmentBtn", "EquipmentBtnArmor", "CustomizationItem(Clone)#2", "AccelerateNow", "Assemble", "BtnEquip", "EquipmentArmor/BtnBack");
+                Tap(g, "EquipmentBtn", "EquipmentBtnArmor", "CustomizationItem(Clone)#2", "CustomizationItem(Clone)#1", "CustomizationItem(Clone)#2",
+                    "AccelerateNow", "Assemble", "BtnEquip", "EquipmentArmor/BtnBack");
                 Assert.Equal(25, Gold);
                 Assert.Equal("BodyArmor::ash_heavy", (string)Saved("Loadouts")[0]["ArmorSet"]["BodyArmor"]);
                 Assert.Contains("BodyArmor::ash_heavy", (string)Saved("Loadouts")[0]["CustomizationSet"]);
@@ -240,10 +247,12 @@ namespace EvmeTra.Tests
             {
                 Tap(g, "EquipmentBtn", "EquipmentBtnCustomization", "TabHair", "Hair/CustomizationItem(Clone)#2");
                 Assert.Contains("GetNowCreditsPrice \"100\"", g.Screen());
+                g.Do("slide hairSlider 20");
                 Tap(g, "BtnGetNowCredits", "EquipmentCustomization/BtnBack");
                 Assert.Equal(400, Backend.Current.Currencies["CS"]);
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "Hair::ash_long");
                 Assert.Contains("Hair::ash_long", (string)Saved("Loadouts")[0]["CustomizationSet"]);
+                Assert.Equal(0.2, (double)JToken.Parse((string)Saved("Loadouts")[0]["CustomizationSet"])["HairColorFactor"], 3);
                 NoExceptions();
             }
         }
@@ -257,7 +266,7 @@ namespace EvmeTra.Tests
                 Assert.True(Find("EquipmentWeapon/Info/skinsBadgeNew").activeSelf);
                 Tap(g, "SkinsToggleButton");
                 Assert.False(Find("EquipmentWeapon/Info/skinsBadgeNew").activeSelf);
-                Tap(g, "SkinItem(Clone)#2");
+                Tap(g, "SkinItem(Clone)#2", "SkinItem(Clone)#1", "SkinItem(Clone)#2");
                 Assert.Contains("UnlockPrice \"40\"", g.Screen());
                 Tap(g, "BtnUnlock");
                 Assert.Equal(10, Gold);

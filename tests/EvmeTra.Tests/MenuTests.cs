@@ -155,12 +155,14 @@ namespace EvmeTra.Tests
             {
                 var background = Engine.FindAll<EvmeTra.UI.Menu.BackgroundView>().Single();
                 Assert.True(background.CanvasHome.activeSelf && !background.CanvasCommon.activeSelf);
+                var character = Engine.FindAll<EvmeTra.UI.Menu.Home.HomeView>().Single().CharacterOnLevel.transform;
+                var spot = character.position;
                 g.Do("click BtnOptions");
                 Assert.True(background.CanvasCommon.activeSelf && !background.CanvasHome.activeSelf);
                 g.Do("key Escape");
                 Assert.True(background.CanvasHome.activeSelf && !background.CanvasCommon.activeSelf);
-                var character = Engine.FindAll<EvmeTra.UI.Menu.Home.HomeView>().Single().CharacterOnLevel.transform;
                 Assert.Equal("CharacterOnLevel", character.name);
+                Assert.Equal(spot, character.position);
                 g.Do("drag CharacterArea 30");
                 Assert.Equal(345f, character.eulerAngles.y, 1);
                 Assert.Equal(-4.67f, GameObject.Find("MenuCamera").transform.localPosition.z, 2);
@@ -284,15 +286,19 @@ namespace EvmeTra.Tests
         [Fact]
         public void ButtonsSoundAndTheNotificationSwitchTogglesItsPreference()
         {
-            using (var g = Menu())
+            // The second launch allows the notifications, and the switch shows them on.
+            using (var g = Menu(before: () => PlayerPrefs.SetInt("AllowNotificationsFlag", 1)))
             {
                 g.Do("click BtnOptions");
                 Assert.Contains(Engine.FindAll<AudioSource>(), s => s.clip != null && s.clip.name == "onPointerClickAudio");
+                Assert.Equal(1, PlayerPrefs.GetInt("isAllowNotification"));
+                Assert.Contains("On \"On\"", g.Screen());
+                Assert.DoesNotContain("Off \"Off\"", g.Screen());
+                g.Do("click Notification");
+                Assert.Equal(0, PlayerPrefs.GetInt("isAllowNotification"));
                 g.Do("click Notification");
                 Assert.Contains("On \"On\"", g.Screen());
                 Assert.Equal(1, PlayerPrefs.GetInt("isAllowNotification"));
-                g.Do("click Notification");
-                Assert.Equal(0, PlayerPrefs.GetInt("isAllowNotification"));
             }
         }
 
