@@ -114,6 +114,7 @@ namespace EvmeTra.UI.Menu.Shop
             View.OnBtnPacksClickEvent -= ShowPacks;
             View.OnBtnGetInPacksClickEvent -= GetInPack;
 			View.OnBtnUpdateMenuClickEvent -= UpdateMenu;
+            View.OnBtnBuyClickEvent -= BuyItem;
 			
 			if(PlayerSettings!=null && PlayerSettings.Tournament.TournamentMode)
 			{
