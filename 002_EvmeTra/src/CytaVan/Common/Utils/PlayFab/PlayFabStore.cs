@@ -627,9 +627,13 @@ public class PlayFabStore : MonoBehaviour {
 					res = (bool)result.FunctionResult;
 				}
 
-				if (onSuccess != null)
+				if (res && onSuccess != null)
 				{
 					onSuccess();
+				}
+				else if (!res && onFail != null)
+				{
+					onFail();
 				}
 			},
 
