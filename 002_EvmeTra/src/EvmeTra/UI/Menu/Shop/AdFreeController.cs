@@ -23,6 +23,7 @@ namespace EvmeTra.UI.Menu.Shop
         private TimeSpan dateTimeDelay = new TimeSpan(12, 0, 0);
         [SerializeField]
         private MainSceneConnection _mainSceneConnection;
+        private bool _videoAsked = false;
 
         public PlayerSettingsData PlayerSettings
         {
@@ -125,6 +126,12 @@ namespace EvmeTra.UI.Menu.Shop
 
         private void OnRewardedVideoFinished()
         {
+            // Only the video this offer asked for pays it.
+            if (!_videoAsked)
+            {
+                return;
+            }
+            _videoAsked = false;
             DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.AddFreeCurrency(OnAddSuccess, OnAddFail);
         }
 
@@ -170,6 +177,7 @@ namespace EvmeTra.UI.Menu.Shop
 
         private void OnRewardedVideoIsNotReady()
         {
+            _videoAsked = false;
             string msg = Localization.GetValue("ad_is_not_available", "Advertising is not available now. Try again later");
             AndroidMessage.Create(string.Empty, msg);
         }
@@ -194,6 +202,7 @@ namespace EvmeTra.UI.Menu.Shop
                 // nothing would ever clear it.
                 if (DontDestroyMonoSingleton<AdsManager>.IsAlive && MainSceneConnection != null)
                 {
+                    _videoAsked = true;
                     DontDestroyMonoSingleton<AdsManager>.Instance.ShowRewardedVideo();
                     MainSceneConnection.ShowPending(true);
                 }

@@ -160,14 +160,17 @@ namespace EvmeTra.UI.Menu.Shop
         private void OnBlackMarketAdsBtn()
         {
             if (DontDestroyMonoSingleton<AdsManager>.IsAlive) 
+            {
+                // Set before the video, so that only this page's own video refreshes it, free.
+                freeRefreshing = true;
                 DontDestroyMonoSingleton<AdsManager>.Instance.ShowRewardedVideo();
+            }
         }
         
         private void OnRewardedVideoFinished()
         {
-            // Set before the refresh call so the reward path can be told apart from a paid
-            // refresh; the refresh itself still checks and charges refreshGolds.
-            freeRefreshing = true;
+            if (!freeRefreshing)
+                return;
             OnBlackMarketRefreshBtn();
            var diffTime = DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.LocalDateTimeDiff;
             View.TimeAdsRemain = dateTimeDelay;
@@ -191,7 +194,7 @@ namespace EvmeTra.UI.Menu.Shop
             // OnRefreshFail.
             if(refreshing)
                 return;
-            if (PlayerSettings.Currency[PlayerCurrencyType.Golds] >= refreshGolds)
+            if (freeRefreshing || PlayerSettings.Currency[PlayerCurrencyType.Golds] >= refreshGolds)
             {
                 Debug.Log("start BlackMarketRefresh");
                 refreshing = true;
@@ -204,6 +207,15 @@ namespace EvmeTra.UI.Menu.Shop
                     rnd = Random.Range(0, Containers.Count);
                 }
                 View.buyingContainerID = Containers[rnd].ItemId;
+                // The video's refresh is granted free; the inventory is reloaded so the new
+                // container is found, as a purchase adds it.
+                if (freeRefreshing)
+                {
+                    DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.BlackMarketAddNew(View.buyingContainerID,
+                        () => DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetCombinedInfo(success => OnRefreshSuccess()),
+                        OnRefreshFail);
+                    return;
+                }
                 DontDestroyMonoSingleton<PlayFabManager>.Instance.BuyItem(Containers[rnd].ItemId,
                     PlayerCurrencyType.Golds,
                     refreshGolds,
@@ -249,6 +261,7 @@ namespace EvmeTra.UI.Menu.Shop
         {
             Debug.Log("OnRefreshFail");
             refreshing = false;
+            freeRefreshing = false;
             var str = Localization.GetValue("alert_refresh_fail_title", "Refresh Fail");
             AndroidMessage.Create(string.Empty, str);
         }

@@ -24,6 +24,7 @@ namespace EvmeTra.UI.Menu.Shop
 
         private bool _isBought = false;
         private bool _isPending = false;
+        private bool _videoAsked = false;
 
         /// <summary>
         /// Data available through this property after OnStart method completion 
@@ -472,6 +473,8 @@ namespace EvmeTra.UI.Menu.Shop
             }
             else if (View.CurrencyType == CurrencyType.Free)
             {
+                // Only the video this tap asks for pays the item (a free crate's card shows it).
+                _videoAsked = View.ItemData.type != "Pack";
                 if (View.ItemData.type == "Pack")
                 {
                     AddPack();
@@ -497,8 +500,9 @@ namespace EvmeTra.UI.Menu.Shop
 
         private void OnRewardedVideoFinished()
         {
-            if (View.CanUseAds)
+            if (View.CanUseAds && _videoAsked)
             {
+                _videoAsked = false;
                 AddItem();
                 if (View.ItemData.Tag == "BlackMarket")
                 {
@@ -512,6 +516,7 @@ namespace EvmeTra.UI.Menu.Shop
             {
                 MainSceneConnection.ShowPending(false);
             }
+            _videoAsked = false;
             Debug.Log("VIDEO IS NO AVAILABLE");
             string msg = CytaVan.Core.Localization.GetValue("ad_is_not_available", "Advertising is not available now. Try again later");
             AndroidMessage.Create(string.Empty, msg);

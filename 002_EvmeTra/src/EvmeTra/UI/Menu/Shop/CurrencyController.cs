@@ -122,11 +122,12 @@ namespace EvmeTra.UI.Menu.Shop
 
 		private void OnWatchVideoForFreeCredits()
 		{
-			// The video is shown only while the ads manager exists; otherwise the tap does
-			// nothing.
-			if (AdsManager.IsAlive)
+			// The free credits are the page's AdFree offer: the video is asked for through it, so
+			// it pays once per cooldown.
+			AdFreeView adFree = GetComponentInChildren<AdFreeView>();
+			if (adFree != null)
 			{
-				AdsManager.Instance.ShowRewardedVideo();
+				adFree.OnBuyBtnClick();
 			}
 		}
 	}
