@@ -265,6 +265,7 @@ namespace EvmeTra.UI.Menu.Shop
             // Fallback featured weapon used when the pack is empty or every entry was skipped.
             if (View.CatalogItem == null)
             {
+                View.CatalogSkinItem = null;
                 View.CatalogItem = DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetItemFromCatalog("evmeTra_weapon_38");
                 GunInitSettings settings = JsonConvert.DeserializeObject<GunInitSettings>(View.CatalogItem.CustomData);
 
@@ -297,12 +298,13 @@ namespace EvmeTra.UI.Menu.Shop
             }
 
             View.HideAllButtons();
+            // The buy button sells only what the unlock button below offers, not an earlier item.
+            View.BuyController.View.ItemData = null;
 
             CurrencyType currType = CurrencyType.Free;
             uint currTypeCount = 0;
 
-            // Takes the first currency with a nonzero price; CatalogSkinItem is left over from the
-            // last entry checked.
+            // Takes the first currency with a nonzero price.
             if (View.CatalogSkinItem != null)
             {
                 foreach (KeyValuePair<string, uint> entry in View.CatalogSkinItem.VirtualCurrencyPrices)
