@@ -149,6 +149,12 @@ namespace CytaVan.UI.Menu.Shop
             // All entries go into the first content row, placed at the template's position and
             // scale.
             var goFirsRow = View.ContentRows.Rows[0];
+            // Rows cached for another currency or shortfall are hidden; the ones offered now are
+            // shown again below.
+            foreach (var cached in View.ItemControllers.Values)
+            {
+                cached.gameObject.SetActive(false);
+            }
             foreach (var item in listItems)
             {
                 var oldTransform = View.ItemController.transform;
