@@ -91,11 +91,21 @@ namespace EvmeTra.UI.Popups
 						CrateOptionItem item = option.GetItemByType (slot);
 						
 						if (item != null) {
-							if (item.ItemType == CratesSlotTypes.Blueprint) 
+							if (item.ItemType == CratesSlotTypes.Blueprint || item.ItemType == CratesSlotTypes.WeaponBlueprint || item.ItemType == CratesSlotTypes.ArmorBlueprint)
 							{
-                                // The blueprint id comes from the wallet, not from the crate. An
-                                // empty id means the slot is skipped.
-                                item.ItemID = AppController.Instance.Model.Wallet.GetActualBlueprintId();
+                                // The blueprint id comes from the wallet, not from the crate; a
+                                // weapon or armour slot takes one of its kind, as the shop's crates
+                                // do. An empty id means the slot is skipped.
+                                List<string> blueprintList = null;
+                                if (item.ItemType == CratesSlotTypes.WeaponBlueprint)
+                                {
+                                    blueprintList = AppController.Instance.Model.Wallet.GetActualWeaponBlueprintIds();
+                                }
+                                else if (item.ItemType == CratesSlotTypes.ArmorBlueprint)
+                                {
+                                    blueprintList = AppController.Instance.Model.Wallet.GetActualBodyPartBlueprintIds();
+                                }
+                                item.ItemID = blueprintList == null ? AppController.Instance.Model.Wallet.GetActualBlueprintId() : blueprintList.FirstOrDefault() ?? String.Empty;
 
                                 if (item.ItemID == String.Empty) {
                                     break;

@@ -632,6 +632,16 @@ namespace EvmeTra.UI.Menu.Shop
             {
                 add.ItemType = CratesSlotTypes.Credits;
             }
+            else
+            {
+                // Any other reward is the item bought itself, in the count AddItem asked for.
+                add.ItemID = View.ItemData.itemID;
+                add.ItemCount = View.ItemData.isPack ? View.ItemData.packItemCount : 1;
+                if (View.ItemData.type == "Blueprint")
+                {
+                    add.ItemType = CratesSlotTypes.Blueprint;
+                }
+            }
             crate.Add(add);
             var reward = DontDestroyMonoSingleton<CytaVan.Common.UI.PopupManager>.Instance.GetRegisteredPopup<PopupYourRewardView>();
             reward.DropedItems = crate;

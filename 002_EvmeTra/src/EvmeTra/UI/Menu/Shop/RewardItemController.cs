@@ -73,6 +73,8 @@ namespace EvmeTra.UI.Menu.Shop
 				}
 				break;
 			case "Consumable":
+			case "Grenade":
+			case "Medikit":
 				{
 					rewardItemData = View.RewardItemGrenadesAndMedikits;
 					rewardItemData.gameObject.SetActive (true);
@@ -86,6 +88,12 @@ namespace EvmeTra.UI.Menu.Shop
 			case "Hair":
 				{
 					rewardItemData = View.RewardItemConsumables;
+					rewardItemData.gameObject.SetActive (true);
+				}
+				break;
+			case "Killsign":
+				{
+					rewardItemData = View.RewardItemKillsign;
 					rewardItemData.gameObject.SetActive (true);
 				}
 				break;
