@@ -208,6 +208,8 @@ public class GameOnManager : MonoBehaviour
     /// <summary>
     /// Opens the results popup for the tournament the player left (lastTournament) once its match
     /// has ended: the match details carry the awarded prizes, the leaderboard the final place.
+    /// Left as ended while its match is still open, it has no results yet: the results-in-process
+    /// popup says so.
     /// </summary>
     private void ShowResults(List<Match> matches)
     {
@@ -215,8 +217,15 @@ public class GameOnManager : MonoBehaviour
         if (settings == null || string.IsNullOrEmpty(settings.Tournament.lastTournament))
             return;
         Match match = matches.Find(m => m.tournamentId == settings.Tournament.lastTournament);
-        if (match == null || ToDateTime(match.dateEnd) > DateTime.Now || (!resultsInProcess && _resultsShownFor == match.tournamentId))
+        if (match == null || (!resultsInProcess && _resultsShownFor == match.tournamentId))
             return;
+        if (ToDateTime(match.dateEnd) > DateTime.Now)
+        {
+            PopupTournamentResultsInProcessView inProcess = PopupManager.Instance.GetRegisteredPopup<PopupTournamentResultsInProcessView>();
+            if (resultsInProcess && inProcess != null)
+                inProcess.gameObject.SetActive(true);
+            return;
+        }
 
         Action<GameOnAPIError> failed = error => Debug.LogWarning("GameOnManager: " + error);
         GameOnAPI.Instance.GetMatchDetails(match.matchId, details =>
