@@ -185,6 +185,7 @@ namespace EvmeTra.Tests
                 Assert.Equal(600, Credits);
                 Assert.True(Owns("image_killsign_01"));
                 Assert.Contains("count \"100\"", Part(g, "PopupYourRewardView"));
+                Assert.Contains("Title \"Veteran kill sign\"", Part(g, "PopupYourRewardView"));
                 Assert.DoesNotContain("Free pack", Part(g, "Packs"));
                 g.Do("click ShopBtnCrates");
                 g.Do("click ShopBtnPacks");
@@ -298,30 +299,63 @@ namespace EvmeTra.Tests
         [Fact]
         public void BlackMarketSellsItsOffersAndRefreshesForGold()
         {
-            using (var g = Menu(gold: 250, before: () => Backend.Grant(Backend.Accounts.Last(), "bm_container_1", 1, false)))
+            using (var g = Menu(gold: 300, before: () => Backend.Grant(Backend.Accounts.Last(), "bm_container_1", 1, false)))
             {
                 Tab(g, "BlackMarket");
                 var market = Part(g, "BlackMarket");
                 Assert.Contains("title \"Combat shotgun\"", market);
                 Assert.Contains("Count \"300\"", market);
                 Assert.Contains("TimeTextRemain \"23:59:", market);
+                // The free item's video pays that item alone: no paid refresh.
+                g.Do("click Row0/Item(Clone)/Buy/BuyBtnBuy#1");
+                g.Do("wait 3");
+                Assert.DoesNotContain(Backend.Calls, c => c.Api == "PurchaseItem");
+                Assert.Contains("title \"Combat shotgun\"", Part(g, "BlackMarket"));
+                Assert.Contains("Title \"Heavy armor\"", Part(g, "PopupYourRewardView"));
+                g.Do("click PopupYourRewardView/Hide");
                 g.Do("click Row0/Item(Clone)/Buy/BuyBtnBuy#2");
                 g.Do("wait 3");
                 Assert.Equal(200, Credits);
                 Assert.True(Owns("evmeTra_weapon_2"));
                 Assert.Contains("BuyBtnBuy [button, off]", Part(g, "Item(Clone)", 2));
+                Assert.Contains("Title \"Combat shotgun\"", Part(g, "PopupYourRewardView"));
+                g.Do("click PopupYourRewardView/Hide");
+                int gold = Gold;
                 g.Do("click BlackMarketRefresh");
                 g.Do("wait 2");
-                Assert.Equal(150, Gold);
+                Assert.Equal(gold - 100, Gold);
                 Assert.Contains("title \"Double-barrel shotgun\"", Part(g, "BlackMarket"));
+                // The refresh's video refreshes for free and grants no item.
                 g.Do("click BlackMarketAds");
                 g.Do("wait 2");
-                Assert.Equal(50, Gold);
+                Assert.Equal(gold - 100, Gold);
                 Assert.Contains("title \"Combat shotgun\"", Part(g, "BlackMarket"));
+                Assert.Equal(2, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/addItem"));
                 Assert.True(CytaVan.Common.Utils.PlayFab.PlayFabManager.Instance.PlayerSettings.Progress.FreeBMRefreshTime > DateTime.Now);
                 g.Do("click BlackMarketRefresh");
-                Assert.Contains("textPrice \"50\"", Part(g, "PopupNotEnoughCurrencyView"));
-                Assert.Equal(50, Gold);
+                g.Do("wait 2");
+                Assert.Equal(gold - 200, Gold);
+            }
+        }
+
+        [Fact]
+        public void ABuyTheServerRefusesIsNotShownAsBought()
+        {
+            using (var g = Menu(gold: 125, before: () => Backend.Grant(Backend.Accounts.Last(), "bm_container_2", 1, false)))
+            {
+                Tab(g, "BlackMarket");
+                // Two quick taps: the medkits leave too little gold for the weapon.
+                g.Do("click Row0/Item(Clone)/Buy/BuyBtnBuy#3");
+                g.Do("click Row0/Item(Clone)/Buy/BuyBtnBuy#2");
+                g.Do("wait 3");
+                Assert.Equal(115, Gold);
+                Assert.False(Owns("evmeTra_weapon_38"));
+                Assert.Contains("Add new item fail", g.Screen());
+                Assert.Contains("Premium", Part(g, "Item(Clone)", 2));
+                var reward = Part(g, "PopupYourRewardView");
+                Assert.Contains("Title \"Medkit pack\"", reward);
+                Assert.Contains("count \"5\"", reward);
+                Assert.DoesNotContain("Double-barrel shotgun", reward);
             }
         }
 
@@ -341,6 +375,7 @@ namespace EvmeTra.Tests
                 g.Do("click PopupNotEnoughCurrencyView/BtnBack");
                 g.Do("click BtnAddCredits");
                 offer = Part(g, "PopupNotEnoughCurrencyView");
+                Assert.DoesNotContain("count \"400\"", offer);
                 Assert.Contains("title \"CREDITS PACK\"", offer);
                 Assert.Contains("count \"2000\"", offer);
                 Assert.Contains("count \"5000\"", offer);
@@ -368,6 +403,9 @@ namespace EvmeTra.Tests
                 g.Do("wait 3");
                 Assert.Equal(575, Credits);
                 Assert.Equal(string.Empty, Part(g, "PopupYourRewardView"));
+                g.Do("click WatchVideoForFreeCredits");
+                g.Do("wait 3");
+                Assert.Equal(575, Credits);
             }
         }
 
@@ -392,18 +430,27 @@ namespace EvmeTra.Tests
         [Fact]
         public void TheFeaturedSkinIsBoughtForGoldFromTheStorePage()
         {
-            using (var g = Menu())
+            using (var g = Menu(gold: 100))
             {
+                g.Do("click BtnStore");
+                g.Do("click StoreMainPage/BtnBack");
                 g.Do("click BtnStore");
                 var focus = Part(g, "InFocus");
                 Assert.Contains("name \"Golden skin\"", focus);
                 Assert.Contains("Count \"40\"", focus);
                 g.Do("click StoreMainPage/BtnBuy");
                 g.Do("wait 3");
-                Assert.Equal(10, Gold);
+                Assert.Equal(60, Gold);
                 Assert.True(Owns("skin_weapon_1_gold"));
                 Assert.Contains("Title \"Golden skin\"", Part(g, "PopupYourRewardView"));
-                Assert.Contains("name \"Double-barrel shotgun\"", Part(g, "InFocus"));
+                // The next featured item is not for sale here, and a tap on it buys nothing.
+                focus = Part(g, "InFocus");
+                Assert.Contains("name \"Double-barrel shotgun\"", focus);
+                Assert.DoesNotContain("Count \"40\"", focus);
+                g.Do("click PopupYourRewardView/Hide");
+                g.Do("click InFocus/Item");
+                g.Do("wait 3");
+                Assert.Equal(60, Gold);
             }
         }
 

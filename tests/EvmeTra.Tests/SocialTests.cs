@@ -180,7 +180,9 @@ namespace EvmeTra.Tests
                 g.Do("wait 2");
                 Assert.True(Called("ExecuteCloudScript/addLeagueCrateItems"));
                 Assert.True((int)Progress(Backend.Current)["WeaponKits"] >= 1);
-                Assert.Contains("PopupYourRewardView", g.Screen());
+                UserDataRecord weapons;
+                Assert.True(Backend.Current.Data.TryGetValue("Weapons", out weapons) && JArray.Parse(weapons.Value).Any(w => (int)w["Blueprints"] >= 3));
+                Assert.Matches("RewardItemEquipment\\s+Title \"Double-barrel shotgun\"", Shown(g, "PopupYourRewardView"));
             }
         }
 

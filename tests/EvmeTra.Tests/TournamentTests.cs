@@ -502,6 +502,23 @@ namespace EvmeTra.Tests
             }
         }
 
+        [Fact]
+        public void ATournamentLeftAsEndedWhileItsMatchIsStillOpenHasItsResultsInProcess()
+        {
+            // The player's tournament ends as the player was told, while GameOn keeps its match
+            // open for days: its results are not in yet when the player switches to career.
+            var end = DateTime.Now.AddSeconds(4);
+            using (var g = Start(() => { Returning(7, "{\"currentTournament\":\"tournament-1\",\"dateEnd\":" + Ms(end) + "}"); Scored(500, "Raven", 300); }))
+            {
+                Menu(g);
+                Until(end);
+                g.Do("click GameModeBtn");
+                g.Do("wait 10");
+                Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentResultsInProcessView>());
+                Assert.False(Shown<EvmeTra.UI.Popups.PopupTournamentCompletedView>());
+            }
+        }
+
         // ---------------------------------------------------------------- H7 skin prize
 
         [Fact]
