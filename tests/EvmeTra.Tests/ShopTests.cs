@@ -235,7 +235,7 @@ namespace EvmeTra.Tests
                 Assert.Equal(2, snap.NumPages);
                 // The last page, the crates card, leads to the shop's crates.
                 g.Do("click MainSale/ShowInfo");
-                Assert.Contains("crate_weapons", Part(g, "Crates"));
+                Assert.Contains("Weapon crate", Part(g, "Crates"));
             }
         }
 
