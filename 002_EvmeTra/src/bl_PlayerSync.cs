@@ -130,9 +130,9 @@ public class bl_PlayerSync : bl_PhotonHelper
     /// <summary>
     /// A bot's identity from its spawn data, in the game manager's order: "Bot", name, settings
     /// index, team, deaths, kills, assists, score, kill sign, kill sign colour, customization,
-    /// deadite level, deadite type.
+    /// deadite level, deadite type. Awake reads all but the score, OnPhotonInstantiate the score.
     /// </summary>
-    private void ReadSpawnData()
+    private void ReadSpawnData(bool score = false)
     {
         object[] data = photonView.instantiationData;
         var bot = this as bl_AISync;
@@ -140,17 +140,28 @@ public class bl_PlayerSync : bl_PhotonHelper
         {
             return;
         }
+        if (score)
+        {
+            bot.score = (int)data[7];
+            return;
+        }
         bot.aiName = (string)data[1];
         _team = (Team)Convert.ToInt32(data[3]);
         bot.deaths = (int)data[4];
         bot.kills = (int)data[5];
         bot.assists = (int)data[6];
-        bot.score = (int)data[7];
         bot.killSignKey = (string)data[8];
         bot.killSignColorKey = (string)data[9];
         bot.DeaditeLevel = (int)data[11];
         bot.DeaditeType = (DeaditeType)Convert.ToInt32(data[12]);
         bot.CustomizationSet = (string)data[10];
+    }
+
+    /// <summary>A bot takes its handed-on score once instantiated, as bl_AISync.Awake starts it
+    /// at 0 after Awake has read the rest.</summary>
+    public override void OnPhotonInstantiate(PhotonMessageInfo info)
+    {
+        ReadSpawnData(true);
     }
 
     public virtual void Update()

@@ -70,11 +70,18 @@ namespace EvmeTra.Tests
                 Assert.Equal(back.aiName, back.name);
                 Assert.Equal(PlayFabManagerStore().BotSettings.Bots.First(b => b.Name == back.aiName).CustomizationSet, back.CustomizationSet);
                 Assert.Same(back, Data(back).Me.AISync);
-                var killer = Bots().First(b => b.kills > 0);
-                Assert.Equal(killer.kills * 100, killer.score);
                 // The round's team scores on screen count the bots' kills.
                 var screen = game.Screen();
                 Assert.Equal(Bots().Sum(b => b.kills), Shown(screen, "BlueScore") + Shown(screen, "RedScore"));
+                // A bot's score comes back with it, as its kills and deaths do.
+                var fallen = new System.Collections.Generic.HashSet<string>();
+                Assert.True(Engine.RunUntil(() =>
+                {
+                    foreach (var b in Bots().Where(b => Dead(b) && b.kills > 0)) fallen.Add(b.aiName);
+                    return Bots().Any(b => fallen.Contains(b.aiName) && !Dead(b));
+                }, 60), "a bot with kills is killed and comes back");
+                var killer = Bots().First(b => fallen.Contains(b.aiName) && !Dead(b));
+                Assert.Equal(killer.kills * 100, killer.score);
                 NoTaskFailed();
             }
         }
