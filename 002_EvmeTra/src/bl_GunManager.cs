@@ -341,7 +341,8 @@ public class bl_GunManager : MonoBehaviour
 
 		// The loadout's primary slot is restored to the last taken gun in case the object is
 		// disabled mid stab or throw.
-		if (!isPreview) {
+		PlayerSettingsData.LoadoutData l = CurrentLoadout;
+		if (!isPreview && l != null && (l.PrimaryWeaponID == l.Melee || l.PrimaryWeaponID == l.Grenade)) {
 			CurrentGunID = primaryGunId;
 		}
 

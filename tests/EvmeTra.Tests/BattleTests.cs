@@ -289,14 +289,25 @@ namespace EvmeTra.Tests
             using (var game = Battle(GameMode.TDM))
             {
                 Deploy(game);
+                // Changed on the pause shown at death, the next life carries the new loadout's gun.
+                Hit(150, Vector3.zero);
+                game.Do("step");
+                game.Do("click AWESOME");
+                game.Do("click LoadoutsBtnApply");
+                game.Do("wait 6");
+                Deploy(game);
+                Assert.Equal(1, PlayFabManager.Instance.PlayerSettings.CurrentLoadout);
+                Assert.Equal(2, PlayFabManager.Instance.PlayerSettings.Loadouts[1].PrimaryWeaponID);
+                Assert.Equal(2, Player.GetComponentInChildren<bl_GunManager>().CurrentGun.GunID);
+                // Changed back from the pause menu, the gun changes at once.
                 game.Do("key Escape");
                 game.Do("wait 0.5");
-                game.Do("click AWESOME");
+                game.Do("click ALPHA");
                 game.Do("click LoadoutsBtnApply");
                 game.Do("click Resume");
                 game.Do("wait 0.5");
-                Assert.Equal(1, PlayFabManager.Instance.PlayerSettings.CurrentLoadout);
-                Assert.Equal(2, Player.GetComponentInChildren<bl_GunManager>().CurrentGun.GunID);
+                Assert.Equal(0, PlayFabManager.Instance.PlayerSettings.CurrentLoadout);
+                Assert.Equal(1, Player.GetComponentInChildren<bl_GunManager>().CurrentGun.GunID);
                 Assert.DoesNotContain("Loadout", game.Screen());
             }
         }
