@@ -76,7 +76,7 @@ public class bl_PlayerDamageManager : bl_PhotonHelper
 
     /// <summary>
     /// The local player's medkit (its button, while a slot holds one) heals to full over
-    /// MedKitTime; the HUD shows health, the healing time left and the armour.
+    /// MedKitTime; the HUD, while shown, shows health, the healing time left and the armour.
     /// </summary>
     void Update()
     {
@@ -98,7 +98,7 @@ public class bl_PlayerDamageManager : bl_PhotonHelper
         }
         bl_GameManager gameManager = bl_UtilityHelper.GetGameManager;
         GameObject hud = gameManager != null && gameManager.GetComponent<bl_RoomMenu>().GamePlayHUD != null ? gameManager.GetComponent<bl_RoomMenu>().GamePlayHUD.gameObject : null;
-        if (hud == null)
+        if (hud == null || !hud.activeSelf)
         {
             return;
         }
