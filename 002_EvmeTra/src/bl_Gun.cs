@@ -114,6 +114,9 @@ public class bl_Gun : MonoBehaviour
     private string _playerOnSight = string.Empty;
     private bool _enemyOnSight;
     private AmmoController _ammoShown;
+    /// <summary>The player's saved state of this gun, which counts its shots, hits and kills
+    /// and the mastery its kills earn (saved with the player's data at the match's end).</summary>
+    private WeaponState _state;
 
     /// <summary>Takes input and fires while true; a gun put away or shown as a preview is off.</summary>
     public bool Enabled
@@ -167,6 +170,7 @@ public class bl_Gun : MonoBehaviour
     public void SetUp(GunInitSettings settings, WeaponState state, Animator heatAnimator, bool tournament)
     {
         _heatAnimator = heatAnimator;
+        _state = state;
         GunID = settings.GunID;
         previewIcon = settings.PreviewIcon;
         rarity = settings.Rarity;
@@ -333,6 +337,7 @@ public class bl_Gun : MonoBehaviour
     {
         BulletsLeft--;
         Shot();
+        if (_state != null) _state.ShotsNumber++;
         Transform root = transform.root;
         Vector3 direction = Quaternion.Euler(UnityEngine.Random.Range(-spread, spread), UnityEngine.Random.Range(-spread, spread), 0f) * Vector3.forward;
         RaycastHit hit;
@@ -370,7 +375,17 @@ public class bl_Gun : MonoBehaviour
         {
             return;
         }
+        bool alive = !target.IsDead;
         target.GetDamage(DamageInfo(amount, point));
+        if (_state != null && alive)
+        {
+            _state.GoodShotsNumber++;
+            if (target.IsDead)
+            {
+                _state.KillsNumber++;
+                _state.MasteryScore += target.ScorePerKill;
+            }
+        }
     }
 
     private bl_OnDamageInfo DamageInfo(float amount, Vector3 point)
@@ -463,6 +478,7 @@ public class bl_Gun : MonoBehaviour
             return;
         }
         Shot();
+        if (_state != null) _state.ShotsNumber++;
         Transform root = transform.root;
         RaycastHit hit;
         if (Physics.Raycast(root.position + Vector3.up * EyeHeight * 0.75f, root.forward, out hit, range))

@@ -350,6 +350,13 @@ namespace EvmeTra.Tests
                 Assert.Contains("Title \"Victory\"", game.Screen());
                 Assert.Equal(8, Object.FindObjectsOfType<EvmeTra.UI.Game.PopupResults.PopupResultsItemView>().Count(r => r.name == "Row(Clone)"));
                 Assert.Equal(1, Backend.Current.Statistics["NumOfWins"]);
+                // The gun in hand counted its shots, its hits and the kill, and the mastery the kill
+                // earned; they are saved with the player's data.
+                var settings = PlayFabManager.Instance.PlayerSettings;
+                var gun = Newtonsoft.Json.Linq.JArray.Parse(Backend.Current.Data["Weapons"].Value).Single(w => (int)w["GunID"] == settings.Loadouts[settings.CurrentLoadout].PrimaryWeaponID);
+                Assert.Equal(1, (int)gun["KillsNumber"]);
+                Assert.Equal(100, (int)gun["MasteryScore"]);
+                Assert.InRange((int)gun["GoodShotsNumber"], 1, (int)gun["ShotsNumber"] - 1);
                 game.Do("click Next");
                 game.Do("wait 1");
                 Assert.NotNull(GameObject.Find("GameUI/Results/MatchResults/Experience"));
