@@ -292,10 +292,12 @@ namespace EvmeTra.Tests
             {
                 Tap(g, "EquipmentBtn", "EquipmentBtnWeapon", "WeaponItem(Clone)#1");
                 Assert.Contains("TrialButtonPrice \"10\"", g.Screen());
+                // The console's trial time (in minutes) stands for the server's.
+                g.Do("trial_time 5");
                 Tap(g, "BtnTrial", "EquipmentWeapon/BtnBack");
                 Assert.Equal(40, Gold);
                 Assert.Equal(38, (int)Saved("Loadouts")[0]["PrimaryWeaponID"]);
-                Assert.Contains("countdownText \"00:59:5", g.Screen());
+                Assert.Contains("countdownText \"00:04:5", g.Screen());
                 NoExceptions();
             }
         }

@@ -593,6 +593,8 @@ public class PlayFabStore : MonoBehaviour {
 					if (onSuccess != null)
 					{
 						int intValue = Convert.ToInt32(result.FunctionResult);
+						// A trial time set from the console (trial_time) stands for the server's length.
+						if (intValue > 0 && TrialTimeForTest > 0) intValue = TrialTimeForTest;
 						onSuccess(intValue);
 					}
 				});
