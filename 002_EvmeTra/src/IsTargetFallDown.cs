@@ -1,7 +1,7 @@
 using BehaviorDesigner.Runtime.Tasks;
 
 /// <summary>
-/// Succeeds while the current enemy is knocked down, otherwise fails.
+/// Succeeds while the current enemy is down (dead, its body still there), otherwise fails.
 /// </summary>
 [TaskCategory("Slugterra/Enemy")]
 public class IsTargetFallDown : Conditional

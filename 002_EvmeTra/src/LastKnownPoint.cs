@@ -10,6 +10,7 @@ public class LastKnownPoint : Conditional
     {
         // Unparenting keeps the move point fixed in world space instead of following a parent.
         dataHolder.Value.Me.Movement.MovePoint.parent = null;
+        dataHolder.Value.Me.Movement.MovePoint.position = LastKnownPos();
         dataHolder.Value.Me.MovementSettings.TargetReachedDistance = GetDefaultTargetReachedDistance();
     }
 

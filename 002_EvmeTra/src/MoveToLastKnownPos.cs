@@ -15,6 +15,9 @@ public class MoveToLastKnownPos : Action
 
 	public override void OnStart()
 	{
+		// Heads for the move point; OnUpdate tells when it is reached.
+		dataHolder.Value.Me.SetDestination(dataHolder.Value.Me.Movement.MovePoint.position);
+		dataHolder.Value.Me.StopAgent(false);
 	}
 
 	public override TaskStatus OnUpdate()

@@ -16,7 +16,7 @@ public class RangeAttack : Action {
 	public float checkingTime = -1.0f;
 	/// <summary>
 	/// -1 disables the moving limit. Otherwise, after this long without attacking, the enemy stops,
-	/// records the last known position and drops the target.
+	/// records the last known position, marks the target lost and drops it.
 	/// </summary>
 	public float maxMovingTime = -1;
 	private float lastCheckMovingTime = -1;
@@ -113,6 +113,7 @@ public class RangeAttack : Action {
 			this.lastCheckMovingTime = Time.time;
 			this.dataHolder.Value.Me.StopAgent(true);
 			this.dataHolder.Value.Enemy.LastKnownPos = this.dataHolder.Value.Enemy.AttackTarget.position;
+			this.dataHolder.Value.Enemy.IsTargetLost = true;
 			// The target is cleared after its position is saved, so later reads of AttackTarget in
 			// this tick are not reached because the task returns.
 			this.dataHolder.Value.Enemy.AttackTarget = null;
@@ -149,10 +150,12 @@ public class RangeAttack : Action {
 			}
 		}
 
-		// Checked before the start range so that, too close, the enemy halts instead of advancing.
+		// Checked before the start range so that, too close, the enemy halts instead of advancing
+		// and steps back.
 		if (this.remainingDistance <= this.dataHolder.Value.Me.AttackSettings.MinAtackRange) {
 			this.lastCheckMovingTime = Time.time;
 			this.dataHolder.Value.Me.StopAgent(true);
+			this.dataHolder.Value.Me.Movement.StepBackAfterAttack = true;
 			this.dataHolder.Value.Me.AISync.velocity = this.dataHolder.Value.Me.Agent.velocity;
 			return TaskStatus.Success;
 		}

@@ -13,6 +13,7 @@ public class RetreatPoint : Conditional
         // Detaches the current target so it stops following whatever it was parented to; throws if
         // no target is set.
         dataHolder.Value.Me.MovementSettings.Target.parent = null;
+        dataHolder.Value.Me.MovementSettings.Target.position = GetRetreatPoint();
         // Retreat uses a tighter arrival distance than the movement settings' default of 0.5.
         dataHolder.Value.Me.MovementSettings.TargetReachedDistance = GetDefaultTargetReachedDistance();
     }

@@ -21,6 +21,9 @@ public class RunAway : Action
 		{
 			_gameManager = Object.FindObjectOfType<bl_GameManager>();
 		}
+		// Heads for the move point; OnUpdate tells when it is reached.
+		dataHolder.Value.Me.SetDestination(dataHolder.Value.Me.Movement.MovePoint.position);
+		dataHolder.Value.Me.StopAgent(false);
 	}
 
 	public override TaskStatus OnUpdate()

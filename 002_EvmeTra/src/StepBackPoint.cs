@@ -9,6 +9,7 @@ public class StepBackPoint : Conditional
     public override void OnStart()
     {
         dataHolder.Value.Me.Movement.MovePoint.parent = null;
+        dataHolder.Value.Me.Movement.MovePoint.position = GetStepBackPoint();
         dataHolder.Value.Me.MovementSettings.TargetReachedDistance = GetDefaultTargetReachedDistance();
     }
 

@@ -208,6 +208,8 @@ public class UnitBehaviorInitializer : MonoBehaviour {
 
             dataHolder.Me.AttackSettings.IsMeleeAttacker = true;
 
+            dataHolder.Me.AttackSettings.CanShoot = true;
+
             // Pistol is swapped for Machinegun before the type is copied into AISync, so AISync
             // never receives Pistol from this path.
             if (dataHolder.Me.WeaponType == bl_Gun.weaponType.Pistol)

@@ -195,6 +195,39 @@ namespace EvmeTra.Tests
             }
         }
 
+        /// <summary>A bot whose target runs off out of its attack range gives up the chase after
+        /// a while and looks for it where it saw it last.</summary>
+        [Fact]
+        public void ABotThatLosesItsTargetLooksForItWhereItWasLastSeen()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                bl_AISync hunter = null;
+                Assert.True(Engine.RunUntil(() => (hunter = Bots().FirstOrDefault(b => !Dead(b) && Data(b).Enemy.Exist)) != null, 60));
+                var prey = Data(hunter).Enemy.AttackTarget.GetComponent<bl_AISync>();
+                // The other bots stand far off; the target runs off as fast as its hunter walks,
+                // just beyond its attack range.
+                int i = 0;
+                foreach (var bot in Bots().Where(b => b != hunter))
+                {
+                    Tree(bot).DisableBehavior();
+                    bot.GetComponent<NavMeshAgent>().Warp(new Vector3(1000f * ++i, 0f, 1000f));
+                }
+                var away = (prey.transform.position - hunter.transform.position).normalized;
+                var run = prey.GetComponent<NavMeshAgent>();
+                run.Warp(hunter.transform.position + away * 95f);
+                run.SetDestination(hunter.transform.position + away * 1000f);
+                run.isStopped = false;
+                Assert.True(Engine.RunUntil(() => Data(hunter).Enemy.IsTargetLost, 30), "the hunter gives up the chase");
+                var seen = Data(hunter).Enemy.LastKnownPos;
+                float far = Vector3.Distance(hunter.transform.position, seen);
+                game.Do("wait 3");
+                Assert.Equal(seen, Data(hunter).Me.MovementSettings.Target.position);
+                Assert.InRange(Vector3.Distance(hunter.transform.position, seen), far - 12f, far - 8f);
+                NoTaskFailed();
+            }
+        }
+
         [Fact]
         public void BirdsFlyOverTheMapAndTheirTriggersSendThemOff()
         {

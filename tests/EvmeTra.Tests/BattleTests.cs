@@ -332,11 +332,13 @@ namespace EvmeTra.Tests
             }
         }
     
-        /// <summary>A 20-second team match in which the player kills one enemy, played to its results.</summary>
+        /// <summary>A 20-second team match in which the player kills one enemy (the bots hold
+        /// still), played to its results.</summary>
         internal static Game WonMatch(string progress = null)
         {
             var game = Battle(GameMode.TDM, 20, progress);
             Deploy(game);
+            BotsHoldStill();
             game.Do("hold btnFire 2");
             game.Do("wait 20");
             return game;

@@ -31,7 +31,7 @@ namespace EvmeTra.Behavior.Data
         public bool IsTargetLost;
         public Vector3 LastKnownPos;
         public bool IsBot;
-        public bool IsFallDown { get => Root != null && Root.GetComponent<EvmeTra.Game.UnitController>() is EvmeTra.Game.UnitController unit && unit.IsFallDown; }
+        public bool IsFallDown { get => AttackTarget != null && DamageManager.IsDead; }
         public bool IsReloadSlug { get => Root != null && Root.GetComponent<bl_PlayerSync>() is bl_PlayerSync sync && sync.WeaponState == "Reloading"; }
 
         public void Reset()
