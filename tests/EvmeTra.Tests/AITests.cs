@@ -70,11 +70,18 @@ namespace EvmeTra.Tests
                 Assert.Equal(back.aiName, back.name);
                 Assert.Equal(PlayFabManagerStore().BotSettings.Bots.First(b => b.Name == back.aiName).CustomizationSet, back.CustomizationSet);
                 Assert.Same(back, Data(back).Me.AISync);
-                var killer = Bots().First(b => b.kills > 0);
-                Assert.Equal(killer.kills * 100, killer.score);
                 // The round's team scores on screen count the bots' kills.
                 var screen = game.Screen();
                 Assert.Equal(Bots().Sum(b => b.kills), Shown(screen, "BlueScore") + Shown(screen, "RedScore"));
+                // A bot's score comes back with it, as its kills and deaths do.
+                var fallen = new System.Collections.Generic.HashSet<string>();
+                Assert.True(Engine.RunUntil(() =>
+                {
+                    foreach (var b in Bots().Where(b => Dead(b) && b.kills > 0)) fallen.Add(b.aiName);
+                    return Bots().Any(b => fallen.Contains(b.aiName) && !Dead(b));
+                }, 60), "a bot with kills is killed and comes back");
+                var killer = Bots().First(b => fallen.Contains(b.aiName) && !Dead(b));
+                Assert.Equal(killer.kills * 100, killer.score);
                 NoTaskFailed();
             }
         }
@@ -184,6 +191,39 @@ namespace EvmeTra.Tests
                     foreach (var bot in Bots().Where(b => points.Contains(Data(b).Me.MovementSettings.Target))) goals[bot] = Data(bot).Me.MovementSettings.Target;
                     return goals.Any(g => g.Key != null && Vector3.Distance(g.Key.transform.position, g.Value.position) < 0.6f);
                 }, 20), "a bot reaches the patrol point it headed for");
+                NoTaskFailed();
+            }
+        }
+
+        /// <summary>A bot whose target runs off out of its attack range gives up the chase after
+        /// a while and looks for it where it saw it last.</summary>
+        [Fact]
+        public void ABotThatLosesItsTargetLooksForItWhereItWasLastSeen()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                bl_AISync hunter = null;
+                Assert.True(Engine.RunUntil(() => (hunter = Bots().FirstOrDefault(b => !Dead(b) && Data(b).Enemy.Exist)) != null, 60));
+                var prey = Data(hunter).Enemy.AttackTarget.GetComponent<bl_AISync>();
+                // The other bots stand far off; the target runs off as fast as its hunter walks,
+                // just beyond its attack range.
+                int i = 0;
+                foreach (var bot in Bots().Where(b => b != hunter))
+                {
+                    Tree(bot).DisableBehavior();
+                    bot.GetComponent<NavMeshAgent>().Warp(new Vector3(1000f * ++i, 0f, 1000f));
+                }
+                var away = (prey.transform.position - hunter.transform.position).normalized;
+                var run = prey.GetComponent<NavMeshAgent>();
+                run.Warp(hunter.transform.position + away * 95f);
+                run.SetDestination(hunter.transform.position + away * 1000f);
+                run.isStopped = false;
+                Assert.True(Engine.RunUntil(() => Data(hunter).Enemy.IsTargetLost, 30), "the hunter gives up the chase");
+                var seen = Data(hunter).Enemy.LastKnownPos;
+                float far = Vector3.Distance(hunter.transform.position, seen);
+                game.Do("wait 3");
+                Assert.Equal(seen, Data(hunter).Me.MovementSettings.Target.position);
+                Assert.InRange(Vector3.Distance(hunter.transform.position, seen), far - 12f, far - 8f);
                 NoTaskFailed();
             }
         }

@@ -289,14 +289,25 @@ namespace EvmeTra.Tests
             using (var game = Battle(GameMode.TDM))
             {
                 Deploy(game);
+                // Changed on the pause shown at death, the next life carries the new loadout's gun.
+                Hit(150, Vector3.zero);
+                game.Do("step");
+                game.Do("click AWESOME");
+                game.Do("click LoadoutsBtnApply");
+                game.Do("wait 6");
+                Deploy(game);
+                Assert.Equal(1, PlayFabManager.Instance.PlayerSettings.CurrentLoadout);
+                Assert.Equal(2, PlayFabManager.Instance.PlayerSettings.Loadouts[1].PrimaryWeaponID);
+                Assert.Equal(2, Player.GetComponentInChildren<bl_GunManager>().CurrentGun.GunID);
+                // Changed back from the pause menu, the gun changes at once.
                 game.Do("key Escape");
                 game.Do("wait 0.5");
-                game.Do("click AWESOME");
+                game.Do("click ALPHA");
                 game.Do("click LoadoutsBtnApply");
                 game.Do("click Resume");
                 game.Do("wait 0.5");
-                Assert.Equal(1, PlayFabManager.Instance.PlayerSettings.CurrentLoadout);
-                Assert.Equal(2, Player.GetComponentInChildren<bl_GunManager>().CurrentGun.GunID);
+                Assert.Equal(0, PlayFabManager.Instance.PlayerSettings.CurrentLoadout);
+                Assert.Equal(1, Player.GetComponentInChildren<bl_GunManager>().CurrentGun.GunID);
                 Assert.DoesNotContain("Loadout", game.Screen());
             }
         }
@@ -321,11 +332,13 @@ namespace EvmeTra.Tests
             }
         }
     
-        /// <summary>A 20-second team match in which the player kills one enemy, played to its results.</summary>
+        /// <summary>A 20-second team match in which the player kills one enemy (the bots hold
+        /// still), played to its results.</summary>
         internal static Game WonMatch(string progress = null)
         {
             var game = Battle(GameMode.TDM, 20, progress);
             Deploy(game);
+            BotsHoldStill();
             game.Do("hold btnFire 2");
             game.Do("wait 20");
             return game;
@@ -339,6 +352,13 @@ namespace EvmeTra.Tests
                 Assert.Contains("Title \"Victory\"", game.Screen());
                 Assert.Equal(8, Object.FindObjectsOfType<EvmeTra.UI.Game.PopupResults.PopupResultsItemView>().Count(r => r.name == "Row(Clone)"));
                 Assert.Equal(1, Backend.Current.Statistics["NumOfWins"]);
+                // The gun in hand counted its shots, its hits and the kill, and the mastery the kill
+                // earned; they are saved with the player's data.
+                var settings = PlayFabManager.Instance.PlayerSettings;
+                var gun = Newtonsoft.Json.Linq.JArray.Parse(Backend.Current.Data["Weapons"].Value).Single(w => (int)w["GunID"] == settings.Loadouts[settings.CurrentLoadout].PrimaryWeaponID);
+                Assert.Equal(1, (int)gun["KillsNumber"]);
+                Assert.Equal(100, (int)gun["MasteryScore"]);
+                Assert.InRange((int)gun["GoodShotsNumber"], 1, (int)gun["ShotsNumber"] - 1);
                 game.Do("click Next");
                 game.Do("wait 1");
                 Assert.NotNull(GameObject.Find("GameUI/Results/MatchResults/Experience"));
