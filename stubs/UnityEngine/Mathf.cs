@@ -108,7 +108,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random _rng = new System.Random(12345);
+        private static System.Random _rng = new System.Random();
 
         public static void InitState(int seed) { _rng = new System.Random(seed); }
 
