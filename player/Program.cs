@@ -39,6 +39,8 @@ namespace PlayerHost
             Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
             Scenes.Register();
             CytaVan.Core.Amazon.GameOn.GameOnAPI.host = GameOn.StandIn.Server.Start();
+            GameOn.StandIn.Server.Keep(Path.Combine(dataFolder, "GameOnServer.json"));
+            PlayFab.StandIn.Backend.Keep(Path.Combine(dataFolder, "PlayFabServer.json"));
             var site = Internet.StandIn.Sites.Start();
             EvmeTra.Utils.CheckInternetService.networksUrl = new[] { site + "ya", site + "bing", site + "yahoo", site + "google" };
             EvmeTra.Utils.CheckInternetService.pingAddress = "127.0.0.1";

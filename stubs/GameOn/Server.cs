@@ -1,6 +1,8 @@
 // Stand-in for the GameOn tournament service's HTTP endpoint: listens on loopback (127.0.0.1, a
-// free port) and hands each request to the in-memory service; the player and the tests start it
-// and point the client at BaseAddress. Engine.Reset puts the service back to its seed.
+// free port) and hands each request to the service; the player and the tests start it and point
+// the client at BaseAddress. The player keeps the service's state in a file of the server's own
+// (Keep), loaded at start and written after each request. Engine.Reset puts the service back to
+// its seed.
 using System;
 using System.IO;
 using System.Net;
@@ -16,6 +18,13 @@ namespace GameOn.StandIn
         private static readonly object Gate = new object();
         private static HttpListener _listener;
         private static Service _service = new Service();
+        private static string _stateFile;
+        private static readonly Newtonsoft.Json.JsonSerializerSettings StateSettings = new Newtonsoft.Json.JsonSerializerSettings
+        {
+            PreserveReferencesHandling = Newtonsoft.Json.PreserveReferencesHandling.Objects,
+            ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace,
+            Formatting = Newtonsoft.Json.Formatting.Indented
+        };
 
         static Server()
         {
@@ -66,7 +75,29 @@ namespace GameOn.StandIn
         /// again.</summary>
         public static void Reset()
         {
-            lock (Gate) _service = new Service();
+            lock (Gate)
+            {
+                _service = new Service();
+                _stateFile = null;
+            }
+        }
+
+        /// <summary>Keeps the service's state (players, tournaments with their scores, awarded
+        /// prizes and their claims) in the file: loads it when there is one, and writes it after
+        /// each request from now on.</summary>
+        public static void Keep(string file)
+        {
+            lock (Gate)
+            {
+                _stateFile = file;
+                if (File.Exists(file)) _service = Newtonsoft.Json.JsonConvert.DeserializeObject<Service>(File.ReadAllText(file), StateSettings);
+            }
+        }
+
+        /// <summary>Called under the gate after a request.</summary>
+        private static void Save()
+        {
+            if (_stateFile != null) File.WriteAllText(_stateFile, Newtonsoft.Json.JsonConvert.SerializeObject(_service, StateSettings));
         }
 
         /// <summary>Moves a tournament's start and end (how a test makes one start or finish).</summary>
@@ -94,7 +125,11 @@ namespace GameOn.StandIn
         {
             string body = Newtonsoft.Json.JsonConvert.SerializeObject(new { awardedPrizeIds = awardedPrizeIds });
             Service.Reply reply;
-            lock (Gate) reply = _service.Handle("POST", "/prizes/claim", new System.Collections.Specialized.NameValueCollection(), apiKey, sessionId, body);
+            lock (Gate)
+            {
+                reply = _service.Handle("POST", "/prizes/claim", new System.Collections.Specialized.NameValueCollection(), apiKey, sessionId, body);
+                Save();
+            }
             return reply.Status == 200 ? reply.Body : null;
         }
 
@@ -128,7 +163,11 @@ namespace GameOn.StandIn
                     using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                     string path = request.Url.AbsolutePath;
                     if (path.StartsWith("/v1/", StringComparison.Ordinal)) path = path.Substring(3);
-                    lock (Gate) reply = _service.Handle(request.HttpMethod, path, request.QueryString, request.Headers["X-Api-Key"], request.Headers["Session-Id"], body);
+                    lock (Gate)
+                    {
+                        reply = _service.Handle(request.HttpMethod, path, request.QueryString, request.Headers["X-Api-Key"], request.Headers["Session-Id"], body);
+                        Save();
+                    }
                 }
                 catch (Newtonsoft.Json.JsonException e)
                 {

@@ -69,12 +69,13 @@ namespace GameOn.StandIn
         private const string TokenPrefix = "gameon-token-";
         private const long Day = 24L * 60 * 60 * 1000;
 
-        private readonly List<Player> _players = new List<Player>();
+        // What the server keeps between runs (Server.Keep); sessions last one run.
+        [JsonProperty] private readonly List<Player> _players = new List<Player>();
         private readonly Dictionary<string, KeyValuePair<Player, long>> _sessions = new Dictionary<string, KeyValuePair<Player, long>>();
-        private readonly List<Tournament> _tournaments = new List<Tournament>();
-        private readonly List<Prize> _prizes = new List<Prize>();
-        private readonly List<Award> _awards = new List<Award>();
-        private long _order;
+        [JsonProperty] private readonly List<Tournament> _tournaments = new List<Tournament>();
+        [JsonProperty] private readonly List<Prize> _prizes = new List<Prize>();
+        [JsonProperty] private readonly List<Award> _awards = new List<Award>();
+        [JsonProperty] private long _order;
 
         public Service()
         {

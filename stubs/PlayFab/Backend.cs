@@ -1,8 +1,10 @@
 // Stand-in for the PlayFab back-end (a server, not rebuilt): the title's accounts with what their
 // clients wrote (logins, display name, currencies, inventory, user data, statistics, friends),
 // and the title data, news, starting currencies, a few other players and the catalog "Alpha_14"
-// seeded from seed.json beside this file. Tests read and drive it here: the current account,
-// the calls received, a reset, a failure on demand. It is cleared on Engine.ResetHook.
+// seeded from seed.json beside this file. The player keeps the accounts in a file of the server's
+// own (Keep): loaded at start and written after each call, so a later launch finds them. Tests
+// read and drive it here: the current account, the calls received, a reset, a failure on demand.
+// It is cleared on Engine.ResetHook.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +45,7 @@ namespace PlayFab.StandIn
         public bool Online;
         public DateTime LastDailyBonus;
 
+        [JsonIgnore]
         public string FacebookId { get { string token; return Logins.TryGetValue("Facebook", out token) ? Facebook.Unity.FB.UserOf(token) : null; } }
     }
 
@@ -79,6 +82,7 @@ namespace PlayFab.StandIn
         private static string _catalogJson;
         private static List<CatalogItem> _catalog;
         private static int _nextId;
+        private static string _stateFile;
 
         /// <summary>Every call received since the last reset, in order.</summary>
         public static readonly List<Call> Calls = new List<Call>();
@@ -110,6 +114,7 @@ namespace PlayFab.StandIn
         /// again.</summary>
         public static void Reset()
         {
+            _stateFile = null;
             _accounts.Clear();
             _failures.Clear();
             Calls.Clear();
@@ -137,6 +142,29 @@ namespace PlayFab.StandIn
                 foreach (var d in (p["Data"] as JObject ?? new JObject()).Properties())
                     a.Data[d.Name] = new UserDataRecord { Value = d.Value.Type == JTokenType.String ? (string)d.Value : d.Value.ToString(Formatting.None), Permission = UserDataPermission.Public };
             }
+        }
+
+        /// <summary>Keeps the server's state (its accounts) in the file: loads it when there is one,
+        /// and writes it after each call from now on.</summary>
+        public static void Keep(string file)
+        {
+            _stateFile = file;
+            if (!File.Exists(file)) return;
+            var state = JsonConvert.DeserializeObject<State>(File.ReadAllText(file));
+            _accounts.Clear();
+            _accounts.AddRange(state.Accounts);
+            _nextId = state.NextId;
+        }
+
+        internal static void Save()
+        {
+            if (_stateFile != null) File.WriteAllText(_stateFile, JsonConvert.SerializeObject(new State { NextId = _nextId, Accounts = _accounts }, Formatting.Indented));
+        }
+
+        private sealed class State
+        {
+            public int NextId;
+            public List<Account> Accounts;
         }
 
         /// <summary>Makes the next call of the API (or of the server script of that name) fail

@@ -1,6 +1,6 @@
 // Stand-in for the PlayFab client SDK's API (PlayFabClientAPI, PlayFabSettings, PlayFabError):
-// each call is recorded and answered through its callbacks on a later frame, from the in-memory
-// back-end of PlayFab.StandIn.Backend; nothing leaves the machine.
+// each call is recorded and answered through its callbacks on a later frame, from the back-end of
+// PlayFab.StandIn.Backend, which keeps what the call changed; nothing leaves the machine.
 using System;
 using System.Collections.Generic;
 using PlayFab.ClientModels;
@@ -273,6 +273,7 @@ namespace PlayFab
                 {
                     try { result = handle(); }
                     catch (BackendException e) { error = e.Error; }
+                    Backend.Save();
                 }
                 if (error != null)
                 {

@@ -277,12 +277,18 @@ namespace EvmeTra.Tests
         [Fact]
         public void ReturningPlayerGoesStraightToTheMenuAndReconnectsAfterAPause()
         {
-            using (var g = Start(() => Returning()))
+            using (var g = Start())
             {
+                ToNamePopup(g);
+                g.Do("type inputField Bravo");
+                g.Do("click SignInButton");
+                g.Do("wait 4");
+                var account = Backend.Current.PlayFabId;
+                g.Relaunch();
                 g.Do("wait 9");
                 var screen = g.Screen();
-                Assert.Contains("playerName \"Falcon\"", screen);
-                Assert.Contains("playerXPLevel \"07\"", screen);
+                Assert.Equal(account, Backend.Current.PlayFabId);
+                Assert.Contains("playerName \"Bravo\"", screen);
                 Assert.DoesNotContain("ProtectionRegulationPopupView", screen);
                 Assert.DoesNotContain("PlayerNamePopup", screen);
                 g.Do("pause");

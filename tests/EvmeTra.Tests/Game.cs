@@ -15,6 +15,7 @@ namespace EvmeTra.Tests
         public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "evmetra-test-" + Guid.NewGuid().ToString("N"));
         public readonly StringWriter Output = new StringWriter();
         public readonly Commands Commands;
+        private string _thrown = string.Empty;
 
         public Game(Action beforeStart = null)
         {
@@ -28,11 +29,26 @@ namespace EvmeTra.Tests
 
         public string Screen() { return Commands.Screen(); }
 
+        /// <summary>The user closes the app and starts it again on the same device (the same data
+        /// folder, which holds the servers' state too).</summary>
+        public void Relaunch()
+        {
+            End();
+            Program.Start(DataFolder);
+        }
+
         public void Dispose()
         {
             Engine.Logged -= Output.WriteLine;
+            End();
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+            Assert.True(_thrown.Length == 0, _thrown);
+        }
+
+        private void End()
+        {
             // What the engine logged as thrown while the test ran fails it, as the user saw it.
-            var thrown = string.Join("\n", Engine.Exceptions);
+            _thrown += string.Join("\n", Engine.Exceptions);
             // The program ends as the app closes: its objects are disabled and destroyed, so the
             // handlers they hung on static events go with them.
             foreach (var root in Engine.Roots()) UnityEngine.Object.DestroyImmediate(root);
@@ -44,8 +60,6 @@ namespace EvmeTra.Tests
             MainSceneConnection.currentMatchId = MainSceneConnection.nextMatchId = 0;
             // So does the bootstrap's first load, which wakes the splash's services.
             typeof(DontDestroyController).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
-            Assert.True(thrown.Length == 0, thrown);
         }
     }
 }
