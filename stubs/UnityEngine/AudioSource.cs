@@ -1,9 +1,11 @@
 // Stand-in for the engine's audio (AudioClip, AudioSource, AudioListener, Microphone). Nothing
 // is heard: a clip holds its samples, a source keeps its settings and plays on the clock (a clip
-// that does not loop stops when its length has passed), and the device's one microphone records
-// silence into a clip.
+// that does not loop stops when its length has passed), passing each block of the clip's samples
+// it plays through the OnAudioFilterRead of the scripts on its object, and the device's one
+// microphone records silence into a clip.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Audio;
 using UnityEngine.StandIn;
 
@@ -48,6 +50,10 @@ namespace UnityEngine
         private float _startedAt, _pausedAt;
         private float _oneShotUntil = -1f;
         private float _volume = 1f;
+        /// <summary>The clip's samples handed to the filters so far, and the last block they gave back.</summary>
+        private long _filtered;
+        private float[] _output = new float[0];
+        private const int BlockSize = 1024;
 
         public AudioClip clip { get; set; }
         public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
@@ -77,6 +83,7 @@ namespace UnityEngine
             if (_paused) { _paused = false; _startedAt += Now - _pausedAt; return; }
             _playing = true;
             _startedAt = Now;
+            _filtered = 0;
         }
 
         public void Stop() { _playing = _paused = false; _oneShotUntil = -1f; }
@@ -96,11 +103,46 @@ namespace UnityEngine
             _oneShotUntil = Mathf.Max(_oneShotUntil, Now + clip.length);
         }
 
+        /// <summary>The last samples of the channel that the source played, after its filters.</summary>
+        public void GetOutputData(float[] samples, int channel)
+        {
+            int channels = clip == null ? 1 : clip.channels, frames = _output.Length / channels;
+            for (int i = 0; i < samples.Length; i++)
+            {
+                int frame = frames - samples.Length + i;
+                samples[i] = frame >= 0 ? _output[frame * channels + channel] : 0f;
+            }
+        }
+
         void IFrameTick.FrameTick()
         {
-            if (_awoken) return;
-            _awoken = true;
-            if (playOnAwake && clip != null && !_playing) Play();
+            if (!_awoken)
+            {
+                _awoken = true;
+                if (playOnAwake && clip != null && !_playing) Play();
+            }
+            if (_playing && isPlaying) Filter();
+        }
+
+        /// <summary>Hands the clip's samples that have played since the last frame, a block of
+        /// BlockSize frames (in the clip's channels) at a time, to the OnAudioFilterRead of each
+        /// enabled script on this object, in their order, as the audio thread does.</summary>
+        private void Filter()
+        {
+            long played = (long)((Now - _startedAt) * clip.frequency * Mathf.Abs(pitch));
+            for (; _filtered + BlockSize <= played; _filtered += BlockSize)
+            {
+                var block = new float[BlockSize * clip.channels];
+                clip.GetData(block, (int)(_filtered % clip.samples));
+                foreach (var script in GetComponents<MonoBehaviour>())
+                {
+                    var read = script.GetType().GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(float[]), typeof(int) }, null);
+                    if (read == null || !script.isActiveAndEnabled) continue;
+                    try { read.Invoke(script, new object[] { block, clip.channels }); }
+                    catch (TargetInvocationException e) { Engine.ReportException(e.InnerException ?? e); }
+                }
+                _output = block;
+            }
         }
     }
 

@@ -419,6 +419,12 @@ namespace EvmeTra.Tests
         {
             using (var g = Menu())
             {
+                g.Do("click BtnOptions");
+                g.Do("click BtnOptionsSoundAndDisplay");
+                g.Do("slide MicVolume 100");
+                g.Do("slide VoicePitch 100");
+                g.Do("click OptionsSoundAndDisplay/BtnBack");
+                g.Do("click Options/BtnBack");
                 g.Do("click BtnBattleNow");
                 g.Do("wait 12");
                 Assert.Equal(VoiceState.Joined, PhotonVoiceNetwork.ClientState);
@@ -449,6 +455,14 @@ namespace EvmeTra.Tests
                 var loop = UnityEngine.Object.FindObjectOfType<EvmeTra.Settings.MicrophonePlayback>().GetComponent<AudioSource>();
                 Assert.True(Microphone.IsRecording(null));
                 Assert.True(loop.isPlaying);
+                // The user speaks (a 200 Hz tone at half volume) and hears it back four times as
+                // loud (clipped) and an octave up.
+                loop.clip.SetData(Enumerable.Range(0, loop.clip.samples).Select(i => 0.5f * Mathf.Sin(2f * Mathf.PI * 200f * i / loop.clip.frequency)).ToArray(), 0);
+                g.Do("wait 1");
+                var heard = new float[1024];
+                loop.GetOutputData(heard, 0);
+                Assert.Equal(1f, heard.Max(), 3);
+                Assert.InRange(Enumerable.Range(1, heard.Length - 1).Count(i => heard[i - 1] < 0f != heard[i] < 0f), 45, 60);
                 g.Do("click MicTest");
                 Assert.False(Microphone.IsRecording(null));
                 Assert.False(loop.isPlaying);
