@@ -376,7 +376,7 @@ namespace EvmeTra.Tests
                 Assert.Equal("YOU HAVE 5 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
                 Assert.Contains(Backend.Calls, c => c.ToString() == "ExecuteCloudScript/unlockAwardBoxes");
                 for (int i = 0; i < 5; i++) game.Do("click Lootbox(Clone)");
-                game.Do("click Quit");
+                game.Do("click GreenQuit");
                 game.Do("wait 3");
                 Assert.Equal(Scenes.Main, SceneManager.GetActiveScene().name);
             }
