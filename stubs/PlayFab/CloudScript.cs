@@ -2,7 +2,8 @@
 // client calls answers in the shape the client parses, and does on the back-end's state what its
 // name says (grants items or currency, writes player data, statistics, friends, invitations).
 // Prices, rewards and the app version come from the title data and the catalog's custom data; a
-// shop item, crate or pack taken with gold or credits is charged its catalog price.
+// shop item, crate or pack taken with gold or credits is charged its catalog price (a blueprint
+// the price of the catalog's "blueprints" entry, which the black market shows for it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,7 +56,7 @@ namespace PlayFab.StandIn
             ["getTournamentSkin"] = TournamentSkin,
             ["makeHTTPClaimPrizes"] = ClaimPrizes,
             // items
-            ["addItem"] = (a, p) => { Charge(a, (string)p["itemId"]); GrantKind(a, (string)p["container"], (string)p["itemId"], Int(p, "getCount"), Int(p, "gunId", -1)); return true; },
+            ["addItem"] = (a, p) => { Charge(a, (string)p["container"] == "Blueprint" ? "blueprints" : (string)p["itemId"]); GrantKind(a, (string)p["container"], (string)p["itemId"], Int(p, "getCount"), Int(p, "gunId", -1)); return true; },
             ["addCrateItems"] = (a, p) => { Charge(a, (string)p["crateId"]); GrantList(a, p); return true; },
             ["addLeagueCrateItems"] = (a, p) => { GrantList(a, p); return true; },
             ["addFreeCrateItems"] = (a, p) => { GrantList(a, p); Backend.Grant(a, (string)p["crateId"], 1, false); return true; },

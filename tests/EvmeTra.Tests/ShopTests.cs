@@ -360,6 +360,21 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
+        public void TheBlackMarketsFreeBlueprintIsGivenForAVideoAndCostsNothing()
+        {
+            using (var g = Menu(before: () => Backend.Grant(Backend.Accounts.Last(), "bm_container_1", 1, false)))
+            {
+                Tab(g, "BlackMarket");
+                Assert.Contains("title \"Heavy armor\"", Part(g, "Item(Clone)"));
+                g.Do("click Row0/Item(Clone)/Buy/BuyBtnBuy");
+                g.Do("wait 3");
+                Assert.Equal(50, Gold);
+                Assert.Contains("\"BodyArmor::ash_heavy\":{\"ItemID\":\"BodyArmor::ash_heavy\",\"Blueprints\":1}", Backend.Current.Data["Items"].Value);
+                Assert.Contains("BuyBtnBuy [button, off]", Part(g, "Item(Clone)"));
+            }
+        }
+
+        [Fact]
         public void NotEnoughCurrencyOffersTheSmallestPacksThatCoverTheShortfall()
         {
             using (var g = Menu(gold: 30))
