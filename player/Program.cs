@@ -41,6 +41,7 @@ namespace PlayerHost
             CytaVan.Core.Amazon.GameOn.GameOnAPI.host = GameOn.StandIn.Server.Start();
             GameOn.StandIn.Server.Keep(Path.Combine(dataFolder, "GameOnServer.json"));
             PlayFab.StandIn.Backend.Keep(Path.Combine(dataFolder, "PlayFabServer.json"));
+            CytaVan.Core.Facebook.FacebookController.graphHost = Facebook.StandIn.Graph.Start();
             var site = Internet.StandIn.Sites.Start();
             EvmeTra.Utils.CheckInternetService.networksUrl = new[] { site + "ya", site + "bing", site + "yahoo", site + "google" };
             EvmeTra.Utils.CheckInternetService.pingAddress = "127.0.0.1";

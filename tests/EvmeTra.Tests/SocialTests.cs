@@ -355,7 +355,9 @@ namespace EvmeTra.Tests
                 g.Do("click TabKillsign");
                 g.Do("click FacebookAvatar");
                 g.Do("wait 2");
-                Assert.StartsWith("https://graph.facebook.com/100000000000001/picture", falcon.AvatarUrl);
+                Assert.StartsWith(CytaVan.Core.Facebook.FacebookController.graphHost + "/100000000000001/picture", falcon.AvatarUrl);
+                Assert.NotNull(CytaVan.Core.Facebook.FacebookController.Instance.GetMyProfilePicture());
+                Assert.DoesNotContain("GetProfilePicture() Cannot connect", g.Output.ToString());
                 g.Do("click FacebookAvatar");
                 g.Do("wait 2");
                 Assert.Equal(string.Empty, falcon.AvatarUrl);

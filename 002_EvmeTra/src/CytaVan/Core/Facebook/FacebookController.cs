@@ -180,6 +180,12 @@ namespace CytaVan.Core.Facebook
 		/// </summary>
 		private int profilePictureSize = 128;
 
+		/// <summary>
+		/// Base URL of the Graph API that serves the profile pictures; the player and the tests
+		/// set the Facebook stand-in's address.
+		/// </summary>
+		public static string graphHost = "https://graph.facebook.com";
+
 		// IsExecuting property.
 		public bool IsExecuting { get { return _isExecuting; } }
 
@@ -710,7 +716,7 @@ namespace CytaVan.Core.Facebook
 				return null;
 
 			// With the default size this gives ".../{id}/picture?width=128".
-			return "https://graph.facebook.com/" + userID + "/picture?width=" + profilePictureSize;
+			return graphHost + "/" + userID + "/picture?width=" + profilePictureSize;
 		}
 
 		/// <summary>
