@@ -22,10 +22,10 @@ namespace CytaVan.Core.Amazon.GameOn
 
         string gamePubKey = "YOUR_GAMEON_PUBLIC_API_KEY";
         /// <summary>
-        /// Base URL of the service, scheme included. It points at loopback until the player or a test
-        /// sets it to the GameOn stand-in's address.
+        /// Base URL of the service, scheme included; the player and the tests set the GameOn
+        /// stand-in's address.
         /// </summary>
-        public static string host = "http://127.0.0.1/v1";
+        public static string host = "https://api.amazongameon.com/v1";
 
         string playerToken = string.Empty;
         string playerTokenKey = "GameOn::PlayerToken";
