@@ -581,7 +581,7 @@ namespace PlayFab.StandIn
             a.Currencies[currency] = balance + amount;
         }
 
-        private static void AddCurrencies(Account a, Dictionary<string, uint> amounts)
+        internal static void AddCurrencies(Account a, Dictionary<string, uint> amounts)
         {
             foreach (var c in amounts ?? new Dictionary<string, uint>()) AddCurrency(a, c.Key, (int)c.Value);
         }

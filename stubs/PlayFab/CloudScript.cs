@@ -418,7 +418,7 @@ namespace PlayFab.StandIn
 
         /// <summary>Claims the awarded tournament prizes at the tournament service with the
         /// player's session; each claimed prize names the game's prize container, whose items the
-        /// player gets, or 1500 gold for each one already held.</summary>
+        /// player gets, or 1500 gold for each one already held, and its currencies.</summary>
         private static object ClaimPrizes(Account a, JObject p)
         {
             var ids = (p["prizesList"] as JArray ?? new JArray()).Select(x => (string)x).ToArray();
@@ -432,6 +432,7 @@ namespace PlayFab.StandIn
                     if (a.Inventory.Exists(i => i.ItemId == item)) Backend.AddCurrency(a, "GD", 1500);
                     else Backend.Grant(a, item, 1, false);
                 }
+                if (box != null && box.Container != null) Backend.AddCurrencies(a, box.Container.VirtualCurrencyContents);
             }
             return reply;
         }

@@ -469,11 +469,13 @@ namespace EvmeTra.Tests
                 Assert.Contains("ClaimButton BtnClaim [button]", screen);
                 Assert.Equal("", (string)Saved("Tournament")["lastTournament"]);
                 Assert.Equal(0, Backend.Current.Statistics["TNM_BestScore"]);
+                int gold = Backend.Current.Currencies["GD"];
                 g.Do("click BtnClaim");
                 g.Do("wait 2");
                 Assert.True(Shown<CytaVan.UI.Menu.Shop.PopupYourRewardView>());
                 Assert.Contains("Reward(Clone)", g.Screen());
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "skin_weapon_38_chrome");
+                Assert.Equal(gold + 50, Backend.Current.Currencies["GD"]);
             }
         }
 
