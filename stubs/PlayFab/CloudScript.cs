@@ -2,7 +2,8 @@
 // client calls answers in the shape the client parses, and does on the back-end's state what its
 // name says (grants items or currency, writes player data, statistics, friends, invitations).
 // Prices, rewards and the app version come from the title data and the catalog's custom data; a
-// shop item, crate or pack taken with gold or credits is charged its catalog price.
+// shop item, crate or pack taken with gold or credits is charged its catalog price (a blueprint
+// the price of the catalog's "blueprints" entry, which the black market shows for it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,7 +56,7 @@ namespace PlayFab.StandIn
             ["getTournamentSkin"] = TournamentSkin,
             ["makeHTTPClaimPrizes"] = ClaimPrizes,
             // items
-            ["addItem"] = (a, p) => { Charge(a, (string)p["itemId"]); GrantKind(a, (string)p["container"], (string)p["itemId"], Int(p, "getCount"), Int(p, "gunId", -1)); return true; },
+            ["addItem"] = (a, p) => { Charge(a, (string)p["container"] == "Blueprint" ? "blueprints" : (string)p["itemId"]); GrantKind(a, (string)p["container"], (string)p["itemId"], Int(p, "getCount"), Int(p, "gunId", -1)); return true; },
             ["addCrateItems"] = (a, p) => { Charge(a, (string)p["crateId"]); GrantList(a, p); return true; },
             ["addLeagueCrateItems"] = (a, p) => { GrantList(a, p); return true; },
             ["addFreeCrateItems"] = (a, p) => { GrantList(a, p); Backend.Grant(a, (string)p["crateId"], 1, false); return true; },
@@ -417,7 +418,7 @@ namespace PlayFab.StandIn
 
         /// <summary>Claims the awarded tournament prizes at the tournament service with the
         /// player's session; each claimed prize names the game's prize container, whose items the
-        /// player gets, or 1500 gold for each one already held.</summary>
+        /// player gets, or 1500 gold for each one already held, and its currencies.</summary>
         private static object ClaimPrizes(Account a, JObject p)
         {
             var ids = (p["prizesList"] as JArray ?? new JArray()).Select(x => (string)x).ToArray();
@@ -431,6 +432,7 @@ namespace PlayFab.StandIn
                     if (a.Inventory.Exists(i => i.ItemId == item)) Backend.AddCurrency(a, "GD", 1500);
                     else Backend.Grant(a, item, 1, false);
                 }
+                if (box != null && box.Container != null) Backend.AddCurrencies(a, box.Container.VirtualCurrencyContents);
             }
             return reply;
         }
