@@ -20,13 +20,17 @@ using UnityEngine.UI;
 namespace PlayerHost
 {
     /// <summary>
-    /// The battle map (scene 3) and the battle objects it shares with the tutorial: the manager
-    /// object that the room scripts find on one another (game manager, round clock, room menu,
-    /// property reset, crosshair), the scene's render settings and the spawn points.
+    /// The battle maps (scenes 3 to 6, built alike) and the battle objects they share with the
+    /// tutorial: the manager object that the room scripts find on one another (game manager, round
+    /// clock, room menu, property reset, crosshair), the scene's render settings and the spawn points.
     /// </summary>
     public static class BattleScene
     {
-        /// <summary>The map that MainSceneConnection's scene list names.</summary>
+        /// <summary>The maps of MainSceneConnection's scene list, by number from 1 (the survival
+        /// board asks for the fourth), each the scene "Battle_" and its name.</summary>
+        public static readonly string[] Maps = { "Town", "Port", "Farm", "Woods" };
+
+        /// <summary>The first map.</summary>
         public const string Map = "Battle_Town";
 
         public static void Build()

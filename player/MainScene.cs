@@ -42,7 +42,8 @@ namespace PlayerHost
             // The orchestrator comes after the popups, so that its links find them.
             root.AddComponent<GameOnManager>();
             var connection = root.AddComponent<MainSceneConnection>();
-            connection.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = "Town", m_SceneName = BattleScene.Map });
+            foreach (var map in BattleScene.Maps)
+                connection.m_scenes.Add(new MainSceneConnection.AllScenes { m_name = map, m_SceneName = "Battle_" + map });
             connection.RoomTime = new[] { 300 };
             var hud = Inspector.Child(root, "MenuHUD", false, typeof(MenuHUDController));
             connection._menuHUDController = hud.GetComponent<MenuHUDController>();

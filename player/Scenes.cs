@@ -20,7 +20,8 @@ namespace PlayerHost
             Engine.RegisterScene(Splash, 0, SplashScene.Build);
             Engine.RegisterScene(Tutorial, 1, TutorialScene.Build);
             Engine.RegisterScene(Main, 2, MainScene.Build);
-            Engine.RegisterScene(BattleScene.Map, 3, () => { BattleScene.Build(); MultiplayerScreens.Voice(); });
+            for (int i = 0; i < BattleScene.Maps.Length; i++)
+                Engine.RegisterScene("Battle_" + BattleScene.Maps[i], 3 + i, () => { BattleScene.Build(); MultiplayerScreens.Voice(); });
         }
     }
 }

@@ -26,6 +26,24 @@ namespace EvmeTra.Tests
             return game;
         }
 
+        /// <summary>A trained player opens the survival board and taps its battle button, then the
+        /// squad lobby's start; the survival map (the fourth) loads.</summary>
+        internal static Game Survival()
+        {
+            Random.InitState(3);
+            var game = Menu("{\"TrainingCompleted\":true}");
+            game.Do("click BtnDeaditesMode");
+            game.Do("wait 5");
+            game.Do("click BtnDeaditeBattle");
+            game.Do("wait 3");
+            game.Do("click MatchLobby/BtnStart");
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Battle_" + BattleScene.Maps[3], 30));
+            // The squad's match starts when its loading countdown ends.
+            Assert.True(Engine.RunUntil(() => GameObject.Find("GameManager/LoadingMatch") == null, 30));
+            game.Do("wait 2");
+            return game;
+        }
+
         /// <summary>Starts signed in (privacy read, a named account with the saved progress, auto
         /// attack switched off: the gun fires on its button) and waits until the main menu shows.</summary>
         internal static Game Menu(string progress = null)
@@ -315,7 +333,7 @@ namespace EvmeTra.Tests
         [Fact]
         public void SurvivalModeSendsDeaditesInWavesAndTheNextWaveWhenOneFalls()
         {
-            using (var game = Battle(GameMode.ED))
+            using (var game = Survival())
             {
                 Deploy(game);
                 game.Do("wait 6");

@@ -144,7 +144,7 @@ namespace EvmeTra.Tests
                 Assert.Equal(1, Player.CurrentLoadout);
                 Tap(g, "BtnBattle");
                 Assert.True(PhotonNetwork.inRoom);
-                Assert.Equal("Battle_Town", PhotonNetwork.room.CustomProperties["LevelName"]);
+                Assert.StartsWith("Battle_", (string)PhotonNetwork.room.CustomProperties["LevelName"]);
                 Assert.Contains("LoadingMatch", g.Screen());
                 Assert.Contains(Backend.Calls, c => c.ToString() == "ExecuteCloudScript/setPlayerLastRoomName");
             }

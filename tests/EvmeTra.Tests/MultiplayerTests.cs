@@ -75,13 +75,14 @@ namespace EvmeTra.Tests
                 OthersRoom("LovattoRoom 1_10", 7);
                 g.Do("click BtnBattleNow");
                 g.Do("wait 6");
-                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                // A quick match is on any of the maps, its number in the room's name.
+                Assert.StartsWith("Battle_", SceneManager.GetActiveScene().name);
                 var room = PhotonNetwork.room;
-                Assert.StartsWith("LovattoRoom 1_", room.Name);
+                Assert.Matches("^LovattoRoom [1-4]_", room.Name);
                 Assert.NotEqual("LovattoRoom 1_10", room.Name);
                 Assert.True(PhotonNetwork.isMasterClient);
                 Assert.Equal("TDM", room.CustomProperties["GameMode"]);
-                Assert.Equal("Battle_Town", room.CustomProperties["LevelName"]);
+                Assert.Equal(SceneManager.GetActiveScene().name, room.CustomProperties["LevelName"]);
                 Assert.Equal(7, room.CustomProperties["MasterLevel"]);
                 Assert.Equal(true, room.CustomProperties["RoomClosed"]);
                 Assert.Equal(room.Name, Backend.Current.LastRoom);
@@ -275,7 +276,7 @@ namespace EvmeTra.Tests
             {
                 g.Do("click BtnBattleNow");
                 g.Do("wait 8");
-                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.StartsWith("Battle_", SceneManager.GetActiveScene().name);
                 PhotonStandIn.FailConnection(DisconnectCause.InternetConnectionFailure);
                 g.Do("wait 1");
                 Assert.True(MainSceneConnection.IsDisconnected);
@@ -314,7 +315,7 @@ namespace EvmeTra.Tests
                 Assert.Equal("Raven", Label("MatchLobby/Squad/Socket1/nickNameText"));
                 g.Do("click MatchLobby/BtnStart");
                 g.Do("wait 6");
-                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.StartsWith("Battle_", SceneManager.GetActiveScene().name);
                 Assert.Equal(false, PhotonNetwork.room.CustomProperties["RoomClosed"]);
                 Assert.Equal(true, guest.CustomProperties["JoinedFromLobby"]);
             }
@@ -349,7 +350,7 @@ namespace EvmeTra.Tests
                 Assert.True(PhotonNetwork.room.CustomProperties["MatchLobby"] is bool b && b);
                 g.Do("click StartButton");
                 g.Do("wait 6");
-                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.StartsWith("Battle_", SceneManager.GetActiveScene().name);
             }
         }
 
@@ -399,7 +400,7 @@ namespace EvmeTra.Tests
             {
                 g.Do("click TournamentGO/BtnBattleNow");
                 g.Do("wait 8");
-                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.StartsWith("Battle_", SceneManager.GetActiveScene().name);
                 Assert.Equal(true, PhotonNetwork.room.CustomProperties["Tournament"]);
                 g.Do("wait 95");
                 Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
@@ -407,7 +408,7 @@ namespace EvmeTra.Tests
                 Assert.True(Shown<PopupPlayersNotFoundView>());
                 g.Do("click PopupPlayersNotFoundView/BtnBattleNow");
                 g.Do("wait 8");
-                Assert.Equal("Battle_Town", SceneManager.GetActiveScene().name);
+                Assert.StartsWith("Battle_", SceneManager.GetActiveScene().name);
                 Assert.Empty(Engine.Exceptions);
             }
         }

@@ -185,7 +185,7 @@ namespace EvmeTra.Tests
                 Assert.True(Shown<EvmeTra.UI.Popups.PopupTournamentControlsView>());
                 g.Do("click GotIt");
                 Assert.Equal(0, PlayerPrefs.GetInt("showTournamentControlsInfo", 1));
-                Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Battle_Town", 30));
+                Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.StartsWith("Battle_"), 30));
                 Assert.Equal("match-tournament-1", GameOnManager.currentMatchId);
                 Assert.Equal("FFA", (string)PhotonNetwork.room.CustomProperties["GameMode"]);
                 Assert.True((bool)PhotonNetwork.room.CustomProperties["Tournament"]);
