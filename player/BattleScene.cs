@@ -70,6 +70,7 @@ namespace PlayerHost
             var music = new GameObject("Music", typeof(AudioSource), typeof(MusicController)).GetComponent<AudioSource>();
             music.clip = Resources.Load<AudioClip>("Sounds/Music/battle");
             music.loop = true;
+            Inspector.Set(music.GetComponent<MusicController>(), "audioSource", music);
             Inspector.Set(music.GetComponent<MusicController>(), "GameMode_ED", Resources.Load<AudioClip>("Sounds/Music/survival"));
             var ambience = new GameObject("Ambience", typeof(AmbienceController)).GetComponent<AmbienceController>();
             ambience._ambienceDistance = new AmbienceController.AmbienceDistance { weitTime = 4f, audioSource = Part<AudioSource>(ambience, "Speaker"), ambienceDistanceRoot = ambience.transform.Find("Speaker") };

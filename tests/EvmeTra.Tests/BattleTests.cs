@@ -339,6 +339,7 @@ namespace EvmeTra.Tests
                 game.Do("wait 6");
                 Assert.Contains("title \"Wave 1\"", game.Screen());
                 Assert.NotNull(GameObject.Find("SurvivalBarricade"));
+                Assert.Equal("survival", GameObject.Find("Music").GetComponent<AudioSource>().clip.name);
                 Assert.Equal(5, Object.FindObjectsOfType<bl_AISync>().Count(b => b.Team == Team.Deadites));
                 // A player without a win is spared for a minute, so the deadites roam the map.
                 BotsHoldStill();
