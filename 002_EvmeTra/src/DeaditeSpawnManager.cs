@@ -181,8 +181,6 @@ public class DeaditeSpawnManager : bl_PhotonHelper
 
         // Отправляет информацию об количестве Дедитов, что есть на сервере
         photonView.RPC("SyncCountLiveDeadites", PhotonTargets.AllBuffered, liveDeaditesCount - 1);
-        // A boss's tree is kept for the next boss of its type, so it leaves the body first.
-        EvmeTra.App.TreesController.Instance.ReleaseBossBehaviorTree(deadite.DeaditeType);
         gameManager.DestroyBot(deadite.gameObject, true);
 
         // Запускает новую серию Дедитов

@@ -1,4 +1,5 @@
 using System;
+using CytaVan.Common.Utils.PlayFab;
 using EvmeTra.App;
 using EvmeTra.Game;
 using EvmeTra.Game.Player;
@@ -55,6 +56,14 @@ public class bl_PlayerDamageManager : bl_PhotonHelper
 
     void Start()
     {
+        // A deadite has the health of its level in the deadite settings; a boss, its own kind's.
+        bl_AISync deadite = GetComponent<bl_AISync>();
+        if (deadite != null && deadite.IsDeadite)
+        {
+            DeaditeSettingsData settings = PlayFabManager.Instance.PlayFabStore.DeaditeSettings;
+            DeaditeSettingsData.DeaditeBossData boss = settings.Bosses.Find(b => b.BossId == deadite.DeaditeType);
+            health = maxHealth = boss != null ? boss.Bosses[deadite.DeaditeLevel].Health : settings.Deadites[deadite.DeaditeLevel].Health;
+        }
         if (!IsLocalPlayer)
         {
             return;

@@ -178,6 +178,28 @@ namespace EvmeTra.Tests
             }
         }
 
+        /// <summary>Each boss a survival wave brings runs a tree of its own, with the health the
+        /// deadite settings give its kind; a fallen boss leaves the map and the other keeps its tree.</summary>
+        [Fact]
+        public void EachBossRunsATreeOfItsOwnWithItsSettingsHealthAndAFallenOneLeaves()
+        {
+            using (var game = BattleTests.Survival())
+            {
+                var gm = UnityEngine.Object.FindObjectOfType<bl_GameManager>();
+                var bosses = new[] { "Boss1", "Boss2" }.Select(n => gm.SpawnBot(Team.Deadites, string.Empty, n, 0, 0, 0, 0, bl_Gun.weaponType.Count, string.Empty, string.Empty, 0, DeaditeType.BossAsh).GetComponent<bl_AISync>()).ToArray();
+                game.Do("wait 3");
+                Assert.All(bosses, b => Assert.Equal(1500f, b.GetComponent<bl_PlayerDamageManager>().health));
+                Assert.All(bosses, b => Assert.Equal("BehaviorTrees/BossAsh", Tree(b).layoutPath));
+                Assert.NotSame(Tree(bosses[0]), Tree(bosses[1]));
+                var tree = Tree(bosses[1]);
+                bosses[0].GetComponent<bl_PlayerDamageManager>().GetDamage(new bl_OnDamageInfo { mDamage = 1500f, mFrom = "Tester", mWeaponID = 1 });
+                game.Do("wait 1");
+                Assert.True(bosses[0] == null, "the fallen boss leaves the map");
+                Assert.Same(tree, Tree(bosses[1]));
+                NoTaskFailed();
+            }
+        }
+
         [Fact]
         public void BotsWithoutAnEnemyWalkTheMapsPatrolPath()
         {

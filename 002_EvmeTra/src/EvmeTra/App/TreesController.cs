@@ -226,9 +226,10 @@ namespace EvmeTra.App
         }
 
         /// <summary>
-        /// Only one tree per boss type is ever created. Later requests return that same instance,
-        /// whether or not it was released. Returns null when the scene's game manager lists no
-        /// prefab for the type.
+        /// One tree per boss type is kept, and handed out again while no boss holds it (released
+        /// or disabled). A boss that finds it held, or gone with its last boss, gets a new one,
+        /// which is kept instead. Returns null when the scene's game manager lists no prefab for
+        /// the type.
         /// </summary>
         public BehaviorTree GetBossBehaviorTree(DeaditeType type)
         {
@@ -237,7 +238,7 @@ namespace EvmeTra.App
                 _behaviorBossesTrees = new Dictionary<DeaditeType, BehaviorTree>();
             }
             BehaviorTree tree = null;
-            if (_behaviorBossesTrees.TryGetValue(type, out tree))
+            if (_behaviorBossesTrees.TryGetValue(type, out tree) && tree != null && !tree.gameObject.activeSelf)
             {
                 tree.EnableBehavior();
                 tree.gameObject.SetActive(true);
@@ -247,7 +248,7 @@ namespace EvmeTra.App
             if (BehaviorTreesBossPrefabs.TryGetValue(type, out prefab))
             {
                 tree = Instantiate(prefab);
-                _behaviorBossesTrees.Add(type, tree);
+                _behaviorBossesTrees[type] = tree;
             }
             else return null;
             return tree;
