@@ -131,7 +131,7 @@ namespace PlayerHost
         /// <summary>A link the prefab leaves empty. The stand-in makes up every empty link of a
         /// prefab and of its copies, so an empty one is held by a component already destroyed,
         /// which compares equal to null as an empty link does.</summary>
-        private static T None<T>() where T : Component
+        internal static T None<T>() where T : Component
         {
             var go = new GameObject(typeof(T).Name);
             var none = go.AddComponent<T>();

@@ -10,7 +10,9 @@ using EvmeTra.UI.Game.Common.KillFeed;
 using EvmeTra.UI.Game.GamePlayHUD;
 using EvmeTra.UI.Game.Pause;
 using EvmeTra.UI.Game.PopupResults;
+using EvmeTra.UI.Menu.Leagues;
 using EvmeTra.UI.Menu.ReplayKit;
+using EvmeTra.UI.Options;
 using UnityEngine.EventSystems;
 using UnityStandardAssets.CrossPlatformInput;
 using UnityEngine;
@@ -170,6 +172,7 @@ namespace PlayerHost
             Inspector.Set(settings, "btnRecord", Part<ReplayKitInfo>(settings, "Record", typeof(Button)));
             Inspector.Set(settings, "btnBroadcast", Part<ReplayKitInfo>(settings, "Broadcast", typeof(Button)));
             Inspector.Set(pause, "_inGameSettingsController", settings.GetComponent<SettingsController>());
+            Controls(settings);
             Results(canvas);
             var spectator = Part<SpectatorView>(canvas, "Spectator", typeof(SpectatorController));
             spectator.Panels = Part<RectTransform>(spectator, "Panels");
@@ -249,6 +252,23 @@ namespace PlayerHost
             Inspector.Set(manager.GetComponent<bl_RoomMenu>(), "_playerControls", controls.gameObject);
             Inspector.Set(manager.GetComponent<bl_RoomMenu>(), "_gamePlayHud", hud.GetComponent<GamePlayHUDController>());
             Inspector.Set(manager.GetComponent<bl_Crosshair>(), "_crossRoot", hud.GetComponentInChildren<CrossHairController>());
+        }
+
+        /// <summary>The in-match settings' controls page (the options' one): the sensitivity
+        /// sliders and the on/off rows, whose auto-aim and auto-attack arrows switch them through
+        /// the settings. It has no options page to hide, and the settings' back closes it.</summary>
+        private static void Controls(SettingsView settings)
+        {
+            var controls = Part<OptionsControlsView>(settings, "OptionsControls", typeof(OptionsControlsController));
+            Inspector.Set(controls, "sensitiveXSlider", MenuScreens.Slider(controls.gameObject, "SensitivityX", 1f, controls.OnChangeSensitivityX));
+            Inspector.Set(controls, "sensitiveYSlider", MenuScreens.Slider(controls.gameObject, "SensitivityY", 1f, controls.OnChangeSensitivityY));
+            Inspector.Set(controls, "autoAim", MenuScreens.OnOff(controls.gameObject, "AutoAimRow", on => { if (on) settings.AutoAim_On(); else settings.AutoAim_Off(); }));
+            Inspector.Set(controls, "autoAttack", MenuScreens.OnOff(controls.gameObject, "AutoAttackRow", on => { if (on) settings.AutoAttack_On(); else settings.AutoAttack_Off(); }));
+            Inspector.Set(controls, "invAxisY", MenuScreens.OnOff(controls.gameObject, "InvAxisYRow", controls.OnInvAxisYSwitch));
+            Inspector.Set(controls, "gamepadBtnPreview", Part<Button>(controls, "BtnGamepadPreview"));
+            Inspector.Set(controls, "optionsMainController", BattleAI.None<OptionsMainController>());
+            Hidden(controls, "BtnBack");
+            Inspector.Set(settings, "optionsControlsController", controls.GetComponent<OptionsControlsController>());
         }
 
         /// <summary>The results: the live scoreboard, and the end-of-match pages (scoreboard,

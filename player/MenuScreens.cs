@@ -187,7 +187,7 @@ namespace PlayerHost
 
         /// <summary>An on/off row: the arrow that switches on shows while off, the one that
         /// switches off while on, and the label says which.</summary>
-        private static OnOff OnOff(GameObject page, string name, Action<bool> change)
+        internal static OnOff OnOff(GameObject page, string name, Action<bool> change)
         {
             var row = Inspector.Child(page, name, true);
             return new OnOff
@@ -198,7 +198,7 @@ namespace PlayerHost
             };
         }
 
-        private static Slider Slider(GameObject page, string name, float min, UnityAction changed)
+        internal static Slider Slider(GameObject page, string name, float min, UnityAction changed)
         {
             var slider = Inspector.Child(page, name, true, typeof(Slider)).GetComponent<Slider>();
             slider.minValue = min;

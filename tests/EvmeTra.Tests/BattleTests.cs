@@ -331,6 +331,26 @@ namespace EvmeTra.Tests
         }
     
         [Fact]
+        public void PauseSettingsSwitchAutoAttackAndAutoAimInTheMatch()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                game.Do("key Escape");
+                game.Do("wait 0.5");
+                game.Do("click BtnSettings");
+                game.Do("click AutoAttackRow/On");
+                game.Do("click AutoAimRow/Off");
+                Assert.Equal(1, PlayerPrefs.GetInt("autoAttack"));
+                Assert.Equal(0, PlayerPrefs.GetInt("autoAim"));
+                game.Do("click BackBtn");
+                game.Do("click Resume");
+                // With auto attack on, the gun fires by itself: its button goes.
+                Assert.DoesNotContain("btnFire", game.Screen());
+            }
+        }
+
+        [Fact]
         public void SurvivalModeSendsDeaditesInWavesAndTheNextWaveWhenOneFalls()
         {
             using (var game = Survival())
