@@ -290,6 +290,12 @@ namespace PlayerHost
             experience.LeagueName = Label(experience, "League", string.Empty);
             experience.LeaguePosRatingText = Part<Text>(Part<Transform>(experience, "RatingUp"), "Value");
             experience.LeagueNegRatingText = Part<Text>(Part<Transform>(experience, "RatingDown"), "Value");
+            // The new level and league panels redraw the page when their clip has played.
+            experience.NewLevelAnimator = Part<LeagueInfoUpdater>(experience, "NewLevel");
+            experience.NewLevelAnimator.GetComponent<Animator>().AddClipEvent("Upgrade", "OnUpdate");
+            experience.NewLeagueAnimator = Part<LeagueInfoUpdater>(experience, "NewLeague");
+            experience.NewLeagueAnimator.GetComponent<Animator>().AddClipEvent("Upgrade", "OnUpdate");
+            experience.NewLeagueAnimator.GetComponent<Animator>().AddClipEvent("Downgrade", "OnUpdate");
             match.RewardsAnimator = Page<MatchResultsRewardsView, MatchResultsRewardsController>(match, "Rewards");
             var rewards = match.RewardsAnimator.GetComponent<MatchResultsRewardsView>();
             rewards.AdButtonHint = Label(rewards, "AdHint", "Watch an ad: {0} more");

@@ -386,7 +386,7 @@ namespace EvmeTra.Tests
         [Fact]
         public void ResultsPagesShowTheOutcomeTheScoreboardAndTheExperience()
         {
-            using (var game = WonMatch())
+            using (var game = WonMatch("{\"CurrentLevel\":1,\"Experience\":250}"))
             {
                 Assert.Contains("Title \"Victory\"", game.Screen());
                 Assert.Equal(8, Object.FindObjectsOfType<EvmeTra.UI.Game.PopupResults.PopupResultsItemView>().Count(r => r.name == "Row(Clone)"));
@@ -402,6 +402,10 @@ namespace EvmeTra.Tests
                 game.Do("wait 1");
                 Assert.NotNull(GameObject.Find("GameUI/Results/MatchResults/Experience"));
                 Assert.Null(GameObject.Find("GameUI/Results/MatchResults/Scoreboard"));
+                // The 200 points won lift the player to level 2: the new level's panel plays,
+                // then the page shows the new level.
+                game.Do("wait 4");
+                Assert.Equal("02", Text("Results/MatchResults/Experience/CurLevelText"));
             }
         }
 
