@@ -1,3 +1,4 @@
+using EvmeTra.Game.Player;
 using EvmeTra.UI.Camera;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -44,7 +45,28 @@ namespace PlayerHost
             tutor.Part0_Source = new CutScene_Tutor.part0_Source { MoveTarget_01 = Point(tutor, "MoveTarget_01", new Vector3(0f, 0f, 8f)), CurTopHint = "Look around with the right pad" };
             tutor.Part1_Source = new CutScene_Tutor.part1_Source { CurTopHint = "Walk to the marker" };
             tutor.Part2_Source = new CutScene_Tutor.part2_Source { CurTopHint = "Shoot both targets", target1 = Target("Target1", 14f), target2 = Target("Target2", 18f) };
-            tutor.Part3_Source = new CutScene_Tutor.part3_Source();
+            // The tutor bots stand beside the spawn point, one on each of their points; they
+            // neither trace nor fire.
+            var botSpawn = new GameObject("BotSpawn");
+            var points = new[] { Point(tutor, "BotSpawnPoint0", new Vector3(-6f, 0f, 2f)), Point(tutor, "BotSpawnPoint1", new Vector3(6f, 0f, 2f)) };
+            var bots = System.Array.ConvertAll(points, p => TutorBot(botSpawn.transform, p));
+            tutor.Part3_Source = new CutScene_Tutor.part3_Source { Bot = bots[0].gameObject, BotSpawnPoints = points, BotSpawn = botSpawn, BotAnimator = bots[0].GetComponent<bl_PlayerAnimator>() };
+        }
+
+        /// <summary>A tutor bot at its point, facing the way the player does: a character with its
+        /// sync, health and animator.</summary>
+        private static bl_AITutor TutorBot(Transform parent, Transform point)
+        {
+            var bot = new GameObject("TutorBot", typeof(PhotonView), typeof(CapsuleCollider), typeof(bl_AISync), typeof(bl_AITutor),
+                typeof(bl_PlayerDamageManager), typeof(bl_PlayerAnimator), typeof(Customization));
+            bot.transform.SetParent(parent, false);
+            bot.transform.position = point.position;
+            bot.GetComponent<CapsuleCollider>().center = Vector3.up;
+            var sync = bot.GetComponent<bl_AISync>();
+            sync.m_PlayerAnimation = bot.GetComponent<bl_PlayerAnimator>();
+            sync.customization = bot.GetComponent<Customization>();
+            Inspector.Set(sync.customization, "networkModelContainer", bot.transform);
+            return bot.GetComponent<bl_AITutor>();
         }
 
         /// <summary>A target on a stand, in line with the move target: it breaks when shot.</summary>

@@ -31,6 +31,8 @@ namespace EvmeTra.Tests
                 game.Do("wait 3");
                 Assert.Null(GameObject.Find("Target1"));
                 Assert.Null(GameObject.Find("Target2"));
+                // The tutor bots stand by, spared by the player's fire.
+                Assert.Equal(2, Object.FindObjectsOfType<bl_AITutor>().Count(b => b.GetComponent<bl_PlayerDamageManager>().health == 100f));
                 game.Do("wait 8");
                 Assert.Equal(Scenes.Main, SceneManager.GetActiveScene().name);
                 Assert.Equal(1, PlayerPrefs.GetInt("TutorialComplete", 0));
