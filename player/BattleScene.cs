@@ -48,6 +48,9 @@ namespace PlayerHost
             SpawnPoint(Team.Deadites, new Vector3(0f, 0f, 15f), Vector3.back);
             new GameObject("MiniMapScene", typeof(MiniMapScene)).GetComponent<MiniMapScene>().MiniMapPrefab = Resources.Load<GameObject>(BattlePrefabs.MiniMap);
             Environment(UnityEngine.Object.FindObjectOfType<SceneController>());
+            // The free debug cameras, switched off until a developer switches one on.
+            foreach (var debug in new[] { typeof(FreeTestCameraController), typeof(bl_SpectatorCamera) })
+                new GameObject(debug.Name, typeof(Camera), debug).SetActive(false);
         }
 
         /// <summary>The map's surroundings: a house (battle maps cast no shadows on it) and a
@@ -196,6 +199,8 @@ namespace PlayerHost
             Part<ArmorController>(hud, "Armor");
             Part<AmmoController>(hud, "Ammo");
             Part<Text>(hud, "RoundTime", typeof(CountdownUpdater));
+            var ping = Part<PingView>(hud, "Ping");
+            Inspector.Set(ping, "PingImages", new System.Collections.Generic.List<Image> { Part<Image>(ping, "Icon") });
             Press(hud, "ScoreBoard", "ScoreBoard");
             Press(hud, "Pause", "Pause");
             var combos = Part<CombosView>(hud, "Combos", typeof(CombosController));

@@ -3,6 +3,7 @@ using CytaVan.Core;
 using System.Linq;
 using System.Reflection;
 using EvmeTra.UI.Game.SplashScreen;
+using EvmeTra.Utils;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -10,14 +11,14 @@ using UnityEngine.UI;
 namespace PlayerHost
 {
     /// <summary>Scene 0: the persistent-object bootstrap, which on the run's first load wakes
-    /// the native SDK objects (asleep under it) and keeps the anti-cheat listener with its
-    /// detectors.</summary>
+    /// the native SDK objects and the internet check (asleep under it) and keeps the anti-cheat
+    /// listener with its detectors.</summary>
     public static class SplashScene
     {
         public static void Build()
         {
             var bootstrap = Engine.Spawn<DontDestroyController>();
-            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects", new[] { typeof(CytaVanSDK), typeof(PushService), typeof(RichMediaService) }
+            Inspector.Set(bootstrap, "dontDestroyOnLoadObjects", new[] { typeof(CytaVanSDK), typeof(PushService), typeof(RichMediaService), typeof(CheckInternetService) }
                 .Select(t => Inspector.Child(bootstrap.gameObject, t.Name, false, t)).ToArray());
             var listener = Engine.Spawn<AntiCheatDetectorListener>();
             AntiCheat(listener);

@@ -345,7 +345,8 @@ namespace EvmeTra.Tests
         [Fact]
         public void TheConsoleTakesTheLinesThePlayerDoesNotKnowAndListsItsCommands()
         {
-            using (var game = Start())
+            // A later launch: the first launch's event is not sent again.
+            using (var game = Start("Event First Launch"))
             {
                 Type(game, "help", "showInternetStatus", "no_such_command");
                 var log = game.Output.ToString();
@@ -358,12 +359,9 @@ namespace EvmeTra.Tests
         [Fact]
         public void ThePingViewShowsThePingCounterInItsColour()
         {
-            using (var game = Start())
+            using (var game = BattleTests.Battle(GameMode.TDM))
             {
-                ConnectPhoton();
-                var view = Engine.Spawn<PingView>();
-                game.Do("step 5");
-                var text = view.GetComponentsInChildren<Text>(true).Single();
+                var text = GameObject.Find("GameUI/HUD/Ping/PingText").GetComponent<Text>();
                 Assert.Equal(PhotonNetwork.GetPing() + " MS", text.text);
                 Assert.Equal(Color.green, text.color);
             }
@@ -394,11 +392,15 @@ namespace EvmeTra.Tests
         [Fact]
         public void DebugCamerasFlyWithTheKeysAndTheMoveAxesAndTakeOverTheMainCamera()
         {
-            using (var game = Start())
+            using (var game = BattleTests.Battle(GameMode.TDM))
             {
                 var main = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.GetComponent<Camera>();
-                var spectator = new GameObject("Spectator", typeof(Camera), typeof(bl_SpectatorCamera));
-                var free = new GameObject("FreeCamera", typeof(Camera), typeof(FreeTestCameraController));
+                // The map holds them switched off; a developer switches them on.
+                var spectator = Engine.FindAll<bl_SpectatorCamera>().Single().gameObject;
+                var free = Engine.FindAll<FreeTestCameraController>().Single().gameObject;
+                Assert.False(spectator.activeSelf || free.activeSelf);
+                spectator.SetActive(true);
+                free.SetActive(true);
                 game.Do("key W");
                 game.Do("key E");
                 Assert.True(Vector3.Distance(new Vector3(0f, 0.4f, 0.4f), spectator.transform.position) < 1e-4f);
