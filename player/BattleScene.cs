@@ -10,7 +10,9 @@ using EvmeTra.UI.Game.Common.KillFeed;
 using EvmeTra.UI.Game.GamePlayHUD;
 using EvmeTra.UI.Game.Pause;
 using EvmeTra.UI.Game.PopupResults;
+using EvmeTra.UI.Menu.Leagues;
 using EvmeTra.UI.Menu.ReplayKit;
+using EvmeTra.UI.Options;
 using UnityEngine.EventSystems;
 using UnityStandardAssets.CrossPlatformInput;
 using UnityEngine;
@@ -20,13 +22,17 @@ using UnityEngine.UI;
 namespace PlayerHost
 {
     /// <summary>
-    /// The battle map (scene 3) and the battle objects it shares with the tutorial: the manager
-    /// object that the room scripts find on one another (game manager, round clock, room menu,
-    /// property reset, crosshair), the scene's render settings and the spawn points.
+    /// The battle maps (scenes 3 to 6, built alike) and the battle objects they share with the
+    /// tutorial: the manager object that the room scripts find on one another (game manager, round
+    /// clock, room menu, property reset, crosshair), the scene's render settings and the spawn points.
     /// </summary>
     public static class BattleScene
     {
-        /// <summary>The map that MainSceneConnection's scene list names.</summary>
+        /// <summary>The maps of MainSceneConnection's scene list, by number from 1 (the survival
+        /// board asks for the fourth), each the scene "Battle_" and its name.</summary>
+        public static readonly string[] Maps = { "Town", "Port", "Farm", "Woods" };
+
+        /// <summary>The first map.</summary>
         public const string Map = "Battle_Town";
 
         public static void Build()
@@ -42,6 +48,9 @@ namespace PlayerHost
             SpawnPoint(Team.Deadites, new Vector3(0f, 0f, 15f), Vector3.back);
             new GameObject("MiniMapScene", typeof(MiniMapScene)).GetComponent<MiniMapScene>().MiniMapPrefab = Resources.Load<GameObject>(BattlePrefabs.MiniMap);
             Environment(UnityEngine.Object.FindObjectOfType<SceneController>());
+            // The free debug cameras, switched off until a developer switches one on.
+            foreach (var debug in new[] { typeof(FreeTestCameraController), typeof(bl_SpectatorCamera) })
+                new GameObject(debug.Name, typeof(Camera), debug).SetActive(false);
         }
 
         /// <summary>The map's surroundings: a house (battle maps cast no shadows on it) and a
@@ -66,6 +75,7 @@ namespace PlayerHost
             var music = new GameObject("Music", typeof(AudioSource), typeof(MusicController)).GetComponent<AudioSource>();
             music.clip = Resources.Load<AudioClip>("Sounds/Music/battle");
             music.loop = true;
+            Inspector.Set(music.GetComponent<MusicController>(), "audioSource", music);
             Inspector.Set(music.GetComponent<MusicController>(), "GameMode_ED", Resources.Load<AudioClip>("Sounds/Music/survival"));
             var ambience = new GameObject("Ambience", typeof(AmbienceController)).GetComponent<AmbienceController>();
             ambience._ambienceDistance = new AmbienceController.AmbienceDistance { weitTime = 4f, audioSource = Part<AudioSource>(ambience, "Speaker"), ambienceDistanceRoot = ambience.transform.Find("Speaker") };
@@ -165,6 +175,7 @@ namespace PlayerHost
             Inspector.Set(settings, "btnRecord", Part<ReplayKitInfo>(settings, "Record", typeof(Button)));
             Inspector.Set(settings, "btnBroadcast", Part<ReplayKitInfo>(settings, "Broadcast", typeof(Button)));
             Inspector.Set(pause, "_inGameSettingsController", settings.GetComponent<SettingsController>());
+            Controls(settings);
             Results(canvas);
             var spectator = Part<SpectatorView>(canvas, "Spectator", typeof(SpectatorController));
             spectator.Panels = Part<RectTransform>(spectator, "Panels");
@@ -188,6 +199,8 @@ namespace PlayerHost
             Part<ArmorController>(hud, "Armor");
             Part<AmmoController>(hud, "Ammo");
             Part<Text>(hud, "RoundTime", typeof(CountdownUpdater));
+            var ping = Part<PingView>(hud, "Ping");
+            Inspector.Set(ping, "PingImages", new System.Collections.Generic.List<Image> { Part<Image>(ping, "Icon") });
             Press(hud, "ScoreBoard", "ScoreBoard");
             Press(hud, "Pause", "Pause");
             var combos = Part<CombosView>(hud, "Combos", typeof(CombosController));
@@ -246,6 +259,23 @@ namespace PlayerHost
             Inspector.Set(manager.GetComponent<bl_Crosshair>(), "_crossRoot", hud.GetComponentInChildren<CrossHairController>());
         }
 
+        /// <summary>The in-match settings' controls page (the options' one): the sensitivity
+        /// sliders and the on/off rows, whose auto-aim and auto-attack arrows switch them through
+        /// the settings. It has no options page to hide, and the settings' back closes it.</summary>
+        private static void Controls(SettingsView settings)
+        {
+            var controls = Part<OptionsControlsView>(settings, "OptionsControls", typeof(OptionsControlsController));
+            Inspector.Set(controls, "sensitiveXSlider", MenuScreens.Slider(controls.gameObject, "SensitivityX", 1f, controls.OnChangeSensitivityX));
+            Inspector.Set(controls, "sensitiveYSlider", MenuScreens.Slider(controls.gameObject, "SensitivityY", 1f, controls.OnChangeSensitivityY));
+            Inspector.Set(controls, "autoAim", MenuScreens.OnOff(controls.gameObject, "AutoAimRow", on => { if (on) settings.AutoAim_On(); else settings.AutoAim_Off(); }));
+            Inspector.Set(controls, "autoAttack", MenuScreens.OnOff(controls.gameObject, "AutoAttackRow", on => { if (on) settings.AutoAttack_On(); else settings.AutoAttack_Off(); }));
+            Inspector.Set(controls, "invAxisY", MenuScreens.OnOff(controls.gameObject, "InvAxisYRow", controls.OnInvAxisYSwitch));
+            Inspector.Set(controls, "gamepadBtnPreview", Part<Button>(controls, "BtnGamepadPreview"));
+            Inspector.Set(controls, "optionsMainController", BattleAI.None<OptionsMainController>());
+            Hidden(controls, "BtnBack");
+            Inspector.Set(settings, "optionsControlsController", controls.GetComponent<OptionsControlsController>());
+        }
+
         /// <summary>The results: the live scoreboard, and the end-of-match pages (scoreboard,
         /// experience, rewards; tournament and survival pages) with their page dots and buttons.
         /// The end page's intro animation calls OnStartAnimationFinished when it has played.</summary>
@@ -265,6 +295,12 @@ namespace PlayerHost
             experience.LeagueName = Label(experience, "League", string.Empty);
             experience.LeaguePosRatingText = Part<Text>(Part<Transform>(experience, "RatingUp"), "Value");
             experience.LeagueNegRatingText = Part<Text>(Part<Transform>(experience, "RatingDown"), "Value");
+            // The new level and league panels redraw the page when their clip has played.
+            experience.NewLevelAnimator = Part<LeagueInfoUpdater>(experience, "NewLevel");
+            experience.NewLevelAnimator.GetComponent<Animator>().AddClipEvent("Upgrade", "OnUpdate");
+            experience.NewLeagueAnimator = Part<LeagueInfoUpdater>(experience, "NewLeague");
+            experience.NewLeagueAnimator.GetComponent<Animator>().AddClipEvent("Upgrade", "OnUpdate");
+            experience.NewLeagueAnimator.GetComponent<Animator>().AddClipEvent("Downgrade", "OnUpdate");
             match.RewardsAnimator = Page<MatchResultsRewardsView, MatchResultsRewardsController>(match, "Rewards");
             var rewards = match.RewardsAnimator.GetComponent<MatchResultsRewardsView>();
             rewards.AdButtonHint = Label(rewards, "AdHint", "Watch an ad: {0} more");

@@ -26,6 +26,24 @@ namespace EvmeTra.Tests
             return game;
         }
 
+        /// <summary>A trained player opens the survival board and taps its battle button, then the
+        /// squad lobby's start; the survival map (the fourth) loads.</summary>
+        internal static Game Survival()
+        {
+            Random.InitState(3);
+            var game = Menu("{\"TrainingCompleted\":true}");
+            game.Do("click BtnDeaditesMode");
+            game.Do("wait 5");
+            game.Do("click BtnDeaditeBattle");
+            game.Do("wait 3");
+            game.Do("click MatchLobby/BtnStart");
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Battle_" + BattleScene.Maps[3], 30));
+            // The squad's match starts when its loading countdown ends.
+            Assert.True(Engine.RunUntil(() => GameObject.Find("GameManager/LoadingMatch") == null, 30));
+            game.Do("wait 2");
+            return game;
+        }
+
         /// <summary>Starts signed in (privacy read, a named account with the saved progress, auto
         /// attack switched off: the gun fires on its button) and waits until the main menu shows.</summary>
         internal static Game Menu(string progress = null)
@@ -313,14 +331,35 @@ namespace EvmeTra.Tests
         }
     
         [Fact]
+        public void PauseSettingsSwitchAutoAttackAndAutoAimInTheMatch()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                game.Do("key Escape");
+                game.Do("wait 0.5");
+                game.Do("click BtnSettings");
+                game.Do("click AutoAttackRow/On");
+                game.Do("click AutoAimRow/Off");
+                Assert.Equal(1, PlayerPrefs.GetInt("autoAttack"));
+                Assert.Equal(0, PlayerPrefs.GetInt("autoAim"));
+                game.Do("click BackBtn");
+                game.Do("click Resume");
+                // With auto attack on, the gun fires by itself: its button goes.
+                Assert.DoesNotContain("btnFire", game.Screen());
+            }
+        }
+
+        [Fact]
         public void SurvivalModeSendsDeaditesInWavesAndTheNextWaveWhenOneFalls()
         {
-            using (var game = Battle(GameMode.ED))
+            using (var game = Survival())
             {
                 Deploy(game);
                 game.Do("wait 6");
                 Assert.Contains("title \"Wave 1\"", game.Screen());
                 Assert.NotNull(GameObject.Find("SurvivalBarricade"));
+                Assert.Equal("survival", GameObject.Find("Music").GetComponent<AudioSource>().clip.name);
                 Assert.Equal(5, Object.FindObjectsOfType<bl_AISync>().Count(b => b.Team == Team.Deadites));
                 // A player without a win is spared for a minute, so the deadites roam the map.
                 BotsHoldStill();
@@ -347,7 +386,7 @@ namespace EvmeTra.Tests
         [Fact]
         public void ResultsPagesShowTheOutcomeTheScoreboardAndTheExperience()
         {
-            using (var game = WonMatch())
+            using (var game = WonMatch("{\"CurrentLevel\":1,\"Experience\":250}"))
             {
                 Assert.Contains("Title \"Victory\"", game.Screen());
                 Assert.Equal(8, Object.FindObjectsOfType<EvmeTra.UI.Game.PopupResults.PopupResultsItemView>().Count(r => r.name == "Row(Clone)"));
@@ -363,6 +402,10 @@ namespace EvmeTra.Tests
                 game.Do("wait 1");
                 Assert.NotNull(GameObject.Find("GameUI/Results/MatchResults/Experience"));
                 Assert.Null(GameObject.Find("GameUI/Results/MatchResults/Scoreboard"));
+                // The 200 points won lift the player to level 2: the new level's panel plays,
+                // then the page shows the new level.
+                game.Do("wait 4");
+                Assert.Equal("02", Text("Results/MatchResults/Experience/CurLevelText"));
             }
         }
 
