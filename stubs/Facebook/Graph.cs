@@ -3,7 +3,6 @@
 // that answers every request with a blank placeholder picture (a white PNG of 128 x 128). The
 // player and the tests start it and set FacebookController.graphHost to its address, so no run
 // leaves this machine.
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -26,6 +25,10 @@ namespace Facebook.StandIn
                 if (_baseAddress == null)
                 {
                     var picture = new Texture2D(128, 128).EncodeToPNG();
+                    var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: image/png\r\nContent-Length: " + picture.Length + "\r\nConnection: close\r\n\r\n");
+                    var answer = new byte[head.Length + picture.Length];
+                    head.CopyTo(answer, 0);
+                    picture.CopyTo(answer, head.Length);
                     var listener = new TcpListener(IPAddress.Loopback, Port);
                     try { listener.Start(); }
                     catch (SocketException)
@@ -34,33 +37,9 @@ namespace Facebook.StandIn
                         listener.Start();
                     }
                     _baseAddress = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-                    new Thread(() => Serve(listener, picture)) { IsBackground = true, Name = "Facebook Graph stand-in" }.Start();
+                    new Thread(() => Internet.StandIn.Sites.Serve(listener, answer)) { IsBackground = true, Name = "Facebook Graph stand-in" }.Start();
                 }
                 return _baseAddress;
-            }
-        }
-
-        private static void Serve(TcpListener listener, byte[] picture)
-        {
-            var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: image/png\r\nContent-Length: " + picture.Length + "\r\nConnection: close\r\n\r\n");
-            while (true)
-            {
-                try
-                {
-                    using (var client = listener.AcceptTcpClient())
-                    using (var stream = client.GetStream())
-                    {
-                        stream.ReadTimeout = 2000;
-                        var reader = new StreamReader(stream, Encoding.ASCII);
-                        while (!string.IsNullOrEmpty(reader.ReadLine())) { } // the request's head
-                        stream.Write(head, 0, head.Length);
-                        stream.Write(picture, 0, picture.Length);
-                    }
-                }
-                catch (IOException)
-                {
-                    // The client went away; the next request is served all the same.
-                }
             }
         }
     }

@@ -24,15 +24,17 @@ namespace Internet.StandIn
                     var listener = new TcpListener(IPAddress.Loopback, 0);
                     listener.Start();
                     _baseAddress = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-                    new Thread(() => Serve(listener)) { IsBackground = true, Name = "Web sites stand-in" }.Start();
+                    var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
+                    new Thread(() => Serve(listener, answer)) { IsBackground = true, Name = "Web sites stand-in" }.Start();
                 }
                 return _baseAddress;
             }
         }
 
-        private static void Serve(TcpListener listener)
+        /// <summary>Answers every request on the listener with the same response (the Facebook
+        /// Graph stand-in serves its picture through it too).</summary>
+        internal static void Serve(TcpListener listener, byte[] answer)
         {
-            var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
             while (true)
             {
                 try
