@@ -4,6 +4,7 @@
 // it plays through the OnAudioFilterRead of the scripts on its object, and the device's one
 // microphone records silence into a clip.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.Audio;
@@ -54,6 +55,8 @@ namespace UnityEngine
         private long _filtered;
         private float[] _output = new float[0];
         private const int BlockSize = 1024;
+        /// <summary>Each script class's OnAudioFilterRead (null when it has none), found once.</summary>
+        private static readonly ConcurrentDictionary<Type, MethodInfo> FilterReads = new ConcurrentDictionary<Type, MethodInfo>();
 
         public AudioClip clip { get; set; }
         public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
@@ -136,7 +139,7 @@ namespace UnityEngine
                 clip.GetData(block, (int)(_filtered % clip.samples));
                 foreach (var script in GetComponents<MonoBehaviour>())
                 {
-                    var read = script.GetType().GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(float[]), typeof(int) }, null);
+                    var read = FilterReads.GetOrAdd(script.GetType(), t => t.GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(float[]), typeof(int) }, null));
                     if (read == null || !script.isActiveAndEnabled) continue;
                     try { read.Invoke(script, new object[] { block, clip.channels }); }
                     catch (TargetInvocationException e) { Engine.ReportException(e.InnerException ?? e); }
