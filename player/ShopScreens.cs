@@ -32,6 +32,7 @@ namespace PlayerHost
             var shop = Inspector.Child(hud, "Shop", false, typeof(ShopView), typeof(ShopController));
             var market = Page<BlackMarketView, BlackMarketController>(shop, "BlackMarket", 3);
             Inspector.Set(market, "_blackMarketItemController", Card<BlackMarketItemView, BlackMarketItemController>(market, "Item", "_title"));
+            market.BtnFreeUnlock = Inspector.Child(market.gameObject, "BlackMarketAds", true);
             var currency = Page<CurrencyView, CurrencyController>(shop, "Currency", 2);
             Inspector.Set(currency, "_currencyItemControllerGold", Card<CurrencyItemView, CurrencyItemController>(currency, "GoldPack", "_bonusCount"));
             Inspector.Set(currency, "_currencyItemControllerCredits", Card<CurrencyItemView, CurrencyItemController>(currency, "CreditsPack", "_bonusCount"));

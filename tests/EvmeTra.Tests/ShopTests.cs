@@ -332,6 +332,7 @@ namespace EvmeTra.Tests
                 Assert.Contains("title \"Combat shotgun\"", Part(g, "BlackMarket"));
                 Assert.Equal(2, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/addItem"));
                 Assert.True(CytaVan.Common.Utils.PlayFab.PlayFabManager.Instance.PlayerSettings.Progress.FreeBMRefreshTime > DateTime.Now);
+                Assert.DoesNotContain("BlackMarketAds", Part(g, "BlackMarket"));
                 g.Do("click BlackMarketRefresh");
                 g.Do("wait 2");
                 Assert.Equal(gold - 200, Gold);
