@@ -3,7 +3,8 @@
 // name says (grants items or currency, writes player data, statistics, friends, invitations).
 // Prices, rewards and the app version come from the title data and the catalog's custom data; a
 // shop item, crate or pack taken with gold or credits is charged its catalog price (a blueprint
-// the price of the catalog's "blueprints" entry, which the black market shows for it).
+// the price of the catalog's "blueprints" entry, which the black market shows for it); a pack
+// marked BuyOneTime in its custom data is given once.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,7 +61,7 @@ namespace PlayFab.StandIn
             ["addCrateItems"] = (a, p) => { Charge(a, (string)p["crateId"]); GrantList(a, p); return true; },
             ["addLeagueCrateItems"] = (a, p) => { GrantList(a, p); return true; },
             ["addFreeCrateItems"] = (a, p) => { GrantList(a, p); Backend.Grant(a, (string)p["crateId"], 1, false); return true; },
-            ["getFreePack"] = (a, p) => { Charge(a, (string)p["packId"]); OwnPack(a, (string)p["packId"]); Backend.Grant(a, (string)p["packId"], 1, true); return true; },
+            ["getFreePack"] = (a, p) => { if ((bool?)Config((string)p["packId"])?["BuyOneTime"] == true && a.Inventory.Any(i => i.ItemId == (string)p["packId"])) return false; Charge(a, (string)p["packId"]); OwnPack(a, (string)p["packId"]); Backend.Grant(a, (string)p["packId"], 1, true); return true; },
             ["blackMarketAddNew"] = (a, p) => { Backend.Grant(a, (string)p["id"], 1, false); return true; },
             // gold spent on progress
             ["getTrial"] = (a, p) => Backend.TryPay(a, "GD", Int(Config((string)p["itemId"]), "TrialPrice")) ? int.Parse(Backend.Title("TrialTimeMinutes", "60")) : 0,

@@ -53,6 +53,7 @@ namespace UnityEngine.UI.Extensions
         {
             if (page == null || !_pages.Remove(page)) return;
             page.transform.SetParent(null, false);
+            page.SetActive(false);
             GoToScreen(CurrentPage);
         }
 

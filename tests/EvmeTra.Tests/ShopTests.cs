@@ -178,7 +178,8 @@ namespace EvmeTra.Tests
         {
             using (var g = Menu())
             {
-                Tab(g, "Packs");
+                g.Do("click BtnStore");
+                g.Do("click StoreMainPage/BtnPacks");
                 g.Do("click CurrencyPack(Clone)/Buy/BuyBtnBuy#2");
                 g.Do("wait 3");
                 Assert.Equal(60, Gold);
@@ -191,6 +192,10 @@ namespace EvmeTra.Tests
                 g.Do("click ShopBtnPacks");
                 Assert.DoesNotContain("Free pack", Part(g, "Packs"));
                 Assert.Contains("Currency pack", Part(g, "Packs"));
+                // The store's carousel has dropped the claimed pack: it is nowhere to tap again.
+                g.Do("click PopupYourRewardView/Hide");
+                g.Do("click ShopBtnBack");
+                Assert.DoesNotContain("Free pack", g.Screen());
             }
         }
 
