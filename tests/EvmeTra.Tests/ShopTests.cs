@@ -238,8 +238,11 @@ namespace EvmeTra.Tests
                 g.Do("wait 3");
                 Assert.Equal(60, Gold);
                 Assert.Equal(2, snap.NumPages);
-                // The last page, the crates card, leads to the shop's crates.
+                // The last page, the crates card, leads to the shop's crates, by its info or by a tap.
                 g.Do("click MainSale/ShowInfo");
+                Assert.Contains("Weapon crate", Part(g, "Crates"));
+                g.Do("click ShopBtnBack");
+                g.Do("click MainSale/Item");
                 Assert.Contains("Weapon crate", Part(g, "Crates"));
             }
         }

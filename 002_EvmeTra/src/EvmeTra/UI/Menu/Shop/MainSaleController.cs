@@ -462,6 +462,12 @@ namespace EvmeTra.UI.Menu.Shop
 			}
 			if (mainSaleItemController != null)
 			{
+				// The crates card has no buy controller: it leads to the crates, as its ShowInfo does.
+				if (mainSaleItemController.View.BuyController == null)
+				{
+					mainSaleItemController.OnCratesClick();
+					return;
+				}
 				// The current page's buy controller is given the shared banner button, so it can
 				// disable and re-enable that button.
 				mainSaleItemController.View.BuyController.View.Button = View.Button;
