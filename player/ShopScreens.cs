@@ -65,6 +65,8 @@ namespace PlayerHost
             var popups = root.transform.Find("Popups");
             var notEnough = popups.Find(typeof(PopupNotEnoughCurrencyView).Name).GetComponent<PopupNotEnoughCurrencyView>();
             Rows(notEnough, "_contentRows", 1);
+            Localized(notEnough, "_textTitle", "title_not_enough_currency");
+            Localized(notEnough, "_textCurrency", "title_you_need");
             var offer = Card<NotEnoughCurrencyItemView, NotEnoughCurrencyItemController>(notEnough, "Offer");
             foreach (var template in new[] { "_itemController", "_itemGoldController", "_itemCretidsController" })
                 Inspector.Set(notEnough, template, offer);
@@ -109,6 +111,15 @@ namespace PlayerHost
             Inspector.Set(view, "_btnTime", Inspector.Child(buy, "Time", false, typeof(TimeButton)).GetComponent<TimeButton>());
             view.Button = Inspector.Child(buy, "BuyBtnBuy", true, typeof(Button)).GetComponent<Button>();
             Inspector.Set(owner, field, buy.GetComponent<BuyController>());
+        }
+
+        /// <summary>A text the scene shows, with the localisation key it was given.</summary>
+        private static Text Localized(Component owner, string field, string key)
+        {
+            Inspector.Localized(owner, field);
+            var text = owner.transform.GetChild(owner.transform.childCount - 1).GetComponent<Text>();
+            text.text = key;
+            return text;
         }
 
         private static string Name(string field) { return field.Substring(1).Replace("Controller", ""); }

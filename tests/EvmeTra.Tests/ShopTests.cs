@@ -395,6 +395,9 @@ namespace EvmeTra.Tests
                 Assert.Contains("count \"400\"", offer);
                 Assert.Contains("count \"1000\"", offer);
                 Assert.DoesNotContain("count \"2000\"", offer);
+                Assert.DoesNotContain("bonus", offer);
+                Assert.Contains("textTitle \"Not enough currency\"", offer);
+                Assert.Contains("textCurrency \"You need\"", offer);
                 Assert.Equal(30, Gold);
                 g.Do("click PopupNotEnoughCurrencyView/BtnBack");
                 g.Do("click BtnAddCredits");
@@ -403,6 +406,7 @@ namespace EvmeTra.Tests
                 Assert.Contains("title \"CREDITS PACK\"", offer);
                 Assert.Contains("count \"2000\"", offer);
                 Assert.Contains("count \"5000\"", offer);
+                Assert.Contains("bonus \"+99 gold free\"", offer);
                 g.Do("click Offer(Clone)/Buy/BuyBtnBuy");
                 g.Do("wait 1");
                 Assert.Equal(string.Empty, Part(g, "PopupNotEnoughCurrencyView"));

@@ -183,12 +183,12 @@ namespace CytaVan.UI.Menu.Shop
 
                     CatalogItem catalogItem = DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetItemFromCatalog(newItemsData.purchaseId);
                     // When the catalog item has custom data, it is parsed as JSON and its bonus
-                    // text replaces "None".
+                    // text replaces "None" if it asks for a bonus.
                     if(catalogItem.CustomData != null)
                     {
                         CurrenciesInitSettings currency = new CurrenciesInitSettings();
                         currency = Newtonsoft.Json.JsonConvert.DeserializeObject<CurrenciesInitSettings>(catalogItem.CustomData);
-                        newItemsData.BonusText = currency.BonusText;
+                        newItemsData.BonusText = currency.NeedBonus ? currency.BonusText : "None";
                     }
 
                     controllerItem.OnFillItem(newItemsData, View.CurCurrencyType, CurrencyType.Real);

@@ -47,7 +47,7 @@ namespace EvmeTra.UI.Menu.Shop
             else
             {
                 View.Bonus.gameObject.SetActive(true);
-                View.Bonus.text = itemsData.BonusText;
+                View.Bonus.text = CytaVan.Core.Localization.Instance.GetValueByKey(itemsData.BonusText, itemsData.BonusText);
             }
 
             View.Image.sprite = itemsData.itemSprite;
