@@ -36,6 +36,8 @@ namespace PlayerHost
             var currency = Page<CurrencyView, CurrencyController>(shop, "Currency", 2);
             Inspector.Set(currency, "_currencyItemControllerGold", Card<CurrencyItemView, CurrencyItemController>(currency, "GoldPack", "_bonusCount"));
             Inspector.Set(currency, "_currencyItemControllerCredits", Card<CurrencyItemView, CurrencyItemController>(currency, "CreditsPack", "_bonusCount"));
+            Localized(currency.CurrencyItemControllerGold.View, "_title", "GOLD");
+            Localized(currency.CurrencyItemControllerCredits.View, "_title", "CREDITS");
             var free = Inspector.Child(currency.gameObject, "AdFree", true, typeof(AdFreeView), typeof(AdFreeController));
             Buy(free.GetComponent<AdFreeView>(), "_buyController", free);
             var boosts = Page<BoostsView, BoostsController>(shop, "Boosts", 3);
@@ -55,6 +57,8 @@ namespace PlayerHost
                 Inspector.Set(card.View, "_itemTypes", types);
                 Inspector.Set(crates, template, card);
             }
+            crates.CrateFreeItemController.View.Title.text = "crate_free";
+            crates.CrateFreeItemController.View.Description.text = "crate_free_desc";
             var packs = Page<PacksView, PacksController>(shop, "Packs", 1);
             Inspector.Set(packs, "_packsItemController", Card<PacksItemView, PacksItemController>(packs, "Pack", "_title", "_desc"));
             Inspector.Set(packs, "_packsItemCurrencyController", Card<PacksItemView, PacksItemController>(packs, "CurrencyPack", "_title", "_desc"));
@@ -76,6 +80,8 @@ namespace PlayerHost
             foreach (var layout in new[] { "ItemKillsignData", "ItemEquipmentData", "ItemSkinData" }) Layout(row, layout);
             Inspector.Set(info, "_itemController", row.GetComponent<PopupPackInfoItemController>());
             var reward = popups.Find(typeof(PopupYourRewardView).Name).GetComponent<PopupYourRewardView>();
+            Localized(reward, "defaultTitle", "title_your_reward");
+            Localized(reward, "tournamentSkinTitle", "tournament_skins").gameObject.SetActive(false);
             var item = Inspector.Child(reward.gameObject, "Reward", false, typeof(RewardItemView), typeof(RewardItemController)).GetComponent<RewardItemView>();
             foreach (var layout in new[] { "RewardItemCurrency", "RewardItemConsumables", "RewardItemGrenadesAndMedikits", "RewardItemKillsign", "RewardItemEquipment", "RewardItemSkin" })
                 Layout(item, layout);
@@ -109,6 +115,7 @@ namespace PlayerHost
             foreach (var state in new[] { "Currency", "Premium", "Real", "Free", "Bought", "Disable", "Enable", "Pending" })
                 Inspector.Set(view, "_btn" + state, Inspector.Child(buy, state, false, typeof(BuyButton)).GetComponent<BuyButton>());
             Inspector.Set(view, "_btnTime", Inspector.Child(buy, "Time", false, typeof(TimeButton)).GetComponent<TimeButton>());
+            Localized(view.BtnFree, "Count", "title_free");
             view.Button = Inspector.Child(buy, "BuyBtnBuy", true, typeof(Button)).GetComponent<Button>();
             Inspector.Set(owner, field, buy.GetComponent<BuyController>());
         }

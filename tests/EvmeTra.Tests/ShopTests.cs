@@ -168,6 +168,8 @@ namespace EvmeTra.Tests
                 Tab(g, "Currency");
                 Assert.Contains("bonusCount \"+99 gold free\"", Part(g, "CreditsPack(Clone)"));
                 Assert.DoesNotContain("bonusCount", Part(g, "GoldPack(Clone)"));
+                Assert.Contains("title \"Gold\"", Part(g, "GoldPack(Clone)"));
+                Assert.Contains("title \"Credits\"", Part(g, "CreditsPack(Clone)"));
             }
         }
 
@@ -187,6 +189,8 @@ namespace EvmeTra.Tests
                 Assert.True(Owns("image_killsign_01"));
                 Assert.Contains("count \"100\"", Part(g, "PopupYourRewardView"));
                 Assert.Contains("Title \"Veteran kill sign\"", Part(g, "PopupYourRewardView"));
+                Assert.Contains("defaultTitle \"Your reward\"", Part(g, "PopupYourRewardView"));
+                Assert.DoesNotContain("tournamentSkinTitle", Part(g, "PopupYourRewardView"));
                 Assert.DoesNotContain("Free pack", Part(g, "Packs"));
                 g.Do("click ShopBtnCrates");
                 g.Do("click ShopBtnPacks");
@@ -255,6 +259,7 @@ namespace EvmeTra.Tests
             using (var g = Menu())
             {
                 Tab(g, "Crates");
+                Assert.Matches("title \"Supply crate\"\\s+description \"A free crate with credits and parts.\"[\\s\\S]*Count \"Free\"", Part(g, "crateFreeItem"));
                 g.Do("click crateItem(Clone)/Buy/BuyBtnBuy");
                 g.Do("wait 3");
                 Assert.Contains(Gold, new[] { 5, 10 });

@@ -531,6 +531,7 @@ namespace EvmeTra.Tests
                 Menu(g);
                 g.Do("wait 2");
                 Assert.True(Shown<CytaVan.UI.Menu.Shop.PopupYourRewardView>());
+                Assert.Contains("tournamentSkinTitle \"Tournament skins\"", g.Screen());
                 Assert.Contains(Backend.Current.Inventory, i => i.ItemId == "skin_weapon_1_gold");
                 Assert.Equal(0, (int)Saved("Tournament")["winsForSkins"]);
             }
