@@ -111,8 +111,10 @@ namespace EvmeTra.Tests
                 Assert.Matches("Position1\\s+Text \"1\"\\s+MoreOptions \\[button\\]\\s+nickname \"Raven\"\\s+rating \"1250\"\\s+currentLevel \"09\"", board);
                 Assert.Matches("nickname \"Falcon\"\\s+rating \"0\"\\s+currentLevel \"07\"", Block(board, "globalTab"));
                 Assert.Contains("leagueName \"Bronze league\"", board);
+                Assert.DoesNotContain("friendsList", board);
                 g.Do("click BtnFriendsTab");
                 Assert.Matches("nickname \"Kestrel\"\\s+rating \"740\"", Shown(g, "friendsList"));
+                Assert.DoesNotContain("Raven", Shown(g, "Leaderboards"));
                 Assert.Contains("nickname \"Falcon\"", Shown(g, "friendsTab"));
 
                 g.Do("click Leaderboards/BtnBack");

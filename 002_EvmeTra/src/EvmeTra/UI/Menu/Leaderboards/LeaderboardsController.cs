@@ -278,14 +278,14 @@ namespace EvmeTra.UI.Menu.Leaderboards
                         curScore);
             }
             // Snapshot used by CheckPlayers; taken again after every load so new rows are
-            // included.
+            // included, while the tabs are still hidden.
             if (isFriends)
             {
-                leaderboardItemsFriends = item.GetComponentsInChildren<LeaderboardItem>();
+                leaderboardItemsFriends = item.GetComponentsInChildren<LeaderboardItem>(true);
             }
             else
             {
-                leaderboardItems = item.GetComponentsInChildren<LeaderboardItem>();
+                leaderboardItems = item.GetComponentsInChildren<LeaderboardItem>(true);
             }
 
             // Next step of the chain: own entry if missing, then friends if there are any,
@@ -349,7 +349,7 @@ namespace EvmeTra.UI.Menu.Leaderboards
         /// </summary>
         private void DestroyContentChildren(Transform content)
         {
-            LeaderboardItem[] items = content.GetComponentsInChildren<LeaderboardItem>();
+            LeaderboardItem[] items = content.GetComponentsInChildren<LeaderboardItem>(true);
             foreach (LeaderboardItem item in items)
             {
                 item.Unsubscribe();
