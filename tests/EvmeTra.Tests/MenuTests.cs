@@ -471,6 +471,10 @@ namespace EvmeTra.Tests
                     Assert.Equal("x", Localization.GetValue("no_such_key", "x"));
                     l.ChangeLanguage("Klingon");
                     Assert.Equal("Spanish", l.Language);
+                    g.Do("click OptionsMain/BtnBack");
+                    g.Do("click BtnShop");
+                    g.Do("click ShopBtnBoosts");
+                    Assert.Contains("title \"Potenciador I\"", g.Screen());
                 }
                 using (var g = Menu(before: () => Application.systemLanguage = SystemLanguage.Japanese))
                 {
