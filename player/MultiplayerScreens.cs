@@ -61,7 +61,7 @@ namespace PlayerHost
             var settings = Engine.FindAll<SettingsView>().First();
             BattleScene.Press(Engine.FindAll<PauseView>().First(), "BtnSettings", "Settings");
             var test = Switch(settings.gameObject, "MicTest");
-            test.gameObject.AddComponent<AudioSource>();
+            test.gameObject.AddComponent<AudioSource>().loop = true;
             Inspector.Set(test.gameObject.AddComponent<MicrophonePlayback>(), "toggleButton", test);
         }
 

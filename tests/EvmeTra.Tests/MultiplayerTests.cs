@@ -455,11 +455,11 @@ namespace EvmeTra.Tests
                 g.Do("click MicTest");
                 var loop = UnityEngine.Object.FindObjectOfType<EvmeTra.Settings.MicrophonePlayback>().GetComponent<AudioSource>();
                 Assert.True(Microphone.IsRecording(null));
-                Assert.True(loop.isPlaying);
                 // The user speaks (a 200 Hz tone at half volume) and hears it back four times as
-                // loud (clipped) and an octave up.
+                // loud (clipped) and an octave up, past the one-second clip.
                 loop.clip.SetData(Enumerable.Range(0, loop.clip.samples).Select(i => 0.5f * Mathf.Sin(2f * Mathf.PI * 200f * i / loop.clip.frequency)).ToArray(), 0);
-                g.Do("wait 1");
+                g.Do("wait 3");
+                Assert.True(loop.isPlaying);
                 var heard = new float[1024];
                 loop.GetOutputData(heard, 0);
                 Assert.Equal(1f, heard.Max(), 3);
