@@ -130,8 +130,13 @@ namespace PlayerHost
             {
                 var parts = member.Split(':');
                 var item = Inspector.Child(squad, parts[1], true, typeof(SquadMemberItem));
-                States(item, "btnKickOut:KickOutButton");
-                Inspector.Set(controller, parts[0], item.GetComponent<SquadMemberItem>());
+                var slot = item.GetComponent<SquadMemberItem>();
+                // The member's name, profile and kick-out buttons show in the slot's active state.
+                var active = StateWith(item, "activeState", "MoreOptions", true);
+                Inspector.Set(slot, "activeState", active);
+                Inspector.Set(slot, "nickNameText", Inspector.Child(active, "nickNameText", true, typeof(Text)).GetComponent<Text>());
+                Inspector.Set(slot, "btnKickOut", StateWith(active, "btnKickOut", "KickOutButton", true));
+                Inspector.Set(controller, parts[0], slot);
             }
             var sidebar = Inspector.Child(screen, "Sidebar", true, typeof(LayoutElement));
             Inspector.Set(controller, "sidebar", sidebar);

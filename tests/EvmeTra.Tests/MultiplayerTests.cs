@@ -303,7 +303,7 @@ namespace EvmeTra.Tests
                 g.Do("wait 3");
                 Assert.Equal(true, PhotonNetwork.room.CustomProperties["MatchLobby"]);
                 Assert.Equal(true, PhotonNetwork.room.CustomProperties["RoomClosed"]);
-                Assert.Equal("Falcon", Label("MatchLobby/Squad/Inviter/nickNameText"));
+                Assert.Equal("Falcon", Label("MatchLobby/Squad/Inviter/activeState/nickNameText"));
                 g.Do("click InviteFriendButton");
                 g.Do("wait 1");
                 Assert.Equal(raven.PlayFabId, (string)raven.Invitation["socket1"]["playFabId"]);
@@ -312,7 +312,7 @@ namespace EvmeTra.Tests
                 raven.Invitation["socket1"]["state"] = "accepted";
                 var guest = PhotonStandIn.AddRemotePlayer("Raven");
                 g.Do("wait 10");
-                Assert.Equal("Raven", Label("MatchLobby/Squad/Socket1/nickNameText"));
+                Assert.Equal("Raven", Label("MatchLobby/Squad/Socket1/activeState/nickNameText"));
                 g.Do("click MatchLobby/BtnStart");
                 g.Do("wait 6");
                 Assert.StartsWith("Battle_", SceneManager.GetActiveScene().name);
@@ -338,10 +338,11 @@ namespace EvmeTra.Tests
                 g.Do("wait 1");
                 g.Do("click InviteFriendButton");
                 g.Do("wait 10");
-                var kicked = Label("MatchLobby/Squad/Socket2/nickNameText");
+                var kicked = Label("MatchLobby/Squad/Socket2/activeState/nickNameText");
                 Assert.Contains(kicked, new[] { "Raven", "Moth" });
-                g.Do("click Socket2/btnKickOut/KickOutButton");
+                g.Do("click Socket2/activeState/btnKickOut/KickOutButton");
                 g.Do("wait 1");
+                Assert.DoesNotContain("Socket2", g.Screen());
                 Assert.Equal(Newtonsoft.Json.Linq.JTokenType.Null, me.Invitation["socket2"].Type);
                 Assert.NotEqual(Newtonsoft.Json.Linq.JTokenType.Null, me.Invitation["socket1"].Type);
 
@@ -376,7 +377,7 @@ namespace EvmeTra.Tests
                 g.Do("wait 10");
                 g.Do("click AcceptInvitationIntoTheMatchButton");
                 g.Do("wait 10");
-                Assert.Equal("Raven", Label("MatchLobby/Squad/Inviter/nickNameText"));
+                Assert.Equal("Raven", Label("MatchLobby/Squad/Inviter/activeState/nickNameText"));
                 me.Invitation = Player("Raven").Invitation = null;
                 g.Do("wait 10");
                 Assert.Contains("MatchLobby", g.Screen());
@@ -506,8 +507,8 @@ namespace EvmeTra.Tests
                 Assert.Equal("LovattoRoom 1_77", PhotonNetwork.room.Name);
                 g.Do("wait 10");
                 screen = g.Screen();
-                Assert.Equal("Raven", Label("MatchLobby/Squad/Inviter/nickNameText"));
-                Assert.Equal("Falcon", Label("MatchLobby/Squad/Socket1/nickNameText"));
+                Assert.Equal("Raven", Label("MatchLobby/Squad/Inviter/activeState/nickNameText"));
+                Assert.Equal("Falcon", Label("MatchLobby/Squad/Socket1/activeState/nickNameText"));
                 Assert.Contains("gameModeText \"Team deathmatch\"", screen);
                 Assert.DoesNotContain("BtnStart", screen);
                 Assert.Empty(Engine.Exceptions);
