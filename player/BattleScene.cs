@@ -142,8 +142,13 @@ namespace PlayerHost
             Inspector.Set(pause, "resumeButton", Press(pause, "Resume", "resume").gameObject);
             Inspector.Set(pause, "respawnInButton", Part<Button>(pause, "RespawnIn").gameObject);
             Press(pause, "Quit", "leftroom");
-            var loadout = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutView>(pause, "Loadout", typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController));
+            var loadout = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutView>(pause, "Loadout");
+            // The universes wake ahead of the loadout, so their items know their loadouts when
+            // the loadout's first view (a frame on, as theirs) asks for its universe's name.
+            var universes = EquipmentScreens.Universes(loadout.gameObject, typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseView), typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseController), "multiUniverses");
+            Inspector.Set(universes.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseView>(), "_loadOutController", loadout.gameObject.AddComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
             Inspector.Set(pause, "equipmentLoadoutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
+            loadout.GetComponent<Animator>().AddClipEvent("Switch", "UpdateTiles"); // a chosen universe's loadout shows when its clip turns
             var preview = Part<Customization>(loadout, "Preview");
             Inspector.Set(preview, "isPreview", true);
             Inspector.Set(preview, "networkModelContainer", preview.transform);
@@ -163,13 +168,6 @@ namespace PlayerHost
             loadout.characterTile = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutCharacterTile>(loadout, "Character");
             Inspector.Set(loadout.characterTile, "characterName", Label(loadout.characterTile, "Name", string.Empty));
             Inspector.Set(loadout.characterTile, "universeTitle", Label(loadout.characterTile, "Universe", string.Empty));
-            var universes = Part<EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseView>(loadout, "Universes", typeof(EvmeTra.UI.Game.Pause.Loadouts.EquipmentUniverseController));
-            Inspector.Set(universes, "_loadOutController", loadout.GetComponent<EvmeTra.UI.Game.Pause.Loadouts.EquipmentLoadoutController>());
-            foreach (var universe in new[] { "ALPHA", "AWESOME" })
-            {
-                var item = Part<EvmeTra.UI.Menu.Equipment.UniverseItem>(universes, universe, typeof(Button), typeof(ToggleButton));
-                Inspector.Set(item, "universeName", universe);
-            }
             var settings = Part<SettingsView>(pause, "Settings", typeof(SettingsController));
             settings.gameObject.SetActive(false);
             Inspector.Set(settings, "btnRecord", Part<ReplayKitInfo>(settings, "Record", typeof(Button)));

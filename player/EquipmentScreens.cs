@@ -48,7 +48,7 @@ namespace PlayerHost
             view.medkitTile = Consumable(loadout, "EquipmentBtnMedikit", ConsumableItemType.MedKit);
             view.characterTile = Part<EquipmentLoadoutCharacterTile>(loadout, "EquipmentBtnCustomization");
             Inspector.Localized(view.characterTile, "characterName", "universeTitle");
-            Universes(loadout, "ASH_VS_EVIL_DEAD", "AWESOME");
+            Universes(loadout, typeof(EquipmentUniverseView), typeof(EquipmentUniverseController), "Content");
             Inspector.Set(view, "_weaponController", Weapon(hud, "EquipmentWeapon", EquipmentWeaponController.Type.PrimaryWeapon, customization));
             Inspector.Set(view, "_meleeController", Weapon(hud, "EquipmentMelee", EquipmentWeaponController.Type.Melee, customization));
             Inspector.Set(view, "_armorController", Armor(hud, "EquipmentArmor", CustomizationItem.Type.BodyArmor, "CharacterBodyArmor", customization));
@@ -141,20 +141,22 @@ namespace PlayerHost
             return tile;
         }
 
-        /// <summary>The universe list: a toggle per universe, in loadout order, and the Battle
-        /// button.</summary>
-        private static void Universes(GameObject loadout, params string[] names)
+        /// <summary>The universe list (the menu's, with the Battle button, or the pause's view and
+        /// controller): a toggle per universe, in loadout order, in the content the view's field
+        /// names.</summary>
+        internal static GameObject Universes(GameObject loadout, Type view, Type controller, string field)
         {
-            var universes = Inspector.Child(loadout, "Universes", true, typeof(EquipmentUniverseView), typeof(EquipmentUniverseController));
+            var universes = Inspector.Child(loadout, "Universes", true, view, controller);
             var content = Inspector.Child(universes, "Content", true);
-            universes.GetComponent<EquipmentUniverseView>().Content = content;
-            foreach (var name in names)
+            Inspector.Set(universes.GetComponent(view), field, content);
+            foreach (var name in new[] { "ASH_VS_EVIL_DEAD", "AWESOME" })
             {
                 var item = Item(typeof(UniverseItem), false);
                 item.name = name;
                 item.transform.SetParent(content.transform, false);
                 Inspector.Set(item.GetComponent<UniverseItem>(), "universeName", name);
             }
+            return universes;
         }
 
         private static EquipmentWeaponController Weapon(GameObject hud, string name, EquipmentWeaponController.Type type, Customization customization)

@@ -320,7 +320,8 @@ namespace EvmeTra.Tests
                 // Changed back from the pause menu, the gun changes at once.
                 game.Do("key Escape");
                 game.Do("wait 0.5");
-                game.Do("click ALPHA");
+                game.Do("click ASH_VS_EVIL_DEAD");
+                Assert.Contains("Universe \"Ash vs Evil Dead\"", game.Screen());
                 game.Do("click LoadoutsBtnApply");
                 game.Do("click Resume");
                 game.Do("wait 0.5");

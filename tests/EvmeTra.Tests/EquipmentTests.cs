@@ -136,17 +136,23 @@ namespace EvmeTra.Tests
         [Fact]
         public void ChoosingAUniverseShowsItsLoadoutAndBattleOpensARoomForIt()
         {
-            using (var g = Returning("", "Loadouts", "[" + Loadout(1) + "," + Loadout(2) + "]"))
+            using (var g = NewPlayer())
             {
                 Tap(g, "EquipmentBtn", "AWESOME");
                 Assert.Contains("itemName \"COMBAT SHOTGUN\"", g.Screen());
                 Assert.Contains("universeTitle \"Awesome\"", g.Screen());
                 Assert.Equal(1, Player.CurrentLoadout);
-                Tap(g, "BtnBattle");
+                // Its gun is in the character's list: the weapon page shows it.
+                Tap(g, "EquipmentBtnWeapon");
+                Assert.Contains("itemName \"Combat shotgun\"", g.Screen());
+                Tap(g, "EquipmentWeapon/BtnBack", "BtnBattle");
                 Assert.True(PhotonNetwork.inRoom);
                 Assert.StartsWith("Battle_", (string)PhotonNetwork.room.CustomProperties["LevelName"]);
                 Assert.Contains("LoadingMatch", g.Screen());
                 Assert.Contains(Backend.Calls, c => c.ToString() == "ExecuteCloudScript/setPlayerLastRoomName");
+                // The battle's pause names the universe as the menu does.
+                g.Do("wait 14");
+                Assert.Contains("Universe \"Awesome\"", g.Screen());
             }
         }
 
