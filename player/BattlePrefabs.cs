@@ -57,7 +57,7 @@ namespace PlayerHost
             player.GetComponent<CharacterController>().center = Vector3.up;
             var storage = player.GetComponent<PlayerSettingsStorage>();
             var network = Character(player.transform, "NetworkModel");
-            var camera = new GameObject("PlayerCamera", typeof(Camera), typeof(AudioListener));
+            var camera = new GameObject("PlayerCamera", typeof(Camera), typeof(AudioListener)) { tag = "MainCamera" };
             camera.transform.SetParent(player.transform, false);
             camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
             var arms = new GameObject("Arms", typeof(bl_GunManager));

@@ -394,7 +394,8 @@ namespace EvmeTra.Tests
         {
             using (var game = BattleTests.Battle(GameMode.TDM))
             {
-                var main = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.GetComponent<Camera>();
+                BattleTests.Deploy(game);
+                var main = BattleTests.Player.GetComponentInChildren<Camera>();
                 // The map holds them switched off; a developer switches them on.
                 var spectator = Engine.FindAll<bl_SpectatorCamera>().Single().gameObject;
                 var free = Engine.FindAll<FreeTestCameraController>().Single().gameObject;
