@@ -13,7 +13,8 @@ namespace PlayerHost
     /// The links that a scene's inspector makes from a control to a view's method, which the
     /// engine stand-in cannot know: a view's public <c>On&lt;Name&gt;Click()</c> is called by a
     /// button named &lt;Name&gt; under the view (a builder may put it under a state object), and
-    /// <c>On&lt;Name&gt;Switch(bool)</c> by a toggle named &lt;Name&gt;; <c>On&lt;Name&gt;TextChanged()</c>
+    /// <c>On&lt;Name&gt;Switch(bool)</c> by a toggle named &lt;Name&gt; (none beside a builder's row
+    /// &lt;Name&gt;Row, which switches it); <c>On&lt;Name&gt;TextChanged()</c>
     /// is called when editing of the view's input field ends, <c>On&lt;Name&gt;TextChanging()</c>
     /// when its text changes. Applied to every view a scene build or Instantiate creates. A
     /// screen's view and its controller (UIController&lt;TView&gt;) sit on one object: either one
@@ -59,6 +60,7 @@ namespace PlayerHost
                 }
                 else if (ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m.Name.EndsWith("Switch", StringComparison.Ordinal) && m.Name.Length > 8)
                 {
+                    if (Find(component.transform, m.Name.Substring(2, m.Name.Length - 8) + "Row") != null) continue;
                     var call = (UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityAction<bool>), component, m);
                     Control<Toggle>(component, m.Name.Substring(2, m.Name.Length - 8)).onValueChanged.AddListener(call);
                 }

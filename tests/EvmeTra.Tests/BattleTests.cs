@@ -344,6 +344,8 @@ namespace EvmeTra.Tests
                 game.Do("click AutoAimRow/Off");
                 Assert.Equal(1, PlayerPrefs.GetInt("autoAttack"));
                 Assert.Equal(0, PlayerPrefs.GetInt("autoAim"));
+                // The rows are the page's switches: no toggle beside them contradicts them.
+                Assert.DoesNotContain("AutoAim [toggle", game.Screen());
                 game.Do("click BackBtn");
                 game.Do("click Resume");
                 // With auto attack on, the gun fires by itself: its button goes.
