@@ -262,7 +262,7 @@ namespace PlayerHost
             var text = t.GetComponent<Text>();
             if (text != null) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
             var button = t.GetComponent<Button>();
-            if (button != null) sb.Append(button.interactable ? " [button]" : " [button, off]");
+            if (button != null) sb.Append(button.IsInteractable() ? " [button]" : " [button, off]");
             var toggle = t.GetComponent<UnityEngine.UI.Toggle>();
             if (toggle != null) sb.Append(toggle.isOn ? " [toggle: on]" : " [toggle: off]");
             var field = t.GetComponent<InputField>();

@@ -429,6 +429,7 @@ namespace EvmeTra.Tests
                     game.Do("wait 1");
                 }
                 Assert.Equal("YOU HAVE 0 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
+                Assert.DoesNotContain("Lootbox(Clone) [button]", game.Screen()); // opened or locked, none can be opened
                 Assert.Equal(4, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/getReward"));
                 // The store keeps its controller in a static field, so in this test process only
                 // the first program start runs the store's start, which starts the ads.
