@@ -320,7 +320,8 @@ namespace EvmeTra.Tests
                 // Changed back from the pause menu, the gun changes at once.
                 game.Do("key Escape");
                 game.Do("wait 0.5");
-                game.Do("click ALPHA");
+                game.Do("click ASH_VS_EVIL_DEAD");
+                Assert.Contains("Universe \"Ash vs Evil Dead\"", game.Screen());
                 game.Do("click LoadoutsBtnApply");
                 game.Do("click Resume");
                 game.Do("wait 0.5");
@@ -343,6 +344,8 @@ namespace EvmeTra.Tests
                 game.Do("click AutoAimRow/Off");
                 Assert.Equal(1, PlayerPrefs.GetInt("autoAttack"));
                 Assert.Equal(0, PlayerPrefs.GetInt("autoAim"));
+                // The rows are the page's switches: no toggle beside them contradicts them.
+                Assert.DoesNotContain("AutoAim [toggle", game.Screen());
                 game.Do("click BackBtn");
                 game.Do("click Resume");
                 // With auto attack on, the gun fires by itself: its button goes.
@@ -426,6 +429,7 @@ namespace EvmeTra.Tests
                     game.Do("wait 1");
                 }
                 Assert.Equal("YOU HAVE 0 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
+                Assert.DoesNotContain("Lootbox(Clone) [button]", game.Screen()); // opened or locked, none can be opened
                 Assert.Equal(4, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/getReward"));
                 // The store keeps its controller in a static field, so in this test process only
                 // the first program start runs the store's start, which starts the ads.
