@@ -857,9 +857,8 @@ public class bl_GameManager : bl_PhotonHelper
                 }
                 else
                 {
-                    // A given name overwrites the Name field of the shared settings entry itself,
-                    // so later bots that draw this entry get the same name.
-                    botInfo.Name = aiName;
+                    // A given name goes on a copy of the entry: the shared settings keep their names.
+                    botInfo = new BotSettingsData.BotsData { Name = aiName, CustomizationSet = botInfo.CustomizationSet };
                 }
             }
         }

@@ -98,6 +98,14 @@ namespace EvmeTra.Tests
                 game.Do("wait 2");
                 Assert.Equal(Scenes.Main, SceneManager.GetActiveScene().name);
                 Assert.Equal("None", PhotonNetwork.player.CustomProperties["Team"]);
+                // A second match in the same launch: the bots that respawned in the first kept their
+                // names to themselves, so the shared list still has ten for the new room's bots.
+                Assert.Equal(10, PlayFabManager.Instance.PlayFabStore.BotSettings.Bots.Select(b => b.Name).Distinct().Count());
+                game.Do("wait 5");
+                game.Do("click BtnBattleNow");
+                game.Do("wait 14");
+                Deploy(game);
+                Assert.Equal(7, bl_UtilityHelper.GetGameManager.Bots.Select(b => b.name).Distinct().Count());
             }
         }
 
