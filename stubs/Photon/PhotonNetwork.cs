@@ -433,7 +433,7 @@ public static class PhotonNetwork
     internal static int NextSceneViewId() { return ++_sceneViews; }
 
     /// <summary>Destroys an object made by Instantiate, when this client owns it (or, for a scene
-    /// object, is the master client).</summary>
+    /// object, is the master client); out of a room, the local copy goes without that check.</summary>
     public static void Destroy(GameObject targetGo)
     {
         if (targetGo == null) return;
@@ -443,7 +443,7 @@ public static class PhotonNetwork
             Debug.LogError("Failed to 'network-remove' GameObject because it has no PhotonView: " + targetGo.name);
             return;
         }
-        if (!view.isMine && !isMasterClient)
+        if (inRoom && !view.isMine && !isMasterClient)
         {
             Debug.LogError("Failed to 'network-remove' GameObject. Client is neither owner nor master client: " + targetGo.name);
             return;

@@ -120,6 +120,7 @@ namespace EvmeTra.Tests
                 Assert.True((bool)PhotonNetwork.room.CustomProperties["RoomClosed"]);
                 game.Do("wait 30");
                 Assert.Contains("MatchResults", game.Screen());
+                Assert.DoesNotContain("Failed to 'network-remove'", game.Output.ToString());
                 Assert.Equal(1, Backend.Current.Statistics["NumOfBattles"]);
             }
         }
