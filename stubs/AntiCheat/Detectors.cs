@@ -1,7 +1,8 @@
 // Stand-in for the Anti-Cheat Toolkit's detectors (speed hack, injection, obscured-type cheating):
-// a detector sits on a scene object, keeps it across scene loads, and raises its detection event,
-// which the scene links to the game's reaction. Nothing watches the process here: a test or the
-// player (the `cheat` command) raises a detection by the detector's name.
+// a detector sits on a scene object, keeps it across scene loads (where one of its kind is kept
+// already, its object is destroyed), and raises its detection event, which the scene links to the
+// game's reaction. Nothing watches the process here: a test or the player (the `cheat` command)
+// raises a detection by the detector's name.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -18,7 +19,8 @@ namespace CodeStage.AntiCheat.Detectors
 
         private void Awake()
         {
-            if (keepAlive && transform.parent == null) DontDestroyOnLoad(gameObject);
+            if (!keepAlive || transform.parent != null) return;
+            if (FindObjectsOfType(GetType()).Length > 1) Destroy(gameObject); else DontDestroyOnLoad(gameObject);
         }
 
         /// <summary>The active detector whose type name starts with the name ("speedhack",

@@ -162,7 +162,7 @@ namespace EvmeTra.Tests
                 SceneManager.LoadScene(0);
                 g.Do("wait 6");
                 Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
-                Assert.Equal(new[] { 1, 1, 1 }, new[] { Engine.FindAll<CytaVanSDK>().Count(), Engine.FindAll<PushService>().Count(), Engine.FindAll<RichMediaService>().Count() });
+                Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { Engine.FindAll<CytaVanSDK>().Count(), Engine.FindAll<PushService>().Count(), Engine.FindAll<RichMediaService>().Count(), Engine.FindAll<AntiCheatDetectorListener>().Count() });
             }
         }
 
