@@ -82,6 +82,15 @@ namespace EvmeTra.Tests
                 }, 60), "a bot with kills is killed and comes back");
                 var killer = Bots().First(b => fallen.Contains(b.aiName) && !Dead(b));
                 Assert.Equal(killer.kills * 100, killer.score);
+                // A bot and its target that shoot each other down in one frame, the bot's move point
+                // cleared (as MoveToPos leaves it on arrival): the fallen bot does not retreat.
+                bl_AISync shooter = null;
+                Assert.True(Engine.RunUntil(() => (shooter = Bots().FirstOrDefault(b => !Dead(b) && Data(b).Enemy.Exist)) != null, 30));
+                var shot = Data(shooter).Enemy.AttackTarget.root;
+                Data(shooter).Me.MovementSettings.Target = null;
+                shooter.GetComponent<bl_PlayerDamageManager>().GetDamage(new bl_OnDamageInfo { mDamage = 1000f, mFrom = shot.name });
+                shot.GetComponent<bl_PlayerDamageManager>().GetDamage(new bl_OnDamageInfo { mDamage = 1000f, mFrom = shooter.aiName });
+                game.Do("step");
                 NoTaskFailed();
             }
         }
