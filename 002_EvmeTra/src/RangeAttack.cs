@@ -67,9 +67,7 @@ public class RangeAttack : Action {
 	public override void OnStart ()
 	{
 		this.lastCheckTime = Time.time;
-		if (this.lastCheckMovingTime == -1.0f) {
-			this.lastCheckMovingTime = Time.time;
-		}
+		this.lastCheckMovingTime = Time.time;
 		if (this.dataHolder.Value.Me.Agent == null) {
 			return;
 		}

@@ -227,7 +227,7 @@ namespace EvmeTra.Tests
         }
 
         /// <summary>A bot whose target runs off out of its attack range gives up the chase after
-        /// a while and looks for it where it saw it last.</summary>
+        /// a while and looks for it where it saw it last; met again later, the target is shot at.</summary>
         [Fact]
         public void ABotThatLosesItsTargetLooksForItWhereItWasLastSeen()
         {
@@ -255,6 +255,15 @@ namespace EvmeTra.Tests
                 game.Do("wait 3");
                 Assert.Equal(seen, Data(hunter).Me.MovementSettings.Target.position);
                 Assert.InRange(Vector3.Distance(hunter.transform.position, seen), far - 12f, far - 8f);
+                // Met again after a search longer than a chase may last, the target is shot at, not
+                // given up at first sight.
+                Assert.True(Engine.RunUntil(() => !Data(hunter).Enemy.IsTargetLost, 60), "the hunter ends its search");
+                run.Warp(hunter.transform.position + hunter.transform.forward * 15f);
+                run.ResetPath();
+                var health = prey.GetComponent<bl_PlayerDamageManager>();
+                float was = health.health;
+                Assert.True(Engine.RunUntil(() => health.health < was || Data(hunter).Enemy.IsTargetLost, 60));
+                Assert.False(Data(hunter).Enemy.IsTargetLost, "the target met again is not lost at first sight");
                 NoTaskFailed();
             }
         }
