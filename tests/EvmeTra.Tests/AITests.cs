@@ -199,6 +199,7 @@ namespace EvmeTra.Tests
                 game.Do("wait 3");
                 Assert.All(bosses, b => Assert.Equal(1500f, b.GetComponent<bl_PlayerDamageManager>().health));
                 Assert.All(bosses, b => Assert.Equal("BehaviorTrees/BossAsh", Tree(b).layoutPath));
+                Assert.DoesNotContain(Engine.LogLines, l => l.Contains("itemInitSettings = null"));
                 Assert.NotSame(Tree(bosses[0]), Tree(bosses[1]));
                 var tree = Tree(bosses[1]);
                 bosses[0].GetComponent<bl_PlayerDamageManager>().GetDamage(new bl_OnDamageInfo { mDamage = 1500f, mFrom = "Tester", mWeaponID = 1 });

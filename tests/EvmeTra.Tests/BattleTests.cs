@@ -367,6 +367,8 @@ namespace EvmeTra.Tests
                 game.Do("wait 2");
                 Assert.Contains("title \"Wave 2\"", game.Screen());
                 Assert.Equal(1, PhotonNetwork.player.CustomProperties["Wave"]);
+                // The deadites' guns take their settings.
+                Assert.DoesNotContain(Engine.LogLines, l => l.Contains("itemInitSettings = null"));
                 Assert.Empty(Engine.Exceptions);
             }
         }

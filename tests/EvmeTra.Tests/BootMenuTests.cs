@@ -435,7 +435,7 @@ namespace EvmeTra.Tests
                 Assert.Contains("\"CurrentLevel\":1", Backend.Current.Data["Progress"].Value);
                 Assert.True(Backend.Current.Data.ContainsKey("Loadouts"));
                 Assert.Equal(10, PlayFab.PlayFabStore.BotSettings.Bots.Count);
-                Assert.Equal(5, PlayFab.PlayFabStore.ItemInitSettings["Weapon"].Count);
+                Assert.Equal(8, PlayFab.PlayFabStore.ItemInitSettings["Weapon"].Count);
                 // The catalog's character, added after the data file's own entry of the same one.
                 var ash = EvmeTra.Game.Player.Customization.CharacterData.Characters.Single(c => c.Uid == "Character_Ash");
                 Assert.Equal(10f, ash.BodyArmor.Items.Single(i => i.Uid == "BodyArmor::ash_heavy").Amount);
