@@ -82,6 +82,15 @@ namespace EvmeTra.Tests
                 }, 60), "a bot with kills is killed and comes back");
                 var killer = Bots().First(b => fallen.Contains(b.aiName) && !Dead(b));
                 Assert.Equal(killer.kills * 100, killer.score);
+                // A bot and its target that shoot each other down in one frame, the bot's move point
+                // cleared (as MoveToPos leaves it on arrival): the fallen bot does not retreat.
+                bl_AISync shooter = null;
+                Assert.True(Engine.RunUntil(() => (shooter = Bots().FirstOrDefault(b => !Dead(b) && Data(b).Enemy.Exist)) != null, 30));
+                var shot = Data(shooter).Enemy.AttackTarget.root;
+                Data(shooter).Me.MovementSettings.Target = null;
+                shooter.GetComponent<bl_PlayerDamageManager>().GetDamage(new bl_OnDamageInfo { mDamage = 1000f, mFrom = shot.name });
+                shot.GetComponent<bl_PlayerDamageManager>().GetDamage(new bl_OnDamageInfo { mDamage = 1000f, mFrom = shooter.aiName });
+                game.Do("step");
                 NoTaskFailed();
             }
         }
@@ -190,6 +199,7 @@ namespace EvmeTra.Tests
                 game.Do("wait 3");
                 Assert.All(bosses, b => Assert.Equal(1500f, b.GetComponent<bl_PlayerDamageManager>().health));
                 Assert.All(bosses, b => Assert.Equal("BehaviorTrees/BossAsh", Tree(b).layoutPath));
+                Assert.DoesNotContain(Engine.LogLines, l => l.Contains("itemInitSettings = null"));
                 Assert.NotSame(Tree(bosses[0]), Tree(bosses[1]));
                 var tree = Tree(bosses[1]);
                 bosses[0].GetComponent<bl_PlayerDamageManager>().GetDamage(new bl_OnDamageInfo { mDamage = 1500f, mFrom = "Tester", mWeaponID = 1 });
@@ -218,7 +228,7 @@ namespace EvmeTra.Tests
         }
 
         /// <summary>A bot whose target runs off out of its attack range gives up the chase after
-        /// a while and looks for it where it saw it last.</summary>
+        /// a while and looks for it where it saw it last; met again later, the target is shot at.</summary>
         [Fact]
         public void ABotThatLosesItsTargetLooksForItWhereItWasLastSeen()
         {
@@ -246,6 +256,15 @@ namespace EvmeTra.Tests
                 game.Do("wait 3");
                 Assert.Equal(seen, Data(hunter).Me.MovementSettings.Target.position);
                 Assert.InRange(Vector3.Distance(hunter.transform.position, seen), far - 12f, far - 8f);
+                // Met again after a search longer than a chase may last, the target is shot at, not
+                // given up at first sight.
+                Assert.True(Engine.RunUntil(() => !Data(hunter).Enemy.IsTargetLost, 60), "the hunter ends its search");
+                run.Warp(hunter.transform.position + hunter.transform.forward * 15f);
+                run.ResetPath();
+                var health = prey.GetComponent<bl_PlayerDamageManager>();
+                float was = health.health;
+                Assert.True(Engine.RunUntil(() => health.health < was || Data(hunter).Enemy.IsTargetLost, 60));
+                Assert.False(Data(hunter).Enemy.IsTargetLost, "the target met again is not lost at first sight");
                 NoTaskFailed();
             }
         }
