@@ -215,7 +215,7 @@ namespace PlayerHost
         }
 
         /// <summary>A text whose content is a localisation key (empty: set by the code).</summary>
-        private static Text Localized(GameObject parent, string name, string key)
+        internal static Text Localized(GameObject parent, string name, string key)
         {
             var text = Inspector.Child(parent, name, true, typeof(Text), typeof(LocalizationTextUI)).GetComponent<Text>();
             text.text = key;

@@ -120,12 +120,11 @@ namespace PlayerHost
             Inspector.Set(owner, field, buy.GetComponent<BuyController>());
         }
 
-        /// <summary>A text the scene shows, with the localisation key it was given.</summary>
+        /// <summary>A text the scene shows in the owner's field, with the localisation key it was given.</summary>
         private static Text Localized(Component owner, string field, string key)
         {
-            Inspector.Localized(owner, field);
-            var text = owner.transform.GetChild(owner.transform.childCount - 1).GetComponent<Text>();
-            text.text = key;
+            var text = MenuScreens.Localized(owner.gameObject, field.TrimStart('_'), key);
+            Inspector.Set(owner, field, text);
             return text;
         }
 
