@@ -34,6 +34,10 @@ namespace PlayerHost
             typeof(EvmeTra.UI.Menu.MatchLobby.FriendItem), typeof(EvmeTra.UI.Menu.MatchLobby.SquadMemberItem)
         };
 
+        /// <summary>View methods that the code itself links to a control, so a scene gives them
+        /// none: a crate card's buy click, which the crate list hands to the card's buy button.</summary>
+        private static readonly HashSet<MethodInfo> Linked = new HashSet<MethodInfo> { typeof(EvmeTra.UI.Menu.Shop.CrateItemView).GetMethod("OnBuyBtnClick") };
+
         public static void Apply(Component component)
         {
             Pair(component);
@@ -42,7 +46,7 @@ namespace PlayerHost
             if (!(component is UIView) && !Parts.Contains(component.GetType())) return;
             foreach (var m in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (m.ReturnType != typeof(void) || !m.Name.StartsWith("On", StringComparison.Ordinal) || m.IsGenericMethod) continue;
+                if (m.ReturnType != typeof(void) || !m.Name.StartsWith("On", StringComparison.Ordinal) || m.IsGenericMethod || Linked.Contains(m)) continue;
                 var ps = m.GetParameters();
                 if (ps.Length == 0 && m.Name.EndsWith("Click", StringComparison.Ordinal) && m.Name.Length > 7)
                 {

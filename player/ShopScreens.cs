@@ -19,6 +19,7 @@ namespace PlayerHost
             var store = Inspector.Child(hud, "StoreMainPage", false, typeof(StoreMainPageView), typeof(StoreMainPageController));
             var focus = Inspector.Child(store, "InFocus", true, typeof(InFocusView), typeof(InFocusController));
             Inspector.Localized(focus.GetComponent<InFocusView>(), "_name", "_desc");
+            Localized(focus.GetComponent<InFocusView>(), "_title", "main_menu_in_focus");
             var unlock = Inspector.Child(focus, "BtnUnlock", false);
             Inspector.Set(focus.GetComponent<InFocusView>(), "_btnUnlock", unlock);
             Buy(focus.GetComponent<InFocusView>(), "_buyController", unlock);
@@ -28,6 +29,8 @@ namespace PlayerHost
                 Inspector.Set(sale, template, Card<MainSaleItemView, MainSaleItemController>(sale, Name(template), "_title", "_desc"));
             // The crates card leads to the shop's crates and has no buy control (a missing link).
             Object.DestroyImmediate(sale.MainCratesItemController.GetComponentInChildren<BuyController>(true).gameObject);
+            sale.MainCratesItemController.View.Title.text = "main_menu_crates";
+            sale.MainCratesItemController.View.Desc.text = "preload_hint_003";
 
             var shop = Inspector.Child(hud, "Shop", false, typeof(ShopView), typeof(ShopController));
             var market = Page<BlackMarketView, BlackMarketController>(shop, "BlackMarket", 3);
@@ -55,6 +58,11 @@ namespace PlayerHost
                     types.Add(type.GetComponent<CrateItemTypeController>());
                 }
                 Inspector.Set(card.View, "_itemTypes", types);
+                // Unlocked, the card shows its buy control; locked, the countdown in its place.
+                var locked = Inspector.Child(card.gameObject, "Locked", false);
+                Inspector.Set(card.View, "_enableObj", card.View.BuyController.gameObject);
+                Inspector.Set(card.View, "_disableObj", locked);
+                Inspector.Set(card.View, "_timer", Inspector.Child(locked, "timer", true, typeof(Text)).GetComponent<Text>());
                 Inspector.Set(crates, template, card);
             }
             crates.CrateFreeItemController.View.Title.text = "crate_free";

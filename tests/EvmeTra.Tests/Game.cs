@@ -31,10 +31,10 @@ namespace EvmeTra.Tests
 
         /// <summary>The user closes the app and starts it again on the same device (the same data
         /// folder, which holds the servers' state too).</summary>
-        public void Relaunch()
+        public void Relaunch(Action beforeStart = null)
         {
             End();
-            Program.Start(DataFolder);
+            Program.Start(DataFolder, beforeStart);
         }
 
         public void Dispose()
@@ -60,6 +60,8 @@ namespace EvmeTra.Tests
             MainSceneConnection.currentMatchId = MainSceneConnection.nextMatchId = 0;
             // So does the bootstrap's first load, which wakes the splash's services.
             typeof(DontDestroyController).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+            // And the store, whose start starts the ads.
+            typeof(CytaVan.InAppPurchases.UnityIapStrategy).GetField("storeController", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
     }
 }

@@ -23,7 +23,6 @@ namespace EvmeTra.Tests
         /// at the main menu.</summary>
         private static Game Menu(int gold = 50, int credits = 500, Action before = null)
         {
-            typeof(CytaVan.InAppPurchases.UnityIapStrategy).GetField("storeController", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             var g = new Game(() =>
             {
                 PlayerPrefs.SetInt("TutorialComplete", 1);
@@ -77,7 +76,7 @@ namespace EvmeTra.Tests
             {
                 g.Do("click BtnStore");
                 var store = Part(g, "StoreMainPage");
-                Assert.Contains("InFocus", store);
+                Assert.Contains("title \"In focus\"", Part(g, "InFocus"));
                 Assert.Contains("MainSale", store);
                 Assert.DoesNotContain("Home", Part(g, "MenuHUD"));
                 g.Do("click StoreMainPage/BtnCrates");
@@ -243,6 +242,7 @@ namespace EvmeTra.Tests
                 Assert.Equal(60, Gold);
                 Assert.Equal(2, snap.NumPages);
                 // The last page, the crates card, leads to the shop's crates, by its info or by a tap.
+                Assert.Matches("title \"Crates\"\\s+desc \"Open crates to find skins, blueprints and kits.\"", Part(g, "mainCratesItem(Clone)"));
                 g.Do("click MainSale/ShowInfo");
                 Assert.Contains("Weapon crate", Part(g, "Crates"));
                 g.Do("click ShopBtnBack");
@@ -270,12 +270,27 @@ namespace EvmeTra.Tests
                 Assert.Equal(550, Credits);
                 Assert.True(Owns("Crate_free_1"));
                 Assert.Contains("timer \"11:59:5", Part(g, "crateFreeItem"));
-                g.Do("click PopupYourRewardView/Hide");
-                g.Do("click ShopBtnPacks");
-                g.Do("click ShopBtnCrates");
-                g.Do("wait 1");
-                Assert.Contains("BuyBtnBuy [button, off]", Part(g, "crateFreeItem"));
+                // Locked, no tap on the card claims again, in this launch or the next.
+                for (int i = 0; i < 2; i++)
+                {
+                    g.Do("click PopupYourRewardView/Hide");
+                    g.Do("click crateFreeItem/Buy/BuyBtnBuy");
+                    g.Do("click crateFreeItem/BuyBtn");
+                    g.Do("wait 4");
+                    Assert.Equal(550, Credits);
+                }
+                g.Relaunch();
+                g.Do("wait 10");
+                Tab(g, "Crates");
+                Assert.DoesNotContain("BuyBtnBuy", Part(g, "crateFreeItem"));
                 Assert.Contains("timer \"11:59:", Part(g, "crateFreeItem"));
+                // Once the lockout is over it opens again.
+                g.Relaunch(() => Backend.ClockOffset = TimeSpan.FromHours(13));
+                g.Do("wait 10");
+                Tab(g, "Crates");
+                g.Do("click crateFreeItem/Buy/BuyBtnBuy");
+                g.Do("wait 4");
+                Assert.Equal(600, Credits);
             }
         }
 

@@ -110,7 +110,7 @@ namespace EvmeTra.Tests
                 var board = Shown(g, "Leaderboards");
                 Assert.Matches("Position1\\s+Text \"1\"\\s+MoreOptions \\[button\\]\\s+nickname \"Raven\"\\s+rating \"1250\"\\s+currentLevel \"09\"", board);
                 Assert.Matches("nickname \"Falcon\"\\s+rating \"0\"\\s+currentLevel \"07\"", Block(board, "globalTab"));
-                Assert.Contains("leagueName \"Bronze league\"", board);
+                Assert.Matches("leagueName \"Bronze league\"\\s+title \"League\"", board);
                 Assert.DoesNotContain("friendsList", board);
                 g.Do("click BtnFriendsTab");
                 Assert.Matches("nickname \"Kestrel\"\\s+rating \"740\"", Shown(g, "friendsList"));
@@ -140,6 +140,7 @@ namespace EvmeTra.Tests
                 g.Do("click BtnFriendsTab");
                 var friends = Shown(g, "friendsTab");
                 Assert.Contains("BtnFacebookConnect", friends);
+                Assert.DoesNotContain("nickname", friends);
                 Assert.DoesNotContain("friendsList", g.Screen());
             }
         }
