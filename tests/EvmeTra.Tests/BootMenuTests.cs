@@ -196,7 +196,6 @@ namespace EvmeTra.Tests
         [Fact]
         public void StartUpServicesStartThemselves()
         {
-            Fresh(typeof(CytaVan.InAppPurchases.UnityIapStrategy), "storeController", "storeExtensionProvider");
             using (var g = Start())
             {
                 g.Do("step 5");

@@ -100,15 +100,13 @@ namespace EvmeTra.Tests
 
         private static void NoExceptions() { Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions)); }
 
-        /// <summary>Puts the project's statics back as a new process has them (the engine's reset
-        /// between tests leaves them): the customization's caches and the store the ads wait for.</summary>
+        /// <summary>Puts the customization's caches back as a new process has them (the engine's
+        /// reset between tests leaves them).</summary>
         private static void Fresh()
         {
             const System.Reflection.BindingFlags statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
             foreach (var cache in new[] { "CacheForPrimaryGun", "CacheForMelee", "CacheForSets" })
                 ((System.Collections.IDictionary)typeof(EquipmentCustomizationController).GetField(cache, statics).GetValue(null)).Clear();
-            foreach (var store in new[] { "storeController", "storeExtensionProvider" })
-                typeof(CytaVan.InAppPurchases.UnityIapStrategy).GetField(store, statics).SetValue(null, null);
         }
 
         // ---------------------------------------------------------------- jobs

@@ -61,7 +61,8 @@ namespace EvmeTra.Tests
             // So does the bootstrap's first load, which wakes the splash's services.
             typeof(DontDestroyController).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
             // And the store, whose start starts the ads.
-            typeof(CytaVan.InAppPurchases.UnityIapStrategy).GetField("storeController", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+            foreach (var store in new[] { "storeController", "storeExtensionProvider" })
+                typeof(CytaVan.InAppPurchases.UnityIapStrategy).GetField(store, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
     }
 }
