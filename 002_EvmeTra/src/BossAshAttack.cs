@@ -291,8 +291,8 @@ public class BossAshAttack : Action
             }
 
 
-            // No shots are fired while a grenade is being thrown. throwingGrenade is cleared only
-            // by the grenade's end callback.
+            // No shots are fired while a grenade is being thrown. throwingGrenade is cleared by
+            // the grenade's end callback, or at once when the boss has no grenade.
             if (Time.time > attackRateTime && !throwingGrenade)
             {
                 bl_Gun _gun = dataHolder.Value.Me.Gun;
@@ -559,6 +559,12 @@ public class BossAshAttack : Action
             {
                 EndOfThrowGrenade();
             });
+        }
+        else
+        {
+            throwingGrenade = false;
+            dataHolder.Value.Me.Gun.EnableWeapon(DoubleGunHelper.Hand.Unknow);
+            dataHolder.Value.Me.Gun.gameObject.SetActive(true);
         }
 
     }
