@@ -84,7 +84,7 @@ namespace CytaVan.Common.Domain.App
             set
             {
                 List<WeaponState> weaponStates = new List<WeaponState>();
-                foreach (var pair in _weapons)
+                foreach (var pair in value)
                 {
                     weaponStates.Add(pair.Value);
                 }
@@ -272,7 +272,7 @@ namespace CytaVan.Common.Domain.App
             if (IOSystem.IsFileExist(Application.persistentDataPath, Path.GetFileName("Wallet.cfg")))
             {
                 dataString = IOSystem.ReadStrings(Application.persistentDataPath, Path.GetFileName("Wallet.cfg"));
-                wallet = JsonConvert.DeserializeObject<Wallet>(dataString);
+                wallet = JsonConvert.DeserializeObject<Wallet>(dataString, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
             }
             else
             {
