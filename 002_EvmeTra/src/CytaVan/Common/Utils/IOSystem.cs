@@ -51,7 +51,7 @@ namespace CytaVan.Common.Utils
             var filepath = FullFileName(path, fileName);
             var newFilePath = FileName(path, fileName);
 
-            var dataAsBytes = System.Text.Encoding.ASCII.GetBytes(stringToSave);
+            var dataAsBytes = System.Text.Encoding.UTF8.GetBytes(stringToSave);
             byte[] dataToWrite = isNeedCrypt ? ReverseBytesArray(ref dataAsBytes) : dataAsBytes;
 
             try
@@ -164,7 +164,7 @@ namespace CytaVan.Common.Utils
                 return null;
             }
             
-            string dataAsString = System.Text.Encoding.ASCII.GetString(prepearedArray);
+            string dataAsString = System.Text.Encoding.UTF8.GetString(prepearedArray);
             return dataAsString;
         }
 
