@@ -53,7 +53,8 @@ namespace CytaVan.Common.Utils
             }
 
             baseAngle = (baseAngle >= 180) ? baseAngle - 180 : baseAngle + 180;
-            return !IsInsideSector(basePosition, targetPosition, baseAngle, 360 - sectorAngle, radius);
+            return IsWithinRadius(targetPosition - basePosition, radius)
+                && !IsInsideSector(basePosition, targetPosition, baseAngle, 360 - sectorAngle, radius);
         }
 
         private static bool IsInsideSector(
