@@ -56,6 +56,15 @@ namespace CytaVan.Common.Utils.PlayFab
 			return false;
 		}
 
+		private List<PlayerLeaderboardEntry> GetCachedList(string key, int startPosition, int maxResultsCount)
+		{
+			CachedLeaderboard cachedLeaderboard = cachedLeaderboards[key];
+			if (cachedLeaderboard.StartPosition == startPosition && cachedLeaderboard.MaxResultsCount == maxResultsCount)
+				return cachedLeaderboard.list;
+			List<PlayerLeaderboardEntry> list = cachedLeaderboard.list.FindAll(l => l.Position >= startPosition);
+			return list.Count > maxResultsCount ? list.GetRange(0, maxResultsCount) : list;
+		}
+
 		private void CacheLeaderboard(string statName, int startPosition, int maxResultsCount, List<PlayerLeaderboardEntry> list)
 		{
 			CachedLeaderboard cachedLeaderboard = null;
@@ -100,8 +109,14 @@ namespace CytaVan.Common.Utils.PlayFab
 		
 		public void GetFriendLeaderboard(string statName, int startPosition, int maxResultsCount, bool fromCache = false, Action<List<PlayerLeaderboardEntry>> OnSuccess = null)
 		{
-			if (LeaderboardIsLoading || CheckCache(statName, startPosition, maxResultsCount, fromCache, string.Empty, friendsText))
+			if (LeaderboardIsLoading)
 				return;
+			if (CheckCache(statName, startPosition, maxResultsCount, fromCache, string.Empty, friendsText))
+			{
+				if (OnSuccess != null)
+					OnSuccess(GetCachedList(statName + friendsText, startPosition, maxResultsCount));
+				return;
+			}
 
 			GetFriendLeaderboardRequest request = new GetFriendLeaderboardRequest();
 			request.MaxResultsCount = maxResultsCount;
