@@ -378,8 +378,9 @@ namespace CytaVan.Common.Utils.PlayFab
         }
         
         /// <summary>
-        /// Reads the Android secure id through JNI, via
-        /// UnityPlayer.currentActivity.getContentResolver() and Settings.Secure.getString. The
+        /// On Android, reads the secure id through JNI, via
+        /// UnityPlayer.currentActivity.getContentResolver() and Settings.Secure.getString. On iOS,
+        /// uses SystemInfo.deviceUniqueIdentifier. The
         /// platform check allows both Android and iOS. On other platforms it reports through
         /// OnPlayFabError and returns false.
         /// </summary>
@@ -387,6 +388,11 @@ namespace CytaVan.Common.Utils.PlayFab
         {
             if (CheckForSupportedMobilePlatform())
             {
+                if (Application.platform == RuntimePlatform.IPhonePlayer)
+                {
+                    ios_id = SystemInfo.deviceUniqueIdentifier;
+                    return true;
+                }
                 AndroidJavaClass osUnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
                 AndroidJavaObject osCurrentActitvity = osUnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
                 AndroidJavaObject osContentResolver = osCurrentActitvity.Call<AndroidJavaObject>("getContentResolver");
