@@ -1950,8 +1950,8 @@ public class PlayFabStore : MonoBehaviour {
 					setting.Items = itm.Bundle.BundledItems;
 					if (itm.Bundle.BundledVirtualCurrencies != null)
 					{
-						setting.GoldsCount = (int)itm.Bundle.BundledVirtualCurrencies["GD"];
-						setting.CreditsCount = (int)itm.Bundle.BundledVirtualCurrencies["CS"];
+						setting.GoldsCount = itm.Bundle.BundledVirtualCurrencies.ContainsKey("GD") ? (int)itm.Bundle.BundledVirtualCurrencies["GD"] : 0;
+						setting.CreditsCount = itm.Bundle.BundledVirtualCurrencies.ContainsKey("CS") ? (int)itm.Bundle.BundledVirtualCurrencies["CS"] : 0;
 						if (setting.GoldsCount > 0)
 						{
 							setting.Items.Add("item_gold"); //Bundle
@@ -2236,7 +2236,7 @@ public class PlayFabStore : MonoBehaviour {
 
 		if (playerStateConfig != null)
 		{
-			playerSettings = defPlayerSettings;
+			playerSettings = JsonConvert.DeserializeObject<PlayerSettingsData>(playerStateConfig.text);
 			playerSettings.updateNeeded = true;
 			playerSettings.Currency = userVirtualCurrency;
 			CheckCurrency();
