@@ -93,10 +93,10 @@ namespace CytaVan.Core.Amazon.GameOn
             // The arguments after the command name are read as key and value pairs, so "cmd a 1 b
             // 2" gives {a:1, b:2}.
             var attributes = new Dictionary<string, string>();
-            // This needs at least one full pair. An odd count such as 4 arguments reads past the
-            // end on the last key, and a repeated key makes Add throw.
+            // This needs at least one full pair. An odd count such as 4 arguments skips the last
+            // key, which has no value, and a repeated key makes Add throw.
             if (arguments != null && arguments.Length >= 3) {
-                for (int i = 1; i < arguments.Length; i += 2) {
+                for (int i = 1; i + 1 < arguments.Length; i += 2) {
                     attributes.Add (arguments [i], arguments [i+1]);
                 }
             }
@@ -139,7 +139,7 @@ namespace CytaVan.Core.Amazon.GameOn
             // The argument pairs are parsed the same way as in gotmlist, with the same odd-count
             // and duplicate-key behaviour.
             if (arguments != null && arguments.Length >= 3) {
-                for (int i = 1; i < arguments.Length; i += 2) {
+                for (int i = 1; i + 1 < arguments.Length; i += 2) {
                     attributes.Add (arguments [i], arguments [i+1]);
                 }
             }
@@ -200,7 +200,7 @@ namespace CytaVan.Core.Amazon.GameOn
         {
             var attributes = new Dictionary<string, string>();
             if (arguments != null && arguments.Length >= 3) {
-                for (int i = 1; i < arguments.Length; i += 2) {
+                for (int i = 1; i + 1 < arguments.Length; i += 2) {
                     attributes.Add (arguments [i], arguments [i+1]);
                 }
             }
