@@ -110,7 +110,9 @@ namespace CytaVan.Core
         {
             if (_pool != null)
             {
-                PoolManager.Pools.Destroy(_pool.poolName);
+                var poolName = _pool.poolName;
+                PoolManager.Pools.Destroy(poolName);
+                _pool = PoolManager.Pools.Create(poolName);
             }
             // Every pooled name is marked as needing a new prefab pool.
             _pooled.Clear();
