@@ -171,9 +171,10 @@ namespace CytaVan.Plugins.Analytics
             launchCount = PlayerPrefs.GetInt("LaunchCount") + 1;
             PlayerPrefs.SetInt("LaunchCount", launchCount);
 
-            // Only CheckGunSkinCount is restored here. CheckAEDLuxuryPackCount stays 0 in memory
-            // until it is set, although its setter persists it.
+            // CheckGunSkinCount and CheckAEDLuxuryPackCount are restored here from the values
+            // their setters persist.
             checkGunSkinCount = PlayerPrefs.GetInt("CheckGunSkinCount");
+            checkAEDLuxuryPackCount = PlayerPrefs.GetInt("CheckAEDLuxuryPackCount");
 
             TrackFirstLaunch();
 
