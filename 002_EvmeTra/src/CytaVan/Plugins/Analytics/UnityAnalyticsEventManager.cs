@@ -90,7 +90,8 @@ namespace CytaVan.Plugins.Analytics
 				}
 				timeLastSend = Time.realtimeSinceStartup;
 
-				// A failed event stays at the head of the queue and is retried on the next pass.
+				// An event that fails for a transient reason stays at the head of the queue and is
+				// retried on the next pass; any other failure drops it.
 				// TooManyRequests pauses the whole queue for 3600 s.
 				UnityAnalyticsEventData _event = events [0];
 				AnalyticsResult ar = SendEvent (_event.Name, _event.Parameters);
@@ -101,6 +102,10 @@ namespace CytaVan.Plugins.Analytics
 					if(ar == AnalyticsResult.TooManyRequests) 
 					{
 						yield return new WaitForSeconds (60 * 60);
+					}
+					else if (ar != AnalyticsResult.NotInitialized)
+					{
+						events.Remove (_event);
 					}
 				}
 			}
