@@ -34,6 +34,7 @@ namespace CytaVan.Plugins
 
         public void Initialize()
         {
+            _initialDateTime = DateTime.Now;
             AppsFlyer.init("YOUR_APPSFLYER_DEV_KEY");
             AppsFlyer.setAppID("YOUR_APPSFLYER_APP_ID");
 
@@ -376,7 +377,7 @@ namespace CytaVan.Plugins
 
         public int GetSecondsFromStart()
         {
-            return (DateTime.Now - _initialDateTime).Seconds;
+            return (int)(DateTime.Now - _initialDateTime).TotalSeconds;
         }
 
         public int GetMinutesFromFirstStart()
