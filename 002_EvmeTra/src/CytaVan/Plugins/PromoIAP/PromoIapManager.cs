@@ -143,6 +143,7 @@ namespace CytaVan.Plugins.PromoIAP
             DontDestroyMonoSingleton<AdsManager>.Instance.IsShowing = false;
             // Stops any waiting or ad-showing coroutine left over from the previous scene.
             StopAllCoroutines();
+            isStartCoroutineShowBanner = false;
         }
 
         public void ShowMainSceneBanner()
