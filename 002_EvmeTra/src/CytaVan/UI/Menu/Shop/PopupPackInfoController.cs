@@ -133,8 +133,14 @@ namespace CytaVan.UI.Menu.Shop
 						DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetItemFromCatalog(
 							itemsType.itemId);
 
-					// CustomData is read before the null check on itemCatalog below, so a missing
-					// catalog item fails here first.
+					// A missing catalog item gets the fallback title before CustomData is read.
+					if (itemCatalog == null)
+					{
+						control.View.HideAllItemDatas();
+						control.View.Title.GetComponent<LocalizationTextUI>().LocalizationKey = "title_not_fount";
+						continue;
+					}
+
 					BlueprintInitSettings settings =
 						JsonConvert.DeserializeObject<BlueprintInitSettings>(itemCatalog.CustomData);
 
@@ -223,19 +229,19 @@ namespace CytaVan.UI.Menu.Shop
 								DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetItemFromCatalog(
 									itemId);
 
-							BlueprintInitSettings settingsSkin =
-								JsonConvert.DeserializeObject<BlueprintInitSettings>(itemCatalogSkin.CustomData);
-
-							ShopItemsData dataSkin = new ShopItemsData();
-							dataSkin.ItemSpriteName = settingsSkin.PreviewIcon;
-
 							if (itemCatalogSkin != null)
 							{
+								BlueprintInitSettings settingsSkin =
+									JsonConvert.DeserializeObject<BlueprintInitSettings>(itemCatalogSkin.CustomData);
+
+								ShopItemsData dataSkin = new ShopItemsData();
+								dataSkin.ItemSpriteName = settingsSkin.PreviewIcon;
+
 								control.View.CurItemData.Description.GetComponent<LocalizationTextUI>().LocalizationKey =
 									itemCatalogSkin.DisplayName;
-							}
 
-							control.View.CurItemData.Image.sprite = dataSkin.itemSprite;
+								control.View.CurItemData.Image.sprite = dataSkin.itemSprite;
+							}
 							control.View.CurItemData.ImageSkin.sprite = data.itemSprite;
 						}
 					}
