@@ -74,8 +74,9 @@ namespace CytaVan.UI.Menu.Shop
         void OnHide()
         {
             // Deactivating stops the running reveal coroutine. Entries still queued in RewardsData
-            // stay there.
+            // are dropped.
             gameObject.SetActive(false);
+            View.RewardsData.Clear();
             View.MaskGradients.gameObject.SetActive(false);
             HideRewardItems();
 
