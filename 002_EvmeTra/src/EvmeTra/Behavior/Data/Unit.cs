@@ -67,13 +67,14 @@ namespace EvmeTra.Behavior.Data
             Agent.acceleration = 40.0f;
             float height = 0f;
             float duration = 0f;
-            // Set before the link check, so an invalid link leaves isJumping true and blocks later
-            // jumps.
+            // Set before the link check and cleared again if the link is invalid.
             isJumping = true;
 
             var data = Agent.currentOffMeshLinkData;
             if (!data.valid)
             {
+                isJumping = false;
+                Agent.autoTraverseOffMeshLink = true;
                 yield break;
             }
 
