@@ -81,8 +81,8 @@ namespace EvmeTra.Game.AreaTrigger {
             VisibleItems.RemoveAll( t => !Items.Contains( t ) );
 
             foreach ( Transform item in Items ) {                
-                // IsTriggerItem has already updated _itemsInSector, so the in-sector checks below
-                // read the updated state.
+                // IsTriggerItem updates _itemsInSector, so the in-sector state is read before it.
+                bool wasInSector = _itemsInSector.Contains( item );
                 bool intersect = IsTriggerItem( item );
                 if ( intersect && !VisibleItems.Contains( item ) ) {
                     VisibleItems.Add( item );
@@ -96,10 +96,10 @@ namespace EvmeTra.Game.AreaTrigger {
                         OnViewTriggerExitEvent( item );
                 }
 
-                if ( _itemsInSector.Contains( item ) && !intersect ) {
+                if ( wasInSector && !intersect ) {
                     TriggerExit( item );
                     
-                } else if( !_itemsInSector.Contains( item ) && intersect ) {
+                } else if( !wasInSector && intersect ) {
                     TriggerEnter( item );
                 }
             }
@@ -215,8 +215,8 @@ namespace EvmeTra.Game.AreaTrigger {
 
         private bool IsIntersectCollider( Vector3 origin, Vector3 direction, out Collider collider ) {
             collider = null;
-            if ( _currentSelectedItem != null ) {
-                return true;
+            if ( _currentSelectedItem == null ) {
+                return false;
             }
             Ray ray = new Ray( origin, direction );
             RaycastHit hit;
