@@ -125,6 +125,10 @@ namespace EvmeTra.Game.Player
             {
                 string uid = dsc[i].Uid;
                 CustomizationCharacter.BodyPart.BodyPartItem item = src.Find(x => x.Uid == uid);
+                if (item == null)
+                {
+                    continue;
+                }
                 if (string.IsNullOrEmpty(item.CharacterUid))
                 {
                     item.CharacterUid = characterUid;
@@ -534,6 +538,7 @@ namespace EvmeTra.Game.Player
 				if (!PlayFabManager.Instance.TryGetItemInitSettings("Skin", out skinItems))
 				{
 					Debug.LogWarning($"{nameof(Customization)}.{nameof(Setup)}() can't load {nameof(skinItems)}");
+					skinItems = new List<SkinDataItem>();
 				}
 
 				CustomizationSet setToApply = null;
