@@ -96,6 +96,7 @@ namespace EvmeTra.Game.Player
             yield return new WaitForSeconds(1f);
 
             this.lineRenderer.positionCount = 0;
+            this.hiding = false;
         }
 
         public bool Visible
