@@ -303,7 +303,7 @@ namespace EvmeTra
                     // With no current tournament, these defaults switch to an empty id, i.e.
                     // career mode.
                     string id = string.Empty;
-                    double dateEnd = 0;
+                    double dateEnd = -1;
                     List<int> unlockedUniverses = null;
 
                     if (gameOnManager != null && gameOnManager.currentTournamentInfo != null)
