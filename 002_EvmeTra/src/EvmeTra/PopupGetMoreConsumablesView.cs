@@ -385,9 +385,14 @@ namespace EvmeTra
                     }
                     else
                     {
-                        // On grenade failure the flag is cleared but the pending indicator stays
-                        // on.
+                        // On grenade failure the flag is cleared and the pending indicator is
+                        // hidden.
                         getMoreSlotsButtonPressed = false;
+
+                        if (_mainSceneConnection != null)
+                        {
+                            _mainSceneConnection.ShowPending(false);
+                        }
                     }
                 }, false);
             }
