@@ -1,4 +1,4 @@
-// Stand-in for the engine's audio (AudioClip, AudioSource, AudioListener, Microphone). Nothing
+// Stand-in for the engine's audio (AudioClip, AudioSource, AudioListener, AudioSettings, Microphone). Nothing
 // is heard: a clip holds its samples, a source keeps its settings and plays on the clock (a clip
 // that does not loop stops when its length has passed), passing each block of the clip's samples
 // it plays through the OnAudioFilterRead of the scripts on its object, and the device's one
@@ -157,6 +157,12 @@ namespace UnityEngine
 
         /// <summary>The master volume of everything heard.</summary>
         public static float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
+    }
+
+    public static class AudioSettings
+    {
+        /// <summary>The rate the device mixes its output at.</summary>
+        public static int outputSampleRate { get { return 48000; } }
     }
 
     public static class Microphone

@@ -43,7 +43,8 @@ namespace EvmeTra.Settings
                 {
                     Microphone.End(device);
                 }
-                // Starts a looping one-second clip at the device's minimum frequency. If Start
+                // Starts a looping one-second clip at the device's minimum frequency, or the output
+                // sample rate when the device supports any frequency. If Start
                 // returns null, playback is skipped.
                 source.clip = Microphone.Start(device, true, recordTime, frequency);
 
@@ -76,6 +77,8 @@ namespace EvmeTra.Settings
 			int minFreq, maxFreq;
 			Microphone.GetDeviceCaps(device, out minFreq, out maxFreq);
             frequency = minFreq;
+            if (minFreq == 0 && maxFreq == 0)
+                frequency = UnityEngine.AudioSettings.outputSampleRate;
 
             ShifterLeft = new SMBPitchShifter();
             ShifterRight = new SMBPitchShifter();
