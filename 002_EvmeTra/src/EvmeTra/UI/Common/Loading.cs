@@ -34,6 +34,7 @@ namespace EvmeTra.UI.Common
             {
                 // Deactivating here does not stop the rest of OnEnable from running.
                 gameObject.SetActive(false);
+                return;
             }
 
             time = 0f;
