@@ -17,8 +17,8 @@ namespace EvmeTra.UI.Common
 
         public void ToggleFirst()
         {
-            // Nothing happens with a single child, so a lone tab never becomes CurrentTab.
-            if(transform.childCount > 1)
+            // Nothing happens without children.
+            if(transform.childCount > 0)
             {
                 Transform tab = transform.GetChild(0);
                 if(!tab.gameObject.activeSelf)
