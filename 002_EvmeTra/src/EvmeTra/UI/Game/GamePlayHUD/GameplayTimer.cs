@@ -30,6 +30,7 @@ namespace EvmeTra.UI.Game.GamePlayHUD
         public void Init(float startTime = -1, GameObject _activeState = null, float _hideDelay = 0.5f)
         {
             gameObject.SetActive(true);
+            StopAllCoroutines();
             // A negative start time means the serialized initialValue is used.
             time = startTime >= 0 ? startTime : initialValue;
             hideDelay = _hideDelay;
