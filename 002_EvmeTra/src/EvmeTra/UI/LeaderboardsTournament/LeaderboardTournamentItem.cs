@@ -132,11 +132,16 @@ namespace EvmeTra.UI.LeaderboardsTournament
                     if (sprite != null)
                     {
                         killsign.sprite = sprite;
+                        killsign.enabled = true;
                         if (!string.IsNullOrEmpty(tournamentNicknameData.KillSignColor))
                         {
                             killsign.color = bl_ColorHelper.HexToColor(tournamentNicknameData.KillSignColor);
                         }
                     }
+                }
+                else
+                {
+                    killsign.enabled = false;
                 }
             }
         }
