@@ -285,7 +285,7 @@ namespace EvmeTra.UI.Menu.Equipment.Armor {
             {
                 scrollRect.verticalNormalizedPosition = Mathf.Clamp(scrollRect.verticalNormalizedPosition, .0001f, .9999f);
                 var v = scrollRect.velocity;
-                v.y -= direction * 1000;
+                v.y += direction * 1000;
                 scrollRect.velocity = v;
             }
         }
