@@ -62,6 +62,11 @@ namespace EvmeTra.UI.Menu.Equipment
                 }
             }
 
+            for (int i = 0; i < items.Length; ++i)
+            {
+                items[i].gameObject.SetActive(true);
+            }
+
             View.Content.SetActive(true);
             View.SingleUniverse.SetActive(false);
 
@@ -77,8 +82,8 @@ namespace EvmeTra.UI.Menu.Equipment
                 var metadata = gameOnManager.currentTournamentInfo.metadata;
                 if(metadata != null)
                 {                    
-                    // With more than one allowed universe, the others are hidden. This is not
-                    // undone in _OnEnable, so they stay hidden after leaving tournament mode.
+                    // With more than one allowed universe, the others are hidden. _OnEnable
+                    // shows them again before this check runs.
                     if (metadata.unlockedUniverses.Count > 1)
                     {
                         for (int i = 0; i < items.Length; ++i)
