@@ -174,7 +174,7 @@ namespace EvmeTra.UI.Menu.Equipment
                         if (item == null)
                             continue;
 
-                        GunInitSettings gunInit = gunData.Find(g => g.GunID == item.GunID);
+                        GunInitSettings gunInit = gunData != null ? gunData.Find(g => g.GunID == item.GunID) : null;
 
                         // Newly unlocked gear always counts, before any blueprint or upgrade
                         // check.
@@ -183,6 +183,9 @@ namespace EvmeTra.UI.Menu.Equipment
                             counter++;
                             continue;
                         }
+
+                        if (gunInit == null)
+                            continue;
 
                         // Counts gear that has enough blueprints to assemble but is not yet
                         // assembled; for example 10 blueprints against 10 needed counts, 9 does
