@@ -334,7 +334,7 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
             {
                 scrollRect.verticalNormalizedPosition = Mathf.Clamp(scrollRect.verticalNormalizedPosition, 0.0001f, 0.9999f);
                 var targetVeloctiy = scrollRect.velocity;
-                targetVeloctiy.y -= direction * 1000;
+                targetVeloctiy.y += direction * 1000;
                 scrollRect.velocity = targetVeloctiy;
             }
         }
