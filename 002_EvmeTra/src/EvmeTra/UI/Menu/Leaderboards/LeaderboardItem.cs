@@ -126,6 +126,13 @@ namespace EvmeTra.UI.Menu.Leaderboards {
             this.avatarUrl = avatarUrl;
             if(!string.IsNullOrEmpty(avatarUrl)) {
                 FacebookController.Instance.LoadFacebookProfilePicture(avatarUrl, false, false);
+            } else {
+                if (photo != null) {
+                    photo.SetActive(false);
+                }
+                if (killsign != null) {
+                    killsign.gameObject.SetActive(true);
+                }
             }
             
             this.playFabId = playFabId;
