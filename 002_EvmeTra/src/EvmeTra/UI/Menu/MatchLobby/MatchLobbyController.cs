@@ -496,7 +496,7 @@ namespace EvmeTra.UI.Menu.MatchLobby
                 {
                     inviterItem.IsActive = false;
                     StopCoroutine("CloseAfterMasterLeft");
-                    StartCoroutine(CloseAfterMasterLeft());
+                    StartCoroutine("CloseAfterMasterLeft");
                 }
                 UpdateSocket(null, 0, socket1Item);
                 UpdateSocket(null, 1, socket2Item);
@@ -723,6 +723,11 @@ namespace EvmeTra.UI.Menu.MatchLobby
                 }
             }
             
+            if (checkOnlineItemId >= friendItems.Count)
+            {
+                checkOnlineItemId = 0;
+            }
+
             for (int i = 0; i < friendItems.Count; i++)
             {
                 FriendItem item = friendItems[i];
@@ -848,7 +853,7 @@ namespace EvmeTra.UI.Menu.MatchLobby
         public void OnJoinLobbyFailed()
         {
             StopCoroutine("CloseAfterMasterLeft");
-            StartCoroutine(CloseAfterMasterLeft());
+            StartCoroutine("CloseAfterMasterLeft");
         }
 
         private void Join()
