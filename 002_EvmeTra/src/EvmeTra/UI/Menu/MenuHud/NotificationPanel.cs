@@ -193,8 +193,8 @@ namespace EvmeTra.UI.Menu.MenuHud
         }
 
         /// <summary>
-        /// Returns null when no gun has this id. When the catalog cannot be loaded, the code only
-        /// logs, so gunsData may be unset when Find is called.
+        /// Returns null when no gun has this id. When the catalog cannot be loaded, the code logs
+        /// and returns null.
         /// </summary>
         private GunInitSettings GetGunInitSettings(int gunID)
         {
@@ -202,6 +202,7 @@ namespace EvmeTra.UI.Menu.MenuHud
             if (!DontDestroyMonoSingleton<PlayFabManager>.Instance.TryGetItemInitSettings<GunInitSettings>("Weapon", out gunsData))
             {
                 Debug.LogWarning("NotificationPanel.CheckState() can't load gunData");
+                return null;
             }
             GunInitSettings gunInitData = gunsData.Find((GunInitSettings g) => g.GunID == gunID);
             return gunInitData;
