@@ -109,8 +109,8 @@ namespace EvmeTra.UI.Menu.PlayerProfile
                 var pointX = relativePoint.x - elem.rect.size.x * 0.5f;
 
                 // Maps the element's left edge onto 0..1 of the scrollable range. If content and
-                // viewport are the same width the divisor is zero and the float result is clamped.
-                var relativeX = Mathf.Clamp01(pointX / (contentSize.x - viewportSize.x));
+                // viewport are the same width there is nothing to scroll and the position is 0.
+                var relativeX = contentSize.x == viewportSize.x ? 0f : Mathf.Clamp01(pointX / (contentSize.x - viewportSize.x));
 
                 relativeX = Mathf.Clamp01(relativeX);
                 scrollRect.horizontalNormalizedPosition = relativeX;
