@@ -295,6 +295,9 @@ namespace EvmeTra.UI.Menu.PlayerProfile
         {
             base.OnDisable();
 
+            // Coroutines and result handlers end with the popup, so the wait cannot outlive it.
+            waitingForResponse = false;
+
             FacebookController.OnProfilePictureLoaded -= OnFBProfilePictureLoaded;
 
             // On shutdown the manager may already be destroyed; touching Instance then is avoided.
@@ -390,10 +393,15 @@ namespace EvmeTra.UI.Menu.PlayerProfile
         private void UpdateOnlineStatus(PlayFabLogin.UserOnlineStatusInfo info)
         {
             // Room state is only looked up for online players; when offline, the lobby and match
-            // flags keep their previous state.
+            // flags are cleared.
             if (info.isOnline)
             {
                 CheckRoom(info.room);
+            }
+            else
+            {
+                inLobbyStatus.SetActive(false);
+                inMatchStatus.SetActive(false);
             }
             // Reads the lobby and match flags set by CheckRoom just above, so the plain "online"
             // badge appears only when neither applies.
