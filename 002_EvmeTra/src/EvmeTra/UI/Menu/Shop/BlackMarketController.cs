@@ -387,15 +387,13 @@ namespace EvmeTra.UI.Menu.Shop
                 {
                     if (item == null || item.ItemClass == null)
                     {
-                        // Stops the whole scan, not just this entry, so items after a null entry
-                        // or a missing catalog entry are never checked and a new container is
-                        // added.
-                        break;
+                        // Skips only this entry; the rest of the inventory is still checked.
+                        continue;
                     }
                     var catalogItem = DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetItemFromCatalog(item.ItemId);
                     if (catalogItem == null)
                     {
-                        break;
+                        continue;
                     }
                     if (item.ItemClass.Contains("BMContainer") && catalogItem != null && catalogItem.Tags.Contains("BlackMarket"))
                     {
@@ -415,10 +413,10 @@ namespace EvmeTra.UI.Menu.Shop
                         }
                         else
                         {
-                            // The expired container is consumed, but no replacement is added in
-                            // this pass; one is added only on a later load.
+                            // The expired container is consumed and the scan ends, so a
+                            // replacement is added below in this pass.
                             OnConsumeItem(View.CurContainerID);
-                            return;
+                            break;
                         }
                     }
                 }
