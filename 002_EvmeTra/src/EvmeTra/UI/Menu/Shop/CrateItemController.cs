@@ -89,8 +89,7 @@ namespace EvmeTra.UI.Menu.Shop
             base._OnDisable();
             View.OnBtnBuyClickEvent -= OnBtnBuyClick;
             CytaVan.Common.Utils.Singleton.DontDestroyMonoSingleton<AdsManager>.Instance.OnRewardedVideoFinishedEvent -= OnRewardedVideoFinished;
-            // Stops coroutines started by name only; TimeTick started by reference in ChangeState
-            // keeps running.
+            // Stops coroutines started by name only; every TimeTick countdown is started by name.
             StopCoroutine("TimeTick");
         }
 
@@ -114,7 +113,8 @@ namespace EvmeTra.UI.Menu.Shop
             // active.
             if (state && gameObject.activeInHierarchy)
             {
-                StartCoroutine(TimeTick(0.1f));
+                StopCoroutine("TimeTick");
+                StartCoroutine("TimeTick", 0.1f);
             }
         }
 
