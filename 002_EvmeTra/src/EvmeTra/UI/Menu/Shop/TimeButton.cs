@@ -22,15 +22,21 @@ namespace EvmeTra.UI.Menu.Shop
 
         public Text Count;
 
+        private Coroutine reloadRoutine;
+
         void OnEnable()
         {
-            StartCoroutine(ReloadTime(reloadTimeSec));
+            reloadRoutine = StartCoroutine(ReloadTime(reloadTimeSec));
         }
 
         void OnDisable()
         {
-            // This builds a new enumerator, not the one started in OnEnable.
-            StopCoroutine(ReloadTime(reloadTimeSec));
+            // Stops the tick that is currently scheduled.
+            if (reloadRoutine != null)
+            {
+                StopCoroutine(reloadRoutine);
+                reloadRoutine = null;
+            }
         }
 
         /// <summary>
@@ -46,7 +52,7 @@ namespace EvmeTra.UI.Menu.Shop
                 RemainTime -= TimeSpan.FromSeconds(reloadTimeSec);
                 Count.text = bl_UtilityHelper.GetTimeFormat(RemainTime);
             }
-            StartCoroutine(ReloadTime(reloadTimeSec));
+            reloadRoutine = StartCoroutine(ReloadTime(reloadTimeSec));
         }
     }
 }
