@@ -274,9 +274,9 @@ namespace EvmeTra.UI.Popups
                 StartCoroutine(ShowItemsAnimation(0));
             }
 
-            // The scroll view is hidden right after the coroutine starts; the coroutine keeps
+            // The scroll view is shown only when there are cards; the coroutine keeps
             // running because it belongs to this popup.
-            scroll.gameObject.SetActive(false);
+            scroll.gameObject.SetActive(showedCards > 0);
         }
 
         private IEnumerator ShowItemsAnimation(int current)
