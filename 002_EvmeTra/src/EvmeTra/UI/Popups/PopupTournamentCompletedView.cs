@@ -248,11 +248,12 @@ namespace EvmeTra.UI.Popups
             List<CrateOptionItem> DropedItems = new List<CrateOptionItem>();
             CrateOptionItem drop;
             bool add = false;
-            // This total is never reset between prizes, so later prizes re-add the running gold
-            // sum from earlier ones.
+            // This total is reset for each prize, so each gold entry only counts that prize's
+            // owned items.
             int golds = 0;
             foreach (AwardedPrize awardedPrize in matchDetailsResponse.awardedPrizes)
             {
+                golds = 0;
 
                 foreach (ContainerInitSettings cinitset in Containers)
                 {
