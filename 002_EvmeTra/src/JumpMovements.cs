@@ -38,9 +38,12 @@ public class JumpMovements: MonoBehaviour
 		if (trackRoot.passedTime >= 1f)
 		{
 
-			bl_PlayerMovement _playerMovement = player.GetComponent<bl_PlayerMovement> ();
+			if (player != null)
+			{
+				bl_PlayerMovement _playerMovement = player.GetComponent<bl_PlayerMovement> ();
 
-			_playerMovement.OffLadder (PointDrag);
+				_playerMovement.OffLadder (PointDrag);
+			}
 
 			player = null;
 			moveVelocity = Vector3.zero;
