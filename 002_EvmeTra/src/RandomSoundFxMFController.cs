@@ -133,7 +133,8 @@ public class RandomSoundFxMFController : MonoBehaviour
             audioSource.Play();
 
 
-            AmbienceClipDefault[oldIndexClipPlay].isPlay = false;
+            if (oldIndexClipPlay < AmbienceClipDefault.Length)
+                AmbienceClipDefault[oldIndexClipPlay].isPlay = false;
             AmbienceClipDefault[randomIndex].isPlay = true;
             oldIndexClipPlay = randomIndex;
         }
