@@ -263,9 +263,9 @@ public class RangeAttack : Action {
 			damageInfo.mHitPoint = raycastTransform.transform.position + randomHit;
 			
 			damageInfo.mFrom = myAiSync.aiName;
-			// Inclusive int range 0..heatShotPercent+1 exclusive. The draw is always at most
-			// heatShotPercent, so every hit comes out as a headshot.
-			damageInfo.mHeatShot = Random.Range(0, heatShotPercent + 1) <= heatShotPercent;
+			// Int range 0..100 exclusive. A draw below heatShotPercent makes the hit a headshot,
+			// so about heatShotPercent percent of hits come out as headshots.
+			damageInfo.mHeatShot = Random.Range(0, 100) < heatShotPercent;
 			damageInfo.mWeapon = WeaponImage;
 			damageInfo.mWeaponID = gun.GunID;
 			damageInfo.mWeaponType = gun.typeOfGun.ToString();
