@@ -22,11 +22,11 @@ public class ScrollingUVs_Layers : MonoBehaviour
         if (uvAnimationRate.x > 0.0f) 
             uvOffset.x = Mathf.Repeat(uvOffset.x, 1);
         else
-            uvOffset.x = Mathf.Repeat(uvOffset.x, -1);
+            uvOffset.x = -Mathf.Repeat(-uvOffset.x, 1);
         if (uvAnimationRate.y > 0.0f)
             uvOffset.y = Mathf.Repeat(uvOffset.y, 1);
         else
-            uvOffset.y = Mathf.Repeat(uvOffset.y, -1);
+            uvOffset.y = -Mathf.Repeat(-uvOffset.y, 1);
 
         if (mesh.enabled)
         {
