@@ -82,6 +82,7 @@ public class SelectPointToMove : Conditional
 				{ SelectMoveTargetType.MeleeAttackPoint, MeleeChasePoint },
 				{ SelectMoveTargetType.RangeAttackPoint, RangeChasePoint },
 				{ SelectMoveTargetType.ObstacleAvoid, GetObstacleAvoidPoint },
+				{ SelectMoveTargetType.FearPoint, () => fearPoint },
 			};
 		}
 
@@ -109,6 +110,7 @@ public class SelectPointToMove : Conditional
 				{ SelectMoveTargetType.PatrolPoint, GetDefaultTargetReachedDistance },
 				{ SelectMoveTargetType.StepBackPoint, GetDefaultTargetReachedDistance },
 				{ SelectMoveTargetType.RetreatPoint, GetDefaultTargetReachedDistance },
+				{ SelectMoveTargetType.MeleeAttackPoint, GetDefaultTargetReachedDistance },
 				{ SelectMoveTargetType.RangeAttackPoint, GetDefaultTargetReachedDistance },
 				{ SelectMoveTargetType.ObstacleAvoid, GetDefaultTargetReachedDistance },
 				{ SelectMoveTargetType.FearPoint, GetDefaultTargetReachedDistance },
@@ -226,7 +228,7 @@ public class SelectPointToMove : Conditional
 	private Vector3 RetreatCoverPoint()
 	{
 		Transform tMy = unitController.Value.transform;
-		Transform tTarget = attackTarget.Value.transform;
+		Transform tTarget = attackTarget.Value;
 
 		return GetPointFromPatrolPoint();
 	}
