@@ -133,24 +133,35 @@ public class SkinnedMeshManager : MonoBehaviour {
             		dist = (_camera.transform.position - transformObj.position).sqrMagnitude;
 
                 // A square magnitude: beyond 255, which is about 16 units away, the component
-                // removes itself once any tracked mesh is not visible.
+                // removes itself once no tracked mesh is visible.
                 if (dist > 255)
                 {
+                    bool anyHidden = false;
+                    bool anyVisible = false;
                     for(i = 0; i < SkinnedMeshDamageManager.Count; i++)
                     {
                         if(SkinnedMeshDamageManager[i].SkinnedMesh != null)
                         {
                             if(!SkinnedMeshDamageManager[i].SkinnedMesh.isVisible)
                             {
-                                Destroy(this);
+                                anyHidden = true;
+                            }
+                            else
+                            {
+                                anyVisible = true;
                                 break;
                             }
                         }
                     }
+                    if (anyHidden && !anyVisible)
+                    {
+                        Destroy(this);
+                    }
                 }
 			}else{
-                // Reviving clears the burn on every renderer, but _burn itself keeps its last
-                // value.
+                // Reviving clears the burn on every renderer and restarts _burn from its
+                // starting value.
+                _burn = -0.5f;
                 for(p = 0; p < PerRendererData.Count; p++)
                 {
                     PerRendererData[p].DataBurn = 0;
