@@ -48,9 +48,9 @@ public class bl_AIHumanoid : bl_SimpleAI
 		randomHit.z = Random.Range (-0.2f, 0.2f);
 		DamageData.mHitPoint = Target.transform.position+randomHit;
 		DamageData.mFrom = this.aiName;
-		// Random.Range(int, int) excludes its max, so this is true for every roll from 0 to
-		// heatShotPercent. That makes every hit a headshot.
-		DamageData.mHeatShot = Random.Range(0, heatShotPercent+1) <= heatShotPercent ? true : false;
+		// Random.Range(int, int) excludes its max, so a roll from 0 to 99 below heatShotPercent
+		// makes a headshot with that percent chance.
+		DamageData.mHeatShot = Random.Range(0, 100) < heatShotPercent ? true : false;
 		DamageData.mWeapon = WeaponImage;
         DamageData.mWeaponID = Gun.GunID;
         DamageData.mWeaponType = Gun.typeOfGun.ToString();
