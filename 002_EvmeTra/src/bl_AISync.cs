@@ -368,7 +368,7 @@ public class bl_AISync : bl_PlayerSync
         // The JSON is built by hand, so the item names must not contain quotes. Hair and beard use
         // the same random factor, written with one decimal, for example 0.4.
         customizationSet = "{\"ActiveItems\":[\"" + characterName + "\", \"Awesome::Accessory::" + accessory + "\", \"Awesome::Hair::"
-            + hair + "\", \"Awesome::Beard::" + beard + "\", \"" + bodyArmorUid + "\", \"" + legsArmorUid + "\"" + fakeSkinDefinition + "], \"HairColorFactor\":" + eyeColor.ToString("0.0") + ", \"BeardColorFactor\":" + eyeColor.ToString("0.0") + "}";
+            + hair + "\", \"Awesome::Beard::" + beard + "\", \"" + bodyArmorUid + "\", \"" + legsArmorUid + "\"" + fakeSkinDefinition + "], \"HairColorFactor\":" + eyeColor.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ", \"BeardColorFactor\":" + eyeColor.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + "}";
         // The isCustomize flag makes later calls do nothing, so a bot keeps its first look.
         customization.Setup(customizationSet, false, true, true);
         isCustomize = true;
@@ -617,7 +617,7 @@ public class bl_AISync : bl_PlayerSync
         // Only remote copies use the error gizmo; an owner that is not writing still reaches the
         // branch below.
         if (!isMine && m_PositionModel.DrawErrorGizmo) DoDrawEstimatedPositionError();
-        else if (!isMine) return;
+        else if (!isMine && stream.isWriting) return;
 
         if (stream.isWriting == true)
         {
@@ -1094,7 +1094,7 @@ public class bl_AISync : bl_PlayerSync
                     else
                     {
                         // When only "_R" exists, otherBody is null here.
-                        otherBody.SetParent(L_GunBodyContainer, false);
+                        if (otherBody != null) otherBody.SetParent(L_GunBodyContainer, false);
 
                         SetupGunParts(cTransform, R_GunBreechblockContainer, R_GunMagazineContainer);
                         SetupGunParts(otherBody, L_GunBreechblockContainer, L_GunMagazineContainer);
@@ -1172,7 +1172,7 @@ public class bl_AISync : bl_PlayerSync
                     }
                     else
                     {
-                        otherBody.SetParent(L_GunBodyContainer, false);
+                        if (otherBody != null) otherBody.SetParent(L_GunBodyContainer, false);
 
                         SetupGunParts(cTransform, R_GunBreechblockContainer, R_GunMagazineContainer);
                         SetupGunParts(otherBody, L_GunBreechblockContainer, L_GunMagazineContainer);
