@@ -128,7 +128,7 @@ public class bl_AITutor : bl_SimpleAI
             randomHit.z = Random.Range(-0.2f, 0.2f);
             onDamage.mHitPoint = Target.transform.position + randomHit;
             onDamage.mFrom = aiName;
-            onDamage.mHeatShot = (UnityEngine.Random.Range(0, heatShotPercent + 1) <= heatShotPercent ? true : false);
+            onDamage.mHeatShot = (UnityEngine.Random.Range(0, 100) < heatShotPercent ? true : false);
             onDamage.mWeapon = this.WeaponImage;
             onDamage.mWeaponID = Gun.GunID;
             onDamage.mWeaponType = Gun.typeOfGun.ToString();
