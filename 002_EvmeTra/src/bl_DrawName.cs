@@ -54,6 +54,7 @@ public class bl_DrawName : MonoBehaviour {
                     }
                     _playerName = Instantiate(nameTarget.playerNamePrefab, canvasRect) as Text;
                     _playerName.text = string.Empty;
+                    m_PlayerName = string.Empty;
                     _playerName.color = ColorKeys.MineColor;
                     playerSync = rootObject.GetComponent<bl_PlayerSync>();
                 }
