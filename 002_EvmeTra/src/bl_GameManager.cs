@@ -865,6 +865,7 @@ public class bl_GameManager : bl_PhotonHelper
 
         // botInfo is null when BotSettings has not been loaded, so this line and the instantiation
         // data need the settings to be present.
+        if (botInfo == null) return null;
         if (customizationSet == string.Empty)
         {
             customizationSet = botInfo.CustomizationSet;
