@@ -356,6 +356,9 @@ public class bl_GunManager : MonoBehaviour
 		get
 		{
 			PlayerSettingsData.LoadoutData l = CurrentLoadout;
+			if (l == null) {
+				return -1;
+			}
 			// In preview, if the loadout's primary slot points to its melee or grenade (as during
 			// a stab or throw), the last taken gun is shown instead.
 			if (isPreview && primaryGunId >= 0) {
