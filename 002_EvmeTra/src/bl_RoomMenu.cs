@@ -289,7 +289,7 @@ public class bl_RoomMenu : bl_PhotonHelper
                 bool waiting = (bool)PhotonNetwork.room.CustomProperties["Waiting"];
                 if (!waiting)
                 {
-                    StartCoroutine(FinishMatchWithDelay());
+                    StartCoroutine("FinishMatchWithDelay");
                 }
             }
         }
@@ -719,9 +719,9 @@ public class bl_RoomMenu : bl_PhotonHelper
             m_playerlist1 = myTeam == Team.Delta ? GetDeltaPlayerList : GetReconPlayerList;
             if (m_playerlist1.Count > 0 && m_playerlist1 != null)
             {
-                if (m_playerlist2.Count > (PhotonNetwork.room.MaxPlayers / 2))
+                if (m_playerlist1.Count > (PhotonNetwork.room.MaxPlayers / 2))
                 {
-                    GM.DestroyBotAsTeam(Team.Delta);
+                    GM.DestroyBotAsTeam(myTeam == Team.Delta ? Team.Delta : Team.Recon);
                 }
 
                 m_playerlist1.Sort(GetSortPlayerByScore);
@@ -733,7 +733,7 @@ public class bl_RoomMenu : bl_PhotonHelper
             {
                 if (m_playerlist2.Count > (PhotonNetwork.room.MaxPlayers / 2))
                 {
-                    GM.DestroyBotAsTeam(Team.Recon);
+                    GM.DestroyBotAsTeam(myTeam == Team.Delta ? Team.Recon : Team.Delta);
                 }
 
                 m_playerlist2.Sort(GetSortPlayerByScore);
