@@ -140,10 +140,11 @@ public class jiggleBone : MonoBehaviour
                 zStretch = 1 + stretchMag * frontStretch;
             }
 
-            // The computed scale is stored here but never applied to the transform.
+            // The computed scale is stored here and applied to the transform.
             transformScale.x = xStretch;
             transformScale.y = yStretch;
             transformScale.z = zStretch;
+            TransformObj.localScale = transformScale;
         }
     }
 }
