@@ -1967,8 +1967,8 @@ public class PlayFabStore : MonoBehaviour {
 					setting.Items = itm.Container.ItemContents;
 					if (itm.Container.VirtualCurrencyContents != null)
 					{
-						setting.GoldsCount = (int)itm.Container.VirtualCurrencyContents["GD"];
-						setting.CreditsCount = (int)itm.Container.VirtualCurrencyContents["CS"];
+						setting.GoldsCount = itm.Container.VirtualCurrencyContents.ContainsKey("GD") ? (int)itm.Container.VirtualCurrencyContents["GD"] : 0;
+						setting.CreditsCount = itm.Container.VirtualCurrencyContents.ContainsKey("CS") ? (int)itm.Container.VirtualCurrencyContents["CS"] : 0;
 						if (setting.GoldsCount > 0)
 						{
 							setting.Items.Add("item_gold"); //Container
