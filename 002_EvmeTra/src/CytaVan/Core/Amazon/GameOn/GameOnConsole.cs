@@ -239,7 +239,7 @@ namespace CytaVan.Core.Amazon.GameOn
 
             var attributes = new Dictionary<string, string>();
             if (arguments != null && arguments.Length >= 3) {
-                for (int i = 1; i < arguments.Length; i += 2) {
+                for (int i = 1; i + 1 < arguments.Length; i += 2) {
                     attributes.Add (arguments [i], arguments [i+1]);
                 }
             }
@@ -328,7 +328,7 @@ namespace CytaVan.Core.Amazon.GameOn
 
             var attributes = new Dictionary<string, string>();
             if (arguments != null && arguments.Length >= 3) {
-                for (int i = 1; i < arguments.Length; i += 2) {
+                for (int i = 1; i + 1 < arguments.Length; i += 2) {
                     attributes.Add (arguments [i], arguments [i+1]);
                 }
             }
