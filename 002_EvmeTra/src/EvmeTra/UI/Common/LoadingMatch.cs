@@ -170,6 +170,7 @@ namespace EvmeTra.UI.Common
             if (MainSceneConnection.IsDisconnected)
             {
                 gameObject.SetActive(false);
+                return;
             }
             PopupPending popupPending = DontDestroyMonoSingleton<PopupManager>.Instance.GetRegisteredPopup<PopupPending>();
             if (popupPending != null)
