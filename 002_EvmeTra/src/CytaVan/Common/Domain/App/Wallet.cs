@@ -215,6 +215,7 @@ namespace CytaVan.Common.Domain.App
                 if (!PlayFabManager.Instance.TryGetItemInitSettings<GunInitSettings>("Weapon", out gunInitSettings))
                 {
                     Debug.LogWarning("LootboxController.Reward() can't load gunData");
+                    gunInitSettings = new List<GunInitSettings>();
                 }
                 _gunData = new Dictionary<string, GunInitSettings>();
                 foreach (var gun in gunInitSettings)

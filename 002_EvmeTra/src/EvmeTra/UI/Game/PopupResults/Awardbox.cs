@@ -276,6 +276,7 @@ namespace EvmeTra.UI.Game.PopupResults {
                 if (this.gunData.Count == 0) {
                     if (DontDestroyMonoSingleton<PlayFabManager>.Instance.TryGetItemInitSettings<GunInitSettings>("Weapon", out gunData) == false) {
                         Debug.LogWarning("AwardBox.GunData can't load gunData");
+                        gunData = new List<GunInitSettings>();
                     }
                 }
                 return this.gunData;
