@@ -121,6 +121,11 @@ namespace EvmeTra.UI.Game.PopupResults
                 // The image arrives later through OnFBProfilePictureLoaded, not from this call.
                 DontDestroyMonoSingleton<FacebookController>.Instance.LoadFacebookProfilePicture(avatarURL, false, false);
             }
+            else
+            {
+                _killSign.gameObject.SetActive(true);
+                _fbMask.gameObject.SetActive(false);
+            }
             if (string.IsNullOrEmpty(killSignColor))
             {
                 // Defaults are white and the first kill sign when the player has none set.
