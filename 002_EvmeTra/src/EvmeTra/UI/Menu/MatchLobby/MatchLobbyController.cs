@@ -758,6 +758,11 @@ namespace EvmeTra.UI.Menu.MatchLobby
         private int CheckRecentPlayer()
         {
             int requestsCounter = 0;
+            if (checkOnlineRecentPlayerItemId >= notFriendItems.Count)
+            {
+                checkOnlineRecentPlayerItemId = 0;
+            }
+
             for (int i = 0; i < notFriendItems.Count; i++)
             {
                 FriendItem item = notFriendItems[i];
