@@ -100,7 +100,7 @@ namespace EvmeTra.UI.Menu.OwnGame
 			targetRelativePosition -= elem.rect.size.x * 0.5f + paddingLeft;
 			// Maps the element's left edge onto the scrollable span (content width minus viewport
 			// width). Example: content 1000, viewport 400, edge at 300 gives 300/600 = 0.5.
-			var normalizedPosition = Mathf.Clamp01(targetRelativePosition / (contentSize.x - halfSize.x));
+			var normalizedPosition = contentSize.x == halfSize.x ? 0f : Mathf.Clamp01(targetRelativePosition / (contentSize.x - halfSize.x));
 			normalizedPosition = Mathf.Clamp01(normalizedPosition);
 			scrollRect.horizontalNormalizedPosition = normalizedPosition;
 		}

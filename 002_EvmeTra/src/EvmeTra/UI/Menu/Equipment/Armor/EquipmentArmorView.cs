@@ -247,9 +247,9 @@ namespace EvmeTra.UI.Menu.Equipment.Armor {
                     // Shifts from the element's pivot to its left edge before dividing by the
                     // scrollable width (content minus viewport).
                     elemPosition.x -= elem.rect.size.x * .5f;
-                    // If the content is no wider than the viewport the divisor is zero or
-                    // negative, and Clamp01 pins the result into 0..1.
-                    var x = Mathf.Clamp01(elemPosition.x / (contentholderSize.x - rectSize.x));
+                    // If the content is narrower than the viewport the divisor is negative and
+                    // Clamp01 pins the result; at equal widths there is nothing to scroll.
+                    var x = contentholderSize.x == rectSize.x ? 0f : Mathf.Clamp01(elemPosition.x / (contentholderSize.x - rectSize.x));
                     x = Mathf.Clamp01(x);
                     scrollRect.horizontalNormalizedPosition = x;
                 }

@@ -294,10 +294,10 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
                 if (scrollRect.horizontal)
                 {
                     itemPos.x -= elem.rect.size.x * 0.5f;
-                    // Normalizes the item's left edge over the scrollable range. If content is no
-                    // wider than the view, the divisor is zero or negative, and the clamp keeps
-                    // the result within 0..1.
-                    float xPos = Mathf.Clamp01(itemPos.x / (scrollContentSize.x - scrollViewSize.x));
+                    // Normalizes the item's left edge over the scrollable range. If content is
+                    // narrower than the view the divisor is negative and the clamp keeps the
+                    // result within 0..1; at equal widths there is nothing to scroll.
+                    float xPos = scrollContentSize.x == scrollViewSize.x ? 0f : Mathf.Clamp01(itemPos.x / (scrollContentSize.x - scrollViewSize.x));
                     xPos = Mathf.Clamp01(xPos);
 
                     scrollRect.horizontalNormalizedPosition = xPos;
