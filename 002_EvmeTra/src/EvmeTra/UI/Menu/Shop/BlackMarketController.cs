@@ -139,9 +139,7 @@ namespace EvmeTra.UI.Menu.Shop
                 DontDestroyMonoSingleton<AdsManager>.Instance.OnRewardedVideoFinishedEvent -= OnRewardedVideoFinished;
                 DontDestroyMonoSingleton<AdsManager>.Instance.OnRewardedVideoIsNotReady -= OnRewardedVideoIsNotReady;
             }
-            // This passes a new iterator rather than the running one, so the countdown is not
-            // stopped by this call.
-            StopCoroutine(CheckRemainTime(1.0f));
+            StopAllCoroutines();
         }
         
         private void OnApplicationPause(bool pauseStatus)

@@ -123,7 +123,7 @@ namespace EvmeTra.UI.Menu.Shop
 
             //возвращаем страницу меню
             View.HomeController.gameObject.SetActive(true);
-            StopCoroutine(CheckRemainTime(1.0f));
+            StopAllCoroutines();
 			
 			//DestroyChildren
 			if(WeaponPreviewContainer != null ) 
