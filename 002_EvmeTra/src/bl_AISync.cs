@@ -508,7 +508,7 @@ public class bl_AISync : bl_PlayerSync
             leg_def = leg_skin0 + leg_skin1;
         }
         customizationSet = "{\"ActiveItems\":[\"" + characterName + "\", \"" + acces + "\", \"" + hair + "\", \"" + beard + "\", \"" + body + "\", \"" + legY
-                + "\"" + leg_def + "], \"HairColorFactor\":" + eyeColor.ToString("0.0") + ", \"BeardColorFactor\":" + eyeColor.ToString("0.0") + isFemaleInfo + animGroupInfo + "}";
+                + "\"" + leg_def + "], \"HairColorFactor\":" + eyeColor.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ", \"BeardColorFactor\":" + eyeColor.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + isFemaleInfo + animGroupInfo + "}";
         #endregion
 
         customization.Setup(customizationSet, false, true, true);
