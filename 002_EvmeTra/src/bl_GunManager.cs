@@ -533,7 +533,7 @@ public class bl_GunManager : MonoBehaviour
 								playerSync.SetupGunParts(newGun.transform, playerSync.R_GunBreechblockContainer, playerSync.R_GunMagazineContainer);
 							}
 						} else {
-							newGunChildL.SetParent(playerSync.L_GunBodyContainer, false);
+							if (newGunChildL != null) newGunChildL.SetParent(playerSync.L_GunBodyContainer, false);
 							playerSync.SetupGunParts(newGunChildR, playerSync.R_GunBreechblockContainer, playerSync.R_GunMagazineContainer);
 							playerSync.SetupGunParts(newGunChildL, playerSync.L_GunBreechblockContainer, playerSync.L_GunMagazineContainer);
 						}
