@@ -234,6 +234,29 @@ namespace EvmeTra.Tests
         }
 
         [Fact]
+        public void AMedkitTakenAsTheLastHealEndsLeavesTheNextHealsTimerWorking()
+        {
+            using (var game = Battle(GameMode.TDM))
+            {
+                Deploy(game);
+                var timer = GameObject.Find("GameUI/HUD/MedKit").GetComponentInChildren<EvmeTra.UI.Game.GamePlayHUD.GameplayTimer>(true);
+                Hit(60, Vector3.zero);
+                game.Do("step");
+                game.Do("click MedKit");
+                Assert.True(Engine.RunUntil(() => !timer.Activated, 10));
+                Hit(60, Vector3.zero);
+                game.Do("step");
+                game.Do("click MedKit");
+                game.Do("wait 7");
+                Hit(60, Vector3.zero);
+                game.Do("step");
+                game.Do("click MedKit");
+                game.Do("step 3");
+                Assert.True(timer.gameObject.activeInHierarchy);
+            }
+        }
+
+        [Fact]
         public void CombatHudShowsHealthAmmoClockAndAKillInTheFeed()
         {
             using (var game = Battle(GameMode.TDM))
@@ -477,6 +500,16 @@ namespace EvmeTra.Tests
                 game.Do("hold btnFire 2");
                 Assert.All(before, b => Assert.Equal(b.Value, b.Key.GetComponent<bl_PlayerDamageManager>().health));
                 Assert.Contains(Object.FindObjectsOfType<bl_AISync>(), b => b.Team != mine && b.GetComponent<bl_PlayerDamageManager>().IsDead);
+                // Players who join (at least one of them into the player's team) and then all go
+                // over to the other team make bots of that team leave, not the player's teammates.
+                var guests = new[] { "Raven", "Moth", "Owl" }.Select(n => PhotonStandIn.AddRemotePlayer(n)).ToArray();
+                game.Do("wait 1");
+                int mates = Object.FindObjectsOfType<bl_AISync>().Count(b => b.Team == mine);
+                var other = mine == Team.Delta ? Team.Recon : Team.Delta;
+                foreach (var g in guests) g.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "Team", other.ToString() } });
+                game.Do("wait 2");
+                Assert.Equal(mates, Object.FindObjectsOfType<bl_AISync>().Count(b => b.Team == mine));
+                Assert.Equal(4, (mine == Team.Delta ? room.GetReconPlayerList : room.GetDeltaPlayerList).Count);
             }
         }
 

@@ -378,6 +378,14 @@ namespace EvmeTra.Tests
                 g.Do("click AcceptInvitationIntoTheMatchButton");
                 g.Do("wait 10");
                 Assert.Equal("Raven", Label("MatchLobby/Squad/Inviter/activeState/nickNameText"));
+                // A master who leaves and comes back within ten seconds keeps the guest.
+                var invitation = me.Invitation;
+                me.Invitation = Player("Raven").Invitation = null;
+                g.Do("wait 10");
+                me.Invitation = Player("Raven").Invitation = invitation;
+                g.Do("wait 16");
+                Assert.False(Shown<PopupMatchCanceledView>());
+                Assert.Contains("MatchLobby", g.Screen());
                 me.Invitation = Player("Raven").Invitation = null;
                 g.Do("wait 10");
                 Assert.Contains("MatchLobby", g.Screen());

@@ -327,9 +327,15 @@ namespace EvmeTra.Tests
         [Fact]
         public void BlackMarketSellsItsOffersAndRefreshesForGold()
         {
-            using (var g = Menu(gold: 300, before: () => Backend.Grant(Backend.Accounts.Last(), "bm_container_1", 1, false)))
+            using (var g = Menu(gold: 300, before: () =>
+            {
+                // An item the catalog no longer lists, held before the market's container.
+                Backend.Accounts.Last().Inventory.Add(new ItemInstance { ItemId = "retired_item", ItemClass = "Weapon", ItemInstanceId = "00000000000000AA" });
+                Backend.Grant(Backend.Accounts.Last(), "bm_container_1", 1, false);
+            }))
             {
                 Tab(g, "BlackMarket");
+                Assert.DoesNotContain(Backend.Calls, c => c.ToString() == "ExecuteCloudScript/blackMarketAddNew");
                 var market = Part(g, "BlackMarket");
                 Assert.Contains("title \"Combat shotgun\"", market);
                 Assert.Contains("Count \"300\"", market);
@@ -519,6 +525,23 @@ namespace EvmeTra.Tests
                 }
                 g.Do("click PopupYourRewardView/Hide");
                 Assert.Equal(0, shown());
+            }
+        }
+
+        [Fact]
+        public void RewardsHiddenMidRevealAreNotShownWithTheNextCrate()
+        {
+            using (var g = Menu())
+            {
+                Tab(g, "Crates");
+                g.Do("click crateItem(Clone)/Buy/BuyBtnBuy");
+                Assert.True(Engine.RunUntil(() => Popup<PopupYourRewardView>().gameObject.activeSelf, 10));
+                g.Do("wait 0.6");
+                g.Do("click PopupYourRewardView/Hide");
+                g.Do("click crateFreeItem/Buy/BuyBtnBuy");
+                g.Do("wait 4");
+                Assert.Contains("Title \"Credits\"", Part(g, "PopupYourRewardView"));
+                Assert.DoesNotContain("Title \"Gold\"", Part(g, "PopupYourRewardView"));
             }
         }
 

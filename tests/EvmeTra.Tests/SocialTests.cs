@@ -384,6 +384,8 @@ namespace EvmeTra.Tests
                 g.Do("wait 12");
                 Assert.Equal("Owl", Backend.Current.DisplayName);
                 Assert.Contains("playerName \"Owl\"", g.Screen());
+                // Owl, new, is saved at the first level, not with the player signed in before.
+                Assert.Equal(1, (int)Progress(Player("Owl"))["CurrentLevel"]);
             }
         }
 

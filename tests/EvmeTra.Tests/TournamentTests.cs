@@ -192,6 +192,14 @@ namespace EvmeTra.Tests
                 g.Do("gomlist");
                 g.Do("step 3");
                 Assert.Contains("\"matchId\":\"match-tournament-1\",\"attemptsRemaining\":999", g.Output.ToString());
+                // The opponent leaves; another who joins within the grace time keeps the match going.
+                var raven = PhotonStandIn.AddRemotePlayer("Raven");
+                Assert.True(Engine.RunUntil(() => !(bool)PhotonNetwork.room.CustomProperties["Waiting"], 60), "the match starts");
+                PhotonStandIn.RemoveRemotePlayer(raven);
+                g.Do("wait 5");
+                PhotonStandIn.AddRemotePlayer("Moth");
+                g.Do("wait 15");
+                Assert.False(UnityEngine.Object.FindObjectOfType<bl_RoomMenu>().IsFinish, "the match goes on");
             }
         }
 
