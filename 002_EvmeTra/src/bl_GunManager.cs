@@ -356,6 +356,9 @@ public class bl_GunManager : MonoBehaviour
 		get
 		{
 			PlayerSettingsData.LoadoutData l = CurrentLoadout;
+			if (l == null) {
+				return -1;
+			}
 			// In preview, if the loadout's primary slot points to its melee or grenade (as during
 			// a stab or throw), the last taken gun is shown instead.
 			if (isPreview && primaryGunId >= 0) {
@@ -530,7 +533,7 @@ public class bl_GunManager : MonoBehaviour
 								playerSync.SetupGunParts(newGun.transform, playerSync.R_GunBreechblockContainer, playerSync.R_GunMagazineContainer);
 							}
 						} else {
-							newGunChildL.SetParent(playerSync.L_GunBodyContainer, false);
+							if (newGunChildL != null) newGunChildL.SetParent(playerSync.L_GunBodyContainer, false);
 							playerSync.SetupGunParts(newGunChildR, playerSync.R_GunBreechblockContainer, playerSync.R_GunMagazineContainer);
 							playerSync.SetupGunParts(newGunChildL, playerSync.L_GunBreechblockContainer, playerSync.L_GunMagazineContainer);
 						}

@@ -84,7 +84,7 @@ namespace CytaVan.Common.Domain.App
             set
             {
                 List<WeaponState> weaponStates = new List<WeaponState>();
-                foreach (var pair in _weapons)
+                foreach (var pair in value)
                 {
                     weaponStates.Add(pair.Value);
                 }
@@ -215,6 +215,7 @@ namespace CytaVan.Common.Domain.App
                 if (!PlayFabManager.Instance.TryGetItemInitSettings<GunInitSettings>("Weapon", out gunInitSettings))
                 {
                     Debug.LogWarning("LootboxController.Reward() can't load gunData");
+                    gunInitSettings = new List<GunInitSettings>();
                 }
                 _gunData = new Dictionary<string, GunInitSettings>();
                 foreach (var gun in gunInitSettings)
@@ -272,7 +273,7 @@ namespace CytaVan.Common.Domain.App
             if (IOSystem.IsFileExist(Application.persistentDataPath, Path.GetFileName("Wallet.cfg")))
             {
                 dataString = IOSystem.ReadStrings(Application.persistentDataPath, Path.GetFileName("Wallet.cfg"));
-                wallet = JsonConvert.DeserializeObject<Wallet>(dataString);
+                wallet = JsonConvert.DeserializeObject<Wallet>(dataString, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
             }
             else
             {
