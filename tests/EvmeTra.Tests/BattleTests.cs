@@ -9,7 +9,7 @@ using Xunit;
 
 namespace EvmeTra.Tests
 {
-    /// <summary>The battle (O1-O15): a signed-in player plays an own game on the battle map.</summary>
+    /// <summary>The battle: a signed-in player plays an own game on the battle map.</summary>
     public class BattleTests
     {
         /// <summary>Starts signed in (privacy read, a named account), waits for the main menu and

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace EvmeTra.Tests
 {
-    /// <summary>The battle map's surroundings (R1-R6).</summary>
+    /// <summary>The battle map's surroundings.</summary>
     public class EnvironmentTests
     {
         [Fact]

@@ -65,7 +65,7 @@ namespace EvmeTra.Tests
             return (int)(utc - new DateTime(1970, 1, 1)).TotalSeconds;
         }
 
-        // ---------------------------------------------------------------- C2. the HUD
+        // ---------------------------------------------------------------- the HUD
 
         [Fact]
         public void HudShowsThePlayerAndOpensTheSidebarAndOptionsWhichEscapeCloses()
@@ -93,7 +93,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- C3. home
+        // ---------------------------------------------------------------- home
 
         [Fact]
         public void HomeButtonsOpenTheirScreensAndPopupsAndBackReturnsHome()
@@ -120,7 +120,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- C4. sidebar
+        // ---------------------------------------------------------------- sidebar
 
         [Fact]
         public void SidebarOpensTheDailyBonusAndSettingsAndLeavesForTheTutorial()
@@ -146,7 +146,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- C5. canvases and preview
+        // ---------------------------------------------------------------- canvases and preview
 
         [Fact]
         public void CanvasesFollowThePageAndTheCharacterTurnsWithASwipe()
@@ -172,7 +172,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- C6. loaders
+        // ---------------------------------------------------------------- loaders
 
         [Fact]
         public void LoaderCoversTheSignInAndTheMatchLoaderCountsDownToTheTutorial()
@@ -205,7 +205,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- C7. popups
+        // ---------------------------------------------------------------- popups
 
         [Fact]
         public void EscapeClosesTheTopPopupFirstButLeavesTheLostConnectionPopup()
@@ -231,7 +231,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- C8. notices
+        // ---------------------------------------------------------------- notices
 
         [Fact]
         public void FinishedUpgradeAndExpiredTrialShowTheirNotices()
@@ -250,7 +250,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- C9. small popups
+        // ---------------------------------------------------------------- small popups
 
         [Fact]
         public void WhatIsNewShowsOncePerVersion()
@@ -281,7 +281,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- C10. widgets
+        // ---------------------------------------------------------------- widgets
 
         [Fact]
         public void ButtonsSoundAndTheNotificationSwitchTogglesItsPreference()
@@ -302,7 +302,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- K1. daily bonus
+        // ---------------------------------------------------------------- daily bonus
 
         [Fact]
         public void NextDaysBonusIsOfferedAfterSignInAndClaimed()
@@ -454,7 +454,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- N1. localisation
+        // ---------------------------------------------------------------- localisation
 
         [Fact]
         public void TextsFollowTheSavedThenTheDeviceLanguageAndFallBackToTheKeyOrEnglish()

@@ -57,7 +57,7 @@ namespace EvmeTra.Tests
             return p != null && p.gameObject.activeInHierarchy;
         }
 
-        // ---------------------------------------------------------------- I1. quick match
+        // ---------------------------------------------------------------- quick match
 
         /// <summary>Another player's room in the lobby, made as the game makes its rooms.</summary>
         private static void OthersRoom(string name, int masterLevel, params object[] more)
@@ -110,7 +110,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- I2. own game
+        // ---------------------------------------------------------------- own game
 
         [Fact]
         public void OwnGameStartsTheChosenModeOnTheChosenMapJoiningOnlyARoomOfBoth()
@@ -139,7 +139,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- I5. friends
+        // ---------------------------------------------------------------- friends
 
         [Fact]
         public void FriendsScreenListsSearchesAddsAcceptsAndRemovesFriends()
@@ -229,7 +229,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- I6. region
+        // ---------------------------------------------------------------- region
 
         [Fact]
         public void RegionPopupListsPingsAndReconnectsToTheChosenRegion()
@@ -251,7 +251,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- I7. lost connection
+        // ---------------------------------------------------------------- lost connection
 
         [Fact]
         public void LostConnectionInTheMenuShowsItsCauseAndReconnectGoesBackToTheLobby()
@@ -291,7 +291,7 @@ namespace EvmeTra.Tests
                 Assert.Contains("BtnBattleNow", g.Screen());
             }
         }
-        // ---------------------------------------------------------------- I3. match lobby
+        // ---------------------------------------------------------------- match lobby
 
         [Fact]
         public void LobbyInvitesAFriendWhoJoinsAndStartsTheSquadsMatch()
@@ -396,7 +396,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- I8. players not found
+        // ---------------------------------------------------------------- players not found
 
         [Fact]
         public void TournamentMatchWithoutOpponentsReturnsToPlayersNotFoundWhoseBattleSearchesAgain()
@@ -422,7 +422,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- I9. voice chat
+        // ---------------------------------------------------------------- voice chat
 
         [Fact]
         public void VoiceChatSwitchesConnectTransmitAndAreKeptAndTheMicTestLoopsTheMicrophone()
@@ -480,7 +480,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- I4. invitations
+        // ---------------------------------------------------------------- invitations
 
         /// <summary>The other player's match lobby, which this player is invited into.</summary>
         private static void InvitedBy(Account me, Account inviter, string region = "eu")

@@ -80,7 +80,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ------------------------------------------------------------------ T1 analytics
+        // ------------------------------------------------------------------ analytics
 
         [Fact]
         public void AnalyticsCountsTheLaunchKeepsItsQueueOverAPauseAndSendsItOnline()
@@ -155,7 +155,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ------------------------------------------------------------------ U1, U2 pushes; V1 SDK
+        // ------------------------------------------------------------------ pushes; SDK
 
         [Fact]
         public void AllowedPushesScheduleSixtyDaytimeRemindersInTheBackgroundAndCancelThemOnReturn()
@@ -222,7 +222,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ------------------------------------------------------------------ V2 rich media
+        // ------------------------------------------------------------------ rich media
 
         [Fact]
         public void ComingBackToTheMainSceneShowsTheRichMediaPageOncePerTrip()
@@ -253,7 +253,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ------------------------------------------------------------------ W1 cheat detectors
+        // ------------------------------------------------------------------ cheat detectors
 
         [Fact]
         public void ACheatDetectedInTheMainSceneDropsTheConnectionAndDeniesAccess()
@@ -285,7 +285,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ------------------------------------------------------------------ W2, X3 GameOn
+        // ------------------------------------------------------------------ GameOn
 
         [Fact]
         public void TheGameOnTokenIsKeptAndSignsThePlayerInAfterARestart()
@@ -340,7 +340,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ------------------------------------------------------------------ X1, X2 console
+        // ------------------------------------------------------------------ console
 
         [Fact]
         public void TheConsoleTakesTheLinesThePlayerDoesNotKnowAndListsItsCommands()
@@ -387,7 +387,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ------------------------------------------------------------------ X4 debug cameras
+        // ------------------------------------------------------------------ debug cameras
 
         [Fact]
         public void DebugCamerasFlyWithTheKeysAndTheMoveAxesAndTakeOverTheMainCamera()
@@ -413,7 +413,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ------------------------------------------------------------------ Y1 screen recording
+        // ------------------------------------------------------------------ screen recording
 
         [Fact]
         public void ScreenRecordingStaysOffAndTheChosenModeIsKept()

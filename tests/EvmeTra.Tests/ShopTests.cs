@@ -67,7 +67,7 @@ namespace EvmeTra.Tests
             return string.Join("\n", part);
         }
 
-        // ---------------------------------------------------------------- E1. shop shell, tabs, store page
+        // ---------------------------------------------------------------- shop shell, tabs, store page
 
         [Fact]
         public void StoreAndShopOpenFromTheMenuAndShowOnePageAtATime()
@@ -94,7 +94,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- E2, F1. currency packs, in-app purchases
+        // ---------------------------------------------------------------- currency packs, in-app purchases
 
         [Fact]
         public void AGoldPackBoughtWithRealMoneyEndsInTheStoresRefusal()
@@ -172,7 +172,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- E3, E4, E9. packs, pack info, sale carousel
+        // ---------------------------------------------------------------- packs, pack info, sale carousel
 
         [Fact]
         public void AFreePackIsClaimedOnceAndLeavesTheList()
@@ -251,7 +251,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- E5. crates
+        // ---------------------------------------------------------------- crates
 
         [Fact]
         public void CratesArePaidInGoldAndTheFreeCrateOpensByVideoThenLocks()
@@ -294,7 +294,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- E6. boosts
+        // ---------------------------------------------------------------- boosts
 
         [Fact]
         public void ABoostBoughtWithRealMoneyRunsOnItsCardAndTheHomeWidget()
@@ -322,7 +322,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- E7, E12. black market, not enough currency
+        // ---------------------------------------------------------------- black market, not enough currency
 
         [Fact]
         public void BlackMarketSellsItsOffersAndRefreshesForGold()
@@ -440,7 +440,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- E8, S1. free offer, rewarded video
+        // ---------------------------------------------------------------- free offer, rewarded video
 
         [Fact]
         public void TheFreeCreditsOfferPaysOncePerCooldown()
@@ -479,7 +479,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- E10, E13. featured item, your reward
+        // ---------------------------------------------------------------- featured item, your reward
 
         [Fact]
         public void TheFeaturedSkinIsBoughtForGoldFromTheStorePage()
@@ -545,7 +545,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- F3. promo banners
+        // ---------------------------------------------------------------- promo banners
 
         [Fact]
         public void EveryThirdMenuEntryOffersTheBoostThePlayerLacks()

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace EvmeTra.Tests
 {
-    /// <summary>Tournaments (H1-H7): the GameOn client and its orchestrator, the career and
+    /// <summary>Tournaments: the GameOn client and its orchestrator, the career and
     /// tournament modes, the tournament leaderboard, popups, schedule, results and prizes.</summary>
     public class TournamentTests
     {
@@ -96,7 +96,7 @@ namespace EvmeTra.Tests
 
         private static JObject Saved(string key) { return JObject.Parse(Backend.Current.Data[key].Value); }
 
-        // ---------------------------------------------------------------- H1 client, H2 orchestration
+        // ---------------------------------------------------------------- client, orchestration
 
         [Fact]
         public void FirstStartRegistersWithGameOnAndTheMenuShowsTheRunningTournament()
@@ -224,7 +224,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- H3 mode switch
+        // ---------------------------------------------------------------- mode switch
 
         [Fact]
         public void GameModeButtonSwitchesToTheTournamentAndBack()
@@ -287,7 +287,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- H4 leaderboard
+        // ---------------------------------------------------------------- leaderboard
 
         [Fact]
         public void TournamentLeaderboardListsThePlayersByScoreWithThePlayersOwnPlace()
@@ -339,7 +339,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- H5 popups
+        // ---------------------------------------------------------------- popups
 
         [Fact]
         public void TournamentInfoLeadsToThePrizesOfEachRankRange()
@@ -392,7 +392,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- H6 schedule and end
+        // ---------------------------------------------------------------- schedule and end
 
         /// <summary>Runs frames until the player's data is loaded, before the menu asks GameOn
         /// for its tournaments.</summary>
@@ -529,7 +529,7 @@ namespace EvmeTra.Tests
             }
         }
 
-        // ---------------------------------------------------------------- H7 skin prize
+        // ---------------------------------------------------------------- skin prize
 
         [Fact]
         public void EnoughTournamentWinsGiveAPrizeSkin()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace EvmeTra.Tests
 {
-    /// <summary>The tutorial (Q1-Q4): the first run's match, the menu's tutorial, training.</summary>
+    /// <summary>The tutorial: the first run's match, the menu's tutorial, training.</summary>
     public class TutorialTests
     {
         [Fact]
