@@ -356,7 +356,7 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
 		{
 			// Percent of good shots, e.g. 30 of 40 gives 75; with 0 shots the float division gives
 			// NaN.
-			int accuracyValue = Mathf.Clamp( Mathf.RoundToInt( (float)state.GoodShotsNumber / (float)state.ShotsNumber * 100.0f ), 0, 100 );
+			int accuracyValue = Mathf.Clamp( Mathf.RoundToInt( (float)state.GoodShotsNumber / state.ShotsNumber * 100.0f ), 0, 100 );
 			infoUpgrade.UpdateHeader( state.KillsNumber, state.ShotsNumber, accuracyValue );
 		}
 
@@ -438,7 +438,7 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
 					{
 						killsNumber = state.KillsNumber,
 						shotsNumber = state.ShotsNumber,
-						accuracyValue = Mathf.Clamp(Mathf.RoundToInt((float)state.GoodShotsNumber / (float)state.ShotsNumber * 100.0f), 0, 100),
+						accuracyValue = Mathf.Clamp(Mathf.RoundToInt((float)state.GoodShotsNumber / state.ShotsNumber * 100.0f), 0, 100),
 						countdownTime = bl_UtilityHelper.GetDateTime(state.Timestamp)
 					};
 
