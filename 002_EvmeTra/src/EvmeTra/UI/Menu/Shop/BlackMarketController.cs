@@ -601,7 +601,7 @@ namespace EvmeTra.UI.Menu.Shop
                     {
                         // A controller is created even when no data matched, so the cell still
                         // holds its slot in the grid but stays unfilled.
-                        var o = (BlackMarketItemController) Instantiate(View.BlackMarketItemController);
+                        var o = Instantiate(View.BlackMarketItemController);
                         o.gameObject.SetActive(false);
                         o.transform.SetParent(parent.transform);
                         o.transform.localScale = itemController.localScale;
