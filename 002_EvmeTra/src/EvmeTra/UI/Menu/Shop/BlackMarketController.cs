@@ -224,9 +224,9 @@ namespace EvmeTra.UI.Menu.Shop
             else
             {
                 // Shortfall shown to the player, e.g. 100 needed with 35 held gives 65.
-                var c = refreshGolds - PlayerSettings.Currency[PlayerCurrencyType.Golds];
+                var missingGolds = refreshGolds - PlayerSettings.Currency[PlayerCurrencyType.Golds];
                 View.PopupNotEnoughCurrency.CurCurrencyType = CurrencyType.Gold;
-                View.PopupNotEnoughCurrency.Show(c);
+                View.PopupNotEnoughCurrency.Show(missingGolds);
             }
         }
 
@@ -601,23 +601,23 @@ namespace EvmeTra.UI.Menu.Shop
                     {
                         // A controller is created even when no data matched, so the cell still
                         // holds its slot in the grid but stays unfilled.
-                        var o = Instantiate(View.BlackMarketItemController);
-                        o.gameObject.SetActive(false);
-                        o.transform.SetParent(parent.transform);
-                        o.transform.localScale = itemController.localScale;
-                        o.transform.localPosition = new Vector3(itemController.position.x, itemController.position.y, 0.0f);
+                        var marketItem = Instantiate(View.BlackMarketItemController);
+                        marketItem.gameObject.SetActive(false);
+                        marketItem.transform.SetParent(parent.transform);
+                        marketItem.transform.localScale = itemController.localScale;
+                        marketItem.transform.localPosition = new Vector3(itemController.position.x, itemController.position.y, 0.0f);
                         if(data != null)
                         {
                             data.Tag = "BlackMarket";
                             // Items still listed in the progress entry are unbought; items missing
                             // from it show as bought.
                             data.IsBought = !itemsEnabled.Contains(itemId);
-                            o.OnFillItem(data);
+                            marketItem.OnFillItem(data);
                         }
 
-                        View.BlackMarketItemControllers.Add(key, o);
+                        View.BlackMarketItemControllers.Add(key, marketItem);
                         hasNewItemBHMarket = true;
-                        o.gameObject.SetActive(true);
+                        marketItem.gameObject.SetActive(true);
                     }
                 }
 
