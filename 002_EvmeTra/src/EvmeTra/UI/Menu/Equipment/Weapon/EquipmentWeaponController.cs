@@ -110,8 +110,8 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
                 GameOnManager.TournamentInfo curInfo = gameOnManager.currentTournamentInfo;
                 // Tournament dates are compared with local DateTime.Now, while trial times use the
                 // store's UTC clock.
-                DateTime n = DateTime.Now;
-                bool comingEvent = n < curInfo.dateStart;
+                DateTime now = DateTime.Now;
+                bool comingEvent = now < curInfo.dateStart;
                 if (comingEvent)
                 {
                     // The activeSelf check makes the badge swap happen once at the transition,
@@ -121,16 +121,16 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
                         View.gameModeBadgeUpcoming.SetActive(true);
                         View.gameModeBadgeLive.SetActive(false);
                     }
-                    View.nextEventInTimeText.text = bl_UtilityHelper.GetTimeFormatD(curInfo.dateStart - n);
+                    View.nextEventInTimeText.text = bl_UtilityHelper.GetTimeFormatD(curInfo.dateStart - now);
                 }
-                else if (n <= curInfo.dateEnd)
+                else if (now <= curInfo.dateEnd)
                 {
                     if (View.gameModeBadgeUpcoming.activeSelf)
                     {
                         View.gameModeBadgeUpcoming.SetActive(false);
                         View.gameModeBadgeLive.SetActive(true);
                     }
-                    View.currentEventTimeText.text = bl_UtilityHelper.GetTimeFormatD(curInfo.dateEnd - n);
+                    View.currentEventTimeText.text = bl_UtilityHelper.GetTimeFormatD(curInfo.dateEnd - now);
                 }
                 else
                 {
@@ -153,13 +153,13 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
             }
             if (info != null)
             {
-                DateTime n = DateTime.Now;
+                DateTime now = DateTime.Now;
                 // An event that has not started yet still counts as having info, so the upcoming
                 // badge can show its countdown.
-                hasTournamentInfo = n <= info.dateEnd;
+                hasTournamentInfo = now <= info.dateEnd;
                 if (hasTournamentInfo)
                 {
-                    bool comingEvent = n < info.dateStart;
+                    bool comingEvent = now < info.dateStart;
                     View.gameModeBadgeUpcoming.SetActive(comingEvent);
                     View.gameModeBadgeLive.SetActive(!comingEvent);
                     // Zero delay fills the countdown text right away instead of one second later.
@@ -1123,8 +1123,8 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
                     if (gameOnManager.currentTournamentInfo != null)
                     {
                         GameOnManager.TournamentInfo curInfo = gameOnManager.currentTournamentInfo;
-                        DateTime n = DateTime.Now;
-                        tournamentPeriod = n >= curInfo.dateStart && n <= curInfo.dateEnd;
+                        DateTime now = DateTime.Now;
+                        tournamentPeriod = now >= curInfo.dateStart && now <= curInfo.dateEnd;
                     }
                 }
 
