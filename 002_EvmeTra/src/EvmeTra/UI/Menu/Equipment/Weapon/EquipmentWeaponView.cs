@@ -246,13 +246,13 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
                         // Y grows downward in the list while anchored positions grow upward, so
                         // both terms are negated to get the distance below the top of the
                         // viewport.
-                        float xPos = -weaponItemRect.anchoredPosition.y - scrollRect.content.anchoredPosition.y;
+                        float yPos = -weaponItemRect.anchoredPosition.y - scrollRect.content.anchoredPosition.y;
 
-                        if (xPos < 0)
+                        if (yPos < 0)
                         {
                             prev = true;
                         }
-                        else if (xPos > scrollViewSize.y)
+                        else if (yPos > scrollViewSize.y)
                         {
                             next = true;
                         }
