@@ -452,12 +452,12 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
                                 {
                                     if (nextLevel > 0 && nextLevel <= GunSettings.Upgrade.Count)
                                     {
-                                        var an = GunSettings.Upgrade[nextLevel - 1];
+                                        var nextUpgrade = GunSettings.Upgrade[nextLevel - 1];
 
                                         // An upgrade needs enough kits, parts and mastery score
                                         // all at once.
-                                        if (an.WeaponKits <= ps.Progress.WeaponKits && an.Parts <= ps.Progress.Parts &&
-                                            an.MasteryScore <= weaponState.MasteryScore)
+                                        if (nextUpgrade.WeaponKits <= ps.Progress.WeaponKits && nextUpgrade.Parts <= ps.Progress.Parts &&
+                                            nextUpgrade.MasteryScore <= weaponState.MasteryScore)
                                         {
                                             readyToUpgradeState = true;
                                         }
