@@ -367,9 +367,9 @@ namespace EvmeTra.UI.Menu.Equipment
             if (inProcessState == null || readyState == null || readyToCreateState == null || uplockedState == null)
                 return;
 			
-            bool rts = false;
-            bool us = false;
-            bool inp = false;
+            bool readyToCreate = false;
+            bool justUnlocked = false;
+            bool readyToUpgrade = false;
 
             bool isTime = false;
             bool isTrial = false;
@@ -416,12 +416,12 @@ namespace EvmeTra.UI.Menu.Equipment
                         var bpi = this.DataItem as CustomizationCharacter.BodyPart.BodyPartItem;
                         if (itemState.JustUnlocked)
                         {
-                            us = true;
+                            justUnlocked = true;
                         }
                         else if (bpi.BlueprintsNeeded > 0 && itemState.Blueprints >= bpi.BlueprintsNeeded && 
                             !itemState.Assembled)
                         {
-                            rts = true;
+                            readyToCreate = true;
                         }
                         else
                         {
@@ -438,7 +438,7 @@ namespace EvmeTra.UI.Menu.Equipment
                                         var currentUpgrade = bpi.Upgrade[nextLevel - 1];
                                         // The ready marker needs enough armor kits and enough
                                         // parts for the next upgrade's cost.
-                                        inp = (ps.Progress.ArmorKits >= currentUpgrade.ArmorKits && ps.Progress.Parts >= currentUpgrade.Parts) ? true : false;
+                                        readyToUpgrade = (ps.Progress.ArmorKits >= currentUpgrade.ArmorKits && ps.Progress.Parts >= currentUpgrade.Parts) ? true : false;
                                     }
 
                                 }
@@ -453,13 +453,13 @@ namespace EvmeTra.UI.Menu.Equipment
             {
                 trialState.SetActive(isTrial);
             }
-            uplockedState.SetActive(us);
-            readyToCreateState.SetActive(rts);
-            readyState.SetActive(inp);
+            uplockedState.SetActive(justUnlocked);
+            readyToCreateState.SetActive(readyToCreate);
+            readyState.SetActive(readyToUpgrade);
 
             // The previous notification flag is kept here before withNotification is recalculated.
             clickOnNotification = withNotification;
-            withNotification = us || rts || inp;
+            withNotification = justUnlocked || readyToCreate || readyToUpgrade;
         }
 
         public bool Ready {
