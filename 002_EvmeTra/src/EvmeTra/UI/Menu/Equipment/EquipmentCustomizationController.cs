@@ -502,11 +502,11 @@ namespace EvmeTra.UI.Menu.Equipment
                 // it is applied.
                 if (bodyPart != null && bodyPart.Items.Count > sender.DataId)
                 {
-                    CharacterItem i = bodyPart.Items[sender.DataId];
-                    ToggleActive(i, bodyPart.ToBaseItems());
+                    CharacterItem item = bodyPart.Items[sender.DataId];
+                    ToggleActive(item, bodyPart.ToBaseItems());
                     
-                    prevewSet.Tattoos.Merge(i.Tattoos);
-                    prevewSet.Objects.Merge(i.Objects);
+                    prevewSet.Tattoos.Merge(item.Tattoos);
+                    prevewSet.Objects.Merge(item.Objects);
                     ApplyPreviewSet();
                     SwitchBottomButtons(sender);
                 }
