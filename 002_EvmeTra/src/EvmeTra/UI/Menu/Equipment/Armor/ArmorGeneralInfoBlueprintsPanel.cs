@@ -52,12 +52,12 @@ namespace EvmeTra.UI.Menu.Equipment.Armor
         /// Despite the name, true makes the buttons interactable and false disables them; includes
         /// inactive children.
         /// </summary>
-        void LockNotReadyButtons(bool locked)
+        void LockNotReadyButtons(bool interactable)
         {
-            var l = notReadyState.GetComponentsInChildren<Button>(true);
-            for (int i = 0; i < l.Length; i++)
+            var buttons = notReadyState.GetComponentsInChildren<Button>(true);
+            for (int i = 0; i < buttons.Length; i++)
             {
-                l[i].interactable = locked;
+                buttons[i].interactable = interactable;
             }
         }
 

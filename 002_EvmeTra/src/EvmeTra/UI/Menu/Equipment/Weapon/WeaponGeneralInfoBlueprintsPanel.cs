@@ -55,12 +55,12 @@ namespace EvmeTra.UI.Menu.Equipment.Weapon
             LockNotReadyButtons(true);
         }
 
-        void LockNotReadyButtons(bool locked)
+        void LockNotReadyButtons(bool interactable)
         {
             Button[] btns = notReadyState.GetComponentsInChildren<Button>(true);
             for (int i = 0; i < btns.Length; i++)
             {
-                btns[i].interactable = locked;
+                btns[i].interactable = interactable;
             }
         }
 
