@@ -30,17 +30,17 @@ namespace EvmeTra.UI.Menu.Equipment.Armor
 
 			// A localized text gets the number as a format parameter; plain text shows it
 			// directly.
-			LocalizationTextUI l = RequiredText.GetComponent<LocalizationTextUI> ();
-			if (l != null) {
-				l.SetParameters (new object[] { maxProgress });
+			LocalizationTextUI localizationText = RequiredText.GetComponent<LocalizationTextUI> ();
+			if (localizationText != null) {
+				localizationText.SetParameters (new object[] { maxProgress });
 			} else {
 				RequiredText.text = maxProgress.ToString ();
 			}
 
 			if (CurrentLevelText != null) {
-				l = CurrentLevelText.GetComponent<LocalizationTextUI> ();
-				if (l != null) {
-					l.SetParameters (new object[] { curProgress });
+				localizationText = CurrentLevelText.GetComponent<LocalizationTextUI> ();
+				if (localizationText != null) {
+					localizationText.SetParameters (new object[] { curProgress });
 				} else {
 					CurrentLevelText.text = curProgress.ToString ();
 				}
