@@ -227,23 +227,23 @@ namespace EvmeTra.UI.Menu.Shop
 			parts.Text.text = this.PlayerSettings.Progress.Parts.ToString();
 			// A count of zero shows the unavailable marker. Any other value, including a negative
 			// one, shows the available marker.
-			bool active1 = (this.PlayerSettings.Progress.Parts==0);
+			bool noParts = (this.PlayerSettings.Progress.Parts==0);
 
-			parts.Available.SetActive(!active1);
-			parts.Unavailable.SetActive(active1);
+			parts.Available.SetActive(!noParts);
+			parts.Unavailable.SetActive(noParts);
 
 			
 			weaponKits.Text.text = this.PlayerSettings.Progress.WeaponKits.ToString();
-			bool active2 = (this.PlayerSettings.Progress.WeaponKits==0);
+			bool noWeaponKits = (this.PlayerSettings.Progress.WeaponKits==0);
 
-			weaponKits.Available.SetActive(!active2);
-			weaponKits.Unavailable.SetActive(active2);
+			weaponKits.Available.SetActive(!noWeaponKits);
+			weaponKits.Unavailable.SetActive(noWeaponKits);
 
 			armorKits.Text.text = this.PlayerSettings.Progress.ArmorKits.ToString();
-			bool active3 = (this.PlayerSettings.Progress.ArmorKits==0);
+			bool noArmorKits = (this.PlayerSettings.Progress.ArmorKits==0);
 
-			armorKits.Available.SetActive(!active3);
-			armorKits.Unavailable.SetActive(active3);
+			armorKits.Available.SetActive(!noArmorKits);
+			armorKits.Unavailable.SetActive(noArmorKits);
 		}
 
 		#region Param section
