@@ -50,17 +50,17 @@ namespace EvmeTra.UI.Menu.Shop
         /// </summary>
         Sprite GetSprite(string icon)
         {
-            Sprite _tempImg = null;
+            Sprite sprite = null;
             if (string.IsNullOrEmpty(icon))
             {
                 Debug.LogWarning("BlackMarketController.GetIcon() icon can not be null");
             }
             else
             {
-                string str = bl_UtilityHelper.CheckIconFormat(icon);
-                if (str.Contains("killsign"))
+                string iconName = bl_UtilityHelper.CheckIconFormat(icon);
+                if (iconName.Contains("killsign"))
                 {
-                    _tempImg = Resources.Load<Sprite>("Textures/GUI/Images_Killsigns/" + str);
+                    sprite = Resources.Load<Sprite>("Textures/GUI/Images_Killsigns/" + iconName);
                 }
                 else
                 {
@@ -80,7 +80,7 @@ namespace EvmeTra.UI.Menu.Shop
                         "Textures/GUI/Images_TournamentRewards/"
                     };
                     int count = 0;
-                    while (_tempImg == null)
+                    while (sprite == null)
                     {
                         // count reaches paths.Length only after every folder has failed.
                         if (count == paths.Length)
@@ -89,13 +89,13 @@ namespace EvmeTra.UI.Menu.Shop
                         }
                         else
                         {
-                            _tempImg = Resources.Load<Sprite>(paths[count] + str);
+                            sprite = Resources.Load<Sprite>(paths[count] + iconName);
                         }
                         count++;
                     }
                 }
             }
-            return _tempImg;
+            return sprite;
         }
     }
 }
