@@ -37,17 +37,17 @@ namespace EvmeTra.UI.Menu.Equipment
                 {
                     path += "Features/";
                 }
-                Sprite s = Resources.Load<Sprite>("Textures/GUI/" + path + icon);
+                Sprite sprite = Resources.Load<Sprite>("Textures/GUI/" + path + icon);
                 // A second lookup under Customization/ is tried when the first path finds nothing;
                 // if both miss, the current sprite is left unchanged.
-                if (s == null)
+                if (sprite == null)
                 {
                     path += "Customization/";
-                    s = Resources.Load<Sprite>("Textures/GUI/" + path + icon);
+                    sprite = Resources.Load<Sprite>("Textures/GUI/" + path + icon);
                 }
-                if (s != null)
+                if (sprite != null)
                 {
-                    GetComponent<Image>().sprite = s;
+                    GetComponent<Image>().sprite = sprite;
                 }
             }
         }
