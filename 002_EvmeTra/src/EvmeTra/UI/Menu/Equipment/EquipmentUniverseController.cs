@@ -182,8 +182,7 @@ namespace EvmeTra.UI.Menu.Equipment
 
         void OnBattleBtn()
         {
-            var t = transform.root.GetComponent<MainSceneConnection>();
-            t.BattleNow();
+            transform.root.GetComponent<MainSceneConnection>().BattleNow();
         }
     }
 }
