@@ -896,17 +896,17 @@ namespace EvmeTra.UI.Menu.Shop
             int rnd = 0;
             int totalProp = 0;
             List<CrateOptionItem> itemsToDrop = new List<CrateOptionItem>();
-            foreach (var v in View.ItemData.crateSettings.SlotTypes)
+            foreach (var slotType in View.ItemData.crateSettings.SlotTypes)
             {
                 rnd = UnityEngine.Random.Range(0, 100);
                 totalProp = 0;
 
-                foreach (var a in View.ItemData.crateSettings.Options)
+                foreach (var option in View.ItemData.crateSettings.Options)
                 {
-                    totalProp += a.Probability;
+                    totalProp += option.Probability;
                     if (totalProp >= rnd)
                     {
-                        var item = a.GetItemByType(v);
+                        var item = option.GetItemByType(slotType);
                         if (item != null)
                         {
                             if (item.ItemType == CratesSlotTypes.Blueprint || item.ItemType == CratesSlotTypes.WeaponBlueprint || item.ItemType == CratesSlotTypes.ArmorBlueprint)
