@@ -831,11 +831,11 @@ namespace EvmeTra.UI.Menu.Shop
         {
             bool itemIsBlueprints = true;
             bool itemIsSkins = true;
-            foreach (var v in View.ItemData.crateSettings.SlotTypes)
+            foreach (var slotType in View.ItemData.crateSettings.SlotTypes)
             {
-                foreach (var a in View.ItemData.crateSettings.Options)
+                foreach (var option in View.ItemData.crateSettings.Options)
                 {
-                    var item = a.GetItemByType(v);
+                    var item = option.GetItemByType(slotType);
                     if (item != null)
                     {
                         if (item.ItemType == CratesSlotTypes.Blueprint || item.ItemType == CratesSlotTypes.WeaponBlueprint || item.ItemType == CratesSlotTypes.ArmorBlueprint)
