@@ -674,11 +674,11 @@ namespace EvmeTra.UI.Menu.Shop
                 {
                     MainSceneConnection.ShowPending(false);
                 }
-                foreach (var v in View.DropedItems)
+                foreach (var droppedItem in View.DropedItems)
                 {
-                    if (v.ItemType == CratesSlotTypes.Skin)
+                    if (droppedItem.ItemType == CratesSlotTypes.Skin)
                     {
-                        DontDestroyMonoSingleton<AnalyticsManager>.Instance.TrackActionSkin(v.SkinID, SkinActionType.Unlock, true);
+                        DontDestroyMonoSingleton<AnalyticsManager>.Instance.TrackActionSkin(droppedItem.SkinID, SkinActionType.Unlock, true);
                         break;
                     }
                 }
@@ -1013,28 +1013,28 @@ namespace EvmeTra.UI.Menu.Shop
             ShowLastState();
             var items = new List<CrateOptionItem>();
             CrateOptionItem add;
-            foreach (var v in View.ItemData.itemsType)
+            foreach (var packItem in View.ItemData.itemsType)
             {
-                if (v.itemType == "Golds" || v.itemType == "Credits")
+                if (packItem.itemType == "Golds" || packItem.itemType == "Credits")
                 {
                     continue;
                 }
                 add = new CrateOptionItem();
-                add.ItemID = v.itemId;
-                add.ItemCount = v.itemCount;
+                add.ItemID = packItem.itemId;
+                add.ItemCount = packItem.itemCount;
                 add.ItemType = CratesSlotTypes.None;
-                if (v.itemType == "Weapon")
+                if (packItem.itemType == "Weapon")
                 {
                     add.ItemType = CratesSlotTypes.Weapon;
                 }
                 items.Add(add);
-                if (v.itemType == "Consumable")
+                if (packItem.itemType == "Consumable")
                 {
-                    v.itemType = v.itemId;
+                    packItem.itemType = packItem.itemId;
                 }
-                if (v.itemType == "Skin") {
+                if (packItem.itemType == "Skin") {
                     add.ItemType = CratesSlotTypes.Skin;
-                    add.SkinID = v.itemId;
+                    add.SkinID = packItem.itemId;
                     string itemIdBySkinId = DontDestroyMonoSingleton<AppController>.Instance.Model.Wallet.GetItemIdBySkinId(add.SkinID);
                     add.ItemID = itemIdBySkinId;
                 }
