@@ -344,13 +344,13 @@ namespace EvmeTra.UI.Menu.Equipment
             {
                 prevewSet.ActiveItems.Add(item.Uid);
             }
-            foreach (CustomizationDataItem i in items)
+            foreach (CustomizationDataItem listItem in items)
             {
-                bool wasActive = i.IsActive;
-                i.IsActive = item.Uid == i.Uid;
-                if (!i.IsActive && wasActive)
+                bool wasActive = listItem.IsActive;
+                listItem.IsActive = item.Uid == listItem.Uid;
+                if (!listItem.IsActive && wasActive)
                 {
-                    prevewSet.ActiveItems.Remove(i.Uid);
+                    prevewSet.ActiveItems.Remove(listItem.Uid);
                 }
             }
         }
