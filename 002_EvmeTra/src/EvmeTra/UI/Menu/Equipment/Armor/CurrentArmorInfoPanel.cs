@@ -337,8 +337,8 @@ namespace EvmeTra.UI.Menu.Equipment.Armor
 
             // Sign of the change: 1 if the shown item is better than the equipped one, -1 if
             // worse, 0 if equal.
-            int changed = defenseValue > realDefenseValue ? 1 : (defenseValue < realDefenseValue ? -1 : 0);
-            defenceRatioView.UpdateView(defenseValue, changed, locked);
+            int sign = defenseValue > realDefenseValue ? 1 : (defenseValue < realDefenseValue ? -1 : 0);
+            defenceRatioView.UpdateView(defenseValue, sign, locked);
         }
 
         /// <summary>
