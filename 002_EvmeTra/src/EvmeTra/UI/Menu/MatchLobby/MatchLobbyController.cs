@@ -377,14 +377,14 @@ namespace EvmeTra.UI.Menu.MatchLobby
             // stored id cleared, so a later update doesn't touch a stale player.
             if (info.IsActive == false && string.IsNullOrEmpty(info.PlayFabId) == false)
             {
-                FriendItem item2 = friendItems.Find(x => x.Id == info.PlayFabId);
-                if (item2 != null)
-                    item2.ActiveStateChanged(false, false);
+                FriendItem listItem = friendItems.Find(x => x.Id == info.PlayFabId);
+                if (listItem != null)
+                    listItem.ActiveStateChanged(false, false);
                 else
                 {
-                    item2 = notFriendItems.Find(x => x.Id == info.PlayFabId);
-                    if (item2 != null)
-                        item2.ActiveStateChanged(false, false);
+                    listItem = notFriendItems.Find(x => x.Id == info.PlayFabId);
+                    if (listItem != null)
+                        listItem.ActiveStateChanged(false, false);
                 }
                 info.PlayFabId = string.Empty;
             }
@@ -426,29 +426,29 @@ namespace EvmeTra.UI.Menu.MatchLobby
                 string globalModeLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("btn_ranked_match");
                 View.globalModeText.text = globalModeLocale;
 
-                string artifactsLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("mode_title_deathmatch");
-                View.gameModeText.text = artifactsLocale;
+                string gameModeLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("mode_title_deathmatch");
+                View.gameModeText.text = gameModeLocale;
             }
             else if (gameMode == "TDM")
             {
                 string globalModeLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("btn_ranked_match");
                 View.globalModeText.text = globalModeLocale;
-                string artifactsLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("mode_title_team_deathmatch");
-                View.gameModeText.text = artifactsLocale;
+                string gameModeLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("mode_title_team_deathmatch");
+                View.gameModeText.text = gameModeLocale;
             }
             else if (gameMode == "ED")
             {
                 string globalModeLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("btn_non-ranked_match");
                 View.globalModeText.text = globalModeLocale;
-                string artifactsLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("hud_title_survival");
-                View.gameModeText.text = artifactsLocale;
+                string gameModeLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("hud_title_survival");
+                View.gameModeText.text = gameModeLocale;
             }
             else
             {
                 string globalModeLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("title_waiting");
                 View.globalModeText.text = globalModeLocale;
-                string artifactsLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("title_pending");
-                View.gameModeText.text = artifactsLocale;
+                string gameModeLocale = Singleton.MonoSingleton<Localization>.Instance.GetValueByKey("title_pending");
+                View.gameModeText.text = gameModeLocale;
             }
         }
 
