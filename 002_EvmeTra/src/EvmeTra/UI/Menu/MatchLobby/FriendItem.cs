@@ -274,7 +274,7 @@ namespace EvmeTra.UI.Menu.MatchLobby
         {
             int current = transform.GetSiblingIndex();
             var parent = transform.parent;
-            int minIndex = current;
+            int targetIndex = current;
 
             if (IsOnline)
             {
@@ -284,7 +284,7 @@ namespace EvmeTra.UI.Menu.MatchLobby
 
                     if (friend != null && !friend.IsOnline)
                     {
-                        minIndex = i;
+                        targetIndex = i;
                     }
                 }
             }
@@ -296,14 +296,14 @@ namespace EvmeTra.UI.Menu.MatchLobby
 
                     if (friend != null && friend.IsOnline)
                     {
-                        minIndex = i;
+                        targetIndex = i;
                     }
                 }
             }
 
-            if (current != minIndex)
+            if (current != targetIndex)
             {
-                transform.SetSiblingIndex(minIndex);
+                transform.SetSiblingIndex(targetIndex);
             }
         }
 
