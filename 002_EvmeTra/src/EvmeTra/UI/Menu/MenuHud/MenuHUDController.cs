@@ -84,30 +84,30 @@ namespace EvmeTra.UI.Menu.MenuHud {
         }
 
         private void OnStartBroadcasting() {
-            foreach (var obj in View.BtnReplayKitBroadcast) {
-                obj.IconOFF.SetActive(false);
-                obj.IconON.SetActive(true);
+            foreach (var replayKitButton in View.BtnReplayKitBroadcast) {
+                replayKitButton.IconOFF.SetActive(false);
+                replayKitButton.IconON.SetActive(true);
             }
         }
 
         private void OnStopBroadcasting() {
-            foreach (var obj in View.BtnReplayKitBroadcast) {
-                obj.IconOFF.SetActive(true);
-                obj.IconON.SetActive(false);
+            foreach (var replayKitButton in View.BtnReplayKitBroadcast) {
+                replayKitButton.IconOFF.SetActive(true);
+                replayKitButton.IconON.SetActive(false);
             }
         }
 
         private void OnStartRecording() {
-            foreach (var obj in View.BtnReplayKitRecord) {
-                obj.IconOFF.SetActive(false);
-                obj.IconON.SetActive(true);
+            foreach (var replayKitButton in View.BtnReplayKitRecord) {
+                replayKitButton.IconOFF.SetActive(false);
+                replayKitButton.IconON.SetActive(true);
             }
         }
 
         private void OnStopRecording() {
-            foreach (var obj in View.BtnReplayKitRecord) {
-                obj.IconOFF.SetActive(true);
-                obj.IconON.SetActive(false);
+            foreach (var replayKitButton in View.BtnReplayKitRecord) {
+                replayKitButton.IconOFF.SetActive(true);
+                replayKitButton.IconON.SetActive(false);
             }
         }
 
@@ -400,8 +400,8 @@ namespace EvmeTra.UI.Menu.MenuHud {
         /// </summary>
         private void OnBtnRecord() {
             if (!DontDestroyMonoSingleton<ReplayKitManager>.Instance.Settings.IsBroadcast) {
-                foreach (var obj in View.BtnReplayKitRecord) {
-                    Button btn = obj.GetComponent<Button>();
+                foreach (var replayKitButton in View.BtnReplayKitRecord) {
+                    Button btn = replayKitButton.GetComponent<Button>();
                     // Each button is disabled for 2 seconds so repeated taps cannot start and stop
                     // the session before the start or stop event arrives.
                     StartCoroutine(blockBtn(btn, 2f));
@@ -417,8 +417,8 @@ namespace EvmeTra.UI.Menu.MenuHud {
                 }
             }
             else if (DontDestroyMonoSingleton<ReplayKitManager>.Instance.Settings.IsBroadcast) {
-                foreach (var obj in View.BtnReplayKitBroadcast) {
-                    Button btn = obj.GetComponent<Button>();
+                foreach (var replayKitButton in View.BtnReplayKitBroadcast) {
+                    Button btn = replayKitButton.GetComponent<Button>();
                     StartCoroutine(blockBtn(btn, 2f));
                 }
 
