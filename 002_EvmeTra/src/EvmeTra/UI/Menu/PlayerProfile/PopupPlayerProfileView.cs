@@ -367,7 +367,7 @@ namespace EvmeTra.UI.Menu.PlayerProfile
 
         private void CheckRoom(string roomName)
         {
-            bool b = false;
+            bool roomFound = false;
             if (!string.IsNullOrEmpty(roomName))
             {
                 // Only rooms in Photon's cached lobby list are searched; a room missing from it
@@ -380,10 +380,10 @@ namespace EvmeTra.UI.Menu.PlayerProfile
                     bool lobby = ((bool)result.CustomProperties["MatchLobby"]);
                     inLobbyStatus.SetActive(lobby);
                     inMatchStatus.SetActive(!lobby);
-                    b = true;
+                    roomFound = true;
                 }
             }
-            if (!b)
+            if (!roomFound)
             {
                 inLobbyStatus.SetActive(false);
                 inMatchStatus.SetActive(false);
