@@ -256,8 +256,8 @@ namespace EvmeTra.UI.Menu.PlayerProfile
                     // Fraction of the way through the current level, e.g. 1500 exp between 1000
                     // and 2000 gives 0.5. Equal thresholds at the cap divide by zero, and the
                     // clamp keeps the bar within 0..1.
-                    float f = Mathf.Clamp01((playerSettings.Progress.Experience - levelExperienceList[0]) / (float)(levelExperienceList[1] - levelExperienceList[0]));
-                    View.UpdateProgressValue(f);
+                    float levelProgress = Mathf.Clamp01((playerSettings.Progress.Experience - levelExperienceList[0]) / (float)(levelExperienceList[1] - levelExperienceList[0]));
+                    View.UpdateProgressValue(levelProgress);
                 }
 
                 View.CurTotalProgressText.text = playerSettings.Progress.Experience.ToString();
