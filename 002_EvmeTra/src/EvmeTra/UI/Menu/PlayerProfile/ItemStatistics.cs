@@ -39,16 +39,16 @@ namespace EvmeTra.UI.Menu.PlayerProfile
 
 		private int GetStatistics(string name)
 		{
-			int s=0;
+			int value=0;
 			if (Stats == null)
 			{
 				return DontDestroyMonoSingleton<PlayFabManager>.Instance.GetStatistics(name);
 			}
 			else
 			{
-				// A missing key leaves s at 0, so an absent statistic shows as zero.
-				Stats.TryGetValue(name, out s);
-				return s;
+				// A missing key leaves value at 0, so an absent statistic shows as zero.
+				Stats.TryGetValue(name, out value);
+				return value;
 			}
 		}
 
