@@ -71,7 +71,7 @@ namespace EvmeTra.UI.Menu.PlayerProfile
 						amountOfD = 1;
 					}
 					
-					countText.text = string.Format("{0:N1}", (float)(amountOfK)/(float)(amountOfD));
+					countText.text = string.Format("{0:N1}", (float)amountOfK/amountOfD);
 					break;
 				case Type.NumOfWins:
 					countText.text = GetStatistics(tourneyPrefix + "NumOfWins").ToString();

@@ -100,7 +100,7 @@ namespace EvmeTra.UI.Menu.PlayerProfile
 				rankPercent.SetActive (true);
 				// Score relative to the reference, e.g. 30 over 120 gives 25 %. A zero reference
 				// makes the float division infinite or NaN.
-				int percents = Mathf.RoundToInt((float) score / (float) score100 * 100f);
+				int percents = Mathf.RoundToInt((float) score / score100 * 100f);
 			    rankPercentText.text = percents + " %";
 			}
 			else if (rank > 0)
@@ -133,7 +133,7 @@ namespace EvmeTra.UI.Menu.PlayerProfile
                 leaderboardRankNone.SetActive (false);
                 leaderboardRank4_100.SetActive (false);
                 leaderboardRankPercent.SetActive (true);
-                int percents = Mathf.RoundToInt((float) score / (float) score100 * 100f);
+                int percents = Mathf.RoundToInt((float) score / score100 * 100f);
                 leaderboardRankPercentText.text = percents.ToString ();
             }
             else if (rank > 0)
