@@ -145,7 +145,7 @@ namespace EvmeTra.UI.Menu.Home
                 // Score as a share of score100, rounded. For example, 45 / 60 * 100 = 75. A
                 // score100 of 0 gives Infinity or NaN through the float division, and this branch
                 // does not guard against that.
-                int percentile = Mathf.RoundToInt((float)score / (float)score100 * 100f);
+                int percentile = Mathf.RoundToInt((float)score / score100 * 100f);
                 leaderboardRankPercentText.text = percentile.ToString();
             }
             else if (rank > 0)

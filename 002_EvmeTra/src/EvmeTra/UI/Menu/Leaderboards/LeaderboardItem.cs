@@ -146,7 +146,7 @@ namespace EvmeTra.UI.Menu.Leaderboards {
                 int percentile = 100;
                 if (score100 != 0)
                 {
-                    percentile = Mathf.RoundToInt((float)ratingValue / (float)score100 * 100f);
+                    percentile = Mathf.RoundToInt((float)ratingValue / score100 * 100f);
                 }
                 _RankInfo.SetPercentile(percentile);
             }

@@ -73,7 +73,7 @@ namespace EvmeTra.UI.Menu.Leaderboards
                 {
                     LeagueData next = myLeagues[maxLeageIndex];
                     long maxRating = next.InitialRating - 1;
-                    prg = (float)(rating - current.InitialRating) / (float)(maxRating - current.InitialRating);
+                    prg = (float)(rating - current.InitialRating) / (maxRating - current.InitialRating);
                     if (prg < 0)
                     {
                         prg = 0;

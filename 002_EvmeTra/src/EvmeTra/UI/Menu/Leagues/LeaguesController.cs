@@ -167,7 +167,7 @@ namespace EvmeTra.UI.Menu.Leagues
                             // rating 1250 in 1000 to 1499 gives 0.501. Negative values clamp to 0.
                             // Values above 1 are not clamped. A league spanning one point divides
                             // by zero.
-                            float progressValue = (float)(rating - leagueRangeTemplate.InitialRating) / (float)(leagueMax - leagueRangeTemplate.InitialRating);
+                            float progressValue = (float)(rating - leagueRangeTemplate.InitialRating) / (leagueMax - leagueRangeTemplate.InitialRating);
                             if (progressValue < 0f)
                             {
                                 progressValue = 0f;

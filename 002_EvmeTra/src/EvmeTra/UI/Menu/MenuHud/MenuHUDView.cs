@@ -436,7 +436,7 @@ namespace EvmeTra.UI.Menu.MenuHud
                 // clamped to 0..1. Example: thresholds 1000 and 1500 with 1200 experience give
                 // (1200-1000)/500 = 0.4. Equal thresholds divide by zero in float, and the clamp
                 // does not turn a NaN result into a number.
-                var percentageReached = Mathf.Clamp01((float)(playerExperience - levelsScoreRange[0]) / (float)(levelsScoreRange[1] - levelsScoreRange[0]));
+                var percentageReached = Mathf.Clamp01((float)(playerExperience - levelsScoreRange[0]) / (levelsScoreRange[1] - levelsScoreRange[0]));
                 StartCoroutine(UpdateProgressScrollValue(_playerInfo.playerProgress, percentageReached));
             }
 
