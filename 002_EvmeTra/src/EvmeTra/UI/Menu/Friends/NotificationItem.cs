@@ -145,15 +145,14 @@ namespace EvmeTra.UI.Menu.Friends {
 
     private void Update() {
       if(invitation != null && !timeOut) {
-        PlayFabLogin.PlayerInvitation inv = null;
+        PlayFabLogin.PlayerInvitation currentInvitation = null;
         if(DontDestroyMonoSingleton<PlayFabManager>.Instance != null && DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabLogin != null) {
-          inv = DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabLogin.Invitation;
+          currentInvitation = DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabLogin.Invitation;
         }
-        var i = invitation;
         // The notice expires when the current invitation is gone, comes from a different inviter,
         // or has all three sockets empty.
-        if(inv == null || inv.inviter != i.inviter ||
-            inv.socket1 == null && inv.socket2 == null && inv.socket3 == null) {
+        if(currentInvitation == null || currentInvitation.inviter != invitation.inviter ||
+            currentInvitation.socket1 == null && currentInvitation.socket2 == null && currentInvitation.socket3 == null) {
           OnNotificationTimeOut();
         }
       }
