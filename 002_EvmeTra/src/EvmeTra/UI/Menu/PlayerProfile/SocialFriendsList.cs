@@ -63,10 +63,8 @@ namespace EvmeTra.UI.Menu.PlayerProfile
 
         private void DestroyContentChildren(Transform content)
         {
-            Transform child;
-            foreach (Transform child_loopVariable in content)
+            foreach (Transform child in content)
             {
-                child = child_loopVariable;
                 Destroy(child.gameObject);
             }
         }
@@ -123,10 +121,10 @@ namespace EvmeTra.UI.Menu.PlayerProfile
 
         void OnFriendsListLoaded(List<PlayFabLogin.PlayFabFriendInfo> friends)
         {
-            foreach (var f in friends)
+            foreach (var friend in friends)
             {
                 var item = Instantiate(friendItemPrefab, content, false);
-                item.UpdateView(f.PlayFabId, f.Name);
+                item.UpdateView(friend.PlayFabId, friend.Name);
             }
             // This reads every item under content, and destroyed children can still be found until
             // the end of the frame.
