@@ -209,7 +209,7 @@ namespace EvmeTra.UI.Menu.Leaderboards
 
             // Nothing is built when the list is empty, or when a friends top list holds only the
             // player; the player's own entry is then fetched around-player.
-            bool showAll = list.Count == 0 || !aroundPlayer && isFriends && list.Count == 1 && list[0].PlayFabId == playFabId;
+            bool skipRows = list.Count == 0 || !aroundPlayer && isFriends && list.Count == 1 && list[0].PlayFabId == playFabId;
 
             // The 25th entry's score (index 24) becomes the cutoff passed to every row. With fewer
             // than 25 entries the earlier cutoff, zero after enabling, is kept.
@@ -225,29 +225,29 @@ namespace EvmeTra.UI.Menu.Leaderboards
                 }
             }
 
-            int curScore = isFriends ? score100Friends : score100;
-            Transform item = isFriends ? contentFriends : content;
+            int cutoffScore = isFriends ? score100Friends : score100;
+            Transform listContent = isFriends ? contentFriends : content;
             LeaderboardItem me = isFriends ? View.leaderboardItemMeFriends : View.leaderboardItemMe;
 
             bool showMe = true;
-            if (!aroundPlayer && !showAll)
+            if (!aroundPlayer && !skipRows)
             {
                 for (int i = 0; i < list.Count; i++)
                 {
                     PlayerLeaderboardEntry itemInfo = list[i];
-                    LeaderboardItem itemGo = Instantiate(leaderboardItemPrefab, item, false);
+                    LeaderboardItem row = Instantiate(leaderboardItemPrefab, listContent, false);
                     // When the player's own row is in the list, the fixed "me" row copies it and
                     // no around-player request is made.
-                    itemGo.IsMe = playFabId == itemInfo.PlayFabId;
-                    itemGo.SetData(
+                    row.IsMe = playFabId == itemInfo.PlayFabId;
+                    row.SetData(
                         itemInfo.Position,
                         itemInfo.PlayFabId,
                         itemInfo.DisplayName,
                         itemInfo.StatValue,
                         itemInfo.Profile.AvatarUrl,
-                        curScore);
+                        cutoffScore);
 
-                    if (itemGo.IsMe)
+                    if (row.IsMe)
                     {
                         showMe = false;
                         me.SetData(
@@ -256,7 +256,7 @@ namespace EvmeTra.UI.Menu.Leaderboards
                             itemInfo.DisplayName,
                             itemInfo.StatValue,
                             itemInfo.Profile.AvatarUrl,
-                            curScore);
+                            cutoffScore);
                     }
                 }
             }
@@ -275,17 +275,17 @@ namespace EvmeTra.UI.Menu.Leaderboards
                         list[0].DisplayName,
                         list[0].StatValue,
                         list[0].Profile.AvatarUrl,
-                        curScore);
+                        cutoffScore);
             }
             // Snapshot used by CheckPlayers; taken again after every load so new rows are
             // included, while the tabs are still hidden.
             if (isFriends)
             {
-                leaderboardItemsFriends = item.GetComponentsInChildren<LeaderboardItem>(true);
+                leaderboardItemsFriends = listContent.GetComponentsInChildren<LeaderboardItem>(true);
             }
             else
             {
-                leaderboardItems = item.GetComponentsInChildren<LeaderboardItem>(true);
+                leaderboardItems = listContent.GetComponentsInChildren<LeaderboardItem>(true);
             }
 
             // Next step of the chain: own entry if missing, then friends if there are any,
