@@ -162,9 +162,9 @@ namespace EvmeTra.UI.Menu.Leaderboards {
             }
 
             if (leagueIcon != null) {
-                LeagueData ld = PlayFabManager.Instance.TryGetLeague(ratingValue);
-                if (ld != null && leagueIcon != null) {
-                    leagueIcon.color = bl_ColorHelper.HexToColor(ld.Color);
+                LeagueData league = PlayFabManager.Instance.TryGetLeague(ratingValue);
+                if (league != null && leagueIcon != null) {
+                    leagueIcon.color = bl_ColorHelper.HexToColor(league.Color);
                 }
             }
 
