@@ -168,11 +168,11 @@ namespace EvmeTra.UI.Menu.Friends
         {
             if (state)
             {
-                var root = transform.root.GetComponent<MainSceneConnection>();
+                var connection = transform.root.GetComponent<MainSceneConnection>();
 
-                if (root != null)
+                if (connection != null)
                 {
-                    root.ShowPending(state);
+                    connection.ShowPending(state);
                 }
             }
         }
@@ -249,20 +249,20 @@ namespace EvmeTra.UI.Menu.Friends
                 {
                     var isValid = true;
                     var settings = PlayFabManager.Instance.PlayerSettings;
-                    object val;
+                    object propertyValue;
 
-                    if (roomInfo.CustomProperties.TryGetValue("RoomClosed", out val))
+                    if (roomInfo.CustomProperties.TryGetValue("RoomClosed", out propertyValue))
                     {
-                        isValid = !(bool)val;
+                        isValid = !(bool)propertyValue;
                     }
 
                     // A tournament room cannot be judged without player settings, so missing
                     // settings reject the join.
-                    if (isValid && roomInfo.CustomProperties.TryGetValue("Tournament", out val))
+                    if (isValid && roomInfo.CustomProperties.TryGetValue("Tournament", out propertyValue))
                     {
                         if (settings != null)
                         {
-                            isValid = (bool)val == settings.Tournament.TournamentMode;
+                            isValid = (bool)propertyValue == settings.Tournament.TournamentMode;
                         }
                         else
                         {
