@@ -99,7 +99,7 @@ namespace EvmeTra.UI.Menu.Friends {
       }
     }
 
-    private void OnFriendsListLoaded(List<PlayFabLogin.PlayFabFriendInfo> list) {
+    private void OnFriendsListLoaded(List<PlayFabLogin.PlayFabFriendInfo> friends) {
       // Info: This is necessary, because scrollRect.content does not have time to detach childs (FriendItem instances).
       StartCoroutine(OnFriendsListLoadedC());
     }

@@ -63,10 +63,10 @@ namespace EvmeTra.UI.Menu.Friends {
       DestroyContentChildren(content);
     }
 
-    private void OnFriendsListLoaded(List<PlayFabLogin.PlayFabFriendInfo> list) {
+    private void OnFriendsListLoaded(List<PlayFabLogin.PlayFabFriendInfo> friends) {
       // Only a reload that still contains the shown player refreshes its item.
-      if(list != null && foundInfo != null) {
-        var found = list.Find(x => x.PlayFabId == foundInfo.PlayFabId);
+      if(friends != null && foundInfo != null) {
+        var found = friends.Find(x => x.PlayFabId == foundInfo.PlayFabId);
         if(found != null) {
           OnShowResult(found.PlayFabId, true);
         }
