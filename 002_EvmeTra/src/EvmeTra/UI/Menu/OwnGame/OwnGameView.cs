@@ -93,14 +93,14 @@ namespace EvmeTra.UI.Menu.OwnGame
 		{
 			// Waits one frame so layout has sized the content before any rect is read.
 			yield return null;
-			var halfSize = scrollRect.GetComponent<RectTransform>().rect.size;
+			var viewportSize = scrollRect.GetComponent<RectTransform>().rect.size;
 			var contentSize = scrollRect.content.rect.size;
 			var paddingLeft = scrollRect.content.GetComponent<HorizontalLayoutGroup>().padding.left;
 			var targetRelativePosition = scrollRect.content.InverseTransformPoint(elem.parent.TransformPoint(elem.anchoredPosition)).x;
 			targetRelativePosition -= elem.rect.size.x * 0.5f + paddingLeft;
 			// Maps the element's left edge onto the scrollable span (content width minus viewport
 			// width). Example: content 1000, viewport 400, edge at 300 gives 300/600 = 0.5.
-			var normalizedPosition = contentSize.x == halfSize.x ? 0f : Mathf.Clamp01(targetRelativePosition / (contentSize.x - halfSize.x));
+			var normalizedPosition = contentSize.x == viewportSize.x ? 0f : Mathf.Clamp01(targetRelativePosition / (contentSize.x - viewportSize.x));
 			normalizedPosition = Mathf.Clamp01(normalizedPosition);
 			scrollRect.horizontalNormalizedPosition = normalizedPosition;
 		}
