@@ -130,8 +130,7 @@ namespace EvmeTra.UI.Menu.OwnGame
         private void OnToggleButtonClick(bool isOn, GameObject activeObject)
         {
             selectedItem = isOn;
-            Transform children = activeObject.transform;
-            foreach(Transform child in children)
+            foreach(Transform child in activeObject.transform)
             {
                 // A child named "locked", in any letter case, shows only for a locked item; every
                 // other child shows only for an unlocked one.
