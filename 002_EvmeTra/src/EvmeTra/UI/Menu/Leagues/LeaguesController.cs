@@ -49,11 +49,11 @@ namespace EvmeTra.UI.Menu.Leagues
                 var nextItemID = currentItemID + 1;
                 if (nextItemID > 0 && nextItemID < LeaguesData.Count)
                 {
-                    LeagueData froLeagueData = LeaguesData[nextItemID];
+                    LeagueData nextLeagueData = LeaguesData[nextItemID];
                     // A league's top is one less than the next league's start. For example, starts
                     // of 1000 and 1500 give 1000 to 1499. The last league shows the infinity key
                     // instead.
-                    max = froLeagueData.InitialRating - 1;
+                    max = nextLeagueData.InitialRating - 1;
                     View.CurrentMax.GetComponent<CytaVan.Core.LocalizationTextUI>().LocalizationKey = max.ToString();
                 }
                 else
