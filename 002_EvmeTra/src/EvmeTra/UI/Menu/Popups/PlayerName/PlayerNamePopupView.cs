@@ -85,11 +85,11 @@ namespace EvmeTra.UI.Menu.Popups.PlayerName
         /// </summary>
         private string CreatePlayerName()
         {
-            string str = string.Empty;
+            string randomGlyphs = string.Empty;
             int length = 15 - PlayerNamePrefix.Length;
             for (int i = 0; i < length; i++)
-                str += glyphs[Random.Range(0, glyphs.Length)];
-            return string.Format(PlayerNamePrefix, str);
+                randomGlyphs += glyphs[Random.Range(0, glyphs.Length)];
+            return string.Format(PlayerNamePrefix, randomGlyphs);
         }
         public void OnResetNickNameClick()
         {
