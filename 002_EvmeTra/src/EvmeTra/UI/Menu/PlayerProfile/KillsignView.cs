@@ -93,9 +93,9 @@ namespace EvmeTra.UI.Menu.PlayerProfile
             {
                 // Picks the page that puts the element in the last visible slot, e.g. sibling 5
                 // with 3 visible gives page 3; earlier elements clamp to page 0.
-                int id = elem.GetSiblingIndex() - snap.itemsVisibleAtOnce + 1;
-                if (id < 0) id = 0;
-                snap.ChangePage(id);
+                int page = elem.GetSiblingIndex() - snap.itemsVisibleAtOnce + 1;
+                if (page < 0) page = 0;
+                snap.ChangePage(page);
             }
             else
             {
