@@ -46,11 +46,11 @@ namespace EvmeTra.UI.Menu
                 // anchor's placement.
                 character.SetParent(previewPostion.transform, false);
                 jiggleBone[] jiggleBones = previewPostion.transform.GetComponentsInChildren<jiggleBone>();
-                foreach (jiggleBone elem in jiggleBones)
+                foreach (jiggleBone bone in jiggleBones)
                 {
                     // Jiggle bones are reset so they don't spring from the old position after the
                     // move.
-                    elem.Reset();
+                    bone.Reset();
                 }
                 if (canvas == null)
                 {
