@@ -250,9 +250,9 @@ public class bl_AISync : bl_PlayerSync
             // The room's "MasterLevel" is read and must be stored as an int; with no room the base
             // is 1. Example: base 10 and an offset from -2 to 2 gives a level from 8 to 12,
             // clamped to 0..100.
-            int lv = PhotonNetwork.room == null ? 1 : (int)PhotonNetwork.room.CustomProperties["MasterLevel"];
-            int rl = UnityEngine.Random.Range(-2, 3);
-            level = Mathf.Clamp(rl + lv, 0, 100);
+            int masterLevel = PhotonNetwork.room == null ? 1 : (int)PhotonNetwork.room.CustomProperties["MasterLevel"];
+            int levelOffset = UnityEngine.Random.Range(-2, 3);
+            level = Mathf.Clamp(levelOffset + masterLevel, 0, 100);
         }
 
         hashtable.Add("Level", level);
@@ -721,20 +721,20 @@ public class bl_AISync : bl_PlayerSync
             grounded = (bool)stream.ReceiveNext();
             m_PlayerAnimation.Grounded = grounded;
 
-            int nG = (int)stream.ReceiveNext();
+            int netGun = (int)stream.ReceiveNext();
 
             // The previous value is kept so the change can be read: 0 to 1 starts a knife attack
             // and 1 to 0 marks it as finishing.
-            int nextBullets = spentBullets;
+            int previousSpentBullets = spentBullets;
             spentBullets = (int)stream.ReceiveNext();
 
-            if (nextBullets == 0 && spentBullets == 1) //just Use knife
+            if (previousSpentBullets == 0 && spentBullets == 1) //just Use knife
                 MeleeAttack = true;
 
             CurMeleeGunID = (int)stream.ReceiveNext();
             knifeSwitchTime = (float)stream.ReceiveNext();
 
-            meleeIsFinishing = nextBullets == 1 && spentBullets == 0;
+            meleeIsFinishing = previousSpentBullets == 1 && spentBullets == 0;
 
             string remoteTeam = (string)stream.ReceiveNext();
 
@@ -761,7 +761,7 @@ public class bl_AISync : bl_PlayerSync
             if (m_PlayerAnimation.enabled)
             {
                 var oldGun = CurNetGun;
-                CurNetGun = nG;
+                CurNetGun = netGun;
                 // LastNetGun is updated only when the gun actually changes, so repeated updates
                 // keep the weapon held before.
                 if (CurNetGun != oldGun) LastNetGun = oldGun;
