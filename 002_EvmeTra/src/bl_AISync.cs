@@ -532,7 +532,7 @@ public class bl_AISync : bl_PlayerSync
         // keys.
         int id = this.GetComponent<PhotonView>().viewID;
         Hashtable data = new Hashtable();
-        data[(byte)10] = (int)id;
+        data[(byte)10] = id;
         data[(byte)11] = score;
         data[(byte)12] = kills;
         data[(byte)13] = deaths;
