@@ -396,14 +396,14 @@ public class bl_GameManager : bl_PhotonHelper
         // copies.
         DestroyPlayer(OurPlayer);
 
-        PhotonHashtable obj = new PhotonHashtable
+        PhotonHashtable teamProperties = new PhotonHashtable
         {
             {
                 "Team",
                 t_team.ToString()
             }
         };
-        PhotonNetwork.player.SetCustomProperties(obj, null, false);
+        PhotonNetwork.player.SetCustomProperties(teamProperties, null, false);
 
         // Need sync audio group number
         if (PhotonVoiceNetwork.Client.GlobalAudioGroup != (byte)t_team)
@@ -482,8 +482,8 @@ public class bl_GameManager : bl_PhotonHelper
         }
         else if (GetGameMode == GameMode.TeamDeathMatch)
         {
-            int a = 0;      //Count player in Team 1
-            int b = 0;      //Count player in Team 2
+            int reconCount = 0;      //Count player in Team 1
+            int deltaCount = 0;      //Count player in Team 2
             foreach (PhotonPlayer p in PhotonNetwork.playerList)
             {
                 if (p.IsInactive) continue;
@@ -492,26 +492,26 @@ public class bl_GameManager : bl_PhotonHelper
                 if (p.NickName == player.NickName) continue;
                 if ((string)p.CustomProperties["Team"] == Team.Delta.ToString())
                 {
-                    b++;
+                    deltaCount++;
                 }
                 else if ((string)p.CustomProperties["Team"] == Team.Recon.ToString())
                 {
-                    a++;
+                    reconCount++;
                 }
             }
             // The new player joins the smaller team; a tie is settled by a coin flip.
-            if (b > a)
+            if (deltaCount > reconCount)
             {
                 t_Team = Team.Recon;
             }
-            else if (b < a)
+            else if (deltaCount < reconCount)
             {
                 t_Team = Team.Delta;
             }
             else
             {
-                int rr = UnityEngine.Random.Range(0, 2);
-                t_Team = rr == 0 ? Team.Recon : Team.Delta;
+                int coinFlip = UnityEngine.Random.Range(0, 2);
+                t_Team = coinFlip == 0 ? Team.Recon : Team.Delta;
             }
         }
         else
@@ -738,20 +738,20 @@ public class bl_GameManager : bl_PhotonHelper
         {
             if (GetGameMode == GameMode.TeamDeathMatch)
             {
-                int c_a = r.GetReconPlayerList.Count;
-                int c_b = r.GetDeltaPlayerList.Count;
-                if (c_b > c_a)
+                int reconCount = r.GetReconPlayerList.Count;
+                int deltaCount = r.GetDeltaPlayerList.Count;
+                if (deltaCount > reconCount)
                 {
                     t_team = Team.Recon;
                 }
-                else if (c_b < c_a)
+                else if (deltaCount < reconCount)
                 {
                     t_team = Team.Delta;
                 }
                 else
                 {
-                    int rr = UnityEngine.Random.Range(0, 2);
-                    t_team = rr == 0 ? Team.Recon : Team.Delta;
+                    int coinFlip = UnityEngine.Random.Range(0, 2);
+                    t_team = coinFlip == 0 ? Team.Recon : Team.Delta;
                 }
             }
             else
@@ -818,7 +818,7 @@ public class bl_GameManager : bl_PhotonHelper
         string path = "Prefabs/AI/";
         Vector3 position;
         Quaternion rotation;
-        GameObject obj;
+        GameObject botObject;
         BotSettingsData botSettingsData = DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.BotSettings;
 
         BotSettingsData.BotsData botInfo = null;
@@ -875,33 +875,33 @@ public class bl_GameManager : bl_PhotonHelper
             position = GetSpawn(ReconSpawnPoint.ToArray(), out rotation);
             // The order of the instantiation data is a contract with the code that reads it on the
             // bot, so every branch has to keep the same order.
-            obj = PhotonNetwork.InstantiateSceneObject(path + Bot_Easy_Team_1.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
+            botObject = PhotonNetwork.InstantiateSceneObject(path + Bot_Easy_Team_1.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
         }
         else if (t_team == Team.Delta)
         {
             position = GetSpawn(DeltaSpawnPoint.ToArray(), out rotation);
-            obj = PhotonNetwork.InstantiateSceneObject(path + Bot_Easy_Team_2.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
+            botObject = PhotonNetwork.InstantiateSceneObject(path + Bot_Easy_Team_2.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
         }
         else if(t_team == Team.Deadites)
         {
             position = GetSpawn(DeaditeSpawnPoint.ToArray(), out rotation);
-            obj = PhotonNetwork.InstantiateSceneObject(path + Bot_Deatite.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
+            botObject = PhotonNetwork.InstantiateSceneObject(path + Bot_Deatite.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
         }
         else if(t_team == Team.Players)
         {
             position = GetSpawn(PlayerSpawnPoint.ToArray(), out rotation);
-            obj = PhotonNetwork.InstantiateSceneObject(path + Bot_Easy_Team_2.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
+            botObject = PhotonNetwork.InstantiateSceneObject(path + Bot_Easy_Team_2.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
         }
         else
         {
             position = GetSpawn(AllSpawnPoints.ToArray(), out rotation);
-            obj = PhotonNetwork.InstantiateSceneObject(path + Bot_Easy_Team_1.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
+            botObject = PhotonNetwork.InstantiateSceneObject(path + Bot_Easy_Team_1.name, position, rotation, 0, new object[] { "Bot", botInfo.Name, infoIndex, (int)t_team, deaths, kills, assists, score, killSignKey, killSignColorKey, customizationSet, deaditeLevel, deaditeType});
         }
         //If a bot was created
-        if (obj != null)
+        if (botObject != null)
         {
-            obj.SetActive(true);
-            bl_AISync sync = obj.GetComponent<bl_AISync>();
+            botObject.SetActive(true);
+            bl_AISync sync = botObject.GetComponent<bl_AISync>();
             if (sync != null)
             {
                 // A random kill sign is given only when the caller supplied neither key; a respawn
@@ -924,21 +924,21 @@ public class bl_GameManager : bl_PhotonHelper
                     //Assign a random name to the bot
                     if (botSettingsData != null)
                     {
-                        string n = botInfo.Name;
+                        string botName = botInfo.Name;
                         if(t_team == Team.Deadites)
                         {
                             // Deadites get a random numeric name and are never deduplicated, but
                             // the name is still added to botNames.
-                            n = "Deadite" + UnityEngine.Random.Range(0, 10000000);
+                            botName = "Deadite" + UnityEngine.Random.Range(0, 10000000);
                         }
-                        botNames.Add(n);
-                        obj.name = n;
-                        sync.aiName = n;
+                        botNames.Add(botName);
+                        botObject.name = botName;
+                        sync.aiName = botName;
                     }
                 }
                 else
                 {
-                    obj.name = aiName;
+                    botObject.name = aiName;
                     sync.aiName = aiName;
                 }
             }
@@ -947,12 +947,12 @@ public class bl_GameManager : bl_PhotonHelper
         // never touch them.
         if(t_team != Team.Deadites)
         {
-            if (!bots.Contains(obj))
+            if (!bots.Contains(botObject))
             {
-                bots.Add(obj);
+                bots.Add(botObject);
             }
         }
-        return obj;
+        return botObject;
     }
 
     /// <summary>
