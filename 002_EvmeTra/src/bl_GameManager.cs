@@ -851,7 +851,7 @@ public class bl_GameManager : bl_PhotonHelper
                     // this loop never ends.
                     while (botNames.Contains(botInfo.Name))
                     {
-                        infoIndex = (int)UnityEngine.Random.Range(0, currentList.Count);
+                        infoIndex = UnityEngine.Random.Range(0, currentList.Count);
                         botInfo = currentList[infoIndex];
                     }
                 }
