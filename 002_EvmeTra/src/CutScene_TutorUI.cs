@@ -169,9 +169,9 @@ public class CutScene_TutorUI : MonoBehaviour
 		{
 			
 			if(CheckSpecButtom(GoInBattleGroundButton[i]))
-				go = (GameObject) Instantiate(LookAtMeButtonSpecial, GoInBattleGroundButton[i]);
+				go = Instantiate(LookAtMeButtonSpecial, GoInBattleGroundButton[i]);
 			else
-				go = (GameObject) Instantiate(LookAtMeButton, GoInBattleGroundButton[i]);
+				go = Instantiate(LookAtMeButton, GoInBattleGroundButton[i]);
 			
 			GoInBattleGroundElelents.Add(go);
 		}
@@ -192,9 +192,9 @@ public class CutScene_TutorUI : MonoBehaviour
 		{
 			
 			if(CheckSpecButtom(SelectCharacterButton[i]))
-				go = (GameObject) Instantiate(LookAtMeButtonSpecial, SelectCharacterButton[i]);
+				go = Instantiate(LookAtMeButtonSpecial, SelectCharacterButton[i]);
 			else
-				go = (GameObject) Instantiate(LookAtMeButton, SelectCharacterButton[i]);
+				go = Instantiate(LookAtMeButton, SelectCharacterButton[i]);
 
 			SelectCharacterElelents.Add(go);
 		}
@@ -202,7 +202,7 @@ public class CutScene_TutorUI : MonoBehaviour
 
 		for(int i = 0; i < ItemUniverse.Length; i++)
 		{
-			go = (GameObject) Instantiate(LookAtMeItemUniverse, ItemUniverse[i]);
+			go = Instantiate(LookAtMeItemUniverse, ItemUniverse[i]);
 			ItemUniverseElelents.Add(go);
 
 		}
@@ -210,7 +210,7 @@ public class CutScene_TutorUI : MonoBehaviour
 
 		for(int i=0; i<BlockUIArea.Length; i++)
 		{
-			go = (GameObject) Instantiate(BlockUI, BlockUIArea[i]);
+			go = Instantiate(BlockUI, BlockUIArea[i]);
 			blockUIElelents.Add(go);
 		}
 
