@@ -295,7 +295,7 @@ public class BossAshMoveToEnemy : BehaviorDesigner.Runtime.Tasks.Action
                 // The shot only lands if the ray within effectiveRange first hits something under
                 // the target's root, so cover blocks it.
                 Physics.Raycast(gun.transform.position, dir, out LocalHit,
-                    (float)dataHolder.Value.Me.Gun.effectiveRange);
+                    dataHolder.Value.Me.Gun.effectiveRange);
                 if (LocalHit.transform != null && LocalHit.transform.root.Equals(target.root))
                 {
                     Atack();
