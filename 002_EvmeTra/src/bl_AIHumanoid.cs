@@ -18,10 +18,10 @@ public class bl_AIHumanoid : bl_SimpleAI
 		// players, pass through.
 		if (GetGameMode == GameMode.TDM)
 		{
-			var tgm = Target.transform.root.GetComponent<bl_SimpleAI>();
-			if (tgm != null)
+			var targetAI = Target.transform.root.GetComponent<bl_SimpleAI>();
+			if (targetAI != null)
 			{
-				if (this.team == tgm.team)
+				if (this.team == targetAI.team)
 					return;
 			}
 		}
@@ -75,7 +75,7 @@ public class bl_AIHumanoid : bl_SimpleAI
 
 		// The next attack comes after three times the fire rate plus 0 to 0.4 seconds of jitter,
 		// for example 0.1 gives 0.3 to 0.7.
-		float vd = Random.Range(0,0.4f);
-		AttackRate = ((Gun.fireRate*3)+vd);
+		float jitter = Random.Range(0,0.4f);
+		AttackRate = ((Gun.fireRate*3)+jitter);
 	}
 }
