@@ -157,12 +157,12 @@ public class bl_DrawName : MonoBehaviour {
         float dis = disPos.sqrMagnitude;
         // The z copied from the viewport point is depth, and z > 0 means in front of the camera.
         // Enemies also need to be within gun range and under the crosshair.
-        bool he = _playerName.rectTransform.position.z > 0 && dis < CurrentGunRange();
+        bool inFrontAndInRange = _playerName.rectTransform.position.z > 0 && dis < CurrentGunRange();
         if (showAlways) {
             _playerName.gameObject.SetActive((_playerName.rectTransform.position.z > 0));
         }
         else {
-            _playerName.gameObject.SetActive(he && (gunManager.CurrentGun.PlayerOnSight == rootObject.name));
+            _playerName.gameObject.SetActive(inFrontAndInRange && (gunManager.CurrentGun.PlayerOnSight == rootObject.name));
         }
 
         //Update name
