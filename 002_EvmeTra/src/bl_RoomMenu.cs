@@ -121,15 +121,15 @@ public class bl_RoomMenu : bl_PhotonHelper
     /// </summary>
     public void OnAudioFrame(int playerId, byte voiceId, float[] frame)
     {
-        float v = 0;
+        float peak = 0;
         for (var i = 0; i < frame.Length; i++)
         {
-            var s = frame[i];
-            var pow2 = s * s;
-            if (v < pow2)
-                v = pow2;
+            var sample = frame[i];
+            var pow2 = sample * sample;
+            if (peak < pow2)
+                peak = pow2;
         }
-        audioFrameLevelMax = v;
+        audioFrameLevelMax = peak;
     }
 
     void Start()
