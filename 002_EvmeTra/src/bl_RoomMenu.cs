@@ -798,16 +798,14 @@ public class bl_RoomMenu : bl_PhotonHelper
     {
         if (PhotonNetwork.room != null)
         {
-            int result;
-            object obj;
+            object value;
             // Delta and Players share Team1Score; every other team, Recon included, reads
             // Team2Score.
-            var str = (team == Team.Delta || team == Team.Players) ? "Team1Score" : "Team2Score";
-            if (PhotonNetwork.room.CustomProperties.TryGetValue(str, out obj))
+            var key = (team == Team.Delta || team == Team.Players) ? "Team1Score" : "Team2Score";
+            if (PhotonNetwork.room.CustomProperties.TryGetValue(key, out value))
             {
                 // The room property must hold an int, or this cast throws.
-                result = (int)obj;
-                return result;
+                return (int)value;
             }
         }
         return 0;
