@@ -103,10 +103,9 @@ public class bl_RoundTime : MonoBehaviour
             PhotonNetwork.playerName = "Player 1";
             string levelName = SceneManager.GetActiveScene().name;
             ExitGames.Client.Photon.Hashtable ht = new ExitGames.Client.Photon.Hashtable();
-            int to = 12;
             // Example: 216000 * 12 = 2,592,000 seconds, which is thirty days. The offline round
             // therefore never times out in practice.
-            ht["TimeRoom"] = 216000 * to;
+            ht["TimeRoom"] = 216000 * 12;
             ht["GameMode"] = GameMode.FFA.ToString();
             ht["LevelName"] = levelName;
             ht["CustomSceneName"] = levelName;
