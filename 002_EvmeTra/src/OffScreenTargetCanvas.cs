@@ -133,10 +133,10 @@ public class OffScreenTargetCanvas : MonoBehaviour
         // -90°.
         float angle = Mathf.Atan2(pos.y, pos.x) * Mathf.Rad2Deg - 90.0f;
         var dir = new Vector2(pos.x, pos.y).normalized;
-        var cl = Vector2dSignedAngle(dir, Vector2.right);
+        var dirAngle = Vector2dSignedAngle(dir, Vector2.right);
 
-        float radius = RectangleRadius(screenSize, cl);
-        rectTransform.localPosition = new Vector3(radius * Mathf.Cos(cl), radius * Mathf.Sin(cl), 0.0f);
+        float radius = RectangleRadius(screenSize, dirAngle);
+        rectTransform.localPosition = new Vector3(radius * Mathf.Cos(dirAngle), radius * Mathf.Sin(dirAngle), 0.0f);
         rectTransform.localEulerAngles = new Vector3(0, 0, angle);
 
     }
