@@ -129,9 +129,9 @@ public class DeaditeBehaviorInitializer : UnitBehaviorInitializer
             StartCoroutine(GroundUpDelay(0.1f));
             if (!spawnItemNow && SpawnTypeItems[spawnType] != null)
             {
-                var test = Instantiate(SpawnTypeItems[spawnType]);
+                var spawnItem = Instantiate(SpawnTypeItems[spawnType]);
                 // Places the prop at ground level under the agent by removing its baseOffset.
-                test.transform.position = Agent.transform.position - Vector3.up * Agent.baseOffset;
+                spawnItem.transform.position = Agent.transform.position - Vector3.up * Agent.baseOffset;
                 spawnItemNow = true;
             }
         }
