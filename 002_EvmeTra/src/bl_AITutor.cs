@@ -111,8 +111,8 @@ public class bl_AITutor : bl_SimpleAI
             }
         }
 
-        float lng = Vector3.Distance(Target.transform.position, transform.position);
-        float normalizeDistance = lng / AttackHalfRange;
+        float targetDistance = Vector3.Distance(Target.transform.position, transform.position);
+        float normalizeDistance = targetDistance / AttackHalfRange;
         float random = Random.Range(0, 1f);
         bl_PlayerDamageManager dm = Target.transform.root.GetComponent<bl_PlayerDamageManager>();
         bl_OnDamageInfo onDamage = new bl_OnDamageInfo();
