@@ -330,19 +330,19 @@ public class DeaditeMoveToEnemy : BehaviorDesigner.Runtime.Tasks.Action
                 Vector3 rightDir = agent.gameObject.transform.right;
                 Vector3 leftDir = rightDir * -1;
                 //JMP type
-                int typeLaja = Random.Range(1, 5);
+                int jumpType = Random.Range(1, 5);
                 float anotherFar = Random.Range(2, 2.2f);
-                dataHolder.Value.Me.Animator.Anim.SetInteger("JumpType", typeLaja);
-                dataHolder.Value.Me.Animator.JumpType = typeLaja;
-                Vector3 dir = typeLaja == 1 ? leftDir : rightDir;
+                dataHolder.Value.Me.Animator.Anim.SetInteger("JumpType", jumpType);
+                dataHolder.Value.Me.Animator.JumpType = jumpType;
+                Vector3 dir = jumpType == 1 ? leftDir : rightDir;
                 // The forward leap (type 3) is only unlocked after goOnBackAfterWave; before that
                 // it becomes a side dodge, though the animator keeps 3.
-                if (typeLaja == 3 && curWave <= goOnBackAfterWave)
+                if (jumpType == 3 && curWave <= goOnBackAfterWave)
                 {
-                    typeLaja = 2;
+                    jumpType = 2;
                 }
 
-                if (typeLaja == 3)
+                if (jumpType == 3)
                 {
                     dataHolder.Value.Me.Animator.Anim.SetInteger("JumpType", 0);
                     dataHolder.Value.Me.Animator.JumpType = 0;
