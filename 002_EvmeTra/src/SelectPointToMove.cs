@@ -187,7 +187,7 @@ public class SelectPointToMove : Conditional
 	private Vector3 RetreatPoint()
 	{
 		float retreatDistance = 10f;
-		int find = 0;
+		int attempts = 0;
 		Vector3 dir;
 		Vector3 point;
 		RaycastHit hit;
@@ -202,9 +202,9 @@ public class SelectPointToMove : Conditional
 				return GetPointFromPatrolPoint();
 			}
 			point = unitController.Value.transform.position - unitController.Value.transform.rotation * dir * retreatDistance;
-			find++;
+			attempts++;
 			// After 20 rejected samples it falls back to the patrol path.
-			if (find > 20)
+			if (attempts > 20)
 			{
 				return GetPointFromPatrolPoint();
 			}
