@@ -37,8 +37,8 @@ public class bl_PlayerSettings : bl_PhotonHelper
             // when no game manager exists.
             if (!gameManager.IsTutor && !IsAI)
             {
-                var r = GetComponent<PhotonVoiceRecorder>();
-                if (r != null) r.enabled = true;
+                var recorder = GetComponent<PhotonVoiceRecorder>();
+                if (recorder != null) recorder.enabled = true;
 
                 speaker = GetComponent<PhotonVoiceSpeaker>();
                 if (speaker != null) speaker.enabled = true;
