@@ -154,7 +154,7 @@ using UnityEngine.UI;
         public bl_PlayerMovement m_movement;
         bl_GunManager m_gunManager;
         public Animator m_movementAnimator;
-        AudioSource[] temp;
+        AudioSource[] playerAudioSources;
         public AudioSource MusicSource;
         public Color CurColor;
 
@@ -426,9 +426,9 @@ using UnityEngine.UI;
 			Part_Source.BaseTargetGlow.transform.position = Part0_Source.MoveTarget_01.position;
 
 			//возвращаем звук
-			for (int i = 0; i < temp.Length; i++)
+			for (int i = 0; i < playerAudioSources.Length; i++)
 			{
-				temp[i].volume = 1;
+				playerAudioSources[i].volume = 1;
 			}
 			yield return new WaitForSeconds(1f);
 			StartCoroutine(TopHint(0f, Part0_Source.CurTopHint));
@@ -569,10 +569,10 @@ using UnityEngine.UI;
 					m_movement = FindObjectOfType<bl_PlayerMovement>();
 					m_gunManager = m_movement.GetComponentInChildren<bl_GunManager>();
 					m_movementAnimator = m_movement.transform.GetComponentInChildren<Animator>();
-					temp = m_movement.GetComponentsInChildren<AudioSource>();
-					for (int i = 0; i < temp.Length; i++)
+					playerAudioSources = m_movement.GetComponentsInChildren<AudioSource>();
+					for (int i = 0; i < playerAudioSources.Length; i++)
 					{
-						temp[i].volume = 0;
+						playerAudioSources[i].volume = 0;
 					}
 					_cutScenePart = Part_Source._oldPart;
 				}
