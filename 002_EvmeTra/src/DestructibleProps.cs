@@ -31,16 +31,16 @@ public class DestructibleProps : DestructibleObject
         {
             if (_pointSpawnFx != null)
             {
-                GameObject tempPart = Instantiate(DestroyFx, _pointSpawnFx.position, Quaternion.identity) as GameObject;
+                Instantiate(DestroyFx, _pointSpawnFx.position, Quaternion.identity);
             }
             else
             {
-                GameObject tempPart = Instantiate(DestroyFx, transformObj.position, Quaternion.identity) as GameObject;
+                Instantiate(DestroyFx, transformObj.position, Quaternion.identity);
             }
         }
         if(DestroyPrefab )
         {
-            GameObject tempDestroyPrefab = Instantiate(DestroyPrefab, transformObj.position, Quaternion.identity) as GameObject;
+            Instantiate(DestroyPrefab, transformObj.position, Quaternion.identity);
         }
 
         if (IsDestructible)
