@@ -17,7 +17,7 @@ public class DebrisDropRandom : MonoBehaviour
     RaycastHit hit;
     GameObject clone;
     int randomIndex;
-    int temp = 1000;
+    int triesLeft = 1000;
     void Update()
     {
 
@@ -72,8 +72,8 @@ public class DebrisDropRandom : MonoBehaviour
         for (int i = 0; i < DebrisSorting.Length; i++)
         {
             // Up to 5000 tries per piece; a piece that never lands on ground stays where it was.
-            temp = 5000;
-            while (temp > 0)
+            triesLeft = 5000;
+            while (triesLeft > 0)
             {
                 newPos.x = UnityEngine.Random.Range(transform.position.x - (AreaLevel.x * 0.5f), transform.position.x + (AreaLevel.x * 0.5f));
                 newPos.z = UnityEngine.Random.Range(transform.position.z - (AreaLevel.z * 0.5f), transform.position.z + (AreaLevel.z * 0.5f));
@@ -96,7 +96,7 @@ public class DebrisDropRandom : MonoBehaviour
                         break;
                     }
                 }
-                temp -= 1;
+                triesLeft -= 1;
             }
         }
     }
