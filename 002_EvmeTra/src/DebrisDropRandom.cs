@@ -59,7 +59,7 @@ public class DebrisDropRandom : MonoBehaviour
             if (ceck)
             {
                 randomIndex = UnityEngine.Random.Range(0, DebrisDrop.Length);
-                clone = Instantiate(DebrisDrop[randomIndex], hit.point, Quaternion.identity) as GameObject;
+                clone = Instantiate(DebrisDrop[randomIndex], hit.point, Quaternion.identity);
                 // Parenting keeps dropped pieces under this object in the hierarchy.
                 clone.transform.parent = transform;
             }
