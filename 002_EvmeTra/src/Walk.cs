@@ -30,9 +30,9 @@ public class Walk : Action
 		// Animator floats are zeroed only when both controller and animator are present.
 		if (dataHolder.Value.Me.Controller != null && dataHolder.Value.Me.Controller.Animator != null)
 		{
-			dataHolder.Value.Me.Controller.Animator.SetFloat("VelocityX", 0f);
-			dataHolder.Value.Me.Controller.Animator.SetFloat("VelocityY", 0f);
-			dataHolder.Value.Me.Controller.Animator.SetFloat("Speed", 0f);
+			dataHolder.Value.Me.Controller.Animator.SetFloat(ANIMATOR_VELOCITY_X, 0f);
+			dataHolder.Value.Me.Controller.Animator.SetFloat(ANIMATOR_VELOCITY_Y, 0f);
+			dataHolder.Value.Me.Controller.Animator.SetFloat(ANIMATOR_SPEED, 0f);
 		}
 	}
 }
