@@ -93,8 +93,7 @@ public class CytaVanSdk_Android : ICytaVanSdk
 		if (Application.platform != RuntimePlatform.Android)
 			return "null";
 
-		string sDKVersion = mSDKClass.CallStatic<string>("getSdkVersion");
-		return sDKVersion;
+		return mSDKClass.CallStatic<string>("getSdkVersion");
 	}
 
 	public bool AMIsOnline()
@@ -313,8 +312,7 @@ public class CytaVanSdk_Android : ICytaVanSdk
 		if (Application.platform != RuntimePlatform.Android)
 			return false;
 
-		bool isShowing = mRichmedia.Call<bool>("isShowing");
-		return isShowing;
+		return mRichmedia.Call<bool>("isShowing");
 	}
 	#endregion
 }

@@ -56,8 +56,7 @@ public class CytaVanSdk_Dummy : ICytaVanSdk
 		if (Application.platform != RuntimePlatform.Android)
 			return "null";
 
-		var sDKVersion = mSDKClass.CallStatic<string>("getSdkVersion");
-		return sDKVersion;
+		return mSDKClass.CallStatic<string>("getSdkVersion");
 	}
 
 	public bool AMIsOnline()
