@@ -220,11 +220,11 @@ public class CytaVanSdk_Android : ICytaVanSdk
 			if (isAppStartedFromPush == true)
 			{
 				String localizedMessage = mIntent.Call<String>("getStringExtra", pushMessage);
-				string waking = "\"waking\":\"{0}\", \"message\":\"{1}\"";
-				waking = string.Format(waking, isAppStartedFromPush.ToString(), localizedMessage);
-				waking = "{" + waking + "}";
+				string notificationJson = "\"waking\":\"{0}\", \"message\":\"{1}\"";
+				notificationJson = string.Format(notificationJson, isAppStartedFromPush.ToString(), localizedMessage);
+				notificationJson = "{" + notificationJson + "}";
 
-				pushServiceListener.didReceiveRemoteNotification(waking);
+				pushServiceListener.didReceiveRemoteNotification(notificationJson);
 			}
 		}
 	}
@@ -272,16 +272,16 @@ public class CytaVanSdk_Android : ICytaVanSdk
 		IntPtr put = AndroidJNIHelper.GetMethodID(StartOptionMap.GetRawClass(), "put",
 			"(Ljava/lang/Object;Ljava/lang/Object;)Ljava/lang/Object;");
 
-		object[] li = new object[2];
+		object[] jniArgs = new object[2];
 
 		using (AndroidJavaObject paraKey = new AndroidJavaObject("java.lang.String", optionOrientationKey))
 		{
 			using (AndroidJavaObject paraValue = new AndroidJavaObject("java.lang.String", inputValue))
 			{
-				li[0] = paraKey;
-				li[1] = paraValue;
+				jniArgs[0] = paraKey;
+				jniArgs[1] = paraValue;
 
-				AndroidJNI.CallObjectMethod(StartOptionMap.GetRawObject(), put, AndroidJNIHelper.CreateJNIArgArray(li));
+				AndroidJNI.CallObjectMethod(StartOptionMap.GetRawObject(), put, AndroidJNIHelper.CreateJNIArgArray(jniArgs));
 			}
 		}
 
