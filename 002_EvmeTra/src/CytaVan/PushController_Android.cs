@@ -38,14 +38,14 @@ namespace CytaVan
 
             System.TimeSpan sendingSpan = (fireDate - System.DateTime.Now);
 
-            int num = LocalNotification.SendNotification(sendingSpan, alertAction, alertBody, new Color32(0, 0, 0, 0), !string.IsNullOrEmpty(soundName), true, true, "notify_icon_big", soundName, "default");
+            int notificationId = LocalNotification.SendNotification(sendingSpan, alertAction, alertBody, new Color32(0, 0, 0, 0), !string.IsNullOrEmpty(soundName), true, true, "notify_icon_big", soundName, "default");
 
-            if (num != 0)
+            if (notificationId != 0)
             {
                 // Reload first so ids saved by an earlier session are kept and not overwritten by
                 // the in-memory list.
                 LoadPendingNotifications();
-                notificationIds.Add(num.ToString());
+                notificationIds.Add(notificationId.ToString());
                 SaveNotificationIds();
             }
         }

@@ -119,9 +119,9 @@ namespace CytaVan
 
             // Opt-in flag. 0 is also the default when it was never set, and means nothing is
             // scheduled.
-            int valuePrefs = (PlayerPrefs.GetInt("isAllowNotification", 0));
+            int isAllowNotification = (PlayerPrefs.GetInt("isAllowNotification", 0));
 
-            if (valuePrefs == 0)
+            if (isAllowNotification == 0)
             {
                 return; //if notifactions is not allow
             }
@@ -172,15 +172,15 @@ namespace CytaVan
                                 CreateLocalPush(aTitle, tex_bm_update, String.Empty, (NightTimeCorrection(now.Add(timePassed))).ToLocalTime());
                             }
                         }
-                        var wa = data.Progress.FreeCrateTime.Subtract(now + UTCDiff);
-                        if (wa.TotalSeconds > 0)
+                        var untilFreeCrate = data.Progress.FreeCrateTime.Subtract(now + UTCDiff);
+                        if (untilFreeCrate.TotalSeconds > 0)
                         {
-                            CreateLocalPush(aTitle, tex_free_crate_ready, String.Empty, (NightTimeCorrection(now.Add(wa))).ToLocalTime());
+                            CreateLocalPush(aTitle, tex_free_crate_ready, String.Empty, (NightTimeCorrection(now.Add(untilFreeCrate))).ToLocalTime());
                         }
-                        var fc = data.Progress.FreeCreditsTime.Subtract(now + UTCDiff);
-                        if (fc.TotalSeconds > 0)
+                        var untilFreeCredits = data.Progress.FreeCreditsTime.Subtract(now + UTCDiff);
+                        if (untilFreeCredits.TotalSeconds > 0)
                         {
-                            CreateLocalPush(aTitle, tex_free_credits_ready, String.Empty, (NightTimeCorrection(now.Add(fc))).ToLocalTime());
+                            CreateLocalPush(aTitle, tex_free_credits_ready, String.Empty, (NightTimeCorrection(now.Add(untilFreeCredits))).ToLocalTime());
                         }
                         if (data.Progress.DailyBonus != null)
                         {
