@@ -277,8 +277,7 @@ namespace CytaVan
             // The integer Range excludes its max, so the index stays inside the array.
             int index = UnityEngine.Random.Range(0, _pushBodies.Length);
             string key = _pushBodies[index];
-            string text = Localization.Instance.GetValueByKey(key);
-            return text;
+            return Localization.Instance.GetValueByKey(key);
         }
 
         void StartSession()
@@ -321,10 +320,9 @@ namespace CytaVan
 
         public void CreateLocalPush(string alertAction, string alertBody, string soundName, System.DateTime fireDate)
         {
-            string repeatSound = soundName;
             // Callers already pass local times, and converting a local-kind value again leaves it
             // unchanged.
-            _strategy.CreateLocalPush(alertAction, alertBody, repeatSound, fireDate.ToLocalTime());
+            _strategy.CreateLocalPush(alertAction, alertBody, soundName, fireDate.ToLocalTime());
         }
 
 
