@@ -753,15 +753,15 @@ namespace CytaVan.Core.Amazon.GameOn
 
                     // An error on this second request reaches onError, and the first page is
                     // discarded.
-                    GetRequest(url, (string text2) =>
+                    GetRequest(url, (string neighborsText) =>
                     {
-                        var retLeaderboard = JsonConvert.DeserializeObject<GetMatchLeaderboardResponse>(text2);
+                        var retLeaderboard = JsonConvert.DeserializeObject<GetMatchLeaderboardResponse>(neighborsText);
                         leaderboard.neighbors = retLeaderboard.neighbors;
                         leaderboard.currentPlayer = retLeaderboard.currentPlayer;
                         if (onSuccess != null) onSuccess(leaderboard);
-                    }, (long code, string text2) =>
+                    }, (long code, string errorText) =>
                     {
-                        if (onError != null) onError(new GameOnAPIError(code, text2));
+                        if (onError != null) onError(new GameOnAPIError(code, errorText));
                     });
                 }
                 else
