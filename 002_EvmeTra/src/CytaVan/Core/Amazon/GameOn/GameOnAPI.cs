@@ -127,9 +127,9 @@ namespace CytaVan.Core.Amazon.GameOn
             if (!string.IsNullOrEmpty(bodyJsonString))
             {
                 byte[] bodyRaw = Encoding.UTF8.GetBytes(bodyJsonString);
-                request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
+                request.uploadHandler = new UploadHandlerRaw(bodyRaw);
             }
-            request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+            request.downloadHandler = new DownloadHandlerBuffer();
             
             request.SetRequestHeader("Content-Type", "application/json");
 
@@ -189,8 +189,8 @@ namespace CytaVan.Core.Amazon.GameOn
 
             UnityWebRequest request = new UnityWebRequest(host + url, "PUT");
             byte[] bodyRaw = Encoding.UTF8.GetBytes(bodyJsonString);
-            request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-            request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+            request.uploadHandler = new UploadHandlerRaw(bodyRaw);
+            request.downloadHandler = new DownloadHandlerBuffer();
             request.SetRequestHeader("Content-Type", "application/json");
 
             if (IsAuthenticatedPlayer())
