@@ -525,7 +525,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 invitation = null;
                 if (OnInvitePlayerResult != null) OnInvitePlayerResult(null);
                 OnPlayFabCallbackError(error);
-            }, (object)null, (Dictionary<string, string>)null);
+            }, null, null);
 
             return true;
         }
@@ -582,7 +582,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 invitation = null;
                 if (OnAcceptInvitationResult != null) OnAcceptInvitationResult(null);
                 OnPlayFabCallbackError(error);
-            }, (object)null, (Dictionary<string, string>)null);
+            }, null, null);
             
             return true;
         }
@@ -622,7 +622,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 waitingForResetInvitation = false;
                 if (onReset != null) onReset();
                 OnPlayFabCallbackError(error);
-            }, (object)null, (Dictionary<string, string>)null);
+            }, null, null);
             
             return true;
         }
@@ -695,7 +695,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 if (OnResetInvitationResult != null) OnResetInvitationResult(null);
                 if (onReset != null) onReset();
                 OnPlayFabCallbackError(error);
-            }, (object)null, (Dictionary<string, string>)null);
+            }, null, null);
 
             return true;
         }
@@ -737,7 +737,7 @@ namespace CytaVan.Common.Utils.PlayFab
                     onChecked(null);
                 
                 Debug.LogWarningFormat("<b><color=red>{0}</color></b>", "PlayFabLogin::OnPlayFabCallbackError " + error.ToString());
-            }, (object)null, (Dictionary<string, string>)null);
+            }, null, null);
             
             return true;
         }
@@ -754,7 +754,7 @@ namespace CytaVan.Common.Utils.PlayFab
             
             PlayFabClientAPI.ExecuteCloudScript(request, (ExecuteCloudScriptResult result) =>
             {
-            }, OnPlayFabCallbackError, (object) null, (Dictionary<string, string>) null);
+            }, OnPlayFabCallbackError, null, null);
 
             return true;
         }
@@ -791,7 +791,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 {
                     if (OnRemoveFriendResult != null) OnRemoveFriendResult(friendPlayFabId, false);
                     OnPlayFabCallbackError(error);
-                }, (object) null, (Dictionary<string, string>) null);
+                }, null, null);
             
             return true;
         }
@@ -819,7 +819,7 @@ namespace CytaVan.Common.Utils.PlayFab
             }, (PlayFabError error) => {
                 if (OnBlockFriendResult != null) OnBlockFriendResult(friendPlayFabId, false);
                 OnPlayFabCallbackError(error);
-            }, (object) null, (Dictionary<string, string>) null);
+            }, null, null);
             
             return true;
         }
@@ -851,7 +851,7 @@ namespace CytaVan.Common.Utils.PlayFab
             }, (PlayFabError error) => {
                 if (OnBlockFriendResult != null) OnBlockFriendResult(friendPlayFabId, false);
                 OnPlayFabCallbackError(error);
-            }, (object) null, (Dictionary<string, string>) null);
+            }, null, null);
             
             return true;
         }
@@ -888,7 +888,7 @@ namespace CytaVan.Common.Utils.PlayFab
                     if (OnAcceptFriendResult != null) 
                         OnAcceptFriendResult(friendPlayFabId, false);
                     OnPlayFabCallbackError(error);
-                }, (object) null, (Dictionary<string, string>) null);
+                }, null, null);
             
             return true;
         }
@@ -922,7 +922,7 @@ namespace CytaVan.Common.Utils.PlayFab
                     if (OnAcceptFriendResult != null) 
                         OnAcceptFriendResult(friendPlayFabId, false);
                     OnPlayFabCallbackError(error);
-                }, (object) null, (Dictionary<string, string>) null);
+                }, null, null);
             
             return true;
         }
@@ -954,7 +954,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 {
                     if (OnAddFriendResult != null) OnAddFriendResult(friendPlayFabId, false);
                     OnPlayFabCallbackError(error);
-                }, (object) null, (Dictionary<string, string>) null);
+                }, null, null);
             
             return true;
         }
@@ -979,7 +979,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 GetFriendsList();
             }, (PlayFabError error) => {
                 OnPlayFabCallbackError(error);
-            }, (object) null, (Dictionary<string, string>) null);
+            }, null, null);
 
             return true;
         }
@@ -1055,7 +1055,7 @@ namespace CytaVan.Common.Utils.PlayFab
                     }, (PlayFabError error) => {
                         if (onChecked != null) onChecked(null);
                         OnPlayFabCallbackError(error);
-                    }, (object) null, (Dictionary<string, string>) null);
+                    }, null, null);
                 } else
                 {
                     if (onChecked != null) onChecked(null);
@@ -1219,7 +1219,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 {
                     if (callback != null) callback(string.Empty);
                     Debug.LogWarning("GetVersionFromServer() " + error.ErrorMessage);
-                }, (object) null, (Dictionary<string, string>) null);
+                }, null, null);
         }
 
         /// <summary>
@@ -1256,7 +1256,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 {
                     UserOnlineStatusInfo info = new UserOnlineStatusInfo();
                     if (OnUpdateUserOnlineStatus != null) OnUpdateUserOnlineStatus(playFabId, info);
-                }, (object) null, (Dictionary<string, string>) null);
+                }, null, null);
         }
 
         /// <summary>
@@ -1288,7 +1288,7 @@ namespace CytaVan.Common.Utils.PlayFab
                 (PlayFabError error) =>
                 {
                     if (onChecked != null) onChecked(false);
-                }, (object) null, (Dictionary<string, string>) null);
+                }, null, null);
         }
         
         /// <summary>
@@ -1313,7 +1313,7 @@ namespace CytaVan.Common.Utils.PlayFab
             {
                 Debug.LogWarning("CanChangeNickname() errorMessage = " + error.ErrorMessage);
                 if (onResult != null) onResult(-2);
-            }, (object) null, (Dictionary<string, string>) null);
+            }, null, null);
         }
 
         /// <summary>
