@@ -596,17 +596,17 @@ namespace CytaVan.Common.Utils.PlayFab
         {
             if (!PlayFabClientAPI.IsClientLoggedIn()) return false;
 
-            string inv = string.Empty;
+            string invitationJson = string.Empty;
             if (_inv != null)
             {
-                inv = JsonConvert.SerializeObject(_inv, Formatting.None);
+                invitationJson = JsonConvert.SerializeObject(_inv, Formatting.None);
             }
 
             waitingForResetInvitation = true;
             var request = new ExecuteCloudScriptRequest()
             {
                 FunctionName = "applyInvitation",
-                FunctionParameter = new { playerInvitation = inv },
+                FunctionParameter = new { playerInvitation = invitationJson },
                 GeneratePlayStreamEvent = true
             };
 
@@ -1049,7 +1049,7 @@ namespace CytaVan.Common.Utils.PlayFab
                         GeneratePlayStreamEvent = true
                     };
                    
-                    PlayFabClientAPI.ExecuteCloudScript(req, (ExecuteCloudScriptResult result2) =>
+                    PlayFabClientAPI.ExecuteCloudScript(req, (ExecuteCloudScriptResult resetResult) =>
                     {
                         if (onChecked != null) onChecked(friends);
                     }, (PlayFabError error) => {
@@ -1103,9 +1103,9 @@ namespace CytaVan.Common.Utils.PlayFab
                 
                 request.ProfileConstraints = new PlayerProfileViewConstraints();
                 request.ProfileConstraints.ShowAvatarUrl = true;
-                PlayFabClientAPI.GetFriendsList(request, (GetFriendsListResult result2) =>
+                PlayFabClientAPI.GetFriendsList(request, (GetFriendsListResult profilesResult) =>
                 {
-                    foreach (var friend in result2.Friends)
+                    foreach (var friend in profilesResult.Friends)
                     {
                         if (friend.Profile != null)
                         {
