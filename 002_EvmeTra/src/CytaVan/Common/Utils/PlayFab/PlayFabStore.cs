@@ -1753,7 +1753,7 @@ public class PlayFabStore : MonoBehaviour {
 		string strMessage = error.ErrorMessage;
 		Debug.LogWarningFormat("<b><color=red>{0}</color></b>", "PlayFabStore::OnPlayFabCallbackError " + strMessage);
 
-		if((int)error.Error == 1199)
+		if(error.Error == PlayFabErrorCode.APIClientRequestRateLimitExceeded)
         {
 			return;
         }
