@@ -222,10 +222,10 @@ namespace CytaVan.Common.Utils.PlayFab
                     {
                         if (!string.IsNullOrEmpty(version))
                         {
-                            var version1 = new Version(version);
-                            var version2 = new Version(Application.version);
+                            var serverVersion = new Version(version);
+                            var appVersion = new Version(Application.version);
 
-                            if (version1.CompareTo(version2) > 0)
+                            if (serverVersion.CompareTo(appVersion) > 0)
                             {
                                 var popupViewNewUpdate = PopupManager.Instance.GetRegisteredPopup<PopupNewUpdateView>();
                                 if (popupViewNewUpdate != null)

@@ -2213,11 +2213,11 @@ public class PlayFabStore : MonoBehaviour {
 		CommitUserData("Tournament", JsonConvert.SerializeObject(playerSettings.Tournament));
 
 		List<string> keys = new List<string>(statistics.Keys);
-		foreach (string s in keys)
+		foreach (string statisticName in keys)
 		{
-			if (s.StartsWith("TNM_"))
+			if (statisticName.StartsWith("TNM_"))
 			{
-				statistics[s] = 0;
+				statistics[statisticName] = 0;
 			}
 		}
 
