@@ -496,10 +496,10 @@ namespace CytaVan.Common.Domain.App
                     string itemId = pair.Value.ItemID;
                     if (pair.Value.BlueprintsNeeded > 0)
                     {
-                        WeaponState WeaponState = null;
-                        if (Weapons.TryGetValue(itemId, out WeaponState))
+                        WeaponState weaponState = null;
+                        if (Weapons.TryGetValue(itemId, out weaponState))
                         {
-                            if (WeaponState != null && WeaponState.Blueprints < pair.Value.BlueprintsNeeded)
+                            if (weaponState != null && weaponState.Blueprints < pair.Value.BlueprintsNeeded)
                             {
                                 retBlueprintIDs.Add(itemId);
                             }
@@ -544,10 +544,10 @@ namespace CytaVan.Common.Domain.App
                     string itemId = pair.Value.ItemID;
                     if (pair.Value.BlueprintsNeeded > 0)
                     {
-                        WeaponState WeaponState = null;
-                        if (Weapons.TryGetValue(itemId, out WeaponState))
+                        WeaponState weaponState = null;
+                        if (Weapons.TryGetValue(itemId, out weaponState))
                         {
-                            if (WeaponState != null && WeaponState.Blueprints < pair.Value.BlueprintsNeeded)
+                            if (weaponState != null && weaponState.Blueprints < pair.Value.BlueprintsNeeded)
                             {
                                 retBlueprintIDs.Add(itemId);
                             }
@@ -601,13 +601,13 @@ namespace CytaVan.Common.Domain.App
             {
                 if (BlueprintID == pair.Value.ItemID)
                 {
-                    WeaponState WeaponState = null;
-                    if (Weapons.TryGetValue(BlueprintID, out WeaponState))
+                    WeaponState weaponState = null;
+                    if (Weapons.TryGetValue(BlueprintID, out weaponState))
                     {
-                        if (WeaponState != null)
+                        if (weaponState != null)
                         {
                             retCount = new int[2];
-                            retCount[0] = WeaponState.Blueprints;
+                            retCount[0] = weaponState.Blueprints;
                             retCount[1] = pair.Value.BlueprintsNeeded;
                             return retCount;
                         }
