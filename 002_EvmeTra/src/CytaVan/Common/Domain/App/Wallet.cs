@@ -334,7 +334,7 @@ namespace CytaVan.Common.Domain.App
         public void AddCrateItems(string CrateID, List<CrateOptionItem> DropedItems, bool isFree = false, Action OnSuccess = null, Action OnFail = null)
         {
             Debug.Log("-------------------AddItemsList");
-            List<string> icrateItemID = new List<string>();
+            List<string> crateItemIDs = new List<string>();
             List<string> itemClass = new List<string>();
             List<int> itemCount = new List<int>();
 
@@ -352,18 +352,18 @@ namespace CytaVan.Common.Domain.App
                 {
                     crateItemID = item.SkinID;
                 }
-                icrateItemID.Add(crateItemID);
+                crateItemIDs.Add(crateItemID);
                 itemClass.Add(type);
                 itemCount.Add(count);
             }
 
 			if(isFree)
 			{
-				PlayFabManager.Instance.PlayFabStore.AddFreeCrateItems(CrateID, icrateItemID, itemClass, itemCount, OnSuccess, OnFail);
+				PlayFabManager.Instance.PlayFabStore.AddFreeCrateItems(CrateID, crateItemIDs, itemClass, itemCount, OnSuccess, OnFail);
 			}
 			else
 			{
-				PlayFabManager.Instance.PlayFabStore.AddCrateItems(CrateID, icrateItemID, itemClass, itemCount, OnSuccess, OnFail);
+				PlayFabManager.Instance.PlayFabStore.AddCrateItems(CrateID, crateItemIDs, itemClass, itemCount, OnSuccess, OnFail);
 			}
         }
 
@@ -372,7 +372,7 @@ namespace CytaVan.Common.Domain.App
         /// </summary>
         public void AddLeagueCrateItems(string CrateID, List<CrateOptionItem> DropedItems, Action OnSuccess = null, Action OnFail = null)
         {
-            List<string> icrateItemID = new List<string>();
+            List<string> crateItemIDs = new List<string>();
             List<string> itemClass = new List<string>();
             List<int> itemCount = new List<int>();
 
@@ -385,12 +385,12 @@ namespace CytaVan.Common.Domain.App
                 }
                 string type = item.ItemType.ToString();
                 string crateItemID = item.ItemID;
-                icrateItemID.Add(crateItemID);
+                crateItemIDs.Add(crateItemID);
                 itemClass.Add(type);
                 itemCount.Add(count);
             }
 
-            PlayFabManager.Instance.PlayFabStore.AddLeagueCrateItems(CrateID, icrateItemID, itemClass, itemCount, OnSuccess, OnFail);
+            PlayFabManager.Instance.PlayFabStore.AddLeagueCrateItems(CrateID, crateItemIDs, itemClass, itemCount, OnSuccess, OnFail);
         }
 
         public void SendBuyEvent()
