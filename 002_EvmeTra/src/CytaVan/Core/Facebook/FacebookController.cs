@@ -774,18 +774,18 @@ namespace CytaVan.Core.Facebook
 				yield break;
 			}
 
-			Texture2D textFb2 = null;
+			Texture2D pictureTexture = null;
 			int size = profilePictureSize;
 			WWW www = new WWW(wwwUrl);
 			// LoadImageIntoTexture resizes and reformats the texture to match the downloaded
 			// image, so the 128x128 size here is only a starting value.
-			textFb2 = new Texture2D(size, size, TextureFormat.ETC_RGB4, false);
+			pictureTexture = new Texture2D(size, size, TextureFormat.ETC_RGB4, false);
 			yield return www;
 
 			if(www.isDone && www.error==null)
 			{
-				www.LoadImageIntoTexture(textFb2);
-				Sprite profilePic = Sprite.Create(textFb2, new Rect(0, 0, textFb2.width, textFb2.height), Vector2.one * 0.5f);
+				www.LoadImageIntoTexture(pictureTexture);
+				Sprite profilePic = Sprite.Create(pictureTexture, new Rect(0, 0, pictureTexture.width, pictureTexture.height), Vector2.one * 0.5f);
 				if (GetProfilePictureURL() == wwwUrl || updateMine)
 				{
 					profilePicture = profilePic;
@@ -889,11 +889,11 @@ namespace CytaVan.Core.Facebook
 
 				// The token is non-null here because FB.IsLoggedIn was just checked.
 				List<string> perms = new List<string>(accesTok.Permissions);
-				string p = string.Empty;
+				string permissionsText = string.Empty;
 				for(int i = 0; i < perms.Count; i++) {
-					p += perms[i] + " ";
+					permissionsText += perms[i] + " ";
 				}
-				Debug.Log("User id:" + accesTok.UserId + " Permissions: " + p);
+				Debug.Log("User id:" + accesTok.UserId + " Permissions: " + permissionsText);
 				FetchUserLikes();
 				// The login event is raised before the friend list is requested, so handlers run
 				// before Friends is filled.
