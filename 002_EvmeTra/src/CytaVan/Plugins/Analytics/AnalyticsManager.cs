@@ -495,17 +495,17 @@ namespace CytaVan.Plugins.Analytics
                 {
                     return;
                 }
-                string arm = string.Empty;
+                string ashSuffix = string.Empty;
                 if (itemParams[2].Contains("Ash"))
                 {
-                    arm = " Ash";
+                    ashSuffix = " Ash";
                     itemParams[2] = itemParams[2].Replace("Ash", string.Empty);
                 }
                 int armorLevel = 0;
                 // Only a single trailing digit is read, so a level of 10 would be reported as 0.
                 if (Int32.TryParse(itemParams[2][itemParams[2].Length - 1].ToString(), out armorLevel))
                 {
-                    LogEventParamsOnce("Armor", itemParams[1] + " " + armorLevel + arm);
+                    LogEventParamsOnce("Armor", itemParams[1] + " " + armorLevel + ashSuffix);
                 }
             }
         }
@@ -1580,9 +1580,9 @@ namespace CytaVan.Plugins.Analytics
             // signal.
             PlayerPrefs.SetString("LastSentEvent", eventName);
 
-            string utFormat = eventName + ((string.IsNullOrEmpty(value)) ? string.Empty : ": " + value);
+            string eventText = eventName + ((string.IsNullOrEmpty(value)) ? string.Empty : ": " + value);
 
-            UnityAnalyticsEventManager.Instance.AddEvent(utFormat);
+            UnityAnalyticsEventManager.Instance.AddEvent(eventText);
         }
 
         /// <summary>
@@ -1592,17 +1592,17 @@ namespace CytaVan.Plugins.Analytics
         /// </summary>
         void LogEventParamsOnce(string eventName, string value = "")
         {
-            string utFormat = "Event " + eventName + ((string.IsNullOrEmpty(value)) ? string.Empty : ": " + value);
+            string sentKey = "Event " + eventName + ((string.IsNullOrEmpty(value)) ? string.Empty : ": " + value);
         
             // The key includes the value, so "Kills: 1" and "Kills: 3" are tracked separately
             // while sharing the event name "Kills".
-            if (!PlayerPrefs.HasKey(utFormat))
+            if (!PlayerPrefs.HasKey(sentKey))
             {
                 LogEventParams(eventName, value);
 
                 // The flag is set after the send. If LogEventParams throws, the milestone is
                 // retried next time.
-                PlayerPrefs.SetInt(utFormat, 1);
+                PlayerPrefs.SetInt(sentKey, 1);
             }
         }
         #endregion
