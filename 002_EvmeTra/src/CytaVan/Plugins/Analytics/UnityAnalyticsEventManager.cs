@@ -63,8 +63,7 @@ namespace CytaVan.Plugins.Analytics
 		/// <param name="parameters">Data of the event</param>
 		public void AddEvent(string name, Dictionary<string, object> parameters = null)
 		{
-			UnityAnalyticsEventData a = new UnityAnalyticsEventData { Name = name, Parameters = parameters };
-			events.Add (a);
+			events.Add (new UnityAnalyticsEventData { Name = name, Parameters = parameters });
 			// isSending keeps a single SendEvents coroutine running. It is cleared only when the
 			// queue empties.
 			if (!isSending) {
