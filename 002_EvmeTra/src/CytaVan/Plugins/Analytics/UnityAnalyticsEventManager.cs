@@ -93,16 +93,16 @@ namespace CytaVan.Plugins.Analytics
 				// retried on the next pass; any other failure drops it.
 				// TooManyRequests pauses the whole queue for 3600 s.
 				UnityAnalyticsEventData _event = events [0];
-				AnalyticsResult ar = SendEvent (_event.Name, _event.Parameters);
-				if (ar == AnalyticsResult.Ok) {
+				AnalyticsResult result = SendEvent (_event.Name, _event.Parameters);
+				if (result == AnalyticsResult.Ok) {
 					events.Remove (_event);
 				} else {
-					Debug.LogWarning ("Send Event "+ _event.Name + " " + ar);
-					if(ar == AnalyticsResult.TooManyRequests) 
+					Debug.LogWarning ("Send Event "+ _event.Name + " " + result);
+					if(result == AnalyticsResult.TooManyRequests) 
 					{
 						yield return new WaitForSeconds (60 * 60);
 					}
-					else if (ar != AnalyticsResult.NotInitialized)
+					else if (result != AnalyticsResult.NotInitialized)
 					{
 						events.Remove (_event);
 					}
