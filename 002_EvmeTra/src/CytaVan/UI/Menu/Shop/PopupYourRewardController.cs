@@ -103,9 +103,9 @@ namespace CytaVan.UI.Menu.Shop
         {
             Vector3 originalPosition = View.ContentObject.transform.localPosition;
             View.ContentObject.transform.localPosition = new Vector3(-1200, originalPosition.y, originalPosition.z);
-            foreach (CrateOptionItem versions in View.DropedItems)
+            foreach (CrateOptionItem droppedItem in View.DropedItems)
             {
-                CreateReward(versions);
+                CreateReward(droppedItem);
             }
 
             View.MenuHUDController.View.UpdatePlayerInfo();
@@ -190,10 +190,10 @@ namespace CytaVan.UI.Menu.Shop
                         rewardData.ItemSpriteName = SubsettingItems.PreviewIcon;
                         rewardData.packItemCount = item.ItemCount;
 
-                        RewardItemControllerData c = new RewardItemControllerData();
-                        c.ShopItemsData = rewardData;
-                        c.RewardItemController = rewardItemController;
-                        View.RewardsData.Add(c);
+                        RewardItemControllerData rewardEntry = new RewardItemControllerData();
+                        rewardEntry.ShopItemsData = rewardData;
+                        rewardEntry.RewardItemController = rewardItemController;
+                        View.RewardsData.Add(rewardEntry);
 
                     }
                 }
@@ -301,17 +301,17 @@ namespace CytaVan.UI.Menu.Shop
                 rewardData.type = catalogItem.ItemClass;
             }
 
-            RewardItemControllerData rData = new RewardItemControllerData();
-            rData.ShopItemsData = rewardData;
-            rData.RewardItemController = rewardItemController;
-            View.RewardsData.Add(rData);
+            RewardItemControllerData rewardEntry = new RewardItemControllerData();
+            rewardEntry.ShopItemsData = rewardData;
+            rewardEntry.RewardItemController = rewardItemController;
+            View.RewardsData.Add(rewardEntry);
         }
 
         void HideRewardItems()
         {
-            foreach (KeyValuePair<string, RewardItemController> versions in View.RewardItemControllers)
+            foreach (KeyValuePair<string, RewardItemController> pair in View.RewardItemControllers)
             {
-                versions.Value.Hide();
+                pair.Value.Hide();
             }
         }
 
