@@ -110,14 +110,14 @@ namespace CytaVan.Plugins.PromoIAP {
 				}
 
 				int gunId = loadoutData.PrimaryWeaponID;
-				foreach (CustomizationCharacter cc in EvmeTra.Game.Player.Customization.CharacterData.Characters) {
-					string characterName = GetCharacterName (cc.Uid);
+				foreach (CustomizationCharacter character in EvmeTra.Game.Player.Customization.CharacterData.Characters) {
+					string characterName = GetCharacterName (character.Uid);
 					// Characters with no mapped name, and "Ash", get no banner here.
 					if (string.IsNullOrEmpty (characterName) || characterName == "Ash") {
 						continue;
 					}
 
-					List<CustomizationCharacter.Weapon.WeaponItem> weaponItems = cc.PrimaryWeapon.Items;
+					List<CustomizationCharacter.Weapon.WeaponItem> weaponItems = character.PrimaryWeapon.Items;
 					for (int i = 0; i < weaponItems.Count; i++) {
 						if (weaponItems [i].GunID == gunId) {
 							// Example: item index 2 of "Div" gives "bannerInappSkinDiv3", because
@@ -264,9 +264,9 @@ namespace CytaVan.Plugins.PromoIAP {
 		public void AddItemPlacementToBlackList(string itemId) {
 			List<PromoInAppData> promoInAppDatas = promoDurableInApps.FindAll (promoInApp => promoInApp.ContainsItemId (itemId));
 			if (promoInAppDatas != null) {
-				foreach (PromoInAppData pData in promoInAppDatas) {
-					if (pData.PlacementsId != null) {
-						foreach (string placement in pData.PlacementsId) {
+				foreach (PromoInAppData promoInAppData in promoInAppDatas) {
+					if (promoInAppData.PlacementsId != null) {
+						foreach (string placement in promoInAppData.PlacementsId) {
 							AddPlacementToBlackList (placement);
 						}
 					}
@@ -275,14 +275,14 @@ namespace CytaVan.Plugins.PromoIAP {
 		}
 
 		public string GunIdToPlacementId(int gunId) {
-			foreach (CustomizationCharacter cc in EvmeTra.Game.Player.Customization.CharacterData.Characters) {
-				string characterName = GetCharacterName (cc.Uid);
+			foreach (CustomizationCharacter character in EvmeTra.Game.Player.Customization.CharacterData.Characters) {
+				string characterName = GetCharacterName (character.Uid);
 				if (string.IsNullOrEmpty (characterName)) {
 					continue;
 				}
 
-				for (int i = 0; i < cc.PrimaryWeapon.Items.Count; i++) {
-					if (cc.PrimaryWeapon.Items [i].GunID == gunId) {
+				for (int i = 0; i < character.PrimaryWeapon.Items.Count; i++) {
+					if (character.PrimaryWeapon.Items [i].GunID == gunId) {
 						// Index 5 of "AVED" maps to the shared luxury placement instead of a
 						// numbered banner.
 						if (characterName == "AVED" && i == 5) {
@@ -295,8 +295,8 @@ namespace CytaVan.Plugins.PromoIAP {
 
 				if (characterName == "Ash") {
 					// Starts at 1, so the first melee item never maps to a placement.
-					for (int i = 1; i < cc.Melee.Items.Count; i++) {
-						if (cc.Melee.Items [i].GunID == gunId) {
+					for (int i = 1; i < character.Melee.Items.Count; i++) {
+						if (character.Melee.Items [i].GunID == gunId) {
 							return "ashLuxuryWeaponSkins";
 						}
 					}
