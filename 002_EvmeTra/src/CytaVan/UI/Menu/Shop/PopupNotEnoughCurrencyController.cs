@@ -157,7 +157,7 @@ namespace CytaVan.UI.Menu.Shop
             }
             foreach (var item in listItems)
             {
-                var oldTransform = View.ItemController.transform;
+                var templateTransform = View.ItemController.transform;
 
                 NotEnoughCurrencyItemController controllerItem = null;
                 // Entries are cached by product ID, so each pack is instantiated only once.
@@ -165,8 +165,8 @@ namespace CytaVan.UI.Menu.Shop
                 {
                     controllerItem = Instantiate(View.ItemController);
                     controllerItem.transform.SetParent(goFirsRow.transform);
-                    controllerItem.transform.localScale = oldTransform.localScale;
-                    controllerItem.transform.position = oldTransform.position;
+                    controllerItem.transform.localScale = templateTransform.localScale;
+                    controllerItem.transform.position = templateTransform.position;
                     controllerItem.gameObject.SetActive(true);
                     var newItemsData = new ShopItemsData();
 

@@ -107,12 +107,12 @@ namespace CytaVan.UI.Menu.Shop
 				// one pack share a single row.
 				if (!View.ItemControllers.ContainsKey(itemsType.itemId))
 				{
-					Transform saveTransform = View.ItemController.transform;
+					Transform templateTransform = View.ItemController.transform;
 					control = Instantiate(View.ItemController);
 					control.transform.SetParent(View.Content.transform);
 					// Keeps the template's scale after reparenting and sets local z to 0 so the
 					// row sits flat in the content plane.
-					control.transform.localScale = saveTransform.localScale;
+					control.transform.localScale = templateTransform.localScale;
 
 					Vector3 pos = new Vector3(control.transform.localPosition.x,
 						control.transform.localPosition.y, 0);
