@@ -114,10 +114,8 @@ namespace CytaVan.UI.Menu.Shop
 					// row sits flat in the content plane.
 					control.transform.localScale = templateTransform.localScale;
 
-					Vector3 pos = new Vector3(control.transform.localPosition.x,
+					control.transform.localPosition = new Vector3(control.transform.localPosition.x,
 						control.transform.localPosition.y, 0);
-
-					control.transform.localPosition = pos;
 
 					control.gameObject.SetActive(true);
 					View.ItemControllers.Add(itemsType.itemId, control);

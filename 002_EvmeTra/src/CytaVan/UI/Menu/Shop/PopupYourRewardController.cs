@@ -125,8 +125,7 @@ namespace CytaVan.UI.Menu.Shop
                 rewardItemController = Instantiate(View.RewardItemController);
                 rewardItemController.transform.SetParent(content.transform);
                 rewardItemController.transform.localScale = rewardItemControllerTransform.localScale;
-                Vector3 correctPos = new Vector3(rewardItemController.transform.localPosition.x, rewardItemController.transform.localPosition.y, 0);
-                rewardItemController.transform.localPosition = correctPos;
+                rewardItemController.transform.localPosition = new Vector3(rewardItemController.transform.localPosition.x, rewardItemController.transform.localPosition.y, 0);
                 View.RewardItemControllers.Add(key, rewardItemController);
             }
             else
