@@ -91,7 +91,7 @@ namespace EvmeTra.UI.Game.PopupResults
                     {
                         bestScore = PlayerProperties.GetPlayerScore(_sortedPlayerlist[0], false);
                     }
-                    int num = 0;
+                    int place = 0;
                     object value;
                     if (MatchResults && PhotonNetwork.player.CustomProperties.TryGetValue("Score", out value) && _sortedPlayerlist.Count > 0)
                     {
@@ -101,28 +101,28 @@ namespace EvmeTra.UI.Game.PopupResults
                         {
                             playerStatus = PlayerStatus.Boss;
                             _roomMenu.MatchResults.RewardsLogicId = 1;
-                            num = 1;
+                            place = 1;
                         }
                         if (_sortedPlayerlist.Count > 1 && _sortedPlayerlist[1].NickName == PhotonNetwork.player.NickName)
                         {
-                            num = 2;
+                            place = 2;
                         }
                         if (_sortedPlayerlist.Count > 2 && _sortedPlayerlist[2].NickName == PhotonNetwork.player.NickName)
                         {
-                            num = 3;
+                            place = 3;
                         }
                     }
                     if (View.firstPlace_DM != null)
                     {
-                        View.firstPlace_DM.SetActive(num == 1);
+                        View.firstPlace_DM.SetActive(place == 1);
                     }
                     if (View.secondPlace_DM != null)
                     {
-                        View.secondPlace_DM.SetActive(num == 2);
+                        View.secondPlace_DM.SetActive(place == 2);
                     }
                     if (View.thirdPlace_DM != null)
                     {
-                        View.thirdPlace_DM.SetActive(num == 3);
+                        View.thirdPlace_DM.SetActive(place == 3);
                     }
                 }
                 else if (mode == GameMode.TDM)
@@ -259,20 +259,20 @@ namespace EvmeTra.UI.Game.PopupResults
             }
             else if (mode == GameMode.TDM)
             {
-                int num = maxPlayers / 2;
-                for (int j = 0; j < num; j++)
+                int playersPerTeam = maxPlayers / 2;
+                for (int j = 0; j < playersPerTeam; j++)
                 {
                     _itemsPopup.Add(CreateNewItem(View.blueItemView, j + 1, player, 1));
                 }
-                for (int k = 0; k < num; k++)
+                for (int k = 0; k < playersPerTeam; k++)
                 {
                     _itemsPopup.Add(CreateNewItem(View.redItemView, k + 1, player, 2));
                 }
             }
             else if (mode == GameMode.ED)
             {
-                int num2 = maxPlayers / 2;
-                for (int l = 0; l < num2; l++)
+                int rowCount = maxPlayers / 2;
+                for (int l = 0; l < rowCount; l++)
                 {
                     _itemsPopup.Add(CreateNewItem(View.itemViewEvilDead, l + 1, player, 1));
                 }
@@ -282,17 +282,17 @@ namespace EvmeTra.UI.Game.PopupResults
 
         private void UpdateItems(int team, List<PhotonPlayer> list)
         {
-            int num = 0;
+            int row = 0;
             if (team > 0)
             {
                 // Team rows are stored first team then second team, so the second team starts at
                 // half the row count.
-                num = (team - 1) * (_itemsPopup.Count / 2);
+                row = (team - 1) * (_itemsPopup.Count / 2);
             }
             // Players beyond the available rows are not shown.
-            for (int i = 0; i < list.Count && num < _itemsPopup.Count; i++, num++)
+            for (int i = 0; i < list.Count && row < _itemsPopup.Count; i++, row++)
             {
-                PopupResultsItemView popupResultsItemView = _itemsPopup[num];
+                PopupResultsItemView popupResultsItemView = _itemsPopup[row];
                 // Rows of a different team are skipped, yet still advance the row index.
                 if (popupResultsItemView.Team == team)
                 {
@@ -392,12 +392,12 @@ namespace EvmeTra.UI.Game.PopupResults
             if (player.CustomProperties.ContainsKey("Time"))
             {
                 // Time must be stored as a float; other types throw on cast.
-                float num = (float)player.CustomProperties["Time"];
-                if (num > 0f)
+                float totalSeconds = (float)player.CustomProperties["Time"];
+                if (totalSeconds > 0f)
                 {
-                    int seconds = Mathf.FloorToInt(num % 60f);
+                    int seconds = Mathf.FloorToInt(totalSeconds % 60f);
                     // Minutes wrap at 60, so 3725 seconds shows 2 minutes 5 seconds.
-                    int minutes = Mathf.FloorToInt(num / 60f % 60f);
+                    int minutes = Mathf.FloorToInt(totalSeconds / 60f % 60f);
                     itemView.Time = bl_UtilityHelper.GetTimeFormat(minutes, seconds);
                 }
                 else
@@ -428,8 +428,8 @@ namespace EvmeTra.UI.Game.PopupResults
             }
             if (player.CustomProperties.ContainsKey("Score"))
             {
-                int num2 = (int)player.CustomProperties["Score"];
-                itemView.Score = num2.ToString();
+                int score = (int)player.CustomProperties["Score"];
+                itemView.Score = score.ToString();
             }
             else
             {
