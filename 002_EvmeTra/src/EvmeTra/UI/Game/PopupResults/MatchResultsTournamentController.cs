@@ -86,11 +86,11 @@ namespace EvmeTra.UI.Game.PopupResults
             List<TournamentRewardItemController> list = items.FindAll((TournamentRewardItemController x) => x.CanReward);
             if (list.Count > 0 && itemTypes.Count > 0)
             {
-                TournamentRewardItemController tournamentRewardItemController2 = list[0];
-                tournamentRewardItemController2.gameObject.SetActive(true);
+                TournamentRewardItemController rewardItem = list[0];
+                rewardItem.gameObject.SetActive(true);
                 // Each finished box triggers the next Reward call, chaining the boxes until no
                 // rewardable box or queued type is left.
-                tournamentRewardItemController2.OnRewardCompleted = delegate
+                rewardItem.OnRewardCompleted = delegate
                 {
                     Reward();
                 };
@@ -110,7 +110,7 @@ namespace EvmeTra.UI.Game.PopupResults
                         break;
                 }
                 // The first argument tells the box whether it is the last rewardable one.
-                tournamentRewardItemController2.Reward(list.Count == 1, awardBoxType, amount);
+                rewardItem.Reward(list.Count == 1, awardBoxType, amount);
             }
         }
 
@@ -118,22 +118,22 @@ namespace EvmeTra.UI.Game.PopupResults
         {
             if (info != null && info.currentPlayer != null)
             {
-                int num = info.currentPlayer.score;
-                int score = 0;
-                View.tournamentScoreText.text = num.ToString();
+                int playerScore = info.currentPlayer.score;
+                int score100 = 0;
+                View.tournamentScoreText.text = playerScore.ToString();
                 // The 25th entry's score is the reference for the percentage shown when the player
                 // is outside the top 25.
                 if (info.leaderboard != null && info.leaderboard.Count >= 25)
                 {
-                    score = info.leaderboard[24].score;
+                    score100 = info.leaderboard[24].score;
                 }
                 // With no usable 25th score, both values become 1 so the view shows 100 percent
                 // instead of dividing by zero.
-                if (info.currentPlayer.rank > 25 && score <= 0)
+                if (info.currentPlayer.rank > 25 && score100 <= 0)
                 {
-                    score = num = 1;
+                    score100 = playerScore = 1;
                 }
-                View.SetTournamentLeaderboardRank(info.currentPlayer.rank, num, score);
+                View.SetTournamentLeaderboardRank(info.currentPlayer.rank, playerScore, score100);
             }
             else
             {
