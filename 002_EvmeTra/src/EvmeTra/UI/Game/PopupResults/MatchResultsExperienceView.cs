@@ -143,7 +143,7 @@ namespace EvmeTra.UI.Game.PopupResults
         /// </summary>
         private IEnumerator ExpAnimation(int exp, int add)
         {
-            var t = 0;
+            var shown = 0;
             if (animateExp)
             {
                 MatchBonusText.text = "" + 0;
@@ -154,64 +154,64 @@ namespace EvmeTra.UI.Game.PopupResults
                 // phases finish the exact value.
                 if (exp > 100)
                 {
-                    while (t <= exp - 100)
+                    while (shown <= exp - 100)
                     {
-                        MatchBonusText.text = "" + t;
+                        MatchBonusText.text = "" + shown;
                         CurProgressText.text = MatchBonusText.text;
                         yield return new WaitForSeconds(0.01f);
-                        t += 100;
+                        shown += 100;
                     }
                 }
 
                 if (exp > 10)
                 {
-                    while (t <= exp - 10)
+                    while (shown <= exp - 10)
                     {
-                        MatchBonusText.text = "" + t;
+                        MatchBonusText.text = "" + shown;
                         CurProgressText.text = MatchBonusText.text;
                         yield return new WaitForSeconds(0.05f);
-                        t += 10;
+                        shown += 10;
                     }
                 }
 
-                while (t <= exp)
+                while (shown <= exp)
                 {
-                    MatchBonusText.text = "" + t;
+                    MatchBonusText.text = "" + shown;
                     CurProgressText.text = MatchBonusText.text;
                     yield return new WaitForSeconds(0.1f);
-                    t++;
+                    shown++;
                 }
             }
             else
                 yield return new WaitForSeconds(0.8f);
 
             var dif = add - exp;
-            t = exp;
+            shown = exp;
             if (dif > 100)
             {
-                while (t <= add - 100)
+                while (shown <= add - 100)
                 {
-                    CurProgressText.text = "" + t;
+                    CurProgressText.text = "" + shown;
                     yield return new WaitForSeconds(0.01f);
-                    t += 100;
+                    shown += 100;
                 }
             }
 
             if (dif > 10)
             {
-                while (t <= add - 10)
+                while (shown <= add - 10)
                 {
-                    CurProgressText.text = "" + t;
+                    CurProgressText.text = "" + shown;
                     yield return new WaitForSeconds(0.05f);
-                    t += 10;
+                    shown += 10;
                 }
             }
 
-            while (t <= add)
+            while (shown <= add)
             {
-                CurProgressText.text = "" + t;
+                CurProgressText.text = "" + shown;
                 yield return new WaitForSeconds(0.1f);
-                t++;
+                shown++;
             }
         }
 
@@ -272,17 +272,17 @@ namespace EvmeTra.UI.Game.PopupResults
         /// </summary>
         private IEnumerator LeagueLocalRatingAnimation(int localRating)
         {
-            var t = 0;
+            var shown = 0;
             if (localRating > 0)
             {
                 LeaguePosRatingText.text = "" + 0;
                 yield return new WaitForSeconds(1.2f);
 
-                while (t <= localRating)
+                while (shown <= localRating)
                 {
-                    LeaguePosRatingText.text = "" + t;
+                    LeaguePosRatingText.text = "" + shown;
                     yield return new WaitForSeconds(0.1f);
-                    t++;
+                    shown++;
                 }
             }
             else if (localRating < 0)
@@ -290,11 +290,11 @@ namespace EvmeTra.UI.Game.PopupResults
                 LeagueNegRatingText.text = "" + 0;
                 yield return new WaitForSeconds(1.2f);
 
-                while (t >= localRating)
+                while (shown >= localRating)
                 {
-                    LeagueNegRatingText.text = "" + -t;
+                    LeagueNegRatingText.text = "" + -shown;
                     yield return new WaitForSeconds(0.1f);
-                    t--;
+                    shown--;
                 }
             }
         }
