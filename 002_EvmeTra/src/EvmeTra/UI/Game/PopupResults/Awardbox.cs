@@ -123,8 +123,8 @@ namespace EvmeTra.UI.Game.PopupResults {
                     return false;
                 }
                 WeaponState wstate = ps.Weapons.Find(g => { return g.GunID == sett.GunID; });
-                int c = wstate != null ? wstate.Blueprints : 0;
-                if (c >= sett.BlueprintsNeeded) {
+                int blueprints = wstate != null ? wstate.Blueprints : 0;
+                if (blueprints >= sett.BlueprintsNeeded) {
                     return false;
                 }
                 return true;
@@ -137,14 +137,14 @@ namespace EvmeTra.UI.Game.PopupResults {
             Action<bool> fnReward = trainingItem => {
                 WeaponState wstate = ps.Weapons.Find(g => { return g.GunID == minLevelGun.GunID; });
 
-                var c = wstate != null ? wstate.Blueprints : 0;
+                var blueprints = wstate != null ? wstate.Blueprints : 0;
 
-                if ((minLevelGun.BlueprintsNeeded - c) - item.Amount < 0) {
-                    item.Amount = minLevelGun.BlueprintsNeeded - c;
+                if ((minLevelGun.BlueprintsNeeded - blueprints) - item.Amount < 0) {
+                    item.Amount = minLevelGun.BlueprintsNeeded - blueprints;
                 }
                 // The training reward does not lock the gun, so a later box may still pick it.
                 if (!trainingItem) {
-                    if (minLevelGun.BlueprintsNeeded == c + item.Amount) {
+                    if (minLevelGun.BlueprintsNeeded == blueprints + item.Amount) {
                         if (rewardsController != null) {
                             rewardsController.LockedItems.Add(minLevelGun.ItemID);
                         }
@@ -336,13 +336,13 @@ namespace EvmeTra.UI.Game.PopupResults {
         /// Maps the store text onto the enum by exact, case sensitive name; anything else becomes
         /// Unknow.
         /// </summary>
-        private AwardType GetAwardType(string s) {
+        private AwardType GetAwardType(string typeName) {
             var result = AwardType.Unknow;
             var values = System.Enum.GetValues(typeof(AwardType));
             for (int i = 0; i < values.Length; i++) {
-                AwardType s2 = (AwardType)values.GetValue(i);
-                if (s2.ToString() == s) {
-                    result = s2;
+                AwardType awardType = (AwardType)values.GetValue(i);
+                if (awardType.ToString() == typeName) {
+                    result = awardType;
                     break;
                 }
             }
@@ -354,12 +354,12 @@ namespace EvmeTra.UI.Game.PopupResults {
         private void FillItems() {
             FillItem(TrainingItemID, 0, 0, AwardType.Blueprint, 0);
             var pm = CytaVan.Common.Utils.Singleton.DontDestroyMonoSingleton<CytaVan.Common.Utils.PlayFab.PlayFabManager>.Instance;
-            var ins = pm.PlayFabStore;
+            var store = pm.PlayFabStore;
             // AwardBoxes is read as rows of 4 columns, so Length / 4 is the row count; for example
             // 12 entries give boxes 0..2.
-            if ((ins.AwardBoxes.Length / 4) > this.BoxId) {
+            if ((store.AwardBoxes.Length / 4) > this.BoxId) {
                 for (int i = 0; i < 4; i++) {
-                    var item = ins.AwardBoxes[this.BoxId, i];
+                    var item = store.AwardBoxes[this.BoxId, i];
                     AwardType awType = GetAwardType(item.AwardType);
                     FillItem(itemId: i,
                             item.Priority,
