@@ -176,27 +176,23 @@ namespace EvmeTra.Game
         /// </summary>
         public static GameObject GetPreviewGun(int GunID)
         {
-            var obj = GetPrefab("previewgun_" + GunID) as GameObject;
-            return obj;
+            return GetPrefab("previewgun_" + GunID) as GameObject;
         }
 
         public static GameObject GetNetworkGun(int GunID)
         {
-            var obj = GetPrefab("networkgun_" + GunID) as GameObject;
-            return obj;
+            return GetPrefab("networkgun_" + GunID) as GameObject;
         }
 
         public static GameObject GetAIGun(int GunID)
         {
-            var obj = GetPrefab("aigun_" + GunID) as GameObject;
-            return obj;
+            return GetPrefab("aigun_" + GunID) as GameObject;
         }
 
 
         public static GameObject GetGun(int GunID)
         {
-            var obj = GetPrefab("gun_" + GunID) as GameObject;
-            return obj;
+            return GetPrefab("gun_" + GunID) as GameObject;
         }
 
         /// <summary>
