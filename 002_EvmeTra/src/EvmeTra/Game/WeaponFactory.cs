@@ -139,11 +139,11 @@ namespace EvmeTra.Game
                 return settings;
             }
 
-            var obj = GetPrefab("gun_settings") as TextAsset;
+            var settingsAsset = GetPrefab("gun_settings") as TextAsset;
 
-            if (obj != null)
+            if (settingsAsset != null)
             {
-                settings = JsonConvert.DeserializeObject<List<GunInitSettings>>(obj.text);
+                settings = JsonConvert.DeserializeObject<List<GunInitSettings>>(settingsAsset.text);
             }
 
             return settings;
@@ -204,11 +204,11 @@ namespace EvmeTra.Game
         {
             foreach (var item in _stringResourcesPath)
             {
-                var obj = GetPrefab(item.Key) as GameObject;
+                var prefab = GetPrefab(item.Key) as GameObject;
                 // Skips null loads and non-GameObject entries such as the settings text asset.
-                if (obj == null) continue;
+                if (prefab == null) continue;
 
-                var gun = obj.GetComponent<bl_Gun>();
+                var gun = prefab.GetComponent<bl_Gun>();
                 if (gun != null && gun.typeOfGun == type)
                 {
                     return gun;
