@@ -337,7 +337,7 @@ namespace EvmeTra.UI.Popups
                     // Progress is the fraction of the way between the two level thresholds,
                     // clamped to 0..1. For example, 150 xp between thresholds of 100 and 300 gives
                     // 0.25.
-                    float progressValue = Mathf.Clamp01((float)(xp - xpLevels[0]) / (float)(xpLevels[1] - xpLevels[0]));
+                    float progressValue = Mathf.Clamp01((float)(xp - xpLevels[0]) / (xpLevels[1] - xpLevels[0]));
                     StartCoroutine(UpdateProgressScrollValue(progressBar, progressValue));
                 }
 

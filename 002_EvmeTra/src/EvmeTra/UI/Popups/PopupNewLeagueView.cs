@@ -170,7 +170,7 @@ namespace EvmeTra.UI.Popups
                     long nextLvlRating = levels[devitionIndex].InitialRating - 1;
                     // Example: current starts at 1000 and the next at 1500, so the end is 1499. A
                     // rating of 1250 gives 250/499, about 0.5, and a fill of about 0.38.
-                    progress = (float)(rating - current.InitialRating) / (float)(nextLvlRating - current.InitialRating);
+                    progress = (float)(rating - current.InitialRating) / (nextLvlRating - current.InitialRating);
                     if (progress < 0) progress = 0;
                 } else {
                     // In the last league the bar is full, which is a fill of 0.75.

@@ -119,7 +119,7 @@ namespace EvmeTra.UI.Popups
                 // Player score as a share of the 25th-place score. For example, score 30 against a
                 // 25th-place score of 120 gives RoundToInt(25.0) = 25. A score100 of zero would
                 // divide by zero, which is why the caller substitutes 1.
-                int percent = Mathf.RoundToInt(((float)score / (float)score100) * 100f);
+                int percent = Mathf.RoundToInt(((float)score / score100) * 100f);
                 leaderboardRankPercentText.text = percent.ToString();
             }
             else
