@@ -52,7 +52,7 @@ namespace EvmeTra.UI.Common
             int current = Int32.Parse(currentValueText.text);
             int max = Int32.Parse(maxValueText.text);
             // Example: 3 of 4 gives 0.75, and 6 of 4 is clamped to 1.
-            float progress = Mathf.Clamp01((float)current / (float)max);
+            float progress = Mathf.Clamp01((float)current / max);
             if (progressImage != null)
             {
                 progressImage.fillAmount = progress;

@@ -101,7 +101,7 @@ namespace EvmeTra.UI.LeaderboardsTournament
                 int percent = 100;
                 if (score100 != 0)
                 {
-                    percent = Mathf.RoundToInt((float)leaderboardItem.score / (float)score100 * 100f);
+                    percent = Mathf.RoundToInt((float)leaderboardItem.score / score100 * 100f);
                 }
                 _RankInfo.SetPercentile(percent);
             }

@@ -69,7 +69,7 @@ namespace EvmeTra.UI.Game.Common
 			bulletsPerClip = Mathf.Max(bulletsPerClip, 1);
 			_lblCountCurrent.text = bulletsLeft.ToString("D2");
 			// Reduces to bulletsLeft / bulletsPerClip, e.g. 15 of 30 gives 0.5.
-			float progressFill = (1.0f - ((float)(bulletsPerClip - bulletsLeft) / (float)bulletsPerClip));
+			float progressFill = (1.0f - ((float)(bulletsPerClip - bulletsLeft) / bulletsPerClip));
 
 			if (rechange != null)
 			    SwitchGO(rechange, isReloading);

@@ -42,7 +42,7 @@ namespace EvmeTra.UI.Game.PopupResults
                 leaderboardRankPercent.SetActive(true);
                 // E.g. score 40 against a 25th-place score of 80 shows 50; score100 of 0 would
                 // divide by zero, which the caller avoids.
-                int percent = Mathf.RoundToInt((float)score / (float)score100 * 100f);
+                int percent = Mathf.RoundToInt((float)score / score100 * 100f);
                 leaderboardRankPercentText.text = percent.ToString();
             }
             else if (rank > 0)
