@@ -36,25 +36,25 @@ namespace EvmeTra
 
         private Vector3 GetFearPoint()
         {
-            Vector3 p = fearPoint;
+            Vector3 point = fearPoint;
 
-            if (p == Vector3.zero && dataHolder.Value.Enemy.Exist)
+            if (point == Vector3.zero && dataHolder.Value.Enemy.Exist)
             {
                 Quaternion rotation =
                     Quaternion.LookRotation(dataHolder.Value.Me.Controller.transform.position -
                                             dataHolder.Value.Enemy.Root.position, Vector3.up);
                 // The point 30 units straight away from the enemy, with the bot between them.
-                p = dataHolder.Value.Me.Controller.transform.position + (rotation * Vector3.forward).normalized * 30;
+                point = dataHolder.Value.Me.Controller.transform.position + (rotation * Vector3.forward).normalized * 30;
             }
-            else if (p == Vector3.zero)
+            else if (point == Vector3.zero)
             {
                 // With no enemy, the point is 30 units behind the bot's facing.
                 Quaternion rotation = dataHolder.Value.Me.Controller.transform.rotation *
                                       Quaternion.AngleAxis(180, Vector3.up);
-                p = dataHolder.Value.Me.Controller.transform.position + (rotation * Vector3.forward).normalized * 30;
+                point = dataHolder.Value.Me.Controller.transform.position + (rotation * Vector3.forward).normalized * 30;
             }
 
-            return p;
+            return point;
         }
 
         private Transform GetNullParent()
