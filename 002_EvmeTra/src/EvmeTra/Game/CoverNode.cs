@@ -134,8 +134,8 @@ namespace EvmeTra.Game {
         public void OnDrawGizmos() {
             Gizmos.color = Color.white;
             foreach ( Transform point in _coverPoints ) {
-                var d = new Vector2( 0.0f, 1.0f ).Rotate( point.eulerAngles.y );
-                Gizmos.DrawLine( point.position + Vector3.up * 0.1f, point.position + new Vector3( d.x, 0.0f, d.y ) * 2 + Vector3.up * 0.1f );
+                var direction = new Vector2( 0.0f, 1.0f ).Rotate( point.eulerAngles.y );
+                Gizmos.DrawLine( point.position + Vector3.up * 0.1f, point.position + new Vector3( direction.x, 0.0f, direction.y ) * 2 + Vector3.up * 0.1f );
             }
         }
 

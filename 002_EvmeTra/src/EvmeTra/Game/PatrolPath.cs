@@ -92,8 +92,8 @@ namespace EvmeTra.Game {
                 Gizmos.color = Color.white;
                 // The angle is negated here, while CoverNode passes it unnegated; the direction
                 // lines for the two can differ.
-                var d = new Vector2( 0.0f, 1.0f ).Rotate( -point.eulerAngles.y );
-                Gizmos.DrawLine( point.position + Vector3.up * 0.1f, point.position + new Vector3( d.x, 0.0f, d.y ) * 2 + Vector3.up * 0.1f );
+                var direction = new Vector2( 0.0f, 1.0f ).Rotate( -point.eulerAngles.y );
+                Gizmos.DrawLine( point.position + Vector3.up * 0.1f, point.position + new Vector3( direction.x, 0.0f, direction.y ) * 2 + Vector3.up * 0.1f );
 
                 Gizmos.color = Color.red;
                 Gizmos.DrawWireSphere( point.position, 0.3f );
