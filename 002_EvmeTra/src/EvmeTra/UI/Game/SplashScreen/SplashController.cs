@@ -221,7 +221,7 @@ namespace EvmeTra.UI.Game.SplashScreen
             }
         }
 
-        IEnumerator LoadNextScene(float t)
+        IEnumerator LoadNextScene(float waitTimeSec)
         {
             // Guards against a second load when the resume retry and OnStart both start the
             // coroutine.
@@ -246,23 +246,23 @@ namespace EvmeTra.UI.Game.SplashScreen
                 View.progress.interactable = false;
 
                 // Update progress bar:
-                float p = 0;
+                float progress = 0;
 
                 do
                 {
-                    View.progress.size = p;
+                    View.progress.size = progress;
                     yield return null;
                     // Scales the capped 0.9 progress to a 0..1 bar; 0.45 raw shows as about 0.5.
-                    p = op.progress / 0.899f;
-                } while (p < 1);
+                    progress = op.progress / 0.899f;
+                } while (progress < 1);
                 yield return null;
                 View.progress.size = 1;
             }
-            // Pads up to t seconds since the splash loaded; with t = 4 and 2.5 s elapsed it waits
-            // 1.5 s more.
-            if (t - Time.timeSinceLevelLoad > 0)
+            // Pads up to waitTimeSec seconds since the splash loaded; with waitTimeSec = 4 and 2.5 s
+            // elapsed it waits 1.5 s more.
+            if (waitTimeSec - Time.timeSinceLevelLoad > 0)
             {
-                yield return new WaitForSeconds(t - Time.timeSinceLevelLoad);
+                yield return new WaitForSeconds(waitTimeSec - Time.timeSinceLevelLoad);
             }
 
             op.allowSceneActivation = true;
