@@ -129,8 +129,8 @@ namespace EvmeTra.UI.Popups
                 {
                     for (int i = 0; i < settings.Loadouts.Count; i++)
                     {
-                        string u = universeController.GetUniverseName2(i);
-                        if (u != string.Empty && u == universeName)
+                        string loadoutUniverse = universeController.GetUniverseName2(i);
+                        if (loadoutUniverse != string.Empty && loadoutUniverse == universeName)
                         {
                             return settings.Loadouts[i].Unlocked;
                         }
