@@ -74,7 +74,7 @@ namespace EvmeTra.UI.Popups
 
                 // Squaring eases the motion: at alpha 0.5 the curve is only 0.25, so the movement
                 // is slow at the start and quick at the end.
-                float analog = (alpha) * (alpha);
+                float eased = (alpha) * (alpha);
 
                 if (closingAnim)
                 {
@@ -85,13 +85,13 @@ namespace EvmeTra.UI.Popups
 
                     if (container != null)
                     {
-                        container.anchoredPosition = Vector2.Lerp(itemPosition, originalItemPosition, analog);
-                        container.localScale = Vector3.Lerp(Vector3.one * scale, Vector3.one * originalScale, analog);
+                        container.anchoredPosition = Vector2.Lerp(itemPosition, originalItemPosition, eased);
+                        container.localScale = Vector3.Lerp(Vector3.one * scale, Vector3.one * originalScale, eased);
                         // Only armour gets a rotation animation; defenseTitle is active just for
                         // armour, so it serves as the armour flag here.
                         if (defenseTitle.activeSelf)
                         {
-                            container.rotation = Quaternion.Slerp(Quaternion.identity, originalItemRotation, analog);
+                            container.rotation = Quaternion.Slerp(Quaternion.identity, originalItemRotation, eased);
                         }
                     }
 
@@ -108,14 +108,14 @@ namespace EvmeTra.UI.Popups
                 {
                     // The preview stays still for the first half of the fade-in. For example,
                     // alpha 0.8 gives 0.64, then (0.64 - 0.5) * 2 = 0.28 of the way.
-                    analog = Mathf.Clamp01(analog - 0.5f) * 2f;
+                    eased = Mathf.Clamp01(eased - 0.5f) * 2f;
                     if (container != null)
                     {
-                        container.anchoredPosition = Vector2.Lerp(originalItemPosition, itemPosition, analog);
-                        container.localScale = Vector3.Lerp(Vector3.one * originalScale, Vector3.one * scale, analog);
+                        container.anchoredPosition = Vector2.Lerp(originalItemPosition, itemPosition, eased);
+                        container.localScale = Vector3.Lerp(Vector3.one * originalScale, Vector3.one * scale, eased);
                         if (defenseTitle.activeSelf)
                         {
-                            container.rotation = Quaternion.Slerp(originalItemRotation, Quaternion.identity, analog);
+                            container.rotation = Quaternion.Slerp(originalItemRotation, Quaternion.identity, eased);
                         }
                     }
 

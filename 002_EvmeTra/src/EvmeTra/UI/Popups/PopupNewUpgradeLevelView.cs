@@ -76,7 +76,7 @@ namespace EvmeTra.UI.Popups
                     alpha = 1f;
                 }
 
-                float a = alpha * alpha;
+                float eased = alpha * alpha;
 
                 // Closing plays the opening fade in reverse. The popup is deactivated and the
                 // container released only when alpha reaches 1.
@@ -86,13 +86,13 @@ namespace EvmeTra.UI.Popups
 
 					if (container != null)
 					{
-                        container.anchoredPosition = Vector2.Lerp(itemPosition, originalItemPosition, a);
-						container.localScale = Vector3.Lerp(Vector3.one * scale, Vector3.one * originalScale, a);
+                        container.anchoredPosition = Vector2.Lerp(itemPosition, originalItemPosition, eased);
+						container.localScale = Vector3.Lerp(Vector3.one * scale, Vector3.one * originalScale, eased);
 
                         // Only armor rotates, because originalItemRotation is captured only in
                         // UpdateForArmor.
                         if (defenseTitle.activeSelf) {
-                            container.rotation = Quaternion.Slerp(Quaternion.identity, originalItemRotation, a);
+                            container.rotation = Quaternion.Slerp(Quaternion.identity, originalItemRotation, eased);
                         }
 					}
                     
@@ -107,11 +107,11 @@ namespace EvmeTra.UI.Popups
 
 					if (container != null)
 					{
-						container.anchoredPosition = Vector2.Lerp(originalItemPosition, itemPosition, a);
-						container.localScale = Vector3.Lerp(Vector3.one * originalScale, Vector3.one * scale, a);
+						container.anchoredPosition = Vector2.Lerp(originalItemPosition, itemPosition, eased);
+						container.localScale = Vector3.Lerp(Vector3.one * originalScale, Vector3.one * scale, eased);
 
                         if (defenseTitle.activeSelf) {
-                            container.rotation = Quaternion.Slerp(originalItemRotation, Quaternion.identity, a);
+                            container.rotation = Quaternion.Slerp(originalItemRotation, Quaternion.identity, eased);
                         }
 					}
 
