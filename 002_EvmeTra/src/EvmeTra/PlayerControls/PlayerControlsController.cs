@@ -35,11 +35,9 @@ namespace EvmeTra.PlayerControls
         {
             set
             {
-                bool val = value;
-
-                if (_btnRotateToAttacker != null && val != _btnRotateToAttacker.activeSelf)
+                if (_btnRotateToAttacker != null && value != _btnRotateToAttacker.activeSelf)
                 {
-                    _btnRotateToAttacker.SetActive(val);
+                    _btnRotateToAttacker.SetActive(value);
                 }
             }
 
@@ -53,8 +51,7 @@ namespace EvmeTra.PlayerControls
         {
             set
             {
-                bool val = value;
-                _btnMeleeAttack.SetActive(val);
+                _btnMeleeAttack.SetActive(value);
             }
 
             get { return _btnMeleeAttack.activeSelf; }
