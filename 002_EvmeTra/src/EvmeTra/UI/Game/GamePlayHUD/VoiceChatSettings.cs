@@ -124,12 +124,12 @@ namespace EvmeTra.UI.Game.GamePlayHUD
 
             string param = args[1];
 
-            float val = 1.0f;
+            float volume = 1.0f;
 
-            if (float.TryParse(param, out val))
+            if (float.TryParse(param, out volume))
             {
                 AppController app = DontDestroyMonoSingleton<AppController>.Instance;
-                app.Model.AudioSettings.MicVolume = val;
+                app.Model.AudioSettings.MicVolume = volume;
                 return "ok!";
             }
             else
@@ -147,17 +147,17 @@ namespace EvmeTra.UI.Game.GamePlayHUD
 
             string param = args[1];
 
-            float val = 1.0f;
+            float pitch = 1.0f;
 
-            if (float.TryParse(param, out val))
+            if (float.TryParse(param, out pitch))
             {
                 AppController app = DontDestroyMonoSingleton<AppController>.Instance;
-                app.Model.AudioSettings.VoicePitch = val;
+                app.Model.AudioSettings.VoicePitch = pitch;
 
                 if (PhotonNetwork.inRoom && PhotonNetwork.player != null)
                 {
                     Hashtable PlayerProps = new Hashtable();
-                    PlayerProps.Add("VoicePitch", val);
+                    PlayerProps.Add("VoicePitch", pitch);
                     PhotonNetwork.player.SetCustomProperties(PlayerProps);
                 }
 
