@@ -51,8 +51,8 @@ namespace EvmeTra.UI.Common
             {
                 // Dragging right turns the character left; a 10 pixel drag at sensitivity 0.5
                 // turns it 5 degrees.
-                float val = -data.delta.x * sensitivity;
-                character.Rotate(Vector3.up, val);
+                float angle = -data.delta.x * sensitivity;
+                character.Rotate(Vector3.up, angle);
             }
         }
     }
