@@ -137,12 +137,12 @@ namespace EvmeTra.UI.Game.PopupResults
 
             for (int i = 0; i < numPages; i++)
             {
-                RectTransform go = Instantiate(View.PaginatorPage, View.PaginatorParent, false);
+                RectTransform page = Instantiate(View.PaginatorPage, View.PaginatorParent, false);
                 // Centres the dots around x = 0. With 3 pages and offset 40 they sit at -40, 0 and
                 // 40. With 2 pages they sit at -20 and 20.
-                go.anchoredPosition = new Vector2((i - (numPages - 1) / 2.0f) * View.PaginatorOffset, 0.0f);
+                page.anchoredPosition = new Vector2((i - (numPages - 1) / 2.0f) * View.PaginatorOffset, 0.0f);
 
-                Toggle toggle = go.GetComponent<Toggle>();
+                Toggle toggle = page.GetComponent<Toggle>();
                 // All toggles share one group, so exactly one page dot is on.
                 // OnPaginatorValueChanged relies on that when it reads isOn of every sibling.
                 toggle.group = View.PaginatorParent.GetComponent<ToggleGroup>();
@@ -283,13 +283,13 @@ namespace EvmeTra.UI.Game.PopupResults
             {
                 // Children of the paginator parent are expected to be the page toggles created in
                 // OnCreate, in page order. UpdateView indexes them by curPage.
-                foreach (RectTransform go in View.PaginatorParent.transform)
+                foreach (RectTransform page in View.PaginatorParent.transform)
                 {
-                    Animator anim = go.GetComponentInChildren<Animator>(true);
+                    Animator anim = page.GetComponentInChildren<Animator>(true);
 
                     if (anim != null)
                     {
-                        anim.gameObject.SetActive(go.GetComponent<Toggle>().isOn);
+                        anim.gameObject.SetActive(page.GetComponent<Toggle>().isOn);
                     }
                 }
             }
@@ -680,18 +680,18 @@ namespace EvmeTra.UI.Game.PopupResults
             // of frame.
             yield return new WaitForEndOfFrame();
             
-            Texture2D ss = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
-            ss.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
-            ss.Apply();
+            Texture2D screenshot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+            screenshot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+            screenshot.Apply();
            
             // The "hh" format is a 12-hour clock, so morning and evening captures from the same
             // minute share a file name and overwrite each other.
             string filename = "D&D_" + DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss") + ".png";
             string filePath = Path.Combine(Application.temporaryCachePath, filename );
-            File.WriteAllBytes( filePath, ss.EncodeToPNG() );	
+            File.WriteAllBytes( filePath, screenshot.EncodeToPNG() );	
 
             // To avoid memory leaks
-            Destroy( ss );
+            Destroy( screenshot );
             
             var product_name = MonoSingleton<Localization>.Instance.GetValueByKey("product_name");
             new NativeShare().AddFile( filePath ).SetSubject( product_name ).SetText( "My awesome results!" ).Share();
