@@ -117,11 +117,11 @@ namespace EvmeTra.Game.AreaTrigger {
         /// &lt;&lt; 8 = 1280.
         /// </summary>
         public int GetLayerMask() {
-            int res = 0;
-            layersName.ForEach( ( obj ) => {
-                res = res | ( 1 << LayerMask.NameToLayer( obj ) );
+            int mask = 0;
+            layersName.ForEach( ( layerName ) => {
+                mask = mask | ( 1 << LayerMask.NameToLayer( layerName ) );
             } );
-            return res;
+            return mask;
         }
 
         protected virtual bool IsTriggerItem( Transform item ) {
