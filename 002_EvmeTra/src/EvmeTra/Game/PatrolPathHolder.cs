@@ -70,9 +70,9 @@ namespace EvmeTra.Game {
             if ( _pathNodes == null || _pathNodes.Count == 0 )
                 return;
             _pathNodesStack.Clear();
-            _pathNodes.ForEach( ( obj ) => {
-                if ( obj != null )
-                    _pathNodesStack.Enqueue( obj );
+            _pathNodes.ForEach( ( node ) => {
+                if ( node != null )
+                    _pathNodesStack.Enqueue( node );
             } );
         }
         #endregion
