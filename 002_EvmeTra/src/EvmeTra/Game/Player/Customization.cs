@@ -690,10 +690,10 @@ namespace EvmeTra.Game.Player
 						{
 							continue;
 						}
-						Transform t = model.Find(keyPair.Key);
-						if (t != null)
+						Transform part = model.Find(keyPair.Key);
+						if (part != null)
 						{
-							SkinnedMeshRenderer renderer = t.GetComponent<SkinnedMeshRenderer>();
+							SkinnedMeshRenderer renderer = part.GetComponent<SkinnedMeshRenderer>();
 							PerRendererData data = renderer.GetComponent<PerRendererData>();
 							// Holds at most four tattoo values. More than four entries for one
 							// object would overflow the Vector4 indexer.
@@ -717,14 +717,14 @@ namespace EvmeTra.Game.Player
 							// For example, "a/b/body" loads every mesh in modelPath + "/a/b" and
 							// picks "body". A mesh without a folder leaves numVectors at 0, so it
 							// is never registered with skinnedMeshManager.
-							string[] ms = keyPair.Value.Mesh.Split('/', '\\');
-							if (ms.Length > 1)
+							string[] meshPath = keyPair.Value.Mesh.Split('/', '\\');
+							if (meshPath.Length > 1)
 							{
-								string meshName = ms[ms.Length - 1];
+								string meshName = meshPath[meshPath.Length - 1];
 								string dir = string.Empty;
-								for (int i = 0; i < ms.Length - 1; i++)
+								for (int i = 0; i < meshPath.Length - 1; i++)
 								{
-									dir += "/" + ms[i];
+									dir += "/" + meshPath[i];
 								}
 								Mesh[] meshes = useCustomizationFactory ? CustomizationFactory.GetMeshes(modelPath + dir) : Resources.LoadAll<Mesh>(modelPath + dir);
 								foreach (Mesh m in meshes)
@@ -772,9 +772,9 @@ namespace EvmeTra.Game.Player
 									{
 										continue;
 									}
-									string m_name = m.name.Replace(" (Instance)", string.Empty);
-									m_name = setToApply.Name + "/" + m_name;
-									if (m_name == materialName)
+									string existingName = m.name.Replace(" (Instance)", string.Empty);
+									existingName = setToApply.Name + "/" + existingName;
+									if (existingName == materialName)
 									{
 										exists = m;
 										break;
