@@ -190,10 +190,10 @@ namespace EvmeTra.UI.Game
             {
                 // Unknown kill sign names fail to load, and then the previous sprite and colour
                 // stay in place.
-                var iSign = Resources.Load<Sprite>("Textures/GUI/Images_Killsigns/" + killSign);
-                if (iSign != null)
+                var killSignSprite = Resources.Load<Sprite>("Textures/GUI/Images_Killsigns/" + killSign);
+                if (killSignSprite != null)
                 {
-                    View.KillerIcon.sprite = iSign;
+                    View.KillerIcon.sprite = killSignSprite;
 
                     if (!string.IsNullOrEmpty(killSignColor))
                     {
@@ -273,7 +273,7 @@ namespace EvmeTra.UI.Game
             if (m_roomMenu != null)
             {
                 // The score follows whoever is named on screen, not the local player.
-                string myName = View.KillerName.text;
+                string shownName = View.KillerName.text;
 
                 if (m_roomMenu.GetGameMode == GameMode.FFA || m_roomMenu.GetGameMode == GameMode.ED)
                 {
@@ -291,7 +291,7 @@ namespace EvmeTra.UI.Game
                     }
                     foreach (var player in m_roomMenu.Playerlist)
                     {
-                        if(player.NickName == myName)
+                        if(player.NickName == shownName)
                         {
                             if(player.CustomProperties.ContainsKey("Score"))
                             {
@@ -307,7 +307,7 @@ namespace EvmeTra.UI.Game
                     bool done = false;
                     foreach (var player in m_roomMenu.Playerlist2)
                     {
-                        if (player.NickName == myName)
+                        if (player.NickName == shownName)
                         {
                             if (player.CustomProperties.ContainsKey("Score"))
                             {
@@ -322,7 +322,7 @@ namespace EvmeTra.UI.Game
                     {
                         foreach (var player in m_roomMenu.Playerlist1)
                         {
-                            if (player.NickName == myName)
+                            if (player.NickName == shownName)
                             {
                                 if (player.CustomProperties.ContainsKey("Score"))
                                 {
