@@ -247,7 +247,7 @@ namespace EvmeTra.UI.Popups
             Debug.Log("OnClaimPrizesSuccess");
             List<CrateOptionItem> DropedItems = new List<CrateOptionItem>();
             CrateOptionItem drop;
-            bool add = false;
+            bool owned = false;
             // This total is reset for each prize, so each gold entry only counts that prize's
             // owned items.
             int golds = 0;
@@ -268,15 +268,15 @@ namespace EvmeTra.UI.Popups
                                 if (Item.ItemId == itemId)
                                 {
                                     golds += 1500;
-                                    add = true;
+                                    owned = true;
                                     break;
                                 }
                             }
 
                             // Resets the owned flag for the next item in the container.
-                            if(add)                            
+                            if(owned)                            
                             {
-                                add = false;
+                                owned = false;
                             }
                             else
                             {
