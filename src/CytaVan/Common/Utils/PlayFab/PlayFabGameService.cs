@@ -30,20 +30,8 @@ namespace CytaVan.Common.Utils.PlayFab
 		{
 			if (cachedLeaderboards.ContainsKey(statName + aroundPlayer + friends))
 			{
-				CachedLeaderboard cachedLeaderboard = cachedLeaderboards[statName + aroundPlayer + friends];
-				
 				// Get from cache
-				List<PlayerLeaderboardEntry> list = null;
-				if (cachedLeaderboard.StartPosition == startPosition && cachedLeaderboard.MaxResultsCount == maxResultsCount)
-				{
-					list = cachedLeaderboard.list;
-				}
-				else if (cachedLeaderboard.StartPosition <= startPosition && cachedLeaderboard.MaxResultsCount >= maxResultsCount + (startPosition - cachedLeaderboard.StartPosition))
-				{
-					list = cachedLeaderboard.list.FindAll(l => l.Position >= startPosition);
-					if (list.Count > maxResultsCount)
-						list = list.GetRange(0, maxResultsCount);
-				}
+				List<PlayerLeaderboardEntry> list = GetCachedList(statName + aroundPlayer + friends, startPosition, maxResultsCount);
 				
 				if (list != null && list.Count > 0 && fromCache)
 				{
@@ -56,13 +44,25 @@ namespace CytaVan.Common.Utils.PlayFab
 			return false;
 		}
 
+		/// <summary>
+		/// The cached rows from startPosition on, at most maxResultsCount of them, or null when the
+		/// cached page does not cover that range.
+		/// </summary>
 		private List<PlayerLeaderboardEntry> GetCachedList(string key, int startPosition, int maxResultsCount)
 		{
 			CachedLeaderboard cachedLeaderboard = cachedLeaderboards[key];
+			List<PlayerLeaderboardEntry> list = null;
 			if (cachedLeaderboard.StartPosition == startPosition && cachedLeaderboard.MaxResultsCount == maxResultsCount)
-				return cachedLeaderboard.list;
-			List<PlayerLeaderboardEntry> list = cachedLeaderboard.list.FindAll(l => l.Position >= startPosition);
-			return list.Count > maxResultsCount ? list.GetRange(0, maxResultsCount) : list;
+			{
+				list = cachedLeaderboard.list;
+			}
+			else if (cachedLeaderboard.StartPosition <= startPosition && cachedLeaderboard.MaxResultsCount >= maxResultsCount + (startPosition - cachedLeaderboard.StartPosition))
+			{
+				list = cachedLeaderboard.list.FindAll(l => l.Position >= startPosition);
+				if (list.Count > maxResultsCount)
+					list = list.GetRange(0, maxResultsCount);
+			}
+			return list;
 		}
 
 		private void CacheLeaderboard(string statName, int startPosition, int maxResultsCount, List<PlayerLeaderboardEntry> list)
