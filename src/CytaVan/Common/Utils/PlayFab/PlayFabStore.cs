@@ -2230,7 +2230,6 @@ public class PlayFabStore : MonoBehaviour {
 		if(playerStateConfig == null)
         {
 			playerStateConfig = (TextAsset)UnityEngine.Resources.Load("Configs/PlayerState", typeof(TextAsset));
-			defPlayerSettings = JsonConvert.DeserializeObject<PlayerSettingsData>(playerStateConfig.text);
 		}
 		
 
@@ -2378,7 +2377,6 @@ public class PlayFabStore : MonoBehaviour {
 	}
 
 	private TextAsset playerStateConfig;
-	PlayerSettingsData defPlayerSettings;
 	BotSettingsData botSettings;
 	DeaditeSettingsData deaditeSettings;
 
