@@ -177,76 +177,68 @@ namespace CytaVan.UI.Menu.Shop
 						control.View.CurItemData.RarityView.UpdateView(settings.Rarity);
 					}
 
-					if (itemCatalog != null)
+					control.View.CurItemData.gameObject.SetActive(true);
+					control.View.CurItemData.Title.GetComponent<LocalizationTextUI>().LocalizationKey =
+						itemCatalog.DisplayName;
+					control.View.CurItemData.Image.sprite = data.itemSprite;
+
+					if (settings.ColorArr != null)
 					{
-						control.View.CurItemData.gameObject.SetActive(true);
-						control.View.CurItemData.Title.GetComponent<LocalizationTextUI>().LocalizationKey =
-							itemCatalog.DisplayName;
-						control.View.CurItemData.Image.sprite = data.itemSprite;
+						control.View.CurItemData.Image.color = data.itemSpriteColor.Value;
+					}
 
-						if (settings.ColorArr != null)
+					// Currency rows hide TempObj and get no universe name; every other type
+					// shows it with a name taken from tags.
+					if (control.View.CurItemData.UniverseName != null)
+					{
+						if (itemsType.itemType == "Golds" || itemsType.itemType == "Credits")
 						{
-							control.View.CurItemData.Image.color = data.itemSpriteColor.Value;
-						}
-
-						// Currency rows hide TempObj and get no universe name; every other type
-						// shows it with a name taken from tags.
-						if (control.View.CurItemData.UniverseName != null)
-						{
-							if (itemsType.itemType == "Golds" || itemsType.itemType == "Credits")
+							if (control.View.CurItemData.TempObj != null)
 							{
-								if (control.View.CurItemData.TempObj != null)
-								{
-									control.View.CurItemData.TempObj.gameObject.SetActive(false);
-								}
-							}
-
-							else
-							{
-								if (control.View.CurItemData.TempObj != null)
-								{
-									control.View.CurItemData.TempObj.gameObject.SetActive(true);
-								}
-
-								control.View.CurItemData.UniverseName.GetComponent<LocalizationTextUI>().LocalizationKey =
-									GetUniverseName(itemCatalog.Tags);
+								control.View.CurItemData.TempObj.gameObject.SetActive(false);
 							}
 						}
 
-						// For skins, the main image shows the owning item's icon and ImageSkin
-						// shows the skin's own icon.
-						if (itemsType.itemType == "Skin")
+						else
 						{
-							string skinId = itemsType.itemId;
-
-							string itemId =
-								DontDestroyMonoSingleton<AppController>.Instance.Model.Wallet.GetItemIdBySkinId(
-									skinId);
-
-							var itemCatalogSkin =
-								DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetItemFromCatalog(
-									itemId);
-
-							if (itemCatalogSkin != null)
+							if (control.View.CurItemData.TempObj != null)
 							{
-								BlueprintInitSettings settingsSkin =
-									JsonConvert.DeserializeObject<BlueprintInitSettings>(itemCatalogSkin.CustomData);
-
-								ShopItemsData dataSkin = new ShopItemsData();
-								dataSkin.ItemSpriteName = settingsSkin.PreviewIcon;
-
-								control.View.CurItemData.Description.GetComponent<LocalizationTextUI>().LocalizationKey =
-									itemCatalogSkin.DisplayName;
-
-								control.View.CurItemData.Image.sprite = dataSkin.itemSprite;
+								control.View.CurItemData.TempObj.gameObject.SetActive(true);
 							}
-							control.View.CurItemData.ImageSkin.sprite = data.itemSprite;
+
+							control.View.CurItemData.UniverseName.GetComponent<LocalizationTextUI>().LocalizationKey =
+								GetUniverseName(itemCatalog.Tags);
 						}
 					}
 
-					else
+					// For skins, the main image shows the owning item's icon and ImageSkin
+					// shows the skin's own icon.
+					if (itemsType.itemType == "Skin")
 					{
-						control.View.Title.GetComponent<LocalizationTextUI>().LocalizationKey = "title_not_fount";
+						string skinId = itemsType.itemId;
+
+						string itemId =
+							DontDestroyMonoSingleton<AppController>.Instance.Model.Wallet.GetItemIdBySkinId(
+								skinId);
+
+						var itemCatalogSkin =
+							DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetItemFromCatalog(
+								itemId);
+
+						if (itemCatalogSkin != null)
+						{
+							BlueprintInitSettings settingsSkin =
+								JsonConvert.DeserializeObject<BlueprintInitSettings>(itemCatalogSkin.CustomData);
+
+							ShopItemsData dataSkin = new ShopItemsData();
+							dataSkin.ItemSpriteName = settingsSkin.PreviewIcon;
+
+							control.View.CurItemData.Description.GetComponent<LocalizationTextUI>().LocalizationKey =
+								itemCatalogSkin.DisplayName;
+
+							control.View.CurItemData.Image.sprite = dataSkin.itemSprite;
+						}
+						control.View.CurItemData.ImageSkin.sprite = data.itemSprite;
 					}
 				}
 			}
