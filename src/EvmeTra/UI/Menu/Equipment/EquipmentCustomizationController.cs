@@ -1186,7 +1186,7 @@ namespace EvmeTra.UI.Menu.Equipment
                         {
                             notEnough.CurCurrencyType = CurrencyType.Gold;
                         }
-                        notEnough.Show(price - settings.Currency[currencyType]);
+                        notEnough.Show(price - (int)settings.Currency[currencyType]);
                     }
                     else
                     {

@@ -224,9 +224,9 @@ namespace EvmeTra.UI.Menu.Shop
             else
             {
                 // Shortfall shown to the player, e.g. 100 needed with 35 held gives 65.
-                var missingGolds = refreshGolds - PlayerSettings.Currency[PlayerCurrencyType.Golds];
+                var c = refreshGolds - PlayerSettings.Currency[PlayerCurrencyType.Golds];
                 View.PopupNotEnoughCurrency.CurCurrencyType = CurrencyType.Gold;
-                View.PopupNotEnoughCurrency.Show(missingGolds);
+                View.PopupNotEnoughCurrency.Show(c);
             }
         }
 

@@ -156,14 +156,14 @@ namespace EvmeTra.UI.Menu.Equipment.Armor
 
         private void OnRewardedVideoFinished()
         {
-            var finishTime = bl_UtilityHelper.GetDateTime(curInfoPanel.CurrentState.Timestamp);
+            var d = bl_UtilityHelper.GetDateTime(curInfoPanel.CurrentState.Timestamp);
             // Moves the stored finish time earlier by AccelerateForFreeTime minutes, e.g. a
             // 60-minute wait with 15 minutes off finishes 15 minutes sooner.
-            finishTime = finishTime.Subtract(new TimeSpan(0, upgradePanelInfo.nextUpgrade.AccelerateForFreeTime, 0));
-            curInfoPanel.CurrentState.Timestamp = bl_UtilityHelper.GetUnixTimestamp(finishTime);
+            d = d.Subtract(new TimeSpan(0, upgradePanelInfo.nextUpgrade.AccelerateForFreeTime, 0));
+            curInfoPanel.CurrentState.Timestamp = bl_UtilityHelper.GetUnixTimestamp(d);
             // The free acceleration is single use until the next level-up resets it.
             curInfoPanel.CurrentState.CanAccelerateForFree = false;
-            upgradePanelInfo.countdownTime = finishTime;
+            upgradePanelInfo.countdownTime = d;
             var timeSpan = upgradePanelInfo.countdownTime.Subtract(PlayFabManager.Instance.PlayFabStore.UtcNow);
             // If the shortened wait has already passed, level up instead of saving the new finish
             // time; LevelUpNow saves the item list itself.
