@@ -465,6 +465,16 @@ namespace EvmeTra.Tests
                 Assert.Equal("YOU HAVE 0 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
                 Assert.DoesNotContain("Lootbox(Clone) [button]", game.Screen()); // opened or locked, none can be opened
                 Assert.Equal(4, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/getReward"));
+                // Box k grants an amount of row k of the award table: the Bronze league's match
+                // bonus is 0 %, so no amount is raised. The id is (kind * 10000 + amount) * 2312.
+                var rewards = Backend.Calls.Where(c => c.ToString() == "ExecuteCloudScript/getReward")
+                    .Select(c => (int)Newtonsoft.Json.Linq.JObject.FromObject(((PlayFab.ClientModels.ExecuteCloudScriptRequest)c.Request).FunctionParameter)["id"] / 2312).ToList();
+                var table = PlayFabManager.Instance.PlayFabStore.AwardBoxes;
+                for (int box = 0; box < 4; box++)
+                {
+                    var kind = ((EvmeTra.UI.Game.PopupResults.AwardBox.AwardType)(rewards[box] / 10000)).ToString();
+                    if (kind != "Blueprint") Assert.Contains(Enumerable.Range(0, 4), i => table[box, i].AwardType == kind && table[box, i].Amount == rewards[box] % 10000);
+                }
                 // The store keeps its controller in a static field, so in this test process only
                 // the first program start runs the store's start, which starts the ads.
                 AdsManager.Instance.Initialize();

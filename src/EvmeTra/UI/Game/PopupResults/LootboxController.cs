@@ -94,12 +94,12 @@ namespace EvmeTra.UI.Game.PopupResults {
             }
 
             if (item.Type != AwardBox.AwardType.Blueprint) {
-                // The league bonus is added on top of the base amount: 100 with MatchBonus 20
-                // gives 100 + round(100 * 1.2) = 220.
+                // The league's match bonus is a percentage of the base amount: 100 with MatchBonus
+                // 20 gives round(100 * 1.2) = 120.
                 var league = CytaVan.Common.Utils.Singleton.DontDestroyMonoSingleton<CytaVan.Common.Utils.PlayFab.PlayFabManager>.Instance.TryGetLeague(-1);
                 if (league != null) {
                     float mult = 1.0f + league.MatchBonus / 100f;
-                    item.Amount += Mathf.RoundToInt(item.Amount * mult);
+                    item.Amount = Mathf.RoundToInt(item.Amount * mult);
                 }
                 this.View.UpdateView(item);
             }
@@ -146,10 +146,8 @@ namespace EvmeTra.UI.Game.PopupResults {
             if (!this.Closed) {
                 return;
             }
-            // Reward runs before the AvailableBoxes check, so the reward is granted even when no
-            // boxes are left.
-            this.Reward();
             if (this.rewardsController.AvailableBoxes > 0) {
+                this.Reward();
                 this.rewardsController.AvailableBoxes--;
                 this.rewardsController.CountOpenBoxes++;
                 DontDestroyMonoSingleton<AnalyticsManager>.Instance.TrackOpenBox(this.rewardsController.CountOpenBoxes);
