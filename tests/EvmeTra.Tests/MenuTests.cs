@@ -316,9 +316,9 @@ namespace EvmeTra.Tests
                 Assert.True(popup.ItemsDailyBonus[3].View.FX.activeSelf);
                 g.Do("wait 1");
                 Assert.Contains("ArrowLeft \"<\"", g.Screen());
-                Backend.FailNext("dailyBonus"); // the grant asked again once the streak is saved
                 g.Do("click BtnClaim");
                 g.Do("wait 1");
+                Assert.Equal(1, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/dailyBonus")); // once the streak is saved
                 Assert.Equal(580, Backend.Current.Currencies["CS"]);
                 Assert.Contains("\"Day\":4", Backend.Current.Data["Progress"].Value);
                 Assert.Contains("creditsText \"580\"", g.Screen());

@@ -157,9 +157,7 @@ namespace EvmeTra.UI.Menu.Popups.DailyBonus
                 return;
             }
 
-            // The store grant is requested here, and SaveDailyBonusData asks for it again after
-            // the send. A maintainer should know both calls exist.
-            PlayFabManager.Instance.PlayFabStore.DailyBonus(dailyBonusData.Day);
+            // SaveDailyBonusData asks the store for the grant once the streak is saved.
             View.ClaimBtn.interactable = false;
             SaveDailyBonusData();
 
