@@ -121,14 +121,12 @@ namespace EvmeTra.UI.Menu.MatchLobby {
                         }
                     }
                     else if (invitationLocal.socket2 != null && invitationLocal.socket2.playFabId == playFabId) {
-                        waitingForReset = true;
                         if (PlayFabManager.Instance.PlayFabLogin.ResetInvitation(allSockets: false, socket1: false, socket2: true, socket3: false, onReset: OnReset)) {
                             IsActive = false;
                             waitingForReset = true;
                         }
                     }
                     else if (invitationLocal.socket3 != null && invitationLocal.socket3.playFabId == playFabId) {
-                        waitingForReset = true;
                         if (PlayFabManager.Instance.PlayFabLogin.ResetInvitation(allSockets: false, socket1: false, socket2: false, socket3: true, onReset: OnReset)) {
                             IsActive = false;
                             waitingForReset = true;
