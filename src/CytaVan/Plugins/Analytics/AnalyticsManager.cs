@@ -1377,13 +1377,13 @@ namespace CytaVan.Plugins.Analytics
                     continue;
                 }
 
-                // Loop bounds come from the armor lists while the compared ids come from
-                // PrimaryWeapon.Items.
+                // The ordinal is the 1-based position in that character's body armor list, then in
+                // its legs armor list.
                 for (int i = 0; i < characterData.BodyArmor.Items.Count; i++)
                 {
-                    string weaponId = characterData.PrimaryWeapon.Items[i].GunID.ToString();
+                    string armorId = characterData.BodyArmor.Items[i].Uid;
 
-                    if (weaponId == id)
+                    if (armorId == id)
                     {
                         return new KeyValuePair<string, int>(characterName, i + 1);
                     }
@@ -1391,9 +1391,9 @@ namespace CytaVan.Plugins.Analytics
 
                 for (int i = 0; i < characterData.LegsArmor.Items.Count; i++)
                 {
-                    string weaponId = characterData.PrimaryWeapon.Items[i].GunID.ToString();
+                    string armorId = characterData.LegsArmor.Items[i].Uid;
 
-                    if (weaponId == id)
+                    if (armorId == id)
                     {
                         return new KeyValuePair<string, int>(characterName, i + 1);
                     }
