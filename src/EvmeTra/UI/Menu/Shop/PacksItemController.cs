@@ -159,10 +159,7 @@ namespace EvmeTra.UI.Menu.Shop
                 // Requires the catalog item with this id and valid CustomData JSON; a missing
                 // catalog item throws a null reference.
                 var jsonObjectGolds = JsonConvert.DeserializeObject<BlueprintInitSettings>(playFabReferenceGolds.CustomData);
-                // Sets data.ItemSpriteName here so data.itemSprite gives the gold icon, which
-                // overwrites the pack's own sprite name on the shared data.
-                data.ItemSpriteName = jsonObjectGolds.PreviewIcon;
-                itemController.Image.sprite = data.itemSprite;
+                itemController.Image.sprite = data.GetSprite(jsonObjectGolds.PreviewIcon);
 
                 // Color is applied only when the catalog JSON supplies a ColorArr.
                 if (jsonObjectGolds.ColorArr != null)
@@ -202,14 +199,13 @@ namespace EvmeTra.UI.Menu.Shop
 
                 var playFabReferenceCredits = DontDestroyMonoSingleton<PlayFabManager>.Instance.PlayFabStore.GetItemFromCatalog("item_credits");
                 var jsonObjectCredits = JsonConvert.DeserializeObject<BlueprintInitSettings>(playFabReferenceCredits.CustomData);
-                data.ItemSpriteName = jsonObjectCredits.PreviewIcon;
 
                 if (jsonObjectCredits.ColorArr != null)
                 {
                     itemController.Image.color = jsonObjectCredits.Color;
                 }
 
-                itemController.Image.sprite = data.itemSprite;
+                itemController.Image.sprite = data.GetSprite(jsonObjectCredits.PreviewIcon);
 
                 View.DescriptionItems.Add("Credits", itemController);
             }

@@ -53,7 +53,7 @@ namespace EvmeTra.UI.Menu.Shop
         /// Weapons come from the weapon factory; other icons are searched across the resource
         /// folders below, and null is returned when none contains the name.
         /// </summary>
-        private Sprite GetSprite(string icon)
+        public Sprite GetSprite(string icon)
         {
             Sprite result = null;
             // isWeapon must be set before any sprite name is assigned, or a weapon icon is looked
