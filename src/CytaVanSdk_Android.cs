@@ -32,7 +32,10 @@ public class CytaVanSdk_Android : ICytaVanSdk
 
 		public void showing()
 		{
-			CytaVanSdk_Android.richMediaServiceListener.willShow(String.Empty);
+			if (CytaVanSdk_Android.richMediaServiceListener != null)
+			{
+				CytaVanSdk_Android.richMediaServiceListener.willShow(String.Empty);
+			}
 		}
 	}
 
