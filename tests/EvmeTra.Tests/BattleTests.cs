@@ -464,11 +464,11 @@ namespace EvmeTra.Tests
                 }
                 Assert.Equal("YOU HAVE 0 AVAILABLE UNLOCKS", Text("Results/MatchResults/Rewards/AvailableBoxesHint"));
                 Assert.DoesNotContain("Lootbox(Clone) [button]", game.Screen()); // opened or locked, none can be opened
-                Assert.Equal(4, Backend.Calls.Count(c => c.ToString() == "ExecuteCloudScript/getReward"));
                 // Box k grants an amount of row k of the award table: the Bronze league's match
                 // bonus is 0 %, so no amount is raised. The id is (kind * 10000 + amount) * 2312.
                 var rewards = Backend.Calls.Where(c => c.ToString() == "ExecuteCloudScript/getReward")
                     .Select(c => (int)Newtonsoft.Json.Linq.JObject.FromObject(((PlayFab.ClientModels.ExecuteCloudScriptRequest)c.Request).FunctionParameter)["id"] / 2312).ToList();
+                Assert.Equal(4, rewards.Count);
                 var table = PlayFabManager.Instance.PlayFabStore.AwardBoxes;
                 for (int box = 0; box < 4; box++)
                 {
